@@ -1,0 +1,7 @@
+using TestSyncLibrary.Actions.Common;
+
+namespace TestSyncLibrary.Actions.DiagramActions;
+
+public partial class DiagramAction : AbstractAction
+{
+}

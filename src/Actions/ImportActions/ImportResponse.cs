@@ -1,0 +1,8 @@
+using TestSyncLibrary.Actions.CommonActions;
+
+namespace TestSyncLibrary.Actions.ImportActions
+{
+    public class ImportResponse : AbstractResponse
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using TestSyncLibrary.Common.Constants;
+using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Common.Logging;
+using TestSyncLibrary.Library.Models;
+using Microsoft.SharePoint.Client;
+
+namespace TestSyncLibrary.Library.SharePoint
+{
+    /// <summary>
+    /// Plain record pairing a content type's identifier with its display name.
+    /// </summary>
+    public class GCContentType
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+    }
+}
