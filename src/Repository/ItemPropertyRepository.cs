@@ -2,8 +2,6 @@ using Dapper;
 using System.Text;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.TestCaseReader;
-using static TestSyncLibrary.XMLParser.BaseParser;
 
 namespace TestSyncLibrary.Repository
 {

@@ -2,7 +2,6 @@ using Dapper;
 using System.Text;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.DapperExtensions.Interfaces;
-using TestSyncLibrary.TestCaseReader;
 
 namespace TestSyncLibrary.Repository
 {

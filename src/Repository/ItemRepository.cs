@@ -1,9 +1,7 @@
 using System.Data;
 using System.Text;
 using Dapper;
-using TestSyncLibrary.DapperExtensions.Extension;
 using TestSyncLibrary.DapperExtensions.Interfaces;
-using TestSyncLibrary.DapperExtensions.Query;
 using TestSyncLibrary.Repository.Models;
 using Task = TestSyncLibrary.Repository.Models.Task;
 

@@ -1,6 +1,5 @@
 using Dapper;
 using TestSyncLibrary.DapperExtensions.Interfaces;
-using TestSyncLibrary.DapperExtensions.Repository;
 using TestSyncLibrary.Repository.Interfaces;
 using TestSyncLibrary.Repository.Models;
 using System.Text;

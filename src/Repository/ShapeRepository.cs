@@ -1,5 +1,4 @@
 using TestSyncLibrary.DapperExtensions.Interfaces;
-using TestSyncLibrary.DapperExtensions.Repository;
 using TestSyncLibrary.Repository.Interfaces;
 using TestSyncLibrary.Repository.Models;
 

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("TestSyncLibrary")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+bfde6440e381409e2128d6291c94670fd1464fa4")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+3225f07b0c1c30dfeaed82607b6487b9486a2cf8")]
 [assembly: System.Reflection.AssemblyProductAttribute("TestSyncLibrary")]
 [assembly: System.Reflection.AssemblyTitleAttribute("TestSyncLibrary")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
