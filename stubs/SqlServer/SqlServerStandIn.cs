@@ -66,8 +66,8 @@ namespace TestSyncLibrary.Stubs.SqlServer
         }
 
         /// <summary>
-        /// Rewrites T-SQL that SQLite rejects: SELECT TOP n ... becomes SELECT ... LIMIT n, and
-        /// ISNULL( becomes IFNULL(.
+        /// Rewrites T-SQL that SQLite rejects or reads otherwise: SELECT TOP n ... becomes SELECT ... LIMIT n,
+        /// IF ... SELECT ... ELSE SELECT ... becomes a CASE, '...' + x + '...' becomes ||, and ISNULL( becomes IFNULL(.
         /// </summary>
         private static string CommandToSqlite(string sql)
         {
@@ -81,6 +81,11 @@ namespace TestSyncLibrary.Stubs.SqlServer
             {
                 sql = sql.TrimEnd().TrimEnd(';') + " LIMIT " + limit;
             }
+            // IF (<count query>) > 0 SELECT 1 ELSE SELECT 0  ->  SELECT CASE WHEN (<count query>) > 0 THEN 1 ELSE 0 END
+            sql = Regex.Replace(sql, @"^\s*IF\s*(\(.*\)\s*[<>=!]+\s*\d+)\s*SELECT\s+(\S+)\s+ELSE\s+SELECT\s+(\S+)\s*$",
+                "SELECT CASE WHEN $1 THEN $2 ELSE $3 END", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            // String concatenation: '...' + x + '...' joins text in T-SQL, while SQLite adds numbers.
+            sql = Regex.Replace(sql, @"('(?:[^']|'')*')\s*\+|\+\s*('(?:[^']|'')*')", m => m.Groups[1].Success ? m.Groups[1].Value + " ||" : "|| " + m.Groups[2].Value);
             return Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
         }
 

@@ -93,6 +93,20 @@ namespace TestSyncLibrary.Tests
                 new ItemPropertyWordRepository(_test.Db).Add(new ItemPropertyWord { ItemPropertyId = property.Id, Status = Live, ObjectItemId = "{\"Id\":42}" });
             }
             Assert.Equal(named.Id, Assert.Single(items.GetAllObjectItemsByItemId(42)).Id);
+
+            // '{"Id":' + CAST(I.ID AS VARCHAR(10)) + '}' builds text, not a sum.
+            var owner = items.Add(new Item { Name = "Owner", Status = Live });
+            var holder = items.Add(new Item { Name = "Holder", Status = Live });
+            var holderProperty = new ItemPropertyRepository(_test.Db).Add(new ItemProperty { ItemId = holder.Id, Status = Live });
+            new ItemPropertyWordRepository(_test.Db).Add(new ItemPropertyWord { ItemPropertyId = holderProperty.Id, WordPurpose = 4, Status = Live, ObjectItemId = "{\"Id\":" + owner.Id + "}" });
+            Assert.Equal(holder.Id, Assert.Single(items.GetByObjectItem("Owner")).Id);
+
+            // IF (SELECT COUNT(1) ...) > 0 SELECT 1 ELSE SELECT 0
+            var senses = new EnterprisePerspectiveRepository(_test.Db);
+            Assert.False(senses.IsSenseMetaitemExists(3));
+            var sense = senses.Add(new EnterprisePerspective { HostEnterpriseId = 1, Status = Live });
+            new MetaItemEnterprisePerspectiveRepository(_test.Db).Add(new MetaItemEnterprisePerspective { MetaItemId = 3, EnterprisePerspectiveId = sense.Id, Status = Live });
+            Assert.True(senses.IsSenseMetaitemExists(3));
         }
     }
 }
