@@ -1140,7 +1140,7 @@ namespace TestSyncLibrary.Actions.UserActions
             var users = aspNetUserRepository.GetUserByTenantId(tenantId);
             return users.Count;
         }
-        private IGenericDatabase GetDataBaseConnection(string ConnectionString)
+        internal static IGenericDatabase GetDataBaseConnection(string ConnectionString)
         {
             // The SQL dialect and the provider connection are chosen together, so queries match
             // the database behind the string.
@@ -1161,7 +1161,7 @@ namespace TestSyncLibrary.Actions.UserActions
                 return new Database(dbConnection, sqlGenerator, false);
             }
         }
-        private bool IsSqlServer(string connectionString)
+        private static bool IsSqlServer(string connectionString)
         {
             try
             {
