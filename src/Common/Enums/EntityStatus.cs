@@ -16,6 +16,11 @@ namespace TestSyncLibrary.Common.Enums
         Created = 1,
 
         /// <summary>
+        /// Validated; the same number as WordStatus.Validated
+        /// </summary>
+        Validated = 2,
+
+        /// <summary>
         /// Published
         /// </summary>
         Published = 3,
@@ -24,6 +29,11 @@ namespace TestSyncLibrary.Common.Enums
         /// Deleted
         /// </summary>
         Deleted = 4,
+
+        /// <summary>
+        /// Deleted by a direct request (not through its parent); a number of its own in the Status JSON
+        /// </summary>
+        DirectDeleted = 7,
 
         /// <summary>
         /// Disconnected

@@ -113,6 +113,66 @@ namespace TestSyncLibrary.Common.Enums
         /// <summary>
         /// SharePointColumn
         /// </summary>
-        SharePointColumn = 21
+        SharePointColumn = 21,
+
+        /// <summary>
+        /// DateTime; date formatting applies to it on import
+        /// </summary>
+        DateTime = 22,
+
+        /// <summary>
+        /// String; only its validated value is read
+        /// </summary>
+        String = 23,
+
+        /// <summary>
+        /// TrueFalse
+        /// </summary>
+        TrueFalse = 24,
+
+        /// <summary>
+        /// Yesno, exported as its plain value
+        /// </summary>
+        Yesno = 25,
+
+        /// <summary>
+        /// Data, exported as its plain value
+        /// </summary>
+        Data = 26,
+
+        /// <summary>
+        /// OneLine text of a relation property
+        /// </summary>
+        OneLine = 27,
+
+        /// <summary>
+        /// Many: several object items
+        /// </summary>
+        Many = 28,
+
+        /// <summary>
+        /// Exclusive: one object item
+        /// </summary>
+        Exclusive = 29,
+
+        /// <summary>
+        /// MetaItemObject: one object item of a relation property
+        /// </summary>
+        MetaItemObject = 30,
+
+        /// <summary>
+        /// MetaItemObjectMultiSelect: several object items of a relation property
+        /// </summary>
+        MetaItemObjectMultiSelect = 31,
+
+        /// <summary>
+        /// RelationObjectStrong: several related object items
+        /// </summary>
+        RelationObjectStrong = 32,
+
+        /// <summary>
+        /// RelationObjectWeak: one related object item
+        /// </summary>
+        RelationObjectWeak = 33
     }
 }

@@ -24,5 +24,15 @@ namespace TestSyncLibrary.Common.Enums
         /// Deleted
         /// </summary>
         Deleted = 4,
+
+        /// <summary>
+        /// Active, the word in use; kept next to Validated in the status history
+        /// </summary>
+        Active = 5,
+
+        /// <summary>
+        /// Removed from use, unlike Deleted the row stays meaningful in the history
+        /// </summary>
+        Removed = 6,
     }
 }
