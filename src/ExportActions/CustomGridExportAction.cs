@@ -268,7 +268,7 @@ namespace ExportActions
                 // Each relation that is not deleted and joins two meta items of the view writes
                 // its own line. The line repeats the item's name and properties, then adds the
                 // related item's. An item with no such relation writes nothing, not even its name.
-                foreach (var relatedItem in itemRelationAction.Get(itemRequest, false).ItemRelations.Where(w => !w.Status.Any(a => a.Status.Equals((int)ItemRelationStatus.Deleted)) && viewMetaItems.Any(s => s.Id == w.FromMetaItemId) && viewMetaItems.Any(s => s.Id == w.ToMetaItemId)).ToList())
+                foreach (var relatedItem in itemRelationAction.Get(itemRequest, false).ItemRelations.Where(w => !w.Status.Any(a => a.Status.Equals((int)EntityStatus.Deleted)) && viewMetaItems.Any(s => s.Id == w.FromMetaItemId) && viewMetaItems.Any(s => s.Id == w.ToMetaItemId)).ToList())
                 {
                     // This value is computed but never written to the output.
                     var rootItemIdentifier = XmlConvert.EncodeName(metaItem.Name.Replace(" ", ""));
@@ -433,7 +433,7 @@ namespace ExportActions
                 }
                
                 ItemRequest relatedItemRequest = null;
-                foreach (var relatedItem in itemRelationAction.Get(itemRequest, false).ItemRelations.Where(obj => !obj.Status.Any(a => a.Status.Equals((int)ItemRelationStatus.Deleted)) && viewMetaItems.Any(m => m.Id == obj.FromMetaItemId) && viewMetaItems.Any(m => m.Id == obj.ToMetaItemId)).ToList())
+                foreach (var relatedItem in itemRelationAction.Get(itemRequest, false).ItemRelations.Where(obj => !obj.Status.Any(a => a.Status.Equals((int)EntityStatus.Deleted)) && viewMetaItems.Any(m => m.Id == obj.FromMetaItemId) && viewMetaItems.Any(m => m.Id == obj.ToMetaItemId)).ToList())
                 {
                     // A relation may be stored in either direction. Take whichever end is not this
                     // item, and use 0 when neither end matches so no child is added.

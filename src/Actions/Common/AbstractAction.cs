@@ -226,7 +226,7 @@ namespace TestSyncLibrary.Actions.Common
 
         public int[] GetObjectPropertyValueTypes()
         {
-            return new int[] { (int)PropertyValueType.DealOnly, (int)PropertyValueType.Func_Calc, (int)PropertyValueType.Raci, (int)PropertyValueType.Risicoclass, (int)PropertyValueType.TooltUsed };
+            return new int[] { (int)MetaItemPropertyValueType.Object, (int)MetaItemPropertyValueType.ObjectMultiSelect, (int)MetaItemPropertyValueType.MetaItemObject, (int)MetaItemPropertyValueType.MetaItemObjectMultiSelect, (int)MetaItemPropertyValueType.Many, (int)MetaItemPropertyValueType.Exclusive, (int)MetaItemPropertyValueType.RelationObjectStrong, (int)MetaItemPropertyValueType.RelationObjectWeak };
         }
 
         /// <summary>

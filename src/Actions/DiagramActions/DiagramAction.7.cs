@@ -108,8 +108,8 @@ namespace TestSyncLibrary.Actions.DiagramActions
         {
             switch (propertyValueType)
             {
-                case (int)PropertyValueType.ReferenceToItem:
-                case (int)PropertyValueType.ReferenceToMeta:
+                case (int)MetaItemPropertyValueType.Object:
+                case (int)MetaItemPropertyValueType.MetaItemObject:
                     long number = 0;
                     long.TryParse(value, out number);
                     return number;

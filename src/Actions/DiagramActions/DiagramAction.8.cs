@@ -355,7 +355,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                     // Words whose status list contains Deleted are dropped here, which is the same
                     // rule as IsNotDeleted.
                     property.Words = _itemPropertyWordRepository.GetByItemPropertyId_WithWord(property.Id).Where(w =>
-                        !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)StatusEnum.Deleted))
+                        !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))
                         ).ToList();
 
                     foreach (var w in property.Words)
@@ -499,7 +499,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
         private bool IsNotDeleted(ItemPropertyWord w)
         {
             return !this.GetDtoListObject<StatusDto>(w.Status)
-                        .Any(e => e.Status.Equals((int)StatusEnum.Deleted));
+                        .Any(e => e.Status.Equals((int)EntityStatus.Deleted));
         }
 
 

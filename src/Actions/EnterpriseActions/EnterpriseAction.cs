@@ -44,13 +44,13 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                     var repoEnterprices = _enterpriseRepository.GetEnterprise(request.Id, true).ToList();
                     response.Enterprise = MapEnterprises(repoEnterprices).FirstOrDefault();
                 }
-                response.StatusCode = Constants.SuccessStatusCode;
+                response.StatusCode = StatusCode.Success;
                 return response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -71,13 +71,13 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                 var repoEnterice = _enterpriseRepository.GetEnterprise(id, true).ToList();
                 response.Enterprises = MapEnterprises(
                     request.CheckPerspectives ? repoEnterice.Where(obj => obj.PerspectiveId > 0).ToList() : repoEnterice).OrderBy(p => p.Name).ToList();
-                response.StatusCode = Constants.SuccessStatusCode;
+                response.StatusCode = StatusCode.Success;
                 return response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -119,7 +119,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                     if (repoEnterprise.Id > 0)
                     {
                         response.StatusMessage = Resource.EnterpriseCreatedSucessfully;
-                        response.StatusCode = Constants.SuccessStatusCode;
+                        response.StatusCode = StatusCode.Success;
                         response.Id = repoEnterprise.Id;
                     }
                     else
@@ -133,7 +133,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -153,7 +153,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                         UpdateEnterpriseWord(request.Description, request.Id, WordPurpose.Description, request.TenantId);
                         UpdateEnterpriseWord(request.DisplayName, request.Id, WordPurpose.DisplayName, request.TenantId);
                     });
-                    response.StatusCode = Constants.SuccessStatusCode;
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = Resource.EnterpriseUpdatedSuccessMessage;
                     response.Id = request.Id;
                 }
@@ -162,7 +162,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -182,7 +182,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                         _enterpriseRepository.Update(repoEnterprise);
                     });
                     response.StatusMessage = Resource.EnterpriseUpdatedSuccessMessage;
-                    response.StatusCode = Constants.SuccessStatusCode;
+                    response.StatusCode = StatusCode.Success;
                     response.Id = request.Id;
                 }
                 return response;
@@ -190,7 +190,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -216,7 +216,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                         {
                             _enterpriseRepository.Update(repoEnterprise);
                         });
-                        response.StatusCode = Constants.SuccessStatusCode;
+                        response.StatusCode = StatusCode.Success;
                         response.Id = request.Id;
                         response.StatusMessage = Resource.EnterpriseDeletedSuccessMessage;
                     }
@@ -231,7 +231,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -246,14 +246,14 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                 if (request.ItemId > 0)
                 {
                     response.Name = _enterpriseRepository.GetEnterpriseNameByItemId(request.ItemId);
-                    response.StatusCode = Constants.SuccessStatusCode;
+                    response.StatusCode = StatusCode.Success;
                 }
                 return response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = Constants.InternalErrorStatusCode;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -291,7 +291,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
         {
             // The status is preset to bad request and cleared to null only when every check
             // passes, so callers set the final code themselves.
-            response.StatusCode = Constants.BadRequestStatusCode;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -308,7 +308,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
 
         private bool ValidateRequest(EnterpriseRequest request, EnterpriseCRUDResponse response)
         {
-            response.StatusCode = Constants.BadRequestStatusCode;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -325,7 +325,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
 
         private bool ValidateRequest(int requestId, EnterpriseResponse response)
         {
-            response.StatusCode = Constants.BadRequestStatusCode;
+            response.StatusCode = StatusCode.BadRequest;
             if (requestId <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -343,7 +343,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
         private bool ValidateRequest(EnterprisePostRequest request, EnterpriseCRUDResponse response)
         {
 
-            response.StatusCode = Constants.BadRequestStatusCode;
+            response.StatusCode = StatusCode.BadRequest;
 
             // A Name counts as taken only when the word link is not deleted, its word matches
             // case-insensitively, and its enterprise is not deleted. Names of deleted enterprises
@@ -363,7 +363,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
 
         private bool ValidateRequest(EnterprisePutRequest request, EnterpriseCRUDResponse response)
         {
-            response.StatusCode = Constants.BadRequestStatusCode;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -421,7 +421,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                 }
                 else
                 {
-                    response.StatusCode = Constants.SuccessStatusCode;
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = "";
                     isValid = true;
                 }

@@ -311,7 +311,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                         {
                             // The referenced item is left out if any status entry in its history
                             // is Deleted, not only its latest one.
-                            var state = (this.GetDtoListObject<StatusDto>(selItem.Status)).Any(obj => obj.Status == (int)ItemStatus.Deleted);
+                            var state = (this.GetDtoListObject<StatusDto>(selItem.Status)).Any(obj => obj.Status == (int)EntityStatus.Deleted);
                             if (!state && !string.IsNullOrEmpty(selItem.ValidatedName))
                             {
                                 returnValue = selItem.ValidatedName;
@@ -329,12 +329,12 @@ namespace TestSyncLibrary.Actions.ExportActions
                 }
                 else if (itemProperty != null)
                 {
-                    TestSyncLibrary.Repository.Models.ItemPropertyWord wordItem = _itemPropertyWordRepository.GetByItemPropertyId_WithWord(itemProperty.Id, (int)ItemPropertyWordType.ValueCurrent).FirstOrDefault();
+                    TestSyncLibrary.Repository.Models.ItemPropertyWord wordItem = _itemPropertyWordRepository.GetByItemPropertyId_WithWord(itemProperty.Id, (int)WordPurpose.PropertyValue).FirstOrDefault();
                     if (wordItem != null)
                     {
                         // The word is used if any of its status entries is Approved, whatever its
                         // latest status.
-                        var latestStatus = this.GetDtoListObject<StatusDto>(wordItem.Status).Any(w => w.Status.Equals((int)ItemStatus.Approved));
+                        var latestStatus = this.GetDtoListObject<StatusDto>(wordItem.Status).Any(w => w.Status.Equals((int)WordStatus.Validated));
                         if (latestStatus)
                         {
                             // fetchExportId picks the word's export ID over its displayed value;
@@ -432,7 +432,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 var checkExportLogValue = GetItemPropertyValue(methodGroupItem, "CheckExportLog");
                 // With CheckExportLog set on a live item, a group with one method always uses that
                 // method; the export log is only looked up to choose between create and update.
-                if (checkExportLogValue != null && checkExportLogValue.ToLower().Equals("true") && statusOfItem != null && statusOfItem.Status != ((int)ItemStatus.Deleted))
+                if (checkExportLogValue != null && checkExportLogValue.ToLower().Equals("true") && statusOfItem != null && statusOfItem.Status != ((int)EntityStatus.Deleted))
                 {
                     if (methodGroupItem.ChildItems.Count == 1)
                     {
@@ -451,9 +451,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                     {
                         // A logged item becomes delete when it is deleted or its relation is
                         // invalid; otherwise it becomes update.
-                        serviceToCall = GetServiceItem(methodGroupItem, (statusOfItem != null && statusOfItem.Status == ((int)ItemStatus.Deleted)) || isInValidRelation ? "delete" : "update");
+                        serviceToCall = GetServiceItem(methodGroupItem, (statusOfItem != null && statusOfItem.Status == ((int)EntityStatus.Deleted)) || isInValidRelation ? "delete" : "update");
                     }
-                    else if (statusOfItem != null && statusOfItem.Status != ((int)ItemStatus.Deleted))
+                    else if (statusOfItem != null && statusOfItem.Status != ((int)EntityStatus.Deleted))
                     {
                         serviceToCall = GetServiceItem(methodGroupItem, "create");
                     }
@@ -485,12 +485,12 @@ namespace TestSyncLibrary.Actions.ExportActions
                     // Unlike the item status, the export log status is ordered by status value and
                     // not by date, so the highest status code decides between delete and update.
                     StatusDto appExportStatus = this.GetDtoListObject<StatusDto>(appExpLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
-                    serviceToCall = GetServiceItem(methodGroupItem, (appExportStatus != null && appExportStatus.Status == ((int)ItemStatus.Deleted) ? "delete" : "update"));
+                    serviceToCall = GetServiceItem(methodGroupItem, (appExportStatus != null && appExportStatus.Status == ((int)EntityStatus.Deleted) ? "delete" : "update"));
                 }
                 else
                 {
                     StatusDto itemstatus = metaItemProperty.Status.OrderBy(obj => obj.Date).LastOrDefault();
-                    if (itemstatus != null && itemstatus.Status != ((int)ItemStatus.Deleted))
+                    if (itemstatus != null && itemstatus.Status != ((int)EntityStatus.Deleted))
                     {
                         serviceToCall = GetServiceItem(methodGroupItem, "create");
                     }

@@ -98,7 +98,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 serviceRelation,
                                 property
                             })
-                            .Where(a => GetDtoListObject<StatusDto>(a.serviceRelation.Status).Any(e => e.Status.Equals(Entities.StatusOptions.DELETED)) == false
+                            .Where(a => GetDtoListObject<StatusDto>(a.serviceRelation.Status).Any(e => e.Status.Equals((int)TestSyncLibrary.Common.Enums.EntityStatus.Deleted)) == false
                                         && !orderList.Contains(a.serviceRelation) && a.serviceRelation.ServiceId > 0
                                         && itemServiceRelation.ServiceId > 0
                                         && serviceItems[a.serviceRelation.ServiceId].ParentId == serviceItems[itemServiceRelation.ServiceId].ParentId
@@ -205,7 +205,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 }
                 // A log whose status history contains DELETED counts as not exported, so the item
                 // is exported again.
-                if (appLogDto != null && !string.IsNullOrEmpty(appLogDto.Status) && (GetDtoListObject<StatusDto>(appLogDto.Status).LastOrDefault(e => e.Status.Equals(Entities.StatusOptions.DELETED)) != null))
+                if (appLogDto != null && !string.IsNullOrEmpty(appLogDto.Status) && (GetDtoListObject<StatusDto>(appLogDto.Status).LastOrDefault(e => e.Status.Equals((int)TestSyncLibrary.Common.Enums.EntityStatus.Deleted)) != null))
                 {
                     appLogDto = null;
                 }

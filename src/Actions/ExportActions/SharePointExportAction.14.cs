@@ -140,7 +140,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 if ((!string.IsNullOrEmpty(templateName) && string.Compare(templateName, "pwa", true) == 0) || (expData != null && expData.ResponseData.Contains(exportDto.ProjectenSiteCollectionUrl)))
                 {
                     #region Enterprise Field Management
-                    int webMethodId = _metaItemRepository.GetMetaItemByName("WebMethodGroup", ((int)ItemTypeId.Setting), (int)UserType.All, ((int)MetaItemType.Group)).Id;
+                    int webMethodId = _metaItemRepository.GetMetaItemByName("WebMethodGroup", ((int)SemanticWord.MetaItem), (int)WordPurpose.Name, ((int)SystemEnterprise.TestSync)).Id;
 
                     ItemMetaitemRelation properties = _itemMetaitemRelationRepository.GetRelatedMetaItemsFromItem(webMethodId, "Enterprise Field Management").FirstOrDefault();
                     foreach (ItemMetaitemRelation rel in _itemMetaitemRelationRepository.GetRelationsByItemId(properties.ItemId).ToList())

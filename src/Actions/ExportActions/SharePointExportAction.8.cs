@@ -171,7 +171,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 // result and metaItemID unchanged. Unlike the strong branch, this
                                 // one overwrites metaItemID and does not compare it with the
                                 // incoming value.
-                                if (!this.GetDtoListObject<StatusDto>(weakItemData.Status).Any(obj => obj.Status == (int)StepEnum.Archived) && !string.IsNullOrEmpty(weakItemData.ValidatedName))
+                                if (!this.GetDtoListObject<StatusDto>(weakItemData.Status).Any(obj => obj.Status == (int)Status.Archived) && !string.IsNullOrEmpty(weakItemData.ValidatedName))
                                 {
                                     propertyValidatedValue = weakItemData.Id.ToString();
                                     metaItemID = weakItemData.MetaItemId;

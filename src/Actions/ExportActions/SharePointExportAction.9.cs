@@ -687,7 +687,7 @@ namespace TestSyncLibrary.Actions.ExportActions
             var itemName = itemAction.GetItemWord(item.Id, WordPurpose.Name);
             if (itemName != null && applicationExportLog != null)
             {
-                if (this.GetDtoListObject<StatusDto>(itemName.Status).Any(w => w.Status.Equals((int)ItemValidationStatus.Validated)))
+                if (this.GetDtoListObject<StatusDto>(itemName.Status).Any(w => w.Status.Equals((int)WordStatus.Validated)))
                 {
                     // "Last" here means the highest status value, since entries are ordered by
                     // Status and not by when they were recorded.

@@ -95,7 +95,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     {
                         // Only properties that have a PropertyName word are listed. The word's
                         // value becomes the column name.
-                        var metaitemProperty = _metaItemPropertyWordRepository.GetByMetaItemPropertyId_WithWord(mitemProperty.Id).FirstOrDefault(obj => obj.WordPurpose == (int)WordPurposes.PropertyName);
+                        var metaitemProperty = _metaItemPropertyWordRepository.GetByMetaItemPropertyId_WithWord(mitemProperty.Id).FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                         if (metaitemProperty != null && metaitemProperty.Word != null)
                         {
                             // propType is reused here. The name comes from the

@@ -440,7 +440,7 @@ namespace TestSyncLibrary.Actions.GeaObjectPropertyActions
                     GeaObjectPropertyId = geaObjectPropertyId,
                     WordPurpose = (int)wordPurpose,
                     Status = GetEntityStatusJson(EntityStatus.Created),
-                    WordId = CreateUpdateWord(wordValue, (int)(WordType.Definition), _wordRepository)
+                    WordId = CreateUpdateWord(wordValue, (int)(SemanticWord.GeaObjectProperty), _wordRepository)
                 });
             }
         }

@@ -223,10 +223,10 @@ namespace TestSyncLibrary.Actions.ItemActions
                 // The service type is found by the word "WebMethodGroup" with semantic type
                 // AbstractGroup. If no matching meta item exists, serviceMetaItemId stays 0 and no
                 // relations or service links are created, yet the method still returns true.
-                int serviceMetaWordId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)SemanticType.AbstractGroup).Select(s => s.Id).FirstOrDefault();
+                int serviceMetaWordId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
                 if (serviceMetaWordId > 0)
                 {
-                    MetaItem metaItem = this._metaItemRepository.GetMetaItemByWordId(serviceMetaWordId, (int)ItemType.MetaItem, 0, 1).FirstOrDefault();
+                    MetaItem metaItem = this._metaItemRepository.GetMetaItemByWordId(serviceMetaWordId, (int)WordPurpose.Name, 0, 1).FirstOrDefault();
 
                     if (metaItem != null)
                     {

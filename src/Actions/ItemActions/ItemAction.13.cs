@@ -100,10 +100,10 @@ namespace TestSyncLibrary.Actions.ItemActions
                 List<ItemMetaitemRelation> existingIMRList = _itemMetaitemRelationRepository.GetAllRelationByMetaItemId(wmgRelatedMetaitemId).OrderBy(obj => obj.ItemId).ToList();
 
                 int webMetodMetaitemId = 0;
-                int webMethodGroupWordId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)Constants.SemanticType.Item).Select(s => s.Id).FirstOrDefault();
+                int webMethodGroupWordId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
                 if (webMethodGroupWordId > 0)
                 {
-                    MetaItem repoMetaitem = _metaItemRepository.GetMetaItemByWordId(webMethodGroupWordId, (int)MetaitemTypes.Pattern, (int)MetaitemExpressionType.Single, 1).FirstOrDefault();
+                    MetaItem repoMetaitem = _metaItemRepository.GetMetaItemByWordId(webMethodGroupWordId, (int)WordPurpose.Name, 0, 1).FirstOrDefault();
                     if (repoMetaitem != null)
                     {
                         webMetodMetaitemId = repoMetaitem.Id;

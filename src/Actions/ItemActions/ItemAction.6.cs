@@ -95,7 +95,7 @@ public partial class ItemAction : AbstractAction
         var licenceItem = new ItemDto();
         try
         {
-            var wordId = _wordRepository.GetWordByValueAndSemanticId("ICLicence", (int)WordSemantic.Specific).Select(s => s.Id).FirstOrDefault();
+            var wordId = _wordRepository.GetWordByValueAndSemanticId("ICLicence", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
             if (wordId > 0)
             {
                 var metaItemsByWordIds = _metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, 0).ToList();
@@ -212,7 +212,7 @@ public partial class ItemAction : AbstractAction
             var systemRoleMetaItems = _metaItemRepository.GetMetaItemsByType("SystemRole", 0).ToList();
             if (request.OrgId == 1)
             {
-                var applicationRoleWordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", (int)WordSemantic.Specific).Select(s => s.Id).FirstOrDefault();
+                var applicationRoleWordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
                 if (applicationRoleWordId > 0)
                 {
                     systemRoleMetaItems.Add(_metaItemRepository.GetMetaItemByWordId(applicationRoleWordId, 1, 0, request.OrgId).FirstOrDefault());

@@ -200,7 +200,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                         // Children whose status list holds a Deleted entry are dropped here, so
                         // they never reach the table or the next level of recursion.
                         List<Item> itemChilds = _itemRepository.GetItemsByMetaItemsAndParentItems(childMetaItems.Select(obj => obj.Id).ToList(), itemsByItemIds)
-                        .Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(e => e.Status.Equals(ItemStatus.Deleted)))
+                        .Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted)))
                         .ToList();
                         if (itemChilds.Any())
                         {

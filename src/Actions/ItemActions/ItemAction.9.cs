@@ -8,7 +8,7 @@ using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Resources.Enums;
+using TestSyncLibrary.Common.Enums;
 using System.Data;
 using System.Security.Claims;
 using TestSyncLibrary.Common.Event;
@@ -40,7 +40,7 @@ namespace TestSyncLibrary.Actions.ItemActions
 
             var repoItem = _itemRepository.GetById(request.Id);
 
-            if (repoItem == null || GetDtoListObject<StatusDto>(repoItem.Status).Any(obj => obj.Status == (int)StatusOptions.Deleted))
+            if (repoItem == null || GetDtoListObject<StatusDto>(repoItem.Status).Any(obj => obj.Status == (int)EntityStatus.Deleted))
             {
                 response.StatusMessage = string.Format(Resource.RecordNotFound, SystemMetaItems.Item);
                 return false;
@@ -309,7 +309,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                 var childItems = _itemRepository.GetChildItems(itemId);
                 // A child blocks deletion if it is not marked Deleted, or if it still has a name,
                 // even when it is marked Deleted.
-                if (childItems.Count(i => !GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals((int)StatusOptions.Deleted)) || !string.IsNullOrEmpty(i.Name)) > 0)
+                if (childItems.Count(i => !GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted)) || !string.IsNullOrEmpty(i.Name)) > 0)
                 {
                     itemResponse.StatusMessage = Resource.ItemHasChildItems;
                     return false;
@@ -473,7 +473,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                 // with Id 0 is excluded from the comparison.
                 itemId = itemId != null ? itemId : 0;
                 // Items marked Deleted are ignored, so their names can be reused.
-                _repoItemsWhilePost = _itemRepository.GetItemsByMetaItemAndParent(metaItemId, (itemId != null ? (int)itemId : 0)).Where(w => !w.Id.Equals(itemId) && !GetDtoListObject<StatusDto>(w.Status).Any(ws => ws.Status.Equals((int)StatusOptions.Deleted))).ToList();
+                _repoItemsWhilePost = _itemRepository.GetItemsByMetaItemAndParent(metaItemId, (itemId != null ? (int)itemId : 0)).Where(w => !w.Id.Equals(itemId) && !GetDtoListObject<StatusDto>(w.Status).Any(ws => ws.Status.Equals((int)EntityStatus.Deleted))).ToList();
                 var metaItemWordIdList = new List<int>();
                 var idList = new List<int>();
                 var metaItemWords = new List<Word>();

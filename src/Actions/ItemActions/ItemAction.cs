@@ -7,6 +7,7 @@ using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
@@ -189,7 +190,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                                         // List and hyperlink properties are shown as links.
                                         // Columns that match no property keep the default value of
                                         // ShowHyperLink.
-                                        if (property.ValueType == (int)ValueType.List || property.ValueType == (int)ValueType.HyperLink)
+                                        if (property.ValueType == (int)MetaItemPropertyValueType.URL || property.ValueType == (int)MetaItemPropertyValueType.Hyperlink)
                                         {
                                             column.ShowHyperLink = true;
                                         }

@@ -422,13 +422,13 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationActions
         {
             // This requires a meta item of type "WebMethod" to exist. If there is none,
             // FirstOrDefault returns null and reading Id throws.
-            int wsParentMetaItemId = _metaItemRepository.GetMetaItemsByType("WebMethod", (int)MetaItemType.MetaItem).FirstOrDefault().Id;
+            int wsParentMetaItemId = _metaItemRepository.GetMetaItemsByType("WebMethod", (int)SystemEnterprise.TestSync).FirstOrDefault().Id;
             // Items whose status history contains a Deleted entry are treated as absent here and
             // in every similar filter below.
             List<Item> wsMgs = _itemRepository.GetItemsByMetaItemAndParentItem(wsParentMetaItemId, itemId).Where(w => !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).ToList();
             if (wsMgs != null && wsMgs.Any())
             {
-                MetaItem repoMetaItem = _metaItemRepository.GetMetaItemsByType("InputParameter", (int)MetaItemType.MetaItem).FirstOrDefault();
+                MetaItem repoMetaItem = _metaItemRepository.GetMetaItemsByType("InputParameter", (int)SystemEnterprise.TestSync).FirstOrDefault();
                 int wsMgsParentMetaItemId = repoMetaItem.Id;
                 foreach (Item wsMg in wsMgs)
                 {

@@ -466,7 +466,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
                         ItemRelationPropertyId = itemRelationPropertyId,
                         WordPurpose = (int)wordPurpose,
                         Status = GetWordStatusJson(WordStatus.Created),
-                        WordId = CreateUpdateWord(wordValue, (int)WordCategory.RelationPropertyDefaultValue, _wordRepository)
+                        WordId = CreateUpdateWord(wordValue, (int)SemanticWord.ItemRelationProperty, _wordRepository)
                     });
                 });
             }
@@ -755,7 +755,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
                 _itemMetaitemRelationPropertyWordRepository.Add(new ItemMetaitemRelationPropWord
                 {
                     ItemMetaitemRelationPropertyId = mirPropertyId,
-                    WordId = CreateUpdateWord(wordValue, (int)WordCategory.RelationMetaItemQualifyingProperty, _wordRepository),
+                    WordId = CreateUpdateWord(wordValue, (int)SemanticWord.MetaItemRelationProperty, _wordRepository),
                     ObjectItemId = null,
                     WordPurpose = (int)wordPurpose,
                     Status = GetWordStatusJson(WordStatus.Created)

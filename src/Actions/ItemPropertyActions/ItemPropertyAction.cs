@@ -66,7 +66,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     //// GET single Meta Item.
                     var repoItemProperty = this._itemPropertyRepository.GetById(request.Id);
                     response.ItemProperty = this.MapItemProperty(repoItemProperty) as ItemPropertyDto;
-                    response.StatusCode = HttpStatusType.OK.Value();
+                    response.StatusCode = StatusCode.Success;
                 }
 
                 return response;
@@ -74,7 +74,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -123,7 +123,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     {
                         response.ItemProperties = response.ItemProperties.Where(p => p.Status != null).ToList();
                     }
-                    response.StatusCode = HttpStatusType.OK.Value();
+                    response.StatusCode = StatusCode.Success;
                 }
 
                 return response;
@@ -131,7 +131,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -172,7 +172,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                 {
                     response.ItemProperties = response.ItemProperties.Where(p => p.Status != null).ToList();
                 }
-                response.StatusCode = HttpStatusType.OK.Value();
+                response.StatusCode = StatusCode.Success;
 
 
                 return response;
@@ -180,7 +180,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -214,7 +214,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     });
 
                     response.Id = request.Id;
-                    response.StatusCode = HttpStatusType.OK.Value();
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = "Item Property Deleted Successfully.";
                 }
 
@@ -223,7 +223,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -250,13 +250,13 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     if (repoItemProperty != null)
                     {
                         response.Id = repoItemProperty.Id;
-                        response.StatusCode = HttpStatusType.OK.Value();
+                        response.StatusCode = StatusCode.Success;
                         response.StatusMessage = "Item Property Created Successfully.";
 
                     }
                     else
                     {
-                        response.StatusCode = HttpStatusType.InternalServerError.Value();
+                        response.StatusCode = StatusCode.Error;
                         response.StatusMessage = Resource.ResponseWithErrorMessage + "Item property does not created.";
                     }
                 }
@@ -266,7 +266,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -318,7 +318,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                         Id = repoItemProperty.Id;
                     }
                     response.Id = Id;
-                    response.StatusCode = HttpStatusType.OK.Value();
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = Resource.PropertyUpdatedSuccessMessage;
                 }
 
@@ -327,7 +327,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -352,7 +352,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     // placeholder with Id 0. If no entry matches, the result is null with status
                     // OK.
                     response.ItemProperty = this.Get(itemPropertyListRequest).ItemProperties.Where(w => w.MetaItemPropertyId.Equals(request.MetaItemPropertyId)).FirstOrDefault();
-                    response.StatusCode = HttpStatusType.OK.Value();
+                    response.StatusCode = StatusCode.Success;
                 }
 
                 return response;
@@ -360,7 +360,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
-                response.StatusCode = HttpStatusType.InternalServerError.Value();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exception.Message;
                 return response;
             }
@@ -474,7 +474,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
         {
             // The status is set to BadRequest first, so every early return already carries it. On
             // success it is reset to null, and the caller sets OK.
-            response.StatusCode = HttpStatusType.BadRequest.Value();
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -518,7 +518,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
         /// <param name="response">The ItemPropertyResponse</param>
         private bool ValidateRequest(ItemPropertyRequest request, ItemPropertyResponse response)
         {
-            response.StatusCode = HttpStatusType.BadRequest.Value();
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -542,7 +542,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
         /// <returns></returns>
         private bool ValidateRequest(ItemPropertyListRequest request, ItemPropertiesResponse response)
         {
-            response.StatusCode = HttpStatusType.BadRequest.Value();
+            response.StatusCode = StatusCode.BadRequest;
             
             if (request.Id <= 0)
             {
@@ -572,7 +572,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
         private bool ValidateRequest(ItemPropertyPostRequest request, ItemPropertyCRUDResponse response)
         {
 
-            response.StatusCode = HttpStatusType.BadRequest.Value();
+            response.StatusCode = StatusCode.BadRequest;
             if (request.MetaItemPropertyId <= 0 || request.ItemId <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -607,7 +607,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
         private bool ValidateRequest(ItemPropertyPutRequest request, ItemPropertyCRUDResponse response)
         {
 
-            response.StatusCode = HttpStatusType.BadRequest.Value();
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 if (request.ItemId <= 0 || request.MetaItemPropertyId <= 0)

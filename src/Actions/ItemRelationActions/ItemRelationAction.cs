@@ -189,7 +189,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                     // Default order is by target name. It is replaced by Label order only when the
                     // target meta item is the first "View Type" purpose meta item.
                     response.ItemRelations = itemRelations.OrderBy(obj => obj.ToItemName).ToList();
-                    var viewType = _wordRepository.GetWordByValueAndSemanticId("View Type", (int)WordSemantic.Purpose).Select(s => s.Id).FirstOrDefault();
+                    var viewType = _wordRepository.GetWordByValueAndSemanticId("View Type", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
 
                     if (viewType > 0)
                     {
@@ -398,7 +398,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                         TenantDbContext.RunInTransaction(() => repoItemRelation = _itemRelationRepository.Add(repoItemRelation));
                         CreateRelationProperties(repoItemRelation);
                         // Get Workflow Meta Item Id by Word Id
-                        var webMethodGroupId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)WordSemantic.Purpose).Select(s => s.Id).FirstOrDefault();
+                        var webMethodGroupId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
                         int workFlowId = 0;
 
                         if (webMethodGroupId > 0)
@@ -1923,7 +1923,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                 ItemRelationPropertyId = itemRelationPropertyId,
                 WordPurpose = (int)wordPurpose,
                 Status = GetWordStatusJson(WordStatus.Created),
-                WordId = CreateUpdateWord(wordValue, (int)WordCategory.PropertyValue, _wordRepository)
+                WordId = CreateUpdateWord(wordValue, (int)SemanticWord.ItemRelationProperty, _wordRepository)
             });
         }
 

@@ -310,7 +310,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                 {
                     // Soft-deleted rows are excluded before mapping. Rows that map to an empty DTO
                     // are removed again afterwards.
-                    IList<ItemRelationProperty> repoItemProperties = _irPropertyRepository.GetItemPropertiesListByMetaItemId(request.MetaItemId).Where(e => !GetDtoListObject<StatusDto>(e.Status).Any(w => w.Status.Equals((int)ItemRelationPropertyStatus.Deleted))).ToList();
+                    IList<ItemRelationProperty> repoItemProperties = _irPropertyRepository.GetItemPropertiesListByMetaItemId(request.MetaItemId).Where(e => !GetDtoListObject<StatusDto>(e.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted))).ToList();
                     IList<ItemRelationPropertyDto> ItemProperties = new List<ItemRelationPropertyDto>();
                     ItemProperties = MapItemRelationProperties1(repoItemProperties);
                     _response.ItemRelationProperties = ItemProperties.Where(w => w.Id > 0).ToList();
@@ -574,7 +574,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
         {
             // Both conditions compare ItemMetaitemRelationId. This loads all rows and filters them
             // in memory, excluding those with a Deleted status.
-            return _itemMetaitemRelationPropertyRepository.GetAll().Any(a => a.ItemMetaitemRelationId.Equals(ItemRelationId) && a.ItemMetaitemRelationId.Equals(itemMetaitemRelationPropertyId) && !GetDtoListObject<StatusDto>(a.Status).Any(w => w.Status.Equals((int)DataStatus.Deleted)));
+            return _itemMetaitemRelationPropertyRepository.GetAll().Any(a => a.ItemMetaitemRelationId.Equals(ItemRelationId) && a.ItemMetaitemRelationId.Equals(itemMetaitemRelationPropertyId) && !GetDtoListObject<StatusDto>(a.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted)));
         }
 
         private bool IsitemMetaitemRelationPropertyExists(int itemMetaItemRelationPropertyId)
@@ -826,8 +826,8 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                         // item-metaitem properties. The end whose meta item is the active
                         // "WebMethodGroup" item type supplies itemId. The opposite end supplies
                         // metaItemId.
-                        var metaItemTypeId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)SemanticType.ItemType).Select(w => w.Id).FirstOrDefault();
-                        var itemMetaItemId = _metaItemRepository.GetMetaItemByWordId(metaItemTypeId, (int)ItemStatus.Active, (int)ResolutionIds.Any, (int)MetaItemType.Item).Select(mi => mi.Id).FirstOrDefault();
+                        var metaItemTypeId = _wordRepository.GetWordByValueAndSemanticId("WebMethodGroup", (int)SemanticWord.MetaItem).Select(w => w.Id).FirstOrDefault();
+                        var itemMetaItemId = _metaItemRepository.GetMetaItemByWordId(metaItemTypeId, (int)WordPurpose.Name, 0, (int)SystemEnterprise.TestSync).Select(mi => mi.Id).FirstOrDefault();
                         var metaItemId = relationMetaItem.FromItem.MetaItemId == itemMetaItemId ? relationMetaItem.ToItem.MetaItemId : relationMetaItem.FromItem.MetaItemId;
                         var itemId = relationMetaItem.FromItem.MetaItemId == itemMetaItemId ? relationMetaItem.FromItemId : relationMetaItem.ToItemId;
                         var itemMIRelationId = repoItemPoperty.ItemMetaItemRelationPropertyId.Value;
@@ -1161,7 +1161,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                 ItemRelationPropertyId = itemRelationPropertyId,
                 WordPurpose = (int)wordPurpose,
                 Status = GetWordStatusJson(WordStatus.Created),
-                WordId = CreateUpdateWord(wordValue, (int)SemanticType.PropertyValue, _wordRepository)
+                WordId = CreateUpdateWord(wordValue, (int)SemanticWord.ItemRelationProperty, _wordRepository)
             };
             _irPropertyWordRepository.Add(defaultword);
         }

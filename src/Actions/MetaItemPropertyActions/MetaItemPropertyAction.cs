@@ -1312,7 +1312,7 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
             // row as an empty string.
             if (!string.IsNullOrEmpty(wordValue))
             {
-                var word = CreateUpdateWord(wordValue, (int)Common.Enums.Context.MetaItemProperty, _wordRepository);
+                var word = CreateUpdateWord(wordValue, (int)Common.Enums.SemanticWord.MetaItemProperty, _wordRepository);
                 var repoMetaItemPropertyWord = new MetaItemPropertyWord
                 {
                     MetaItemPropertyId = metaItemPropertyId,
@@ -2184,7 +2184,7 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
                 ItemPropertyId = itemPropertyId,
                 WordPurpose = (int)wordPurpose,
                 Status = GetWordStatusJson(Common.Enums.WordStatus.Created),
-                WordId = CreateUpdateWord(wordValue, (int)Common.Enums.Context.ItemProperty, _wordRepository)
+                WordId = CreateUpdateWord(wordValue, (int)Common.Enums.SemanticWord.ItemProperty, _wordRepository)
             };
             _itemPropertyWordRepository.Add(repoItemPropertyWord);
         }

@@ -60,11 +60,11 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
 
                 }
 
-                response.StatusCode = StatusCodes.OK.GetStringValue();
+                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.InvalidRequestMessage + ex.Message;
             }
 
@@ -89,11 +89,11 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
 
                 }
 
-                response.StatusCode = StatusCodes.OK.GetStringValue();
+                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.InvalidRequestMessage + ex.Message;
             }
 
@@ -120,11 +120,11 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
 
                 }
 
-                response.StatusCode = StatusCodes.OK.GetStringValue();
+                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.InvalidRequestMessage + ex.Message;
             }
 
@@ -200,12 +200,12 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
 
                 }
 
-                response.StatusCode = StatusCodes.OK.GetStringValue();
+                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
             }
 
@@ -269,7 +269,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     if (repoProperty.Id > 0)
                     {
                         response.Id = repoProperty.Id;
-                        response.StatusCode = StatusCodes.OK.GetStringValue();
+                        response.StatusCode = StatusCode.Success;
                         response.StatusMessage = Resource.MIRelationPropertyCreatedSuccessMessage;
                         //Add the metaitemrelationproperty to all exisiting item's itemrelation
                         AddMetaItemRelationPropertyToItems(repoProperty.Id, repoProperty.MetaItemRelationId);
@@ -279,7 +279,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
             }
             catch (Exception ex)
             {
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.InvalidRequestMessage + ex.Message;
             }
 
@@ -398,13 +398,13 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     UpdateItemRelationPropertyValueWord(repoProperty.MetaItemRelationId, request.Id, repoProperty, previousDefaultValue);
 
                     response.Id = repoProperty.Id;
-                    response.StatusCode = StatusCodes.OK.GetStringValue();
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = Resource.MIRelationPropertyupdatedSuccessMessage;
                 }
             }
             catch (Exception ex)
             {
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.InvalidRequestMessage + ex.Message;
             }
 
@@ -435,7 +435,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                             DeleteItemRelationProperties(repoProperty.Id);
                         });
 
-                        response.StatusCode = StatusCodes.OK.GetStringValue();
+                        response.StatusCode = StatusCode.Success;
                         response.StatusMessage = Resource.MIRelationPropertydeletedSuccessMessage;
                     }
 
@@ -448,7 +448,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
             }
             catch (Exception ex)
             {
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.InvalidRequestMessage + ex.Message;
             }
 
@@ -464,7 +464,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                 // not it holds values. The property itself is kept.
                 DeleteItemRelationProperties(request.Id);
                 response.Id = request.Id;
-                response.StatusCode = StatusCodes.OK.GetStringValue();
+                response.StatusCode = StatusCode.Success;
                 response.StatusMessage = Resource.InUsePropertyDeletedSuccessMessage;
 
             }
@@ -472,7 +472,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
             {
 
                 Logger.Error(exc);
-                response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + exc.Message;
                 return response;
             }
@@ -526,7 +526,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
             {
                 if (AreMetaItemRelationPropertiesInUse(metaItemRelationId, request.Id))
                 {
-                    response.StatusCode = StatusCodes.InternalServerError.GetStringValue();
+                    response.StatusCode = StatusCode.Error;
                     response.StatusMessage = string.Format(Resource.MetaItemRelationPropertyIsInUse, SystemMetaItems.MetaItemRelationProperty);
                     return false;
                 }
@@ -573,7 +573,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
         {
             // BadRequest is preset so that both failure branches carry it. It is cleared again on
             // success.
-            response.StatusCode = StatusCodes.BadRequest.GetStringValue(); ;
+            response.StatusCode = StatusCode.BadRequest; ;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;

@@ -1,7 +1,6 @@
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Helpers;
 using TestSyncLibrary.DapperExtensions;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
@@ -63,14 +62,14 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     //Get Perspective Details repository object from database
                     Perspective repoPerspective = _perspectiveRepository.GetPerspective(request.Id);
                     response.Perspective = MapPerspective(repoPerspective);
-                    response.StatusCode = ResponseCodes.Ok;
+                    response.StatusCode = StatusCode.Success;
                 }
                 return response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 // The exception text is appended to the client message, so any failure reports
                 // InternalServerError and never throws to the caller.
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
@@ -99,13 +98,13 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                 response.Perspectives = MapPerspectives(repoPerspective)
                             .OrderBy(p => p.Name).ToList();
 
-                response.StatusCode = ResponseCodes.Ok;
+                response.StatusCode = StatusCode.Success;
                 return response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -130,14 +129,14 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     response.Perspectives = MapPerspectives(repoPerspective)
                                 .OrderBy(p => p.Name).ToList();
 
-                    response.StatusCode = ResponseCodes.Ok;
+                    response.StatusCode = StatusCode.Success;
                 }
                 return response;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -179,7 +178,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     if (repoPerspective.Id > 0)
                     {
                         response.Id = repoPerspective.Id;
-                        response.StatusCode = ResponseCodes.Ok;
+                        response.StatusCode = StatusCode.Success;
                         response.StatusMessage = Resource.PerspectiveCreatedSuccessMessage;
                     }
                     else
@@ -193,7 +192,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -222,7 +221,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                         UpdatePerspectiveWord(request.DisplayName, request.Id, WordPurpose.DisplayName);
                     });
                     response.Id = request.Id;
-                    response.StatusCode = ResponseCodes.Ok;
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = Resource.PerspectiveUpdatedSuccessMessage;
                 }
                 return response;
@@ -230,7 +229,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -261,13 +260,13 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                             _perspectiveRepository.Update(repoPerspective);
                         });
                         response.Id = request.Id;
-                        response.StatusCode = ResponseCodes.Ok;
+                        response.StatusCode = StatusCode.Success;
                         response.StatusMessage = Resource.PerspectiveDeletedSuccessMessage;
                     }
                     else
                     {
                         response.Id = request.Id;
-                        response.StatusCode = ResponseCodes.MultipleChoise;
+                        response.StatusCode = StatusCode.Failed;
                         response.StatusMessage = string.Format(Resource.RecordAlreadyDeleted, "Perspective");
                     }
                 }
@@ -276,7 +275,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -305,7 +304,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                         _perspectiveRepository.Update(perspective);
                     });
                     response.Id = request.Id;
-                    response.StatusCode = ResponseCodes.Ok;
+                    response.StatusCode = StatusCode.Success;
                     response.StatusMessage = Resource.PerspectiveUpdatedSuccessMessage;
                 }
                 return response;
@@ -313,7 +312,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                response.StatusCode = ResponseCodes.InternalServerError;
+                response.StatusCode = StatusCode.Error;
                 response.StatusMessage = Resource.ResponseWithErrorMessage + ex.Message;
                 return response;
             }
@@ -357,7 +356,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         {
             // BadRequest is set up front so that every early return carries it. It is cleared to
             // null only when every check passes.
-            response.StatusCode = ResponseCodes.BadRequest;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -409,7 +408,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         /// 
         private bool ValidateRequest(PerspectivePostRequest request, PerspectiveCRUDResponse response)
         {
-            response.StatusCode = ResponseCodes.BadRequest;
+            response.StatusCode = StatusCode.BadRequest;
             // The host enterprise Id must be positive. Whether it exists is only checked later,
             // when the link is added.
             if (request.HostEnterpriseId <= 0)
@@ -434,7 +433,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         /// <returns>returns ture if validation successful, else stops the execution returning the response</returns>
         private bool ValidateRequest(PerspectiveListByEnterpriseRequest request, PerspectiveListResponse response)
         {
-            response.StatusCode = ResponseCodes.BadRequest;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -458,7 +457,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         /// 
         private bool ValidateRequest(PerspectiveRequest request, PerspectiveResponse response)
         {
-            response.StatusCode = ResponseCodes.BadRequest;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -482,7 +481,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         /// 
         private bool ValidateRequest(PerspectiveRequest request, PerspectiveCRUDResponse response)
         {
-            response.StatusCode = ResponseCodes.BadRequest;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -507,7 +506,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
 
         private bool ValidateRequest(PerspectiveStyleRequest request, PerspectiveCRUDResponse response)
         {
-            response.StatusCode = ResponseCodes.BadRequest;
+            response.StatusCode = StatusCode.BadRequest;
             if (request.Id <= 0)
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
@@ -536,7 +535,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         private bool ValidateDeleteRequest(PerspectiveDeleteRequest request, PerspectiveCRUDResponse response)
         {
             bool result = false;
-            response.StatusCode = ResponseCodes.MultipleChoise;
+            response.StatusCode = StatusCode.Failed;
             try
             {
                 if (request.Id <= 0)
@@ -566,7 +565,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     }
                     else
                     {
-                        response.StatusCode = ResponseCodes.Ok;
+                        response.StatusCode = StatusCode.Success;
                         response.StatusMessage = string.Empty;
                         result = true;
                     }
@@ -792,7 +791,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     PerspectiveId = perspectiveId,
                     WordPurpose = (int)wordPurpose,
                     Status = GetEntityStatusJson(EntityStatus.Created),
-                    WordId = CreateUpdateWord(wordValue, (int)WordType.Perspective, _wordRepository)
+                    WordId = CreateUpdateWord(wordValue, (int)GeaObjectSemanticWord.Perspective, _wordRepository)
                 });
             }
         }
