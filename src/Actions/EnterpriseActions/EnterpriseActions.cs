@@ -4,6 +4,7 @@ using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Shared;
+using static TestSyncLibrary.Common.Util;
 
 namespace TestSyncLibrary.Actions.EnterpriseActions
 {
