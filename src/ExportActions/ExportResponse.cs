@@ -42,13 +42,13 @@ namespace ExportActions
         /// </summary>
         public XmlExportStatusResponse()
         {
-            XmlExportStatuses = new List<XmlExportStatusDto>();
+            XmlExportStatuses = new List<ExportStatusDto>();
         }
         /// <summary>
         /// Set by the operation that builds this response; false until then.
         /// </summary>
         public bool IsXmlExportCompeted { get; set; }
-        public List<XmlExportStatusDto> XmlExportStatuses { get; set; }
+        public List<ExportStatusDto> XmlExportStatuses { get; set; }
     }
     public class CSVExportResponse : AbstractResponse
     {

@@ -9,6 +9,7 @@ using TestSyncLibrary.Repository;
 using Image = TestSyncLibrary.Repository.Models.Image;
 using Shape = TestSyncLibrary.Repository.Models.Shape;
 using ShapeWord = TestSyncLibrary.Repository.Models.ShapeWord;
+using StyleDto = TestSyncLibrary.Actions.DiagramActions.ItemStyle;
 
 namespace TestSyncLibrary.Actions.CommonActions
 {

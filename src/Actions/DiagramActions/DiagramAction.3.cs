@@ -115,11 +115,11 @@ namespace TestSyncLibrary.Actions.DiagramActions
         /// A mapping failure is logged and gives null instead of throwing, so a response can carry
         /// a null Diagram.
         /// </summary>
-        private DiagramDto MapDiagram(TestSyncLibrary.Repository.Models.Diagram repoDiagram)
+        private TestSyncLibrary.Repository.Models.Diagram MapDiagram(TestSyncLibrary.Repository.Models.Diagram repoDiagram)
         {
             try
             {
-                return new DiagramDto
+                return new TestSyncLibrary.Repository.Models.Diagram
                 {
                     Id = repoDiagram.Id,
                     DiagramJson = repoDiagram.DiagramJson
@@ -135,11 +135,11 @@ namespace TestSyncLibrary.Actions.DiagramActions
         /// As with MapDiagram, a failure gives null, and that null is still added to the template
         /// list.
         /// </summary>
-        private DiagramTemplateDto MapDiagramTemplate(TestSyncLibrary.Repository.Models.DiagramTemplate repoDiagramTemplate)
+        private TestSyncLibrary.Repository.Models.DiagramTemplate MapDiagramTemplate(TestSyncLibrary.Repository.Models.DiagramTemplate repoDiagramTemplate)
         {
             try
             {
-                return new DiagramTemplateDto
+                return new TestSyncLibrary.Repository.Models.DiagramTemplate
                 {
                     Id = repoDiagramTemplate.Id,                   
                     ItemId = repoDiagramTemplate.ItemId,
@@ -290,7 +290,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
             var response = new DiagramTemplateResponse();
             // The template list is created before the try block, so even an error response carries
             // an empty list rather than null.
-            response.DiagramTemplates = new List<DiagramTemplateDto>();
+            response.DiagramTemplates = new List<TestSyncLibrary.Repository.Models.DiagramTemplate>();
             try
             {
                 var templates = _diagramTemplateRepository.GetByTypeId(diagramTemplateRequest.TypeId);
@@ -380,9 +380,9 @@ namespace TestSyncLibrary.Actions.DiagramActions
         /// <summary>
         /// This is a plain field copy of the stored version, including its assigned Id and number.
         /// </summary>
-        private static DiagramVersionDto MapDiagramVersion(TestSyncLibrary.Repository.Models.DiagramVersion diagramVersion)
+        private static TestSyncLibrary.Repository.Models.DiagramVersion MapDiagramVersion(TestSyncLibrary.Repository.Models.DiagramVersion diagramVersion)
         {
-            return new DiagramVersionDto
+            return new TestSyncLibrary.Repository.Models.DiagramVersion
             {
                 Id = diagramVersion.Id,
                 DiagramId = diagramVersion.DiagramId,               

@@ -314,7 +314,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
             // Builds the editor JSON for one item and all its non-deleted descendants. Saved
             // layout in dbJson, when present, overrides positions and styling; the returned flag
             // is true only when there was no saved layout.
-            mapping temp = diaTemplate.mappings.FirstOrDefault(x => x.key == RecordInfo.META_ITEM_ID);
+            mapping temp = diaTemplate.mappings.FirstOrDefault(x => x.property == RecordInfo.META_ITEM_ID);
             // A template without a meta-item mapping yields 0 as the start-point meta item.
             int startPointMetaItemId = temp != null ? temp.value : 0;
 

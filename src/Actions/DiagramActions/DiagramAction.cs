@@ -61,7 +61,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                     .ToList())
                 {
 
-                    var mappingValues = mapping.values.Select(x => x.value).ToList();
+                    var mappingValues = mapping.values.Select(x => x.id).ToList();
 
                     foreach (var value in mappingValues)
                     {
@@ -82,10 +82,10 @@ namespace TestSyncLibrary.Actions.DiagramActions
                             var itemIds = newItems.Select(x => x.Id).ToList();
 
 
-                            // Saved nodes are matched to this meta item through metainfo.id, so a
+                            // Saved nodes are matched to this meta item through info.id, so a
                             // saved node whose meta item is no longer mapped under "items" is
                             // dropped from the result.
-                            foreach (var dbNode in dbDiagram.nodes.Where(dbiagramNode => dbiagramNode.metainfo.id == value).ToList())
+                            foreach (var dbNode in dbDiagram.nodes.Where(dbiagramNode => dbiagramNode.info.id == value).ToList())
                             {
 
                                 dbNode.figure = getMetaItemFigure(dbNode.figure, mItem);
@@ -111,9 +111,9 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 }
 
 
-                // Nodes added by hand on the canvas carry metainfo.type "add" and are always kept,
+                // Nodes added by hand on the canvas carry info.type "add" and are always kept,
                 // whatever the mappings hold.
-                currentNodeList.AddRange(dbDiagram.nodes.Where(dbiagramNode => dbiagramNode.metainfo.type == "add").ToList());
+                currentNodeList.AddRange(dbDiagram.nodes.Where(dbiagramNode => dbiagramNode.info.type == "add").ToList());
 
 
 
@@ -171,13 +171,13 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         }
                     }
                     else if (
-                           currentNodeList.Any(c => c.metainfo.id == itemRelation.FromItemId)
-                           && currentNodeList.Any(c => c.metainfo.id == itemRelation.ToItemId)
+                           currentNodeList.Any(c => c.info.id == itemRelation.FromItemId)
+                           && currentNodeList.Any(c => c.info.id == itemRelation.ToItemId)
                            )
                     {
 
-                        link.from = currentNodeList.First(c => c.metainfo.id == itemRelation.FromItemId).key;
-                        link.to = currentNodeList.First(c => c.metainfo.id == itemRelation.ToItemId).key;
+                        link.from = currentNodeList.First(c => c.info.id == itemRelation.FromItemId).key;
+                        link.to = currentNodeList.First(c => c.info.id == itemRelation.ToItemId).key;
                         links.Add(link);
                     }
                 }
@@ -216,7 +216,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
 
                 foreach (var mapping in diaTemplate.mappings)
                 {
-                    var mappingValues = mapping.values.Select(x => x.value).ToList();
+                    var mappingValues = mapping.values.Select(x => x.id).ToList();
 
                     foreach (var value in mappingValues)
                     {

@@ -65,7 +65,7 @@ public class DiagramBPMNActivityRequest : AbstractRequest<DiagramTemplateRespons
 }
 public class DiagramResponse : AbstractResponse
 {
-    public DiagramDto Diagram { get; set; }
+    public Repository.Models.Diagram Diagram { get; set; }
 }
 
 public class IControlerERResponse : AbstractResponse
@@ -79,16 +79,16 @@ public class IControlerERResponse : AbstractResponse
 
 public class DiagramVersionPostResponse : DiagramResponse
 {
-    public DiagramVersionDto DiagramVersion { get; set; }
+    public Repository.Models.DiagramVersion DiagramVersion { get; set; }
 }
 
 public class DiagramVersionResponse : DiagramResponse
 {
-    public IList<DiagramVersionDto> DiagramVersions { get; set; }
+    public IList<Repository.Models.DiagramVersion> DiagramVersions { get; set; }
 }
 public class DiagramTemplateResponse : AbstractResponse
 {
-    public IList<DiagramTemplateDto> DiagramTemplates { get; set; }
+    public IList<Repository.Models.DiagramTemplate> DiagramTemplates { get; set; }
     public IList<LegendaItem> PallateList { get; set; }
 }
 public class LegendaItem{
@@ -611,4 +611,13 @@ public class diagram
     public string diagramType { get; set; }
     public List<node> nodes { get; set; }
     public List<link> links { get; set; }
+    /// <summary>
+    /// These parts of a stored diagram are not read here; they are kept as parsed and written
+    /// back unchanged when a diagram is copied.
+    /// </summary>
+    public object pallate { get; set; }
+    public object metadata { get; set; }
+    public object extra { get; set; }
+    public object relations { get; set; }
+    public object isNew { get; set; }
 }

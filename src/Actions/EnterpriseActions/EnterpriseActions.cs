@@ -3,8 +3,6 @@ using log4net;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Shared;
-using static TestSyncLibrary.Common.Util;
 
 namespace TestSyncLibrary.Actions.EnterpriseActions
 {
@@ -46,6 +44,29 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
         public int ToPerspectiveId { get; set; }
         public int Type { get; set; }
         public PerspectiveRelationGetRequest() { }
+    }
+
+    /// <summary>
+    /// Fields for creating an enterprise.
+    /// </summary>
+    public class EnterprisePostRequest : AbstractRequest
+    {
+        public string Name { get; set; }
+        public string ShortName { get; set; }
+        public string Description { get; set; }
+        public string DisplayName { get; set; }
+    }
+
+    /// <summary>
+    /// Same descriptive fields as the post request plus the Id of the enterprise to change.
+    /// </summary>
+    public class EnterprisePutRequest : AbstractRequest
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string ShortName { get; set; }
+        public string Description { get; set; }
+        public string DisplayName { get; set; }
     }
 
     public class EnterpriseListRequest : AbstractRequest<EnterpriseResponse>

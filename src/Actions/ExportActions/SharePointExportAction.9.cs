@@ -611,7 +611,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 {
                     exportStatusList = cahceManager.GetValue(cacheExportStatusKey) as List<ExportStatusDto>;
 
-                    foreach (var exportItem in exportStatusList.Where(obj => obj.ItemId == item.Id && obj.EntityId == itemServicerelation.ProviderService.Id).ToList())
+                    foreach (var exportItem in exportStatusList.Where(obj => obj.Id == item.Id && obj.ItemServiceRelationId == itemServicerelation.Id).ToList())
                     {
                         exportItem.Status = !exportStarted ? bExportNotRequired ? ExportProgressStatus.ExportNotRequired : isValidExport ? ExportProgressStatus.ExportSuccessful : ExportProgressStatus.ExportFailed : ExportProgressStatus.ExportingInProgress;
                         // IsExported is set even when the export has only started, so entries in

@@ -277,7 +277,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     var knowledgeCardCacheKey = string.Format("XmlExport_{0}", XMLExportOptions.KnowledgeCard.ToString());
                     if (cacheManager.ContainsKey(knowledgeCardCacheKey))
                     {
-                        response.XmlExportStatuses.Add(cacheManager.GetValue(knowledgeCardCacheKey) as XmlExportStatusDto);
+                        response.XmlExportStatuses.Add(cacheManager.GetValue(knowledgeCardCacheKey) as ExportStatusDto);
                     }
                     response.IsXmlExportCompeted = false;
                 }
@@ -288,7 +288,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     var knowledgeCardCacheKey = string.Format("XmlExport_{0}", XMLExportOptions.KnowledgeCard.ToString());
                     if (cacheManager.ContainsKey(knowledgeCardCacheKey))
                     {
-                        response.XmlExportStatuses.Add(cacheManager.GetValue(knowledgeCardCacheKey) as XmlExportStatusDto);
+                        response.XmlExportStatuses.Add(cacheManager.GetValue(knowledgeCardCacheKey) as ExportStatusDto);
                         cacheManager.Delete(knowledgeCardCacheKey);
                     }
                 }

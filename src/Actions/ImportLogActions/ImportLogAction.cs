@@ -79,9 +79,9 @@ namespace TestSyncLibrary.Actions.ImportLogActions
         /// Relations go first, then properties, then items, so links and values are removed before
         /// the items they point at. Reordering may make item deletes fail or leave dangling rows.
         /// </summary>
-        public AbstractResponse Rollback(ImportRollbackRequest request)
+        public ImportLogRollbackResponse Rollback(ImportRollbackRequest request)
         {
-            AbstractResponse abstractResponse = new AbstractResponse();
+            ImportLogRollbackResponse abstractResponse = new ImportLogRollbackResponse();
             try
             {
                 // The filtered sequences below are evaluated lazily, each one enumerating this

@@ -429,7 +429,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             {
                 // Group nodes are skipped as subjects. They are only rewritten through the group
                 // references of other nodes.
-                foreach (var node in diagram.nodes.Where(x => !(x.IsGroup ?? false)))
+                foreach (var node in diagram.nodes.Where(x => !x.isGroup))
                 {
                     string findKey = node.key;
                     // A negative id stays negative, since only values above zero are negated.
@@ -472,7 +472,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                         to.to = key;
                     }
 
-                    var groups = diagram.nodes.Where(x => (x.IsGroup ?? false) && x.group.Equals(findKey));
+                    var groups = diagram.nodes.Where(x => x.isGroup && x.group.Equals(findKey));
                     foreach (var group in groups)
                     {
                         group.group = key;
@@ -502,7 +502,7 @@ namespace TestSyncLibrary.Actions.ItemActions
         {
             try
             {
-                foreach (var node in diagram.nodes.Where(x => !(x.IsGroup ?? false)))
+                foreach (var node in diagram.nodes.Where(x => !x.isGroup))
                 {
                     string findKey = node.key;
                     int findId = node.info.id;
@@ -544,7 +544,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                             to.to = replaceKey;
                         }
 
-                        var groups = diagram.nodes.Where(x => (x.IsGroup ?? false) && x.group.Equals(findKey));
+                        var groups = diagram.nodes.Where(x => x.isGroup && x.group.Equals(findKey));
                         foreach (var group in groups)
                         {
                             group.group = replaceKey;

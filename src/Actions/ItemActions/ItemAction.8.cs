@@ -81,7 +81,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                     {
                         // The most recent export-id word wins, because words are appended over
                         // time.
-                        ItemWord itemWord = item.Words.LastOrDefault(x => x.Purpose == (int)WordPurpose.ExportId);
+                        ItemWord itemWord = item.Words.LastOrDefault(x => x.WordPurpose == (int)WordPurpose.ExportId);
                         if (itemWord != null)
                         {
                             // The word is looked up without a null check, so it must be present in
@@ -100,7 +100,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                     // The status stays empty when the item has no status word or the word is not
                     // in wordList.
                     string itemStatus = "";
-                    ItemWord itemWord = item.Words.LastOrDefault(x => x.Purpose == (int)WordPurpose.Status);
+                    ItemWord itemWord = item.Words.LastOrDefault(x => x.WordPurpose == (int)WordPurpose.Status);
                     if (itemWord != null)
                     {
                         Word word = wordList.FirstOrDefault(obj => obj.Id == itemWord.WordId);
@@ -162,7 +162,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                         // Child items are those whose ParentId equals this item's id. SortType 1
                         // orders them by name; any other value, or none, orders them by sequence.
                         var itms = allItems.Where(p => p.ParentId.HasValue && p.ParentId == item.Id);
-                        MetaItem currentMetaItem = mItemList.FirstOrDefault(p => p.Id == metaItemView.MetaItemId);
+                        MetaItem currentMetaItem = mItemList.FirstOrDefault(p => p.Id == metaItemView.Id);
                         if (currentMetaItem != null && currentMetaItem.SortType.HasValue)
                         {
                             if (currentMetaItem.SortType == 1)
@@ -188,7 +188,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                             relatedItemIds = relatedItemsList[item.Id];
                         }
                         
-                        foreach (Item itm in allItems.Where(p => relatedItemIds.Contains(p.Id) && p.MetaItemId == metaItemView.MetaItemId))
+                        foreach (Item itm in allItems.Where(p => relatedItemIds.Contains(p.Id) && p.MetaItemId == metaItemView.Id))
                         {
                             // Skips an item that is already in the list, so each linked item
                             // appears only once per view.

@@ -1,5 +1,4 @@
 using Microsoft.SharePoint.Client;
-using PnP.Framework.Diagnostics;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -12,8 +12,8 @@ namespace TestSyncLibrary.Actions.SysMetaItemActions
         public GeaObjectResponse()
         {
             // Keeps GeaObjects non-null even when nothing is added.
-            GeaObjects = new List<GeaObjectBaseDto>();
+            GeaObjects = new List<GeaObjectDto>();
         }
-        public IList<GeaObjectBaseDto> GeaObjects { get; set; }
+        public IList<GeaObjectDto> GeaObjects { get; set; }
     }
 }

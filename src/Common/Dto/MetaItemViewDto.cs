@@ -48,6 +48,14 @@ public class MetaItemPropertyViewDto
     public int CSVHeaderSeq { get; set; }
     public string CSVHeaderName { get; set; }
     public int MetaItemId { get; set; }
+    /// <summary>
+    /// Key of the column in the view editor, as in MetaItemViewDto.UniqueId.
+    /// </summary>
+    public long UniqueId { get; set; }
+    /// <summary>
+    /// Set on a column derived from another property of the same view: that property's Id.
+    /// </summary>
+    public int? ParentPropertyId { get; set; }
 }
 /// <summary>
 /// One column of a rendered view; it comes from a meta item or from a property, as IsMetaItem

@@ -5,7 +5,7 @@ namespace TestSyncLibrary.Common.Dto;
 /// </summary>
 public class ShapeDto
 {
-    public int Id { get; set; }
+    public int? Id { get; set; }
     public string Geometry { get; set; }
     public string Properties { get; set; }
     public int ParentId { get; set; }

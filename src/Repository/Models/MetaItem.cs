@@ -54,7 +54,7 @@ namespace TestSyncLibrary.Repository.Models
         [IgnoreProperty(true)]
         public int HostEnterpriseId { get; set; }
 
-        public int SortType { get; set; }
+        public int? SortType { get; set; }
 
         [IgnoreProperty(true)]
         public string EnterpriseName { get; set; } // not in db model

@@ -27,5 +27,11 @@ namespace TestSyncLibrary.Repository.Models
         public MetaItem FromMetaItem { get; set; }
         [IgnoreProperty(true)]
         public MetaItem ToMetaItem { get; set; }
+        /// <summary>
+        /// The meta item at the other end from the one a query started at; filled only by the
+        /// queries that select it.
+        /// </summary>
+        [IgnoreProperty(true)]
+        public int MetaItemRelatedId { get; set; }
     }
 }
