@@ -316,7 +316,7 @@ CREATE TABLE MetaItem (
     ClonedMetaItemId INT,
     Style NVARCHAR(MAX),
     Status NVARCHAR(MAX),
-    SortType INT NOT NULL
+    SortType INT NULL
 );
 
 CREATE TABLE MetaItemEnterprisePerspective (
