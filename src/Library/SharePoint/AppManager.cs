@@ -182,7 +182,7 @@ namespace TestSyncLibrary.Library.SharePoint
             return retMsg;
         }
 
-        public string InstallAppOnSite(string webURL, string appName, string appId)
+        public string InstallAppOnSite(string webURL, string appName, string appId = "")
         {
             string add_msg = string.Empty;
             try
