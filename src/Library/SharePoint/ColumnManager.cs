@@ -29,6 +29,48 @@ namespace TestSyncLibrary.Library.SharePoint
         #region Field level methods
 
         /// <summary>
+        /// Creates the site column in the root web unless one with that internal name or title is
+        /// there already, links it to the content type, and then sets title, group, hidden and
+        /// required through Update. A new column is declared under internalName (or name when
+        /// empty); Group and Description go on the field.
+        /// </summary>
+        /// <returns>Internal column name, or an error code</returns>
+        public string Create(string name, string groupName, string type, string contentTypeId, ExportDto exportDto, string defaultValue, string choiceXml, string propertyValueType,
+            bool isHiddenColumn, bool isRequiredColumn, string description, string internalName)
+        {
+            string newInternalName = string.Empty;
+
+            try
+            {
+                Logger.Info("Create Column: " + name + " | Type: " + type + " | ContentTypeId: " + contentTypeId);
+                var rootWeb = clientContext.Site.RootWeb;
+                string schemaName = string.IsNullOrEmpty(internalName) ? name : internalName;
+                var existingFields = clientContext.LoadQuery(rootWeb.Fields.Where(f => f.InternalName == schemaName || f.Title == name));
+                clientContext.ExecuteQuery();
+
+                Field field = existingFields.FirstOrDefault();
+                if (field == null)
+                {
+                    string attributes = " Group='" + SecurityElement.Escape(groupName) + "' Description='" + SecurityElement.Escape(description) + "'";
+                    field = rootWeb.Fields.AddFieldAsXml(GetFieldXml(schemaName, type, defaultValue, choiceXml, propertyValueType, attributes), true, AddFieldOptions.DefaultValue);
+                    clientContext.Load(field);
+                    clientContext.ExecuteQuery();
+                }
+
+                ApplyColumnOnContentType(field.InternalName, contentTypeId);
+                newInternalName = Update(field.InternalName, name, groupName, isHiddenColumn, contentTypeId, isRequiredColumn);
+            }
+            catch (Exception ex)
+            {
+                newInternalName = "<errorcode>" + ex.Message + "</errorcode>";
+
+                Logger.Error("Create Column : " + ex.ToString());
+            }
+
+            return newInternalName;
+        }
+
+        /// <summary>
         /// Update column title and group, optionally show it on the display form only,
         /// and set whether it is required on the content type
         /// </summary>

@@ -1270,6 +1270,32 @@ namespace TestSyncLibrary.Library.SharePoint
             }
         }
 
+        /// <summary>
+        /// The subscriber side of PublishOnlineContentTypeUsingCSOM: pulls a content type that the
+        /// hub has published into the site collection of siteUrl now, instead of waiting for the
+        /// hub's sync job, so it can be used there under the same ID. Returns the content type ID,
+        /// or the error in errorcode tags.
+        /// </summary>
+        public string SyncPublishedContentTypeToSite(string contentTypeId, string siteUrl, string contentHubUrl)
+        {
+            string result = contentTypeId;
+            try
+            {
+                LogCommon.Logger.Info("SyncPublishedContentTypeToSite ContentTypeId: " + contentTypeId + " | Site: " + siteUrl + " | Hub: " + contentHubUrl);
+                ClientContext siteClientContext = CreateClientContext(siteUrl);
+                ContentTypeSubscriber subscriber = new ContentTypeSubscriber(siteClientContext, siteClientContext.Site);
+                subscriber.SyncContentTypesFromHubSite2(siteUrl, new List<string> { contentTypeId });
+                siteClientContext.ExecuteQuery();
+            }
+            catch (Exception ex)
+            {
+                result = "<errorcode>" + ex.Message + "</errorcode>";
+                LogManager.Info("SyncPublishedContentTypeToSite : ");
+                LogManager.Error(ex);
+            }
+            return result;
+        }
+
         public void OldPublishOnlineContentType(string ctId, string hubUrl)
         {
             try

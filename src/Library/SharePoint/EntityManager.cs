@@ -103,6 +103,20 @@ namespace TestSyncLibrary.Library.SharePoint
             }
         }
         /// <summary>
+        /// Field schema for AddFieldAsXml. SharePoint takes the internal name from DisplayName, so
+        /// the field is declared under the wanted internal name and callers set its title
+        /// afterwards. A "Date" value type makes a date-only field; the choices (a CHOICES element)
+        /// and a default go in as child elements, and attributes is appended to the Field element.
+        /// </summary>
+        protected static string GetFieldXml(string internalName, string type, string defaultValue, string choiceXml, string valueType, string attributes)
+        {
+            string name = System.Security.SecurityElement.Escape(internalName);
+            string format = valueType == "Date" ? " Format='DateOnly'" : string.Empty;
+            string defaultElement = string.IsNullOrEmpty(defaultValue) ? string.Empty : "<Default>" + System.Security.SecurityElement.Escape(defaultValue) + "</Default>";
+            return "<Field Type='" + type + "' Name='" + name + "' StaticName='" + name + "' DisplayName='" + name + "'" + format + attributes + ">" + choiceXml + defaultElement + "</Field>";
+        }
+
+        /// <summary>
         /// Password credentials reuse the context's credentials; every other type sends a token in
         /// the Authorization header for the given site url.
         /// </summary>

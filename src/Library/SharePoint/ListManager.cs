@@ -1179,6 +1179,31 @@ namespace TestSyncLibrary.Library.SharePoint
                 Logger.Error(ex);
             }
         }
+        /// <summary>
+        /// Sets the JSLink of the web parts on a list form page, so the form loads the script (a
+        /// "~SiteCollection/..." URL). formUrl is relative to the web, whose ServerRelativeUrl the
+        /// caller has loaded. Failures reach the caller.
+        /// </summary>
+        private void SetJsLinkCustomization(string formUrl, ClientContext clientContext, string jsLink)
+        {
+            File form = clientContext.Web.GetFileByServerRelativeUrl(clientContext.Web.ServerRelativeUrl.TrimEnd('/') + formUrl);
+            WebPartDefinitionCollection webParts = form.GetLimitedWebPartManager(PersonalizationScope.Shared).WebParts;
+            clientContext.Load(webParts);
+            clientContext.ExecuteQuery();
+
+            foreach (WebPartDefinition webPart in webParts)
+            {
+                clientContext.Load(webPart.WebPart, w => w.Properties);
+            }
+            clientContext.ExecuteQuery();
+
+            foreach (WebPartDefinition webPart in webParts)
+            {
+                webPart.WebPart.Properties["JSLink"] = jsLink;
+                webPart.SaveWebPartChanges();
+            }
+            clientContext.ExecuteQuery();
+        }
     private void AddZakenGuidRecord(Guid zakenGuid, string projectWebTitle, string ecrSiteUrl, string zakenGuidsListName)
     {
             try
@@ -1676,6 +1701,47 @@ namespace TestSyncLibrary.Library.SharePoint
                 Logger.Error(ex);
                 return false;
             }
+        }
+        /// <summary>
+        /// Adds a column to the list unless one with that internal name or title is there already,
+        /// and returns the column's internal name, or an empty string when it fails. A new column
+        /// is declared under internalName (or name when empty) and then titled name; it is added
+        /// to the default view. customFormatter is column-formatting JSON for the list views.
+        /// </summary>
+        private string CreateColumn(string name, string type, string defaultValue, string choiceXml, string valueType, List list, string customFormatter, string internalName = "")
+        {
+            string fieldName = string.Empty;
+            try
+            {
+                string schemaName = string.IsNullOrEmpty(internalName) ? name : internalName;
+                FieldCollection fields = list.Fields;
+                clientContext.Load(fields);
+                clientContext.ExecuteQuery();
+
+                Field field = fields.FirstOrDefault(f => f.InternalName == schemaName || f.Title == name);
+                if (field == null)
+                {
+                    string formatter = string.IsNullOrEmpty(customFormatter) ? string.Empty : " CustomFormatter='" + System.Security.SecurityElement.Escape(customFormatter) + "'";
+                    field = fields.AddFieldAsXml(GetFieldXml(schemaName, type, defaultValue, choiceXml, valueType, formatter), true, AddFieldOptions.AddFieldToDefaultView);
+                    clientContext.Load(field);
+                    clientContext.ExecuteQuery();
+
+                    if (field.Title != name)
+                    {
+                        field.Title = name;
+                        field.Update();
+                        clientContext.ExecuteQuery();
+                    }
+                }
+                fieldName = field.InternalName;
+            }
+            catch (Exception ex)
+            {
+                Logger.Info("CreateColumn List column: " + name);
+                Logger.Error(ex);
+            }
+
+            return fieldName;
         }
         public void CreateColumn(string listName, string name, string type, string internalName)
         {

@@ -492,6 +492,178 @@ public class PageManager : EntityManager
     }
 
     /// <summary>
+    /// Creates the page of the managepage service: pageName with one section laid out by
+    /// pageLayoutInfo (a section template name as GetSectionName reads it, anything else gives
+    /// OneColumn), saved and published like the pages of CreatePage. Returns the page's
+    /// server-relative URL, or the error in errorcode tags.
+    /// </summary>
+    public string Create(string pageName, string pageLayoutInfo)
+    {
+        string pageUrl = string.Empty;
+        try
+        {
+            Logger.Info($"Create => Page: {pageName}");
+            Web web = clientContext.Web;
+            clientContext.Load(web);
+            clientContext.ExecuteQuery();
+
+            IPage page = web.AddClientSidePage(pageName + ".aspx", true);
+            page.PageTitle = pageName;
+            page.LayoutType = PageLayoutType.Article;
+            page.PageHeader.LayoutType = PageHeaderLayoutType.NoImage;
+            page.AddSection(GetSectionName(pageLayoutInfo), 1);
+            page.Save();
+            page.Publish();
+            clientContext.ExecuteQuery();
+
+            pageUrl = web.ServerRelativeUrl + "/SitePages/" + pageName + ".aspx";
+        }
+        catch (Exception ex)
+        {
+            pageUrl = "<errorcode>" + ex.Message + "</errorcode>";
+            Logger.Info("Create : ");
+            Logger.Error(ex);
+        }
+
+        return pageUrl;
+    }
+
+    /// <summary>
+    /// Returns the items of the site pages library (at most 2000) with DisplayName loaded: the
+    /// page file name without ".aspx", which is how callers find a page by name.
+    /// </summary>
+    public ListItemCollection GetPages()
+    {
+        List sitePages = clientContext.Web.Lists.EnsureSitePagesLibrary();
+        ListItemCollection pages = sitePages.GetItems(CamlQuery.CreateAllItemsQuery(2000));
+        clientContext.Load(pages);
+        clientContext.ExecuteQuery();
+
+        foreach (ListItem page in pages)
+        {
+            clientContext.Load(page, p => p.DisplayName);
+        }
+        clientContext.ExecuteQuery();
+
+        return pages;
+    }
+
+    /// <summary>
+    /// The object portal: the pages that the caller uploads the object map images for, each with
+    /// its image as the header.
+    /// </summary>
+    public void CreatePageObjectPortal(string culture)
+    {
+        CreatePortalPage(culture, "Objectenzoeken", "ObjectMap.jpg");
+        CreatePortalPage(culture, "Objectenzaken", "ObjectMap1.png");
+    }
+
+    /// <summary>
+    /// The employee portal: four pages titled for the culture, with the banners the caller uploads
+    /// under the same titles. The two cases pages share one banner.
+    /// </summary>
+    public void CreateEmployeePortalPage(string culture)
+    {
+        CreatePortalPage(culture, "My cases|Mijn zaken", "MyZakenPage.png");
+        CreatePortalPage(culture, "My profile|Mijn profiel", "EmployeeBanner.png");
+        CreatePortalPage(culture, "Team cases|Team zaken", "MyZakenPage.png");
+        CreatePortalPage(culture, "My apps|Mijn apps", "MyAppsPage.png");
+    }
+
+    /// <summary>
+    /// The customer portal page, with the customer portal banner as the header.
+    /// </summary>
+    public void CreatePageKlantPortal(string culture)
+    {
+        CreatePortalPage(culture, "Customer portal|Klantportaal", "klantportaalbanner.png");
+    }
+
+    /// <summary>
+    /// The status page, with the status banner the caller uploads as the header.
+    /// </summary>
+    public void CreateStatusPage(string culture)
+    {
+        CreatePortalPage(culture, "StatusPage", "StatusBanner.jpg");
+    }
+
+    /// <summary>
+    /// Adds the Sites web part to the Home page.
+    /// </summary>
+    public void AddSitesWebPart()
+    {
+        AddWebPart("Home", DefaultWebPart.Sites, "Sites");
+    }
+
+    /// <summary>
+    /// Creates the News page with the customer portal banner the caller uploads for it and adds
+    /// the News web part, titled for the culture.
+    /// </summary>
+    public void AddNewsWebPart(string culture)
+    {
+        CreatePortalPage(culture, "News", "klantportaalbanner.png");
+        AddWebPart("News", DefaultWebPart.NewsFeed, string.Compare(culture, "EN", true) == 0 ? "News" : "Nieuws");
+    }
+
+    /// <summary>
+    /// Creates the process model (isBPMN) or organization chart page, titled for the culture as the
+    /// caller expects, with the diagram image as header and in an Image web part.
+    /// </summary>
+    public void AddDiagramWebPart(bool isBPMN, string culture)
+    {
+        string fileName = isBPMN ? "Procesmodel.jpg" : "Organogram.png";
+        CreatePortalPage(culture, isBPMN ? "Process model|Procesmodel" : "Organization chart|Organogram", fileName,
+            new WebPartConfig { Type = "Image", Title = fileName });
+    }
+
+    /// <summary>
+    /// Builds a page from "English|Dutch" texts (the PageConfig file convention), picks the
+    /// culture's text with ApplyLanguage ("EN" in any case is English) and creates it with
+    /// CreatePage. Web parts, if any, go in one OneColumn section.
+    /// </summary>
+    private void CreatePortalPage(string culture, string name, string image, params WebPartConfig[] webParts)
+    {
+        PageConfig pageConfig = new PageConfig { Name = name, Image = image };
+        if (webParts.Length > 0)
+        {
+            pageConfig.Sections.Add(new SectionConfig { Order = 1, Template = "OneColumn", WebParts = webParts.ToList() });
+        }
+        pageConfig.ApplyLanguage(culture);
+        CreatePage(pageConfig);
+    }
+
+    /// <summary>
+    /// Adds a default web part in a new OneColumn section below the existing ones of a page, then
+    /// saves and publishes it. Nothing is added when the page already has a web part with that
+    /// title, so a second run does not add it twice. Failures are logged and swallowed.
+    /// </summary>
+    private void AddWebPart(string pageName, DefaultWebPart defaultWebPart, string title)
+    {
+        try
+        {
+            Logger.Info($"AddWebPart => Page: {pageName} WebPart: {title}");
+            IPage page = clientContext.Web.LoadClientSidePage(pageName + ".aspx");
+            if (page.Sections.SelectMany(s => s.Columns).SelectMany(c => c.Controls).OfType<IPageWebPart>().Any(w => w.Title == title))
+            {
+                return;
+            }
+
+            int order = page.Sections.Count + 1;
+            page.AddSection(CanvasSectionTemplate.OneColumn, order);
+            IPageWebPart webPart = page.InstantiateDefaultWebPart(defaultWebPart);
+            webPart.Title = title;
+            page.AddControl(webPart, page.Sections.First(x => x.Order == order).Columns[0], 1);
+            page.Save();
+            page.Publish();
+            clientContext.ExecuteQuery();
+        }
+        catch (Exception ex)
+        {
+            Logger.Info("AddWebPart : " + pageName);
+            Logger.Error(ex);
+        }
+    }
+
+    /// <summary>
     /// Get a dictionary to replace values in the PageConfig json file
     /// </summary>
     /// <remarks>

@@ -20,7 +20,7 @@ namespace TestSyncLibrary.Library.SharePoint
 {
     public partial class SiteManager : EntityManager
     {
-        public SiteManager(string siteUrl, SharePointCredentials credentials, ExportDto exportDto) : base(siteUrl, credentials, exportDto) { }
+        public SiteManager(string siteUrl, SharePointCredentials credentials, ExportDto exportDto = null) : base(siteUrl, credentials, exportDto) { }
         private static int timeoutSeconds = 1500;
         static ProjectContext prjContext;
         /// <summary>
@@ -462,6 +462,26 @@ namespace TestSyncLibrary.Library.SharePoint
             }
         }
         /// <summary>
+        /// Creates the project in Project Web App at pwaUrl; publishing it makes PWA provision the
+        /// project site at pwaUrl/title, whose URL is returned. PWA builds that site in the
+        /// background, so SetExtrafeatureForSite configures it on a background thread after two
+        /// minutes, with the enterprise fields flattened as in Update. Failures reach the caller.
+        /// </summary>
+        private string CreateProjectSite(string pwaUrl, string title, string description, string optionToNavigation, ExportDto exportDto, List<Guid> FeaturesToActivate)
+        {
+            prjContext = new ProjectContext(pwaUrl);
+            prjContext.Credentials = clientContext.Credentials;
+            prjContext.Projects.Add(new ProjectCreationInformation { Id = Guid.NewGuid(), Name = title, Description = description });
+            prjContext.WaitForQueue(prjContext.Projects.Update(), timeoutSeconds);
+
+            string siteUrl = pwaUrl.TrimEnd('/') + "/" + title;
+            List<string> enterpriseFields = exportDto.EnterpriseFieldDtos.Select(f => f.FieldName + "," + f.Value + "," + f.FieldType).ToList();
+            Thread thread = new Thread(() => RunAfterTimespan(SetExtrafeatureForSite, new TimeSpan(0, 2, 0), siteUrl, title, optionToNavigation, exportDto, FeaturesToActivate, enterpriseFields));
+            thread.IsBackground = true;
+            thread.Start();
+            return siteUrl;
+        }
+        /// <summary>
         /// Returns an empty string on success and an "IControler Exception" text on failure.
         /// Nothing changes unless both ProjectsPath and MasterPageName are set. With "pwa" and
         /// "Custom" the path is "/pwa/_catalogs/masterpage/Custom.master".
@@ -700,6 +720,89 @@ namespace TestSyncLibrary.Library.SharePoint
             catch (Exception exception)
             {
                 Logger.Error("SetNavigationForProjectSite " + exception);
+            }
+        }
+        /// <summary>
+        /// Writes each "Name,Value,Type" entry (as Update flattens them; the value is everything
+        /// between the first and the last comma) to the enterprise custom field of that name on
+        /// the project named projectName, then publishes the project with the check-out steps
+        /// Update uses for a rename. Unknown fields are logged and skipped; failures are logged.
+        /// </summary>
+        public void ApplyEnterpriseFields(string projectSiteUrl, string projectName, List<string> enterpriseFields)
+        {
+            if (enterpriseFields == null || enterpriseFields.Count == 0)
+                return;
+            try
+            {
+                var projectContext = new ProjectContext(projectSiteUrl);
+                projectContext.Credentials = clientContext.Credentials;
+                var projects = projectContext.LoadQuery(projectContext.Projects.Where(p => p.Name == projectName));
+                var customFields = projectContext.LoadQuery(projectContext.CustomFields);
+                projectContext.ExecuteQuery();
+
+                PublishedProject project = projects.First();
+                if (project.IsCheckedOut)
+                {
+                    project.Draft.CheckIn(true);
+                    projectContext.ExecuteQuery();
+                }
+                var draft = project.CheckOut();
+                projectContext.Load(draft);
+                projectContext.ExecuteQuery();
+
+                foreach (string enterpriseField in enterpriseFields)
+                {
+                    string[] parts = enterpriseField.Split(',');
+                    var customField = customFields.FirstOrDefault(f => f.Name == parts[0]);
+                    if (customField == null)
+                    {
+                        Logger.Info("ApplyEnterpriseFields -> field not found: " + parts[0]);
+                        continue;
+                    }
+                    draft.SetCustomFieldValue(customField.InternalName, string.Join(",", parts.Skip(1).Take(parts.Length - 2)));
+                }
+                draft.Update();
+                projectContext.ExecuteQuery();
+                draft.Publish(true);
+                projectContext.WaitForQueue(projectContext.Projects.Update(), timeoutSeconds);
+            }
+            catch (Exception exception)
+            {
+                Logger.Error("ApplyEnterpriseFields " + exception);
+            }
+        }
+        /// <summary>
+        /// Deletes the empty lists that the site template put on the quick launch, so the export
+        /// builds its own lists there. Lists with items and lists off the quick launch (system
+        /// lists, Site Assets, Site Pages) stay. A failed delete is logged and the rest go on.
+        /// </summary>
+        public void DeleteExistingLists(string projectSiteUrl)
+        {
+            try
+            {
+                ClientContext projectCtx = CreateClientContext(projectSiteUrl);
+                ListCollection lists = projectCtx.Web.Lists;
+                projectCtx.Load(lists);
+                projectCtx.ExecuteQuery();
+                foreach (List list in lists.ToList())
+                {
+                    if (list.OnQuickLaunch && list.ItemCount == 0)
+                    {
+                        try
+                        {
+                            list.DeleteObject();
+                            projectCtx.ExecuteQuery();
+                        }
+                        catch (Exception exception)
+                        {
+                            Logger.Error("DeleteExistingLists -> " + exception);
+                        }
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Error("DeleteExistingLists " + exception);
             }
         }
         #region Update Functions
