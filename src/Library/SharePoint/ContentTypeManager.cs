@@ -10,7 +10,6 @@ using System.Xml.XPath;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.DocumentSet;
 using Microsoft.SharePoint.Client.Taxonomy;
-using TestSyncLibrary.Library.SharePoint.DelveManagers;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using Field = Microsoft.SharePoint.Client.Field;

@@ -5,13 +5,11 @@ using System.Xml.Linq;
 using Serilog;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Library.Core.Encryption;
 using Newtonsoft.Json;
 using System.IO;
 using System.Threading;
 using System.Xml.Serialization;
 using Microsoft.SharePoint.Client.DocumentSet;
-using TestSyncLibrary.Common.BdsDto;
 
 namespace TestSyncLibrary.Library.SharePoint
 {

@@ -11,7 +11,6 @@ using Microsoft.SharePoint.Client.WebParts;
 using static Microsoft.SharePoint.Client.ExceptionHandlingScope;
 using Microsoft.SharePoint.Client.DocumentManagement;
 using System.Security.Policy;
-using TestSyncLibrary.Library.Export;
 
 namespace TestSyncLibrary.Library.SharePoint
 {

@@ -1,7 +1,5 @@
 using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Common.Logging;
-using TestSyncLibrary.Library.Models;
 using Microsoft.SharePoint.Client;
 
 namespace TestSyncLibrary.Library.SharePoint

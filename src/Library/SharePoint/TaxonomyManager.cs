@@ -2,7 +2,6 @@ using PnP.Framework.Diagnostics;
 using System.Text.Json;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Library.Helper;
 
 namespace TestSyncLibrary.Library.SharePoint
 {

@@ -1,7 +1,6 @@
 using Microsoft.SharePoint.Client;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Library.Helper;
 
 namespace TestSyncLibrary.Library.SharePoint
 {
