@@ -4,7 +4,6 @@ using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Helper;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using static Dapper.SqlMapper;
 

@@ -18,7 +18,6 @@ using TestSyncLibrary.Common.Enums;
 using Newtonsoft.Json;
 using System.Data;
 using TestSyncLibrary.Actions.ItemServiceRelationActions;
-using TestSyncLibrary.Actions.NewItemRelationActions;
 using System.Text;
 using Microsoft.SharePoint.Client.Publishing;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;

@@ -8,7 +8,6 @@ using System.Text.Json;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Settings;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;

@@ -7,7 +7,6 @@ using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
-using TestSyncLibrary.Repository.Enums;
 using TestSyncLibrary.Repository.Models;
 
 namespace TestSyncLibrary.Actions.DiagramActions

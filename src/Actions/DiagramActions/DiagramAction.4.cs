@@ -5,9 +5,7 @@ using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Logging;
 using TestSyncLibrary.Repository;
-using TestSyncLibrary.Repository.Helper;
 using TestSyncLibrary.Repository.Models;
 
 namespace TestSyncLibrary.Actions.DiagramActions

@@ -1,4 +1,3 @@
-using Common.Utilities;
 using Serilog;
 using System.Collections.Generic;
 using System.Data;
@@ -8,7 +7,6 @@ using System.Text.Json;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Helpers;
-using TestSyncLibrary.Context;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
-using ParameterIn_Library;
 using Serilog;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Managers;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Repository.Repositories;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.DiagramActions;

@@ -3,8 +3,6 @@ using log4net;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Shared;
-using static TestSyncLibrary.Common.Util;
 
 namespace TestSyncLibrary.Actions.EnterpriseActions
 {

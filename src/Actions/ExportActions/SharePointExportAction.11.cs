@@ -5,7 +5,6 @@ using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Common;
-using TestSyncLibrary.Common.Commands;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Library.SharePoint;

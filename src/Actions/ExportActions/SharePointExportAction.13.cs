@@ -8,8 +8,6 @@ using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Library.ContentHub;
-using TestSyncLibrary.Library.RestApi;
 using TestSyncLibrary.Library.SharePoint;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;

@@ -12,7 +12,6 @@ using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Interface;
 using TestSyncLibrary.Library.SharePoint;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;

@@ -10,7 +10,6 @@ using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Util;
-using TestSyncLibrary.Model;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Actions.Common;
 

@@ -17,9 +17,7 @@ using TestSyncLibrary.Common.Cache;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Utility;
 using static System.Net.WebRequestMethods;
-using tsext = TestSyncLibrary.Extension;
 
 namespace TestSyncLibrary.Actions.ExportActions
 {

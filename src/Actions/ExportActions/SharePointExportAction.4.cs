@@ -1,6 +1,5 @@
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Adapters.Sharepoint;
 using TestSyncLibrary.Common;
 using System.Runtime.CompilerServices;
 namespace TestSyncLibrary.Actions.ExportActions

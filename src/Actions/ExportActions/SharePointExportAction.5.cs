@@ -13,16 +13,10 @@ using Microsoft.SharePoint.Client.Taxonomy;
 using Microsoft.SharePoint.Client.DocumentManagement;
 using PnP.Framework;
 using PnP.Core.Model.SharePoint;
-using TestSyncLibrary.Actions.ApplicationActions;
-using TestSyncLibrary.Actions.ColumnActions;
 using TestSyncLibrary.Actions.Common;
-using TestSyncLibrary.Actions.ContentTypeActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Service;
-using TestSyncLibrary.Providers.Auth;
-using TestSyncLibrary.Providers.Http;
 using IFormatProvider = System.IFormatProvider;
 using TestSyncLibrary.Repository.Models;
 

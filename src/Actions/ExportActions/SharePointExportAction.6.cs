@@ -16,7 +16,6 @@ using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.SPClient;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 

@@ -15,26 +15,18 @@ using TestSyncLibrary;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Constants;
-using TestSyncLibrary.Connectors;
-using TestSyncLibrary.Connectors.Service;
 using TestSyncLibrary.Repository;
-using TestSyncLibrary.UserServiceLocator;
 using global::System.Xml;
 using TestSyncLibrary.Common.Dto;
 using global::Microsoft.SharePoint.Client;
-using TestSyncLibrary.Actions.ApplicationExportLogActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using global::Microsoft.SharePoint.Client.DocumentManagement;
 using TestSyncLibrary.Actions.ItemPropertyActions;
-using TestSyncLibrary.Actions.ApplicationServiceActions;
 using TestSyncLibrary.Actions.UserActions;
 using TestSyncLibrary.Actions.ItemRelationPropertyActions;
 using global::Microsoft.Data.SqlClient;
-using TestSyncLibrary.Common.Utils;
-using TestSyncLibrary.Common.Model;
 using TestSyncLibrary.Actions.MetaItemActions;
-using TestSyncLibrary.Actions.ItemMetaItemRelationActions;
 
 namespace TestSyncLibrary.Actions.ExportActions
 {

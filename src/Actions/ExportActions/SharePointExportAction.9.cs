@@ -1,32 +1,23 @@
 using System.Data;
 using System.Text.Json;
 using System.Xml.Linq;
-using Calnolio.Evolve.UIPlus.Common.Extensions;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Publishing.Internal;
 using PnP.Framework.Utilities;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemServiceRelationActions;
-using TestSyncLibrary.Actions.ItemWordActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.ViewActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
-using TestSyncLibrary.Common.Cloner;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Extensions;
-using TestSyncLibrary.Common.JsonConverter;
-using TestSyncLibrary.Common.Utilities;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using static TestSyncLibrary.Common.Extensions.CommonExtensions;
-using static TestSyncLibrary.Common.Extensions.FileSystemExtensions;
-using static TestSyncLibrary.Common.Extensions.FormatingExtensions;
-using static TestSyncLibrary.Common.Extensions.LogExtensions;
 
 
 namespace TestSyncLibrary.Actions.ExportActions

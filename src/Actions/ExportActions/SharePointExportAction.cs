@@ -20,7 +20,6 @@ using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
-using TestSyncLibrary.Common.Const;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Interfaces;
@@ -28,7 +27,6 @@ using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Library.SharePoint;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.WebService.ExportTimerJob;
 using Resource = TestSyncLibrary.Resources.Resources.Resource;
 
 namespace TestSyncLibrary.Actions.ExportActions

@@ -12,7 +12,6 @@ using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
-using TestSyncLibrary.Actions.StaticCodeActions;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
@@ -22,12 +21,8 @@ using TestSyncLibrary.Common.Util;
 using Newtonsoft.Json.Linq;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Auth;
-using TestSyncLibrary.SharePoint.CSOM;
 using TestSyncLibrary.Resources;
-using TestSyncLibrary.Actions.CommonActions.ExternalServiceActions;
 using TestSyncLibrary.Actions.ValidationActions;
-using static TestSyncLibrary.Actions.CommonActions.RequestResponseHelper;
 
 namespace TestSyncLibrary.Actions.ImportActions
 {

@@ -1,7 +1,6 @@
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
-using TestSyncLibrary.Actions.ItemVersionActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;

@@ -9,25 +9,17 @@ namespace TestSyncLibrary.Actions.ItemActions
     using global::TestSyncLibrary.Actions.Common;
     using global::TestSyncLibrary.Actions.ItemPropertyActions;
     using global::TestSyncLibrary.Actions.ItemRelationActions;
-    using global::TestSyncLibrary.Actions.ItemTypeActions;
-    using global::TestSyncLibrary.Actions.LanguageActions;
     using global::TestSyncLibrary.Actions.MetaItemPropertyActions;
     using global::TestSyncLibrary.Actions.MetaItemRelationPropertyActions;
     using global::TestSyncLibrary.Common;
     using global::TestSyncLibrary.Common.Dto;
-    using global::TestSyncLibrary.Common.Pagination;
-    using global::TestSyncLibrary.Data;
-    using global::TestSyncLibrary.Helpers;
     using global::TestSyncLibrary.Repository;
     using global::TestSyncLibrary.Repository.Models;
     using global::TestSyncLibrary.Resources.Resources;
-    using global::TestSyncLibrary.Actions.EntityActions;
     using Item = global::TestSyncLibrary.Repository.Models.Item;
     using global::TestSyncLibrary.Actions.MetaItemActions;
     using Resources = global::TestSyncLibrary.Resources.Resources.Resource;
     using global::TestSyncLibrary.Common.Enums;
-    using global::TestSyncLibrary.Common.OracleModels;
-    using MongoDB.Driver;
 
 
     /// <summary>

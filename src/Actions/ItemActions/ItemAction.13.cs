@@ -7,11 +7,8 @@ using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions;
-using TestSyncLibrary.Interfaces.Connectors;
 using TestSyncLibrary.Repository;
-using TestSyncLibrary.Repository.APIModels;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Tenant;
 
 namespace TestSyncLibrary.Actions.ItemActions
 {

@@ -1,6 +1,5 @@
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Common.Dto.SmartInputDict;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
@@ -9,7 +8,6 @@ using TestSyncLibrary.Actions.CommonActions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TestSyncLibrary.Repository.ModelsExtension;
 
 namespace TestSyncLibrary.Actions.ItemActions
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
 using TestSyncLibrary.Actions.CommonActions;
-using TestSyncLibrary.Actions.ItemActions.Interfaces;
-using TestSyncLibrary.Actions.WordActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Extensions;

@@ -8,10 +8,8 @@ using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Resources.Enums;
 using System.Data;
 using System.Security.Claims;
-using TestSyncLibrary.Common.Event;
 using TestSyncLibrary.DapperExtensions;
 using TestSyncLibrary.Actions.CommonActions;
 

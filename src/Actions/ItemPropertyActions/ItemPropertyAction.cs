@@ -6,7 +6,6 @@ using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.UserRoleCategoryPermissionActions;
-using TestSyncLibrary.ColumnTypes;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;

@@ -15,11 +15,8 @@ using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Interfaces;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
-using TestSyncLibrary.Common.Dto.Response;
-using TestSyncLibrary.Common.Helper;
 using System.Configuration;
 using Dapper;
-using TestSyncLibrary.Common.Dto.Request;
 
 namespace TestSyncLibrary.Actions.ItemRelationActions
 {

@@ -11,11 +11,6 @@ using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
-using static TestSyncLibrary.Actions.ItemRelationPropertyActions.ItemRelationPropertyActionResponses;
-using static TestSyncLibrary.Actions.ItemServiceRelationActions.ItemServiceRelationActionResponse;
-using static TestSyncLibrary.Actions.MetaItemActions.MetaItemActionResponse;
-using static TestSyncLibrary.Actions.MetaItemPropertyActions.MetaItemPropertyActionReponses;
-using static TestSyncLibrary.Actions.MetaItemRelationActions.MetaItemRelationActionResponse;
 
 namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 {

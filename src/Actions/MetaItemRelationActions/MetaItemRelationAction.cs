@@ -11,7 +11,6 @@ using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using EvvevanLanguage = TestSyncLibrary.Resources.Resources;
-using TestSyncLibrary.Common.Utilities;
 
 namespace TestSyncLibrary.Actions.MetaItemRelationActions;
 

@@ -12,12 +12,9 @@ using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.DapperExtensions;
-using TestSyncLibrary.Common.Utility;
-using TestSyncLibrary.Actions.GroupActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Repository.Models.Common;
 using TestSyncLibrary.Actions.CommonActions;
 
 
