@@ -23,22 +23,8 @@ using TestSyncLibrary.Repository.Models;
 namespace TestSyncLibrary.Actions.ExportActions
 {
 
-    public class SharePointExportAction : AbstractAction
+    public partial class SharePointExportAction : AbstractAction
     {
-        private ItemAction itemAction;
-        private MetaItemAction metaItemAction;
-        private MetaItemPropertyAction metaItemPropertyAction;
-
-        private static ItemRepository _itemRepository;
-        private ViewRepository _viewRepository;
-
-        public const string ConstUniqueKey = "UniqueKey";
-
-        private StreamWriter exportLogFile;
-        private bool bExportNotRequired = false;
-        private int exportedViewID;
-        private bool isValidExport = false;
-
 
         /// <summary>
         /// Builds the export definition for one stored view. Returns null only when no view has the
