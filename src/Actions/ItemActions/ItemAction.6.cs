@@ -1,11 +1,14 @@
 using System.Data;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions;
+using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 
 namespace TestSyncLibrary.Actions.ItemActions;

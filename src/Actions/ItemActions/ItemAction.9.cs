@@ -8,6 +8,7 @@ using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Common.Enums;
 using System.Data;
 using System.Security.Claims;
 using TestSyncLibrary.DapperExtensions;

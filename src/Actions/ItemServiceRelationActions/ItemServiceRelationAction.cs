@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TestSyncLibrary.Actions.Common;
+using TestSyncLibrary.Actions.ItemRelationPropertyActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;

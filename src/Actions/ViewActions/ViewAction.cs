@@ -6,6 +6,7 @@ using System.Text.Json;
 using ViewActions;
 using System.Data.SqlTypes;
 using TestSyncLibrary.Actions.Common;
+using TestSyncLibrary.Actions.DiagramActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
