@@ -23,6 +23,7 @@ using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Library.SharePoint;
+using AuthenticationInfo = TestSyncLibrary.Actions.ExportActions.AuthenticationInfo;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;

@@ -8,6 +8,7 @@ using TestSyncLibrary.Repository;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
 using TestSyncLibrary.Library.SharePoint;
+using AuthenticationInfo = TestSyncLibrary.Actions.ExportActions.AuthenticationInfo;
 using TestSyncLibrary.Common.Util;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.ExportActions;

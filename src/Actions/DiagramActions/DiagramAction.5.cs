@@ -749,7 +749,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
 
             return expandoObjects;
         }
-        private TestSyncLibrary.Actions.Common.info GetNodeInfo(Item item, bool complete = false)
+        private info GetNodeInfo(Item item, bool complete = false)
         {
             var info = new info
             {

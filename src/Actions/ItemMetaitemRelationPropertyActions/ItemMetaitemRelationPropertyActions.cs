@@ -65,7 +65,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
         /// either.
         /// </summary>
         public string ValueType { get; set; }
-        public Common.Enums.MetaItemPropertyValueType PropertyValueType { get; set; }
+        public TestSyncLibrary.Common.Enums.MetaItemPropertyValueType PropertyValueType { get; set; }
         public bool IsMandatory { get; set; }
         public string DefaultWordValue { get; set; }       
         /// <summary>
