@@ -323,6 +323,9 @@ public class link
         public Nullable<int> duration { get; set; }
         public Nullable<int> start { get; set; }
         public info info { get; set; }
+        public info metainfo { get; set; }
+        [System.Text.Json.Serialization.JsonIgnore]
+        public bool? IsGroup => isGroup;
 
         /// <summary>
         /// Flags and numbers are written only when true or above zero, so false, 0 and negative
@@ -611,4 +614,9 @@ public class diagram
     public string diagramType { get; set; }
     public List<node> nodes { get; set; }
     public List<link> links { get; set; }
+    public pallate pallate { get; set; }
+    public object metadata { get; set; }
+    public object extra { get; set; }
+    public object relations { get; set; }
+    public bool? isNew { get; set; }
 }

@@ -26,6 +26,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
     }
     public class mapping
     {
+        public string key { get; set; }
         public string property { get; set; }
         public string description { get; set; }
         /// <summary>
@@ -182,6 +183,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
     {
         public int id { get; set; }
         public string name { get; set; }
+        public int value => id;
     }
     public class property
     {
