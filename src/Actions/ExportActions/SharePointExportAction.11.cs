@@ -229,7 +229,7 @@ namespace TestSyncLibrary.Actions.ExportActions
             }
         }
 
-        string GetValidatedItemName(ItemDto item, bool fetchExportId)
+        string GetValidatedItemName(ItemDto item, bool fetchExportId = false)
         {
             string returnValue = string.Empty;
             TestSyncLibrary.Repository.Models.Item itemDetail = _itemRepository.GetById(item.Id);
@@ -239,7 +239,7 @@ namespace TestSyncLibrary.Actions.ExportActions
             }
             return returnValue;
         }
-        string GetValidatedItemPropertyName(ItemPropertyDto itemProperty, bool fetchExportId, ItemRelationPropertyDto itemRelationProperty)
+        string GetValidatedItemPropertyName(ItemPropertyDto itemProperty, bool fetchExportId = false, ItemRelationPropertyDto itemRelationProperty = null)
         {
             var returnValue = string.Empty;
             int count = 0;

@@ -173,7 +173,7 @@ namespace TestSyncLibrary.Actions.ExportActions
         /// child item, a top item under an application, or a meta item property. It returns null
         /// when no logs are loaded or when the matching entry was last marked deleted.
         /// </summary>
-        private ApplicationExportLog IsItemExportedToApplication(ItemDto item, Item applicationItem, int parentitemId, ApplicationExportLog parentExpLog, bool checkMiProp, MetaItemPropertyDto metaItemProperty, int? serviceItemId)
+        private ApplicationExportLog IsItemExportedToApplication(ItemDto item, Item applicationItem, int parentitemId, ApplicationExportLog parentExpLog, bool checkMiProp, MetaItemPropertyDto metaItemProperty = null, int? serviceItemId = null)
         {
             ApplicationExportLog appLogDto = null;
             if (!checkMiProp && appExpLogs.Count > 0)

@@ -285,7 +285,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                             {
                                 // This assumes an "OutputParameter" meta item exists. If it does
                                 // not, FirstOrDefault returns null and reading .Id throws.
-                                int metaitemIdOutput = this._metaItemRepository.GetMetaItemsByType("OutputParameter").FirstOrDefault().Id;
+                                int metaitemIdOutput = this._metaItemRepository.GetMetaItemsByType("OutputParameter", 0).FirstOrDefault().Id;
                                 ItemDto parentMetaItem = itemAction.Get(new Actions.ItemActions.ChildItemsFromParentMetaitemRequest
                                 {
                                     Id = serviceObject.ServiceItem.Id,

@@ -381,7 +381,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                                 if (objItem != null)
                                 {
-                                    List<StatusDto> itemStatuses = GetDtoListObject<StatusDto>(objItem.Status);
+                                    List<StatusDto> itemStatuses = GetDtoListObject<StatusDto>(objItem.Status).ToList();
 
                                     if (!itemStatuses.Any(obj => obj.Status == (int)EntityStatus.Deleted))
                                     {

@@ -162,8 +162,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                 var itemRelations = _itemRelationRepository.GetItemRelationsByItemId(request.WSApplicationItemId).ToList();
                 if (itemRelations != null && itemRelations.Count > 0)
                 {
-                    var metaItem = _metaItemRepository.GetMetaItemByName(SystemMetaItems.WebServiceMetaItem).Id;
-                    var metaItemWebMethodGroup = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Id;
+                    var metaItem = _metaItemRepository.GetMetaItemByName(SystemMetaItems.WebServiceMetaItem).Select(m => m.Id).FirstOrDefault();
+                    var metaItemWebMethodGroup = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Select(m => m.Id).FirstOrDefault();
                     foreach (var itemRelation in itemRelations)
                     {
                         // This compares metaItem with itself, so the branch runs for every
@@ -413,7 +413,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     exportLogFileId = _exportLogFilesRepository.Add(exportlogFileForDb).Id;
                                 });
 
-                                var metaItemContentType = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Id;
+                                var metaItemContentType = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Select(m => m.Id).FirstOrDefault();
                                 if (metaItemContentType > 0)
                                 {
                                     // The id of the "ContentType Management" item related to the
@@ -511,7 +511,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
             try
             {
-                var webApplicationMetaItemIds = _metaItemRepository.GetMetaItemsByType("WebServiceApplication").Select(s => s.Id).ToList();
+                var webApplicationMetaItemIds = _metaItemRepository.GetMetaItemsByType("WebServiceApplication", 0).Select(s => s.Id).ToList();
                 if (webApplicationMetaItemIds != null && webApplicationMetaItemIds.Count > 0)
                 {
                     var webApplicationItems = _itemRepository.GetItemsByMetaItems(webApplicationMetaItemIds).ToList();

@@ -265,7 +265,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                                         Word word = GetWords(new List<int> { (int)sourceWordValue.WordId }).FirstOrDefault();
                                         if (word != null)
                                         {
-                                            AddItemRelationPropertyValueWord(word.Value, newProperty.Id, WordPurpose.PropertyDefaultValue);
+                                            AddItemRelationPropertyValueWord(word.Value, newProperty.Id, WordPurpose.PropertyDefaultValue, false);
                                         }
                                     }
                                 }

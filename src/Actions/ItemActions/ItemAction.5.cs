@@ -115,11 +115,11 @@ public partial class ItemAction : AbstractAction
     private void CopyItemJson(ItemDto sourceItem, int destinationItemId, Dictionary<int, int> mappings)
     {
         string itemType = "Task";
-        MetaItem sourceMetaItem = _metaItemRepository.GetMetaItemsByType(itemType).FirstOrDefault(x => x.Id == sourceItem.MetaItemId);
+        MetaItem sourceMetaItem = _metaItemRepository.GetMetaItemsByType(itemType, 0).FirstOrDefault(x => x.Id == sourceItem.MetaItemId);
         
         if (sourceMetaItem == null)
         {
-            sourceMetaItem = _metaItemRepository.GetMetaItemsByType("Step").FirstOrDefault(x => x.Id == sourceItem.MetaItemId);
+            sourceMetaItem = _metaItemRepository.GetMetaItemsByType("Step", 0).FirstOrDefault(x => x.Id == sourceItem.MetaItemId);
             if (sourceMetaItem != null)
             {
                 itemType = "Step";

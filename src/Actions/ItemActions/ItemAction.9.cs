@@ -114,7 +114,7 @@ namespace TestSyncLibrary.Actions.ItemActions
 
             var contextMessage = string.Empty;
             // The SystemUser meta items are passed on so the duplicate check can span all of them.
-            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser").ToList();
+            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser", 0).ToList();
             if (!CheckForDuplicateItemName(request.Name, request.ParentId, request.MetaItemId, null, userMetaItem, out contextMessage))
             {
                 response.StatusMessage = contextMessage;
@@ -442,7 +442,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             }
 
             var contextMessage = string.Empty;
-            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser").ToList();
+            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser", 0).ToList();
             // The name is checked against the destination parent. Because the check runs only for
             // top-level items, a copy into a parent skips it.
             if (!CheckForDuplicateItemName(itemName, destinationItemParentId, destinationItemMetaitemId, null, userMetaItem, out contextMessage))

@@ -951,7 +951,7 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
             // case-insensitively depends on its query. metaItemPropertyId excludes the property
             // itself during updates, and 0 excludes nothing.
             var property=_metaItemPropertyRepository.GetMetaItemPropertyByName(
-                name: name.ToLower(),
+                metaItemPropertyName: name.ToLower(),
                 metaItemPropertyId: metaItemPropertyId,
                 metaItemId: metaItemId
                 );

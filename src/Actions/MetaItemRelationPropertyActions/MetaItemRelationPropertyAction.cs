@@ -1216,7 +1216,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     // written under another type reads as empty.
                     if (GetObjectPropertyValueTypes().Contains(repoMetaitemRelationProperty.ValueType))
                     {
-                        objitems = GetDeserializedObjectItems(repoMetaitemRelationPropertyValue.ObjectItemId);
+                        objitems = GetDeserializedObjectItems(repoMetaitemRelationPropertyValue.ObjectItemId).ToList();
                         defaultObjectItemIds = repoMetaitemRelationPropertyValue.ObjectItemId;
                         foreach (var objItem in objitems)
                         {
@@ -1904,7 +1904,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                 // checks.
                 if (repoItemRelationPropertyValue != null && GetObjectPropertyValueTypes().Contains((int)Enum.Parse(typeof(MetaItemPropertyValueType), metaItemRelationProperty.ValueType)))
                 {
-                    objValues = GetDeserializedObjectItems(repoItemRelationPropertyValue.ObjectItemIds);
+                    objValues = GetDeserializedObjectItems(repoItemRelationPropertyValue.ObjectItemIds).ToList();
                     foreach (var objValue in objValues)
                     {
                         ItemWord repoItemWordName = GetItemWord(objValue.Id, WordPurpose.Name);

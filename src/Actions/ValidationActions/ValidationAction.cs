@@ -55,7 +55,7 @@ namespace TestSyncLibrary.Actions.ValidationActions
 
         #region Constructor
 
-        public ValidationAction(IGenericDatabase TenantDbContext, MongoDatabase MongoDatabase, int? userId)
+        public ValidationAction(IGenericDatabase TenantDbContext, MongoDatabase MongoDatabase, int? userId = null)
                : base(TenantDbContext, MongoDatabase, userId)
         {
             InitializeRepositories();

@@ -205,7 +205,7 @@ namespace TestSyncLibrary.Actions.ViewActions
                 }
                 IList<ViewTypeDto> viewTypes = GetViewTypes(request.ViewType);
                 List<ViewTypeWithViewsDto> ViewTypesWithViews = new List<ViewTypeWithViewsDto>();
-                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, orgId: request.OrgId).ToList();
+                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, EnterpriseId: request.OrgId).ToList();
                 IList<ViewDto> mappedViews = new List<ViewDto>();
                 foreach (var item in views)
                 {
@@ -246,7 +246,7 @@ namespace TestSyncLibrary.Actions.ViewActions
             try
             {
                 List<int> diagramTemplateTypeIds = _diagramTemplateRepository.GetAll().Select(x => x.TypeId).ToList();
-                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, orgId: request.OrgId).ToList();
+                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, EnterpriseId: request.OrgId).ToList();
                 List<ViewDto> mappedViews = new List<ViewDto>();
                 foreach (var itemView in views)
                 {
