@@ -66,7 +66,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
         /// </summary>
         private void LoadEnterprise(Item enterpriseItem, int perspectiveMetaItem, int senseMetaItem, int businessQuestionMetaItem)
         {
-            enterpriseItems.Add(enterpriseItem);
+            this.enterpriseItems.Add(enterpriseItem);
             perspectiveItems.AddRange(RepositoryHelper.GetItems(perspectiveMetaItem, enterpriseItem.Id));
             senseItems.AddRange(RepositoryHelper.GetItems(senseMetaItem, enterpriseItem.Id));
             businessquestionItems.AddRange(RepositoryHelper.GetItems(businessQuestionMetaItem, enterpriseItem.Id));

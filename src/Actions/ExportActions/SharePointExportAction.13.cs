@@ -51,7 +51,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 List<ItemPropertyDto> itemGeneralProperties = this.itemPropertyAction.Get(new ItemPropertyListRequest { Id = item.Id, GetAllProperties = true }).ItemProperties.ToList();
                 // relatedObject.ItemId is passed as the service id here, so only relations for
                 // that service are exported in the first pass.
-                List<ItemServiceRelation> itemServiceRelations = this._itemServiceRelationRepository.GetItemServiceRelationByItemIdAndServiceIdWithMIProp(item.Id, relatedObject.ItemId).ToList();
+                List<ItemServiceRelation> itemServiceRelations = _itemServiceRelationRepository.GetItemServiceRelationByItemIdAndServiceIdWithMIProp(item.Id, relatedObject.ItemId).ToList();
 
                 // Only the first relation from this item to parentService is used. If several
                 // exist, the rest are ignored.
@@ -74,7 +74,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                             }
                             // If no export log exists for the parent type, FirstOrDefault yields
                             // 0, and the fallback lookup below then runs with item id 0.
-                            parentId = (from obj in this._appExportLogRepository.GetMetaItemPropertyExportLog(parenttype).ToList() select obj.ItemIdParent).FirstOrDefault();
+                            parentId = (from obj in _appExportLogRepository.GetMetaItemPropertyExportLog(parenttype).ToList() select obj.ItemIdParent).FirstOrDefault();
                             break;
                         }
                     }
@@ -409,7 +409,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                 // relation is used instead.
                                                 if (miPropDto.Sequence == 0)
                                                 {
-                                                    var idNew = this._itemServiceRelationRepository.GetColumnItemServiceRelations(item.Id, metaItemProperty.Id, 0, false).FirstOrDefault();
+                                                    var idNew = _itemServiceRelationRepository.GetColumnItemServiceRelations(item.Id, metaItemProperty.Id, 0, false).FirstOrDefault();
                                                     if (idNew != null)
                                                     {
                                                         miPropDto.Sequence = this.GetDtoListObject<PropertyJsonDto>(idNew.PropertyJSON).Select(w => w.Sequence).FirstOrDefault();
@@ -681,7 +681,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                     // default and CategorySequence is not set.
                                                     if (miPropDto.CategoryId > 0)
                                                     {
-                                                        var itemObj = this._itemRepository.GetById(miPropDto.CategoryId.Value);
+                                                        var itemObj = _itemRepository.GetById(miPropDto.CategoryId.Value);
                                                         if (itemObj != null)
                                                         {
                                                             miPropDto.CategoryName = itemObj.Name;

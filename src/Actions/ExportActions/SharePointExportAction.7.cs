@@ -440,19 +440,19 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     // A nested DTO uses the first meta-item relation of its
                                     // definition as the relation context. If there is none, the
                                     // caller's relation is kept.
-                                    var itemRelation = _itemMetaitemRelationRepository.GetRelationsByItemId(dtoSubItem.Id).FirstOrDefault();
-                                    if (itemRelation != null)
+                                    var dtoRelation = _itemMetaitemRelationRepository.GetRelationsByItemId(dtoSubItem.Id).FirstOrDefault();
+                                    if (dtoRelation != null)
                                     {
                                         var objectItem = new ItemDto();
                                         var element = new XElement(dtoSubItem.Name);
                                         if (objectItem != null)
                                         {
-                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, objectItem, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemRelation, serviceItem, applicationExportLog, currentItemExportLog);
+                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, objectItem, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, dtoRelation, serviceItem, applicationExportLog, currentItemExportLog);
                                             xmlElement.Add(element);
                                         }
                                         else
                                         {
-                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, item, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemRelation, serviceItem, applicationExportLog, currentItemExportLog);
+                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, item, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, dtoRelation, serviceItem, applicationExportLog, currentItemExportLog);
                                             xmlElement.Add(element);
                                         }
                                     }

@@ -189,7 +189,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                                         // List and hyperlink properties are shown as links.
                                         // Columns that match no property keep the default value of
                                         // ShowHyperLink.
-                                        if (property.ValueType == (int)ValueType.List || property.ValueType == (int)ValueType.HyperLink)
+                                        if (property.ValueType == (int)TestSyncLibrary.Common.Enums.ValueType.List || property.ValueType == (int)TestSyncLibrary.Common.Enums.ValueType.HyperLink)
                                         {
                                             column.ShowHyperLink = true;
                                         }

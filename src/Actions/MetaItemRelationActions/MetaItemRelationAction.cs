@@ -480,9 +480,9 @@ public class MetaItemRelationAction : AbstractAction
                 }
                 // Only the first word with the Name purpose counts. An item with no such word gets
                 // an empty name.
-                MetaItemWord? fromNameWord = actualFromMetaItem.Words.FirstOrDefault(obj => obj.WordPurpose == WordPurpose.Name);
+                MetaItemWord? fromNameWord = actualFromMetaItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                 string? FromMetaItemName = fromNameWord != null ? words.FirstOrDefault(obj => obj.Id == fromNameWord.WordId).Value : string.Empty;
-                MetaItemWord? toNameWord = actualToMetaItem.Words.FirstOrDefault(obj => obj.WordPurpose == WordPurpose.Name);
+                MetaItemWord? toNameWord = actualToMetaItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                 string? ToMetaItemName = toNameWord != null ? words.FirstOrDefault(obj => obj.Id == toNameWord.WordId).Value : string.Empty;
                 string? ToPerspectiveName = string.Empty;
                 // A zero or negative perspective or enterprise id leaves the name empty, and so

@@ -1005,7 +1005,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                 _metaItemRelationPropertyWordRepository.Add(new MetaItemRelationPropertyWord
                 {
                     MetaItemRelationPropertyId = metaItemRelationPropertyId,
-                    WordId = CreateUpdateWord(wordValue, (int)CommonActions.SystemMetaItems.MetaItemRelationProperty, _wordRepository),
+                    WordId = CreateUpdateWord(wordValue, (int)SemanticWord.MetaItemRelationProperty, _wordRepository),
                     ObjectItemId = null,
                     WordPurpose = (int)wordPurpose,
                     Status = GetWordStatusJson(WordStatus.Created)
@@ -1634,7 +1634,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                         ItemRelationPropertyId = itemRelationPropertyId,
                         WordPurpose = (int)wordPurpose,
                         Status = GetWordStatusJson(WordStatus.Created),
-                        WordId = CreateUpdateWord(wordValue, (int)CommonActions.SystemMetaItems.ItemRelationProperty, _wordRepository)
+                        WordId = CreateUpdateWord(wordValue, (int)SemanticWord.ItemRelationProperty, _wordRepository)
                     });
                 });
             }

@@ -1011,12 +1011,12 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
             {
                 // Password properties are always shown as "*****". Every other value needs its
                 // word id present in wordList.
-                PropertyValue = (currentProperty.PropertyValueType == PropertyValueType.Password
+                PropertyValue = (currentProperty.PropertyValueType == (int)PropertyValueType.Password
                     ? "*****"
                     : wordList.FirstOrDefault(obj => obj.Id == valueWord.WordId.Value).Value);
 
                 // A text date is kept only when it parses. Otherwise the cell becomes empty.
-                if (currentProperty.PropertyValueType == PropertyValueType.STRING_DATE && !string.IsNullOrEmpty(PropertyValue))
+                if (currentProperty.PropertyValueType == (int)PropertyValueType.STRING_DATE && !string.IsNullOrEmpty(PropertyValue))
                 {
                     try
                     {
@@ -1027,7 +1027,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                         PropertyValue = string.Empty;
                     }
                 }
-                else if (currentProperty.PropertyValueType == PropertyValueType.Date && !string.IsNullOrEmpty(PropertyValue))
+                else if (currentProperty.PropertyValueType == (int)PropertyValueType.Date && !string.IsNullOrEmpty(PropertyValue))
                 {
                     try
                     {
@@ -1787,7 +1787,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                         obj => obj.Id == column.MetaItemPropertyId);
                 if (metaItemProperty != null)
                 {
-                    column.ShowHyperLink = metaItemProperty.ValueType == PropertyValueType.STRING_LINK || metaItemProperty.ValueType == PropertyValueType.Hyperlink;
+                    column.ShowHyperLink = metaItemProperty.ValueType == (int)PropertyValueType.STRING_LINK || metaItemProperty.ValueType == (int)PropertyValueType.Hyperlink;
                 }
 
             }
