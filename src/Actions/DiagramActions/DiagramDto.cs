@@ -609,6 +609,22 @@ public class info
     }
 }
 
+/// <summary>
+/// A diagram type paired with its nodes, written as {"diagramType": ..., "nodes": [...]}, the shape
+/// of the other diagram and palette JSON that diagram reads back.
+/// </summary>
+public class aa<K, V>
+{
+    public aa(K diagramType, V nodes)
+    {
+        this.diagramType = diagramType;
+        this.nodes = nodes;
+    }
+
+    public K diagramType { get; set; }
+    public V nodes { get; set; }
+}
+
 public class diagram
 {
     public string diagramType { get; set; }
