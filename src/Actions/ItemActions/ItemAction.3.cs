@@ -491,5 +491,24 @@ public partial class ItemAction : AbstractAction
         }
     }
 
+    /// <summary>
+    /// Loads the ancestors of the given items that belong to the given meta item levels, with
+    /// their words: the parents of the items, then the parents of those, one step up each time,
+    /// until no parent is found on those levels.
+    /// </summary>
+    private List<Item> GetHeirarchyQuery(List<Item> items, List<MetaItem> levels)
+    {
+        var levelItems = _itemRepository.GetItemsByMetaItems(levels.Select(l => l.Id).ToList()).ToList();
+        var result = new List<Item>();
+        var parentIds = items.Where(i => i.ParentId > 0).Select(i => i.ParentId.Value).Distinct().ToList();
+        while (parentIds.Count > 0)
+        {
+            var parents = levelItems.Where(i => parentIds.Contains(i.Id) && !result.Contains(i)).ToList();
+            result.AddRange(parents);
+            parentIds = parents.Where(i => i.ParentId > 0).Select(i => i.ParentId.Value).Distinct().ToList();
+        }
+        return result;
+    }
+
     #endregion
 }

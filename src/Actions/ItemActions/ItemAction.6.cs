@@ -125,6 +125,19 @@ public partial class ItemAction : AbstractAction
         return licenceItem;
     }
 
+    /// <summary>
+    /// All non-deleted items of one meta item, mapped without their child items; includeProperties
+    /// adds each item's properties.
+    /// </summary>
+    private ItemListResponse GetAllItems(int metaItemId, bool includeProperties)
+    {
+        return new ItemListResponse
+        {
+            Items = MapItemsInfo(_itemRepository.GetAllItemsByMetaItem(metaItemId).ToList(), false, includeProperties),
+            StatusCode = "200"
+        };
+    }
+
     #endregion Public Methods
 
     #region Private Methods
