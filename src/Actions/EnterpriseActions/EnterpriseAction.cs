@@ -5,6 +5,7 @@ using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
+using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Extensions;
