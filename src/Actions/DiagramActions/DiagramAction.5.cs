@@ -1,4 +1,3 @@
-using Common.Utilities;
 using Serilog;
 using System.Collections.Generic;
 using System.Data;
@@ -8,7 +7,6 @@ using System.Text.Json;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Helpers;
-using TestSyncLibrary.Context;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 
@@ -751,7 +749,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
 
             return expandoObjects;
         }
-        private TestSyncLibrary.Actions.Common.info GetNodeInfo(Item item, bool complete = false)
+        private info GetNodeInfo(Item item, bool complete = false)
         {
             var info = new info
             {

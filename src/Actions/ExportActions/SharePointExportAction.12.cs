@@ -13,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Security;
 using System.Text;
-using TestSyncLibrary.Actions.AddressActions;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.ExportActions;
 using TestSyncLibrary.Actions.ItemActions;
@@ -22,10 +21,6 @@ using TestSyncLibrary.Actions.ItemServiceRelationActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.MetaItemRelationActions;
-using TestSyncLibrary.Actions.MetaItemServiceRelationActions;
-using TestSyncLibrary.Actions.MetaRelationActions;
-using TestSyncLibrary.Actions.StatusActions;
-using TestSyncLibrary.Actions.SystemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Library;
@@ -178,7 +173,7 @@ namespace TestSyncLibrary.Actions.ExportActions
         /// child item, a top item under an application, or a meta item property. It returns null
         /// when no logs are loaded or when the matching entry was last marked deleted.
         /// </summary>
-        private ApplicationExportLog IsItemExportedToApplication(ItemDto item, Item applicationItem, int parentitemId, ApplicationExportLog parentExpLog, bool checkMiProp, MetaItemPropertyDto metaItemProperty, int? serviceItemId)
+        private ApplicationExportLog IsItemExportedToApplication(ItemDto item, Item applicationItem, int parentitemId, ApplicationExportLog parentExpLog, bool checkMiProp, MetaItemPropertyDto metaItemProperty = null, int? serviceItemId = null)
         {
             ApplicationExportLog appLogDto = null;
             if (!checkMiProp && appExpLogs.Count > 0)

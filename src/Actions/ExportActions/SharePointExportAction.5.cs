@@ -13,16 +13,10 @@ using Microsoft.SharePoint.Client.Taxonomy;
 using Microsoft.SharePoint.Client.DocumentManagement;
 using PnP.Framework;
 using PnP.Core.Model.SharePoint;
-using TestSyncLibrary.Actions.ApplicationActions;
-using TestSyncLibrary.Actions.ColumnActions;
 using TestSyncLibrary.Actions.Common;
-using TestSyncLibrary.Actions.ContentTypeActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Service;
-using TestSyncLibrary.Providers.Auth;
-using TestSyncLibrary.Providers.Http;
 using IFormatProvider = System.IFormatProvider;
 using TestSyncLibrary.Repository.Models;
 
@@ -291,7 +285,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                             {
                                 // This assumes an "OutputParameter" meta item exists. If it does
                                 // not, FirstOrDefault returns null and reading .Id throws.
-                                int metaitemIdOutput = this._metaItemRepository.GetMetaItemsByType("OutputParameter").FirstOrDefault().Id;
+                                int metaitemIdOutput = this._metaItemRepository.GetMetaItemsByType("OutputParameter", 0).FirstOrDefault().Id;
                                 ItemDto parentMetaItem = itemAction.Get(new Actions.ItemActions.ChildItemsFromParentMetaitemRequest
                                 {
                                     Id = serviceObject.ServiceItem.Id,

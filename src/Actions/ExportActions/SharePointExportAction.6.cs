@@ -16,7 +16,6 @@ using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.SPClient;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 
@@ -382,7 +381,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                                 if (objItem != null)
                                 {
-                                    List<StatusDto> itemStatuses = GetDtoListObject<StatusDto>(objItem.Status);
+                                    List<StatusDto> itemStatuses = GetDtoListObject<StatusDto>(objItem.Status).ToList();
 
                                     if (!itemStatuses.Any(obj => obj.Status == (int)EntityStatus.Deleted))
                                     {

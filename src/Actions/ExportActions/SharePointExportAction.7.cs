@@ -15,26 +15,18 @@ using TestSyncLibrary;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Constants;
-using TestSyncLibrary.Connectors;
-using TestSyncLibrary.Connectors.Service;
 using TestSyncLibrary.Repository;
-using TestSyncLibrary.UserServiceLocator;
 using global::System.Xml;
 using TestSyncLibrary.Common.Dto;
 using global::Microsoft.SharePoint.Client;
-using TestSyncLibrary.Actions.ApplicationExportLogActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using global::Microsoft.SharePoint.Client.DocumentManagement;
 using TestSyncLibrary.Actions.ItemPropertyActions;
-using TestSyncLibrary.Actions.ApplicationServiceActions;
 using TestSyncLibrary.Actions.UserActions;
 using TestSyncLibrary.Actions.ItemRelationPropertyActions;
 using global::Microsoft.Data.SqlClient;
-using TestSyncLibrary.Common.Utils;
-using TestSyncLibrary.Common.Model;
 using TestSyncLibrary.Actions.MetaItemActions;
-using TestSyncLibrary.Actions.ItemMetaItemRelationActions;
 
 namespace TestSyncLibrary.Actions.ExportActions
 {
@@ -448,19 +440,19 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     // A nested DTO uses the first meta-item relation of its
                                     // definition as the relation context. If there is none, the
                                     // caller's relation is kept.
-                                    var itemRelation = _itemMetaitemRelationRepository.GetRelationsByItemId(dtoSubItem.Id).FirstOrDefault();
-                                    if (itemRelation != null)
+                                    var dtoRelation = _itemMetaitemRelationRepository.GetRelationsByItemId(dtoSubItem.Id).FirstOrDefault();
+                                    if (dtoRelation != null)
                                     {
                                         var objectItem = new ItemDto();
                                         var element = new XElement(dtoSubItem.Name);
                                         if (objectItem != null)
                                         {
-                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, objectItem, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemRelation, serviceItem, applicationExportLog, currentItemExportLog);
+                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, objectItem, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, dtoRelation, serviceItem, applicationExportLog, currentItemExportLog);
                                             xmlElement.Add(element);
                                         }
                                         else
                                         {
-                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, item, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemRelation, serviceItem, applicationExportLog, currentItemExportLog);
+                                            CreateXMLFromDTORelation(dtoSubItem, mappedMetaItem, item, parentItem, element, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, dtoRelation, serviceItem, applicationExportLog, currentItemExportLog);
                                             xmlElement.Add(element);
                                         }
                                     }

@@ -1,53 +1,30 @@
 using System.Data;
 using System.Text.Json;
 using System.Xml.Linq;
-using Calnolio.Evolve.UIPlus.Common.Extensions;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Publishing.Internal;
 using PnP.Framework.Utilities;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemServiceRelationActions;
-using TestSyncLibrary.Actions.ItemWordActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.ViewActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
-using TestSyncLibrary.Common.Cloner;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Extensions;
-using TestSyncLibrary.Common.JsonConverter;
-using TestSyncLibrary.Common.Utilities;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using static TestSyncLibrary.Common.Extensions.CommonExtensions;
-using static TestSyncLibrary.Common.Extensions.FileSystemExtensions;
-using static TestSyncLibrary.Common.Extensions.FormatingExtensions;
-using static TestSyncLibrary.Common.Extensions.LogExtensions;
 
 
 namespace TestSyncLibrary.Actions.ExportActions
 {
 
-    public class SharePointExportAction : AbstractAction
+    public partial class SharePointExportAction : AbstractAction
     {
-        private ItemAction itemAction;
-        private MetaItemAction metaItemAction;
-        private MetaItemPropertyAction metaItemPropertyAction;
-
-        private static ItemRepository _itemRepository;
-        private ViewRepository _viewRepository;
-
-        public const string ConstUniqueKey = "UniqueKey";
-
-        private StreamWriter exportLogFile;
-        private bool bExportNotRequired = false;
-        private int exportedViewID;
-        private bool isValidExport = false;
-
 
         /// <summary>
         /// Builds the export definition for one stored view. Returns null only when no view has the

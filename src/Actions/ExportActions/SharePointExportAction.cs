@@ -20,7 +20,6 @@ using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
-using TestSyncLibrary.Common.Const;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Interfaces;
@@ -28,7 +27,6 @@ using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Library.SharePoint;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.WebService.ExportTimerJob;
 using Resource = TestSyncLibrary.Resources.Resources.Resource;
 
 namespace TestSyncLibrary.Actions.ExportActions
@@ -164,8 +162,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                 var itemRelations = _itemRelationRepository.GetItemRelationsByItemId(request.WSApplicationItemId).ToList();
                 if (itemRelations != null && itemRelations.Count > 0)
                 {
-                    var metaItem = _metaItemRepository.GetMetaItemByName(SystemMetaItems.WebServiceMetaItem).Id;
-                    var metaItemWebMethodGroup = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Id;
+                    var metaItem = _metaItemRepository.GetMetaItemByName(SystemMetaItems.WebServiceMetaItem).Select(m => m.Id).FirstOrDefault();
+                    var metaItemWebMethodGroup = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Select(m => m.Id).FirstOrDefault();
                     foreach (var itemRelation in itemRelations)
                     {
                         // This compares metaItem with itself, so the branch runs for every
@@ -415,7 +413,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     exportLogFileId = _exportLogFilesRepository.Add(exportlogFileForDb).Id;
                                 });
 
-                                var metaItemContentType = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Id;
+                                var metaItemContentType = _metaItemRepository.GetMetaItemByName("WebMethodGroup").Select(m => m.Id).FirstOrDefault();
                                 if (metaItemContentType > 0)
                                 {
                                     // The id of the "ContentType Management" item related to the
@@ -513,7 +511,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
             try
             {
-                var webApplicationMetaItemIds = _metaItemRepository.GetMetaItemsByType("WebServiceApplication").Select(s => s.Id).ToList();
+                var webApplicationMetaItemIds = _metaItemRepository.GetMetaItemsByType("WebServiceApplication", 0).Select(s => s.Id).ToList();
                 if (webApplicationMetaItemIds != null && webApplicationMetaItemIds.Count > 0)
                 {
                     var webApplicationItems = _itemRepository.GetItemsByMetaItems(webApplicationMetaItemIds).ToList();

@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TestSyncLibrary.Actions.Common;
+using TestSyncLibrary.Actions.DiagramActions;
 using TestSyncLibrary.Common;
+using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions;
-using TestSyncLibrary.Interfaces.Connectors;
 using TestSyncLibrary.Repository;
-using TestSyncLibrary.Repository.APIModels;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Tenant;
 
 namespace TestSyncLibrary.Actions.ItemActions
 {

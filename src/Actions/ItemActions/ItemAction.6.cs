@@ -1,11 +1,14 @@
 using System.Data;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions;
+using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 
 namespace TestSyncLibrary.Actions.ItemActions;
@@ -120,6 +123,19 @@ public partial class ItemAction : AbstractAction
         }
 
         return licenceItem;
+    }
+
+    /// <summary>
+    /// All non-deleted items of one meta item, mapped without their child items; includeProperties
+    /// adds each item's properties.
+    /// </summary>
+    private ItemListResponse GetAllItems(int metaItemId, bool includeProperties)
+    {
+        return new ItemListResponse
+        {
+            Items = MapItemsInfo(_itemRepository.GetAllItemsByMetaItem(metaItemId).ToList(), false, includeProperties),
+            StatusCode = "200"
+        };
     }
 
     #endregion Public Methods

@@ -8,10 +8,9 @@ using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Common.Dto;
-using TestSyncLibrary.Resources.Enums;
+using TestSyncLibrary.Common.Enums;
 using System.Data;
 using System.Security.Claims;
-using TestSyncLibrary.Common.Event;
 using TestSyncLibrary.DapperExtensions;
 using TestSyncLibrary.Actions.CommonActions;
 
@@ -115,7 +114,7 @@ namespace TestSyncLibrary.Actions.ItemActions
 
             var contextMessage = string.Empty;
             // The SystemUser meta items are passed on so the duplicate check can span all of them.
-            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser").ToList();
+            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser", 0).ToList();
             if (!CheckForDuplicateItemName(request.Name, request.ParentId, request.MetaItemId, null, userMetaItem, out contextMessage))
             {
                 response.StatusMessage = contextMessage;
@@ -443,7 +442,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             }
 
             var contextMessage = string.Empty;
-            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser").ToList();
+            var userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser", 0).ToList();
             // The name is checked against the destination parent. Because the check runs only for
             // top-level items, a copy into a parent skips it.
             if (!CheckForDuplicateItemName(itemName, destinationItemParentId, destinationItemMetaitemId, null, userMetaItem, out contextMessage))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TestSyncLibrary.Actions.Common;
+using TestSyncLibrary.Actions.ItemRelationPropertyActions;
 using TestSyncLibrary.Actions.MetaItemActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
@@ -11,11 +12,6 @@ using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Resources.Resources;
-using static TestSyncLibrary.Actions.ItemRelationPropertyActions.ItemRelationPropertyActionResponses;
-using static TestSyncLibrary.Actions.ItemServiceRelationActions.ItemServiceRelationActionResponse;
-using static TestSyncLibrary.Actions.MetaItemActions.MetaItemActionResponse;
-using static TestSyncLibrary.Actions.MetaItemPropertyActions.MetaItemPropertyActionReponses;
-using static TestSyncLibrary.Actions.MetaItemRelationActions.MetaItemRelationActionResponse;
 
 namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 {

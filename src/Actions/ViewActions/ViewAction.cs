@@ -6,18 +6,16 @@ using System.Text.Json;
 using ViewActions;
 using System.Data.SqlTypes;
 using TestSyncLibrary.Actions.Common;
+using TestSyncLibrary.Actions.DiagramActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.DapperExtensions;
-using TestSyncLibrary.Common.Utility;
-using TestSyncLibrary.Actions.GroupActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Repository.Models.Common;
 using TestSyncLibrary.Actions.CommonActions;
 
 
@@ -207,7 +205,7 @@ namespace TestSyncLibrary.Actions.ViewActions
                 }
                 IList<ViewTypeDto> viewTypes = GetViewTypes(request.ViewType);
                 List<ViewTypeWithViewsDto> ViewTypesWithViews = new List<ViewTypeWithViewsDto>();
-                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, orgId: request.OrgId).ToList();
+                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, EnterpriseId: request.OrgId).ToList();
                 IList<ViewDto> mappedViews = new List<ViewDto>();
                 foreach (var item in views)
                 {
@@ -248,7 +246,7 @@ namespace TestSyncLibrary.Actions.ViewActions
             try
             {
                 List<int> diagramTemplateTypeIds = _diagramTemplateRepository.GetAll().Select(x => x.TypeId).ToList();
-                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, orgId: request.OrgId).ToList();
+                List<ICView> views = _viewRepository.GetViewsByStartPoint(request.MetaItemId, EnterpriseId: request.OrgId).ToList();
                 List<ViewDto> mappedViews = new List<ViewDto>();
                 foreach (var itemView in views)
                 {
