@@ -521,6 +521,10 @@ namespace TestSyncLibrary.Actions.CommonActions
         /// UnAutorized 
         /// </summary>
         public const string UnAutorized = "401";
+        /// <summary>
+        /// IsDeleted: the entity status that marks a soft-deleted row in its Status JSON
+        /// </summary>
+        public const int IsDeleted = (int)TestSyncLibrary.Common.Enums.EntityStatus.Deleted;
         
 
         #endregion

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text.Json;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Helpers;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 

@@ -1,5 +1,4 @@
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Helpers;
 using TestSyncLibrary.Repository.Models;
 
 namespace TestSyncLibrary.Actions.DiagramActions

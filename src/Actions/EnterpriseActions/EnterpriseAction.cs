@@ -8,7 +8,6 @@ using TestSyncLibrary.Common.Cache;
 using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Extensions;
 using TestSyncLibrary.DapperExtensions;
 using TestSyncLibrary.DapperExtensions.Enums;
 using TestSyncLibrary.DapperExtensions.Interfaces;

@@ -15,7 +15,6 @@ using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Extensions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 

@@ -20,7 +20,6 @@ using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Actions.ItemMetaitemRelationActions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
-using TestSyncLibrary.Common.Helpers;
 using log4net;
 
 namespace TestSyncLibrary.Actions.ExportActions

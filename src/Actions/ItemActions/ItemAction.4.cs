@@ -5,7 +5,6 @@ using System.Transactions;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Extensions;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Interfaces;

@@ -416,7 +416,7 @@ namespace TestSyncLibrary.Actions.MetaItemActions
                 ClonedMetaItemId = repoMetaItem.ClonedMetaItemId,
                 EnterpriseId = repoMetaItem.HostEnterpriseId,
                 PerspectiveId = repoMetaItem.PerspectiveId,
-                SortType = repoMetaItem.SortType,
+                SortType = repoMetaItem.SortType ?? 0,
                 Style = repoMetaItem.Style ?? string.Empty,
                 Status = GetDtoListObject<StatusDto>(repoMetaItem.Status),
                 ChildMetaItems = includeChildMetaItems ? MapChildMetaItems(repoMetaItem.Id) : null

@@ -42,7 +42,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
         /// </summary>
         int recordCount = 999;
         private ExportDto exportDto = new ExportDto();
-        public SharePointSyncAction(IGenericDatabase TenantDbContext, MongoDatabase MongoDatabase, int? userId)
+        public SharePointSyncAction(IGenericDatabase TenantDbContext, MongoDatabase MongoDatabase, int? userId = null)
             : base(TenantDbContext, MongoDatabase, userId)
         {
             InitializeRepositories();

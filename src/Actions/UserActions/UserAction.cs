@@ -25,7 +25,6 @@ using TestSyncLibrary.Common.Util;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Enums;
-using TestSyncLibrary.Common.Helpers;
 
 namespace TestSyncLibrary.Actions.UserActions
 {
