@@ -111,6 +111,34 @@ namespace Microsoft.SharePoint.Client.Taxonomy.ContentTypeSync
             ct.Published = true;
         });
     }
+
+    /// <summary>
+    /// Pulls published content types into a site collection at once: each is copied (same id, name, group
+    /// and field links) from the site collection that published it into the root web of siteUrl's site collection.
+    /// </summary>
+    public class ContentTypeSubscriber : ClientObject
+    {
+        public ContentTypeSubscriber(ClientRuntimeContext context, Site site) : base(context, () => site.S, "Site", true)
+        {
+        }
+
+        public void SyncContentTypesFromHubSite2(string siteUrl, IList<string> contentTypeIds)
+        {
+            var ids = contentTypeIds.ToList();
+            Ctx.Q(() =>
+            {
+                var target = (Farm.FindWeb(siteUrl) ?? throw Farm.NotFound("Site " + siteUrl)).Site.RootWeb;
+                foreach (var id in ids)
+                {
+                    bool Match(CtS c) => string.Equals(c.Id, id, StringComparison.OrdinalIgnoreCase);
+                    if (target.ContentTypes.Any(Match)) continue;
+                    var src = Farm.Sites.Where(s => s.RootWeb != target).SelectMany(s => s.RootWeb.ContentTypes).FirstOrDefault(c => c.Published && Match(c))
+                              ?? throw Farm.Error("The content type " + id + " is not published by a hub.", "System.ArgumentException");
+                    Farm.CopyCtToWeb(src, target);
+                }
+            });
+        }
+    }
 }
 
 namespace Microsoft.SharePoint.Client.Publishing.Navigation
@@ -309,11 +337,80 @@ namespace Microsoft.SharePoint.Client.Sharing
 
 namespace Microsoft.SharePoint.Client.WebParts
 {
-    /// <summary>Named by the library only; it has no members here.</summary>
-    public class WebPart
+    public enum PersonalizationScope
     {
-        internal WebPart()
+        User = 0,
+        Shared = 1,
+    }
+
+    /// <summary>The web parts of a page file (a list's form pages hold one each).</summary>
+    public class LimitedWebPartManager : ClientObject
+    {
+        internal LimitedWebPartManager(ClientRuntimeContext ctx, File file) : base(ctx, () => file.S, "File", true)
         {
+            WebParts = new WebPartDefinitionCollection(ctx, () => file.S);
+        }
+
+        public WebPartDefinitionCollection WebParts { get; }
+    }
+
+    /// <summary>The web parts on a page.</summary>
+    public class WebPartDefinitionCollection : ClientObjectCollection<WebPartDefinition>
+    {
+        internal WebPartDefinitionCollection(ClientRuntimeContext ctx, Func<object> file)
+            : base(ctx, file, o => ((ItemS)o).WebParts.Select(w => new WebPartDefinition(ctx, w)), "File", true)
+        {
+        }
+    }
+
+    /// <summary>A web part on a page; property changes are sent by SaveWebPartChanges.</summary>
+    public class WebPartDefinition : ClientObject
+    {
+        internal WebPartDefinition(ClientRuntimeContext ctx, WebPartS part) : base(ctx, () => part, "Web part")
+        {
+            WebPart = new WebPart(ctx, part);
+        }
+
+        public WebPart WebPart { get; }
+
+        public void SaveWebPartChanges()
+        {
+            var changes = WebPart.Properties.Pending.ToList();
+            WebPart.Properties.Pending.Clear();
+            Ctx.Q(() =>
+            {
+                foreach (var kv in changes) Farm.Put(((WebPartS)Backing).Properties, kv.Key, kv.Value);
+            });
+        }
+    }
+
+    /// <summary>A web part and its properties.</summary>
+    public class WebPart : ClientObject
+    {
+        internal WebPart(ClientRuntimeContext ctx, WebPartS part) : base(ctx, () => part, "Web part")
+        {
+            Properties = new PropertyValues(ctx, () => part.Properties);
+        }
+
+        public PropertyValues Properties { get; }
+    }
+}
+
+namespace Microsoft.SharePoint.Client
+{
+    /// <summary>Named values; values set stay on the client (and read back) until their owner saves them.</summary>
+    public class PropertyValues : ClientObject
+    {
+        internal readonly Dictionary<string, object> Pending = new();
+
+        internal PropertyValues(ClientRuntimeContext ctx, Func<Dictionary<string, object>> values) : base(ctx, values, "Properties")
+        {
+        }
+
+        public object this[string propertyName]
+        {
+            get => Pending.TryGetValue(propertyName, out var v) ? v : ((Dictionary<string, object>)Backing).GetValueOrDefault(propertyName);
+            set => Pending[propertyName] = value;
         }
     }
 }

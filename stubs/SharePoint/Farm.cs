@@ -34,6 +34,21 @@ namespace SharePointStandIn
         {
             lock (Farm.Sync) Farm.Directory.Add(loginName);
         }
+
+        /// <summary>Adds an enterprise custom field to a Project Web App and returns its internal name.</summary>
+        public static string AddCustomField(string pwaUrl, string name, string internalName = null)
+        {
+            internalName ??= "Custom_" + Guid.NewGuid().ToString("N");
+            lock (Farm.Sync) Farm.CustomFieldsOf(pwaUrl).Add(new CustomFieldS(name, internalName));
+            return internalName;
+        }
+
+        /// <summary>The value a project holds for an enterprise custom field (by internal name), or null.</summary>
+        public static object ProjectFieldValue(string pwaUrl, string projectName, string internalName)
+        {
+            lock (Farm.Sync)
+                return Farm.ProjectsOf(pwaUrl).FirstOrDefault(p => p.Name == projectName)?.CustomFields.GetValueOrDefault(internalName);
+        }
     }
 
     /// <summary>Property bag whose writes are undone when the batch that made them fails.</summary>
@@ -150,6 +165,7 @@ namespace SharePointStandIn
         public readonly Coll<CtS> ContentTypes = new();
         public readonly Coll<ViewS> Views = new();
         public readonly Coll<ItemS> Items = new();
+        public readonly Coll<ItemS> Forms = new();
         public bool IsLibrary => TemplateType is 101 or 109 or 119;
         public string RootUrl => Farm.Combine(Web.ServerRelativeUrl, IsLibrary ? Leaf : "Lists/" + Leaf);
         public FieldS Field(string internalName) => Fields.FirstOrDefault(f => f.InternalName == internalName);
@@ -216,6 +232,7 @@ namespace SharePointStandIn
         public ListS List;
         public readonly Dictionary<string, object> Values = new();
         public byte[] Content { get => G<byte[]>(); set => S(value); }
+        public readonly Coll<WebPartS> WebParts = new();
         public object this[string k]
         {
             get => k == "ID" ? Id : Values.TryGetValue(k, out var v) ? v : null;
@@ -223,6 +240,11 @@ namespace SharePointStandIn
         }
         public string FileRef => (string)this["FileRef"];
         public bool IsFolder => Equals(this["FSObjType"], 1);
+    }
+
+    internal class WebPartS
+    {
+        public readonly Dictionary<string, object> Properties = new();
     }
 
     internal class NavS : Node
@@ -271,10 +293,15 @@ namespace SharePointStandIn
 
     internal class ProjectS : Node
     {
+        public Guid Id;
+        public string Description;
+        public readonly Dictionary<string, object> CustomFields = new();
         public string Name { get => G<string>(); set => S(value); }
         public string DraftName { get => G<string>(); set => S(value); }
         public bool CheckedOut { get => G<bool>(); set => S(value); }
     }
+
+    internal sealed record CustomFieldS(string Name, string InternalName);
 
     /// <summary>The farm itself: state, batch undo, provisioning, field XML and CAML.</summary>
     internal static class Farm
@@ -283,6 +310,7 @@ namespace SharePointStandIn
         internal static readonly Coll<SiteS> Sites = new();
         internal static readonly HashSet<string> Directory = new(StringComparer.OrdinalIgnoreCase);
         internal static readonly Dictionary<string, Coll<ProjectS>> Projects = new(StringComparer.OrdinalIgnoreCase);
+        internal static readonly Dictionary<string, Coll<CustomFieldS>> CustomFields = new(StringComparer.OrdinalIgnoreCase);
         internal static Guid TermStoreId = Guid.NewGuid();
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static List<Action> undo;
@@ -292,6 +320,7 @@ namespace SharePointStandIn
             Sites.Clear();
             Directory.Clear();
             Projects.Clear();
+            CustomFields.Clear();
             TermStoreId = Guid.NewGuid();
         }
 
@@ -364,6 +393,9 @@ namespace SharePointStandIn
             var k = NormPath(Key(url));
             return Sites.SelectMany(s => AllWebs(s.RootWeb)).FirstOrDefault(w => NormPath(Key(w.Url)) == k);
         }
+        internal static Coll<ProjectS> ProjectsOf(string pwaUrl) => Projects.TryGetValue(NormPath(Key(pwaUrl)), out var p) ? p : Projects[NormPath(Key(pwaUrl))] = new();
+        internal static Coll<CustomFieldS> CustomFieldsOf(string pwaUrl) => CustomFields.TryGetValue(NormPath(Key(pwaUrl)), out var f) ? f : CustomFields[NormPath(Key(pwaUrl))] = new();
+
         internal static SiteS FindSite(string url)
         {
             var k = NormPath(Key(url));
@@ -474,6 +506,14 @@ namespace SharePointStandIn
             view.Fields.Add(list.IsLibrary ? "LinkFilename" : "LinkTitle");
             list.Views.Add(view);
             list.DefaultViewId = view.Id;
+            foreach (var form in new[] { "DispForm.aspx", "EditForm.aspx", "NewForm.aspx" })
+            {
+                var page = new ItemS { List = list };
+                page["FileRef"] = Combine(list.IsLibrary ? Combine(list.RootUrl, "Forms") : list.RootUrl, form);
+                page["FileLeafRef"] = form;
+                page.WebParts.Add(new WebPartS());
+                list.Forms.Add(page);
+            }
             web.Lists.Add(list);
             return list;
         }
@@ -504,6 +544,23 @@ namespace SharePointStandIn
                 EnsureListField(list, FieldOfLink(src, l));
             }
             list.ContentTypes.Add(ct);
+            return ct;
+        }
+
+        /// <summary>Copies a content type into a root web under the same id, with the site columns it links.</summary>
+        internal static CtS CopyCtToWeb(CtS src, WebS web)
+        {
+            var ct = new CtS { Id = src.Id, ParentId = src.ParentId, Web = web };
+            ct.Name = src.Name;
+            ct.Group = src.Group;
+            ct.Description = src.Description;
+            foreach (var l in src.Links)
+            {
+                ct.Links.Add(CopyLink(l));
+                var f = FieldOfLink(src, l);
+                if (f != null && web.SiteField(f.Id) == null) web.Fields.Add(f.Copy());
+            }
+            web.ContentTypes.Add(ct);
             return ct;
         }
 
@@ -663,10 +720,21 @@ namespace SharePointStandIn
             return it == null ? null : new FolderRef(list, it);
         }
 
+        /// <summary>A file of a library, or a form page (DispForm, EditForm, NewForm) of a list.</summary>
         internal static ItemS FindFile(WebS web, string serverRelativeUrl)
         {
             var list = ListAt(web, serverRelativeUrl);
-            return list?.Items.FirstOrDefault(i => !i.IsFolder && list.IsLibrary && Same(i.FileRef, serverRelativeUrl));
+            return list?.Items.FirstOrDefault(i => !i.IsFolder && list.IsLibrary && Same(i.FileRef, serverRelativeUrl))
+                   ?? list?.Forms.FirstOrDefault(i => Same(i.FileRef, serverRelativeUrl));
+        }
+
+        /// <summary>The "Site Pages" library of a web, created when missing, with a file for each stored page.</summary>
+        internal static ListS EnsureSitePages(WebS web)
+        {
+            var list = web.Lists.FirstOrDefault(l => l.TemplateType == 119) ?? NewList(web, "Site Pages", 119, null, "SitePages");
+            foreach (var name in web.Pages.Keys.ToList().Where(n => FindFile(web, Combine(list.RootUrl, n)) == null))
+                AddFile(new FolderRef(list, null), name, null, false);
+            return list;
         }
 
         internal static FolderRef CreateFolder(FolderRef parent, string name)

@@ -440,6 +440,18 @@ namespace Microsoft.SharePoint.Client
         internal ItemS S => (ItemS)Backing;
         public int Id => S.Id;
 
+        /// <summary>For a Site Pages item the file name without ".aspx", else the Title.</summary>
+        public string DisplayName
+        {
+            get
+            {
+                var it = S;
+                return it.List.TemplateType == 119 && it["FileLeafRef"] is string leaf
+                    ? (leaf.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase) ? leaf[..^5] : leaf)
+                    : it["Title"] as string;
+            }
+        }
+
         public object this[string fieldName]
         {
             get => pending.TryGetValue(fieldName, out var v) ? v : S[fieldName];
@@ -539,5 +551,7 @@ namespace Microsoft.SharePoint.Client
         internal ItemS S => (ItemS)Backing;
         public string ServerRelativeUrl => S.FileRef;
         public ListItem ListItemAllFields => new(Ctx, () => S.List, () => S, false, "File item");
+
+        public WebParts.LimitedWebPartManager GetLimitedWebPartManager(WebParts.PersonalizationScope scope) => new(Ctx, this);
     }
 }

@@ -43,6 +43,15 @@ namespace Microsoft.SharePoint.Client
             return list;
         }
 
+        /// <summary>The "Site Pages" library, created when missing; the web's saved pages are its files.</summary>
+        public static List EnsureSitePagesLibrary(this ListCollection lists)
+        {
+            var list = new List(lists.Ctx, () => null, "Site Pages");
+            lists.Ctx.Q(() => list.Bind(Farm.EnsureSitePages(lists.WebState)));
+            lists.Ctx.ExecuteQuery();
+            return list;
+        }
+
         /// <summary>Creates the folders of a web-relative path inside a library that are missing.</summary>
         public static Folder EnsureFolderPath(this Web web, string webRelativeUrl)
         {
@@ -342,7 +351,7 @@ namespace PnP.Core.Model.SharePoint
     {
         ContentRollup, BingMap, ContentEmbed, DocumentEmbed, Image, ImageGallery, LinkPreview, NewsFeed, NewsReel,
         PowerBIReportEmbed, QuickChart, SiteActivity, VideoEmbed, YammerEmbed, Events, GroupCalendar, Hero, List,
-        PageTitle, People, QuickLinks, ThirdParty,
+        PageTitle, People, QuickLinks, ThirdParty, Sites,
     }
 
     public enum PageHeaderLayoutType
@@ -530,7 +539,11 @@ namespace PnP.Core.Model.SharePoint
         public string Save(string pageName = null)
         {
             if (pageName != null) name = pageName;
-            lock (Farm.Sync) web.Pages[name] = Copy(null);
+            lock (Farm.Sync)
+            {
+                web.Pages[name] = Copy(null);
+                Farm.EnsureSitePages(web);
+            }
             return name;
         }
 

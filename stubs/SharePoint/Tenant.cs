@@ -133,6 +133,9 @@ namespace Microsoft.ProjectServer.Client
 
         public ProjectCollection Projects => projects ??= new ProjectCollection(this);
 
+        /// <summary>The enterprise custom fields of the Project Web App (SharePointFarm.AddCustomField).</summary>
+        public CustomFieldCollection CustomFields => new(this);
+
         /// <summary>Runs the queued project jobs.</summary>
         public void WaitForQueue(QueueJob job, int timeoutSeconds) => ExecuteQuery();
     }
@@ -147,6 +150,53 @@ namespace Microsoft.ProjectServer.Client
         }
 
         public QueueJob Update() => new(Ctx);
+
+        /// <summary>Adds a project when the batch runs; a name already taken fails.</summary>
+        public PublishedProject Add(ProjectCreationInformation parameters)
+        {
+            var (id, name, description) = (parameters.Id, parameters.Name, parameters.Description);
+            var project = new PublishedProject(Ctx, null);
+            Ctx.Q(() =>
+            {
+                var projects = Farm.ProjectsOf(Ctx.Url);
+                if (projects.Any(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)))
+                    throw Farm.Error("A project named " + name + " already exists.");
+                var p = new ProjectS { Id = id, Description = description };
+                p.Name = name;
+                projects.Add(p);
+                project.Bind(p);
+            });
+            return project;
+        }
+    }
+
+    /// <summary>Parameters of ProjectCollection.Add.</summary>
+    public class ProjectCreationInformation
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+    }
+
+    /// <summary>The enterprise custom fields of a Project Web App.</summary>
+    public class CustomFieldCollection : ClientObjectCollection<CustomField>
+    {
+        internal CustomFieldCollection(ProjectContext ctx)
+            : base(ctx, () => Farm.CustomFieldsOf(ctx.Url), o => ((Coll<CustomFieldS>)o).Select(f => new CustomField(ctx, f)), "Project Web App")
+        {
+        }
+    }
+
+    /// <summary>An enterprise custom field.</summary>
+    public class CustomField : ClientObject
+    {
+        internal CustomField(ClientRuntimeContext ctx, CustomFieldS field) : base(ctx, () => field, "Custom field")
+        {
+        }
+
+        CustomFieldS F => (CustomFieldS)Backing;
+        public string Name => F.Name;
+        public string InternalName => F.InternalName;
     }
 
     /// <summary>A published project.</summary>
@@ -183,6 +233,14 @@ namespace Microsoft.ProjectServer.Client
         }
 
         public string Name { get => project.S.DraftName ?? project.S.Name; set => Ctx.Q(() => project.S.DraftName = value); }
+
+        /// <summary>Stores the value on the project; it must be checked out.</summary>
+        public void SetCustomFieldValue(string internalName, object value) => Ctx.Q(() =>
+        {
+            var p = project.S;
+            if (!p.CheckedOut) throw Farm.Error("The project " + p.Name + " is not checked out.");
+            Farm.Put(p.CustomFields, internalName, value);
+        });
 
         public void Update()
         {
