@@ -38,7 +38,7 @@ new ViewAction(db, null).Post(new ViewPostRequest { Name = "Lists", TypeId = Ite
 
 // Jobs 1-4: the action calls that SyncTool.GetViewTest, GetItemName, GetView and GetStartPointItems make.
 string filter = new SharePointSyncAction(db, null, 0).GetViewDataByViewNameAndStartPoint(beta, "Lists", "Portal", "job1", "tenant", dir);
-Console.WriteLine($"1. filter: {filter}\n{System.IO.File.ReadAllText(Path.Combine(dir, "tenant", $"Portal-{beta}-job1.txt"))}");
+Console.WriteLine($"1. filter: {filter}\nPortal-{beta}-job1.txt:\n{System.IO.File.ReadAllText(Path.Combine(dir, "tenant", $"Portal-{beta}-job1.txt"))}");
 Console.WriteLine($"2. item {alpha}: {new ItemAction(db, null).Get(alpha)}");
 new SharePointViewExportAction(db, null).GetView("Portal", "Lists", "job3", "tenant", dir);
 Console.WriteLine($"3. Portal-job3.txt:\n{System.IO.File.ReadAllText(Path.Combine(dir, "tenant", "Portal-job3.txt"))}");
