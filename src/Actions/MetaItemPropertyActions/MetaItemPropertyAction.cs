@@ -1046,12 +1046,13 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
             // default value do not block a delete.
             if (itemPropertyValuesCount > 0 && AreMetaItemPropertiesInUse(MetaItemId,request.Id))
             {
+                response.StatusCode = "400";
                 response.StatusMessage = string.Format(Resources.Resources.Resource.MetaItemPropertyIsInUse, SystemMetaItems.MetaItemProperty);
                 return false;
             }
 
-            // The status code is cleared only on success. On refusal it stays "400" from
-            // ValidateDeleteRequest, and Delete returns without touching the property.
+            // The status code is cleared only on success. On refusal it is "400", and Delete
+            // returns without touching the property.
             response.StatusCode = null;
             return true;
         }
