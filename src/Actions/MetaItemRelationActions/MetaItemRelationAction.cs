@@ -707,6 +707,7 @@ public class MetaItemRelationAction : AbstractAction
         // again is refused.
         if (!IsRelationExists(request.FromMetaItemId, request.ToMetaItemId))
         {
+            response.StatusCode = "400";
             response.StatusMessage = EvvevanLanguage.Resource.RelationAlreadyExists;
             return false;
         }
