@@ -163,5 +163,42 @@ namespace TestSyncLibrary.Tests
             Ok(action.Delete(new MetaItemRelationPropertyDeleteRequest { Id = role }));
             Assert.Empty(action.Get(new MetaItemRelationPropertyListRequest { Id = relation }).MetaItemRelationProperties);
         }
+
+        [Fact]
+        public void MetaItemsAreReadFromTheStoredMetaItems()
+        {
+            int customer = MetaItem("Customer");
+            int address = MetaItem("Address", customer);
+            int clone = Seed.ClonedMetaItem(_test.Db, customer, _typeId, _enterprisePerspectiveId);
+            int roles = Seed.SystemMetaItem(_test.Db, "Generic Roles", _typeId, _enterprisePerspectiveId);
+            int contoso = Seed.Item(_test.Db, customer, "Contoso");
+            int acme = new TestSyncLibrary.Repository.EnterprisePerspectiveRepository(_test.Db).GetById(_enterprisePerspectiveId).HostEnterpriseId;
+            var action = new MetaItemAction(_test.Db, null);
+
+            var read = Ok(action.Get(new MetaItemRequest { Id = customer })).MetaItem;
+            Assert.Equal(("Customer", _typeId, acme, (int?)null), (read.Name, read.Type, read.EnterpriseId, read.ParentId));
+            Assert.Equal("Address", Assert.Single(read.ChildMetaItems).Name);
+            Assert.Equal("Customer", Ok(action.Get(new MetaItemRequest { Id = clone, IncludeChildMetaItems = false })).MetaItem.Name);
+            Assert.Equal(customer, Ok(action.Get(new MetaItemByNameRequest { Name = "customer", OrgId = acme })).MetaItem.Id);
+            Assert.Equal(roles, Ok(action.Get(new MetaItemByNameRequest { Name = "Generic Roles", IsSytemMetaItem = true })).MetaItem.Id);
+            Assert.Equal(address, Ok(action.Get(new MetaItemIdByNameRequest { Name = "ADDRESS" })).MetaItemId);
+            Assert.Equal("Address", Assert.Single(Ok(action.Get(new MetaItemChildrenRequest { MetaItemId = customer, MetaItemTypeId = _typeId })).MetaItems).Name);
+
+            Assert.Equal(new[] { "Address", "Customer", "Customer", "Generic Roles" }, action.GetMetaItemByType("Entity", acme).Select(m => m.Name).OrderBy(n => n));
+            Assert.Equal(customer, action.GetMetaItemIdByName("Customer", false));
+            Assert.Equal("Customer", action.GetMetaItemWordValue(clone, WordPurpose.Name));
+            Assert.Equal(customer, action.GetParentMetaItem(address));
+            Assert.True(action.IsMetaItemExists(address));
+            var perspective = action.GetPerspectiveOfMetaItem(contoso);
+            Assert.Equal((customer, "Customer", "Acme", "Business"), (perspective.Id, perspective.Name, perspective.EnterpriseName, perspective.PerspectiveName));
+            Assert.Equal("Customer", action.GetEnterpriseAndPerspectiveByMetaItemId(clone).Name);
+            Assert.Equal(new[] { "Address", "Customer" }, action.GetPerspectiveOfMetaItemByIds(new List<int> { customer, address }).Select(m => m.Name).OrderBy(n => n));
+
+            // The lookups that miss.
+            Assert.Equal("400", action.Get(new MetaItemRequest { Id = 0 }).StatusCode);
+            Assert.Equal("404", action.Get(new MetaItemByNameRequest { Name = "Customer", OrgId = acme + 1 }).StatusCode);
+            Assert.Equal(0, action.Get(new MetaItemIdByNameRequest { Name = "Generic Roles", IsSytemMetaItem = true, OrgId = acme + 1 }).MetaItemId);
+            Assert.Equal("404", action.Get(new MetaItemChildrenRequest { MetaItemId = customer, MetaItemTypeId = _typeId + 1 }).StatusCode);
+        }
     }
 }
