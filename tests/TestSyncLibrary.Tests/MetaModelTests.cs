@@ -56,6 +56,11 @@ namespace TestSyncLibrary.Tests
             read = Assert.Single(action.Get(new MetaItemPropertyListRequest { Id = customer }).MetaItemProperties);
             Assert.Equal(("Color", "Red", true), (read.Name, read.DefaultWordValue, read.IsPropertyInUse));
 
+            Assert.Equal(created.Id, Ok(action.Get(new MetaItemPropertyByNameRequest { Id = customer, Name = "Color" })).MetaItemProperty.Id);
+            var inUse = Ok(action.Get(new MetaItemPropertyInUseRequest { Id = created.Id }));
+            Assert.Equal(new[] { "Id", "Customer", "Value" }, inUse.Columns.Select(c => c.Name));
+            Assert.Contains("\"Customer\":\"Contoso\",\"Value\":\"Blue\"", inUse.Data);
+
             var refused = action.Delete(new MetaItemPropertyDeleteRequest { Id = created.Id });
             Assert.Equal(("400", string.Format(Resource.MetaItemPropertyIsInUse, SystemMetaItems.MetaItemProperty)), (refused.StatusCode, refused.StatusMessage));
 
