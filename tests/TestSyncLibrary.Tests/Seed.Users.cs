@@ -1,4 +1,7 @@
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Repository;
+using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 
 namespace TestSyncLibrary.Tests
@@ -17,6 +20,41 @@ namespace TestSyncLibrary.Tests
                 throw new InvalidOperationException("Seed item " + name + ": " + response.StatusCode + " " + response.StatusMessage);
             }
             return response.Id;
+        }
+
+        /// <summary>
+        /// A system meta item: a meta item whose name word has the root word "MetaItem" as its semantic word.
+        /// </summary>
+        public static int SystemMetaItem(IGenericDatabase db, string name, int typeId, int enterprisePerspectiveId)
+        {
+            int id = MetaItem(db, name, typeId, enterprisePerspectiveId);
+            var words = new WordRepository(db);
+            var root = words.GetWordByValue("MetaItem").FirstOrDefault(w => w.SemanticWordId == null);
+            int rootId = root != null ? root.Id : Word(db, "MetaItem");
+            var word = words.GetById(new MetaItemWordRepository(db).GetAll().Single(w => w.MetaItemId == id).WordId);
+            word.SemanticWordId = rootId;
+            words.Update(word);
+            return id;
+        }
+
+        /// <summary>
+        /// Relates two items through ItemRelationAction, first adding the meta item relation that it
+        /// requires (nothing in the library creates one without a meta-model editor).
+        /// </summary>
+        public static void Relation(IGenericDatabase db, int fromItemId, int toItemId)
+        {
+            var items = new ItemRepository(db);
+            int fromMetaItemId = items.GetById(fromItemId).MetaItemId, toMetaItemId = items.GetById(toItemId).MetaItemId;
+            var metaRelations = new MetaItemRelationRepository(db);
+            if (!metaRelations.GetMetaItemRelationsByMetaItemIds(fromMetaItemId, toMetaItemId).Any())
+            {
+                metaRelations.Add(new MetaItemRelation { FromMetaItemId = fromMetaItemId, ToMetaItemId = toMetaItemId, IsPrimary = true, Status = Live });
+            }
+            var response = new ItemRelationAction(db, null).Post(new ItemRelationPostRequest { FromItemId = fromItemId, ToItemId = toItemId, TenantId = "t1" });
+            if (response.StatusCode != "200")
+            {
+                throw new InvalidOperationException("Seed relation: " + response.StatusCode + " " + response.StatusMessage);
+            }
         }
     }
 }
