@@ -23,6 +23,17 @@ namespace TestSyncLibrary.Tests
         }
 
         /// <summary>
+        /// A meta item property made through MetaItemPropertyAction, with the implementation term that
+        /// the task move matches source and target properties by (nothing in the library writes one).
+        /// </summary>
+        public static int TaskProperty(IGenericDatabase db, int metaItemId, string name, int valueMetaItemId)
+        {
+            int id = new TestSyncLibrary.Actions.MetaItemPropertyActions.MetaItemPropertyAction(db, null).Post(new TestSyncLibrary.Actions.MetaItemPropertyActions.MetaItemPropertyPostRequest { MetaItemId = metaItemId, Name = name, ValueType = "Object", ValueMetaItemId = valueMetaItemId }).Result.Id;
+            new MetaItemPropertyWordRepository(db).Add(new MetaItemPropertyWord { MetaItemPropertyId = id, WordId = Word(db, name), WordPurpose = (int)TestSyncLibrary.Common.Enums.WordPurpose.Implementation_term, Status = Live });
+            return id;
+        }
+
+        /// <summary>
         /// A system meta item: a meta item whose name word has the root word "MetaItem" as its semantic word.
         /// </summary>
         public static int SystemMetaItem(IGenericDatabase db, string name, int typeId, int enterprisePerspectiveId)

@@ -1,4 +1,7 @@
 using SharePointStandIn;
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
+using TestSyncLibrary.Actions.UserActions;
 using TestSyncLibrary.Actions.WebShopActions;
 using Xunit;
 
@@ -33,6 +36,51 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("500", notACatalog.StatusCode);
             Assert.Contains("Not APPCATALOG site", notACatalog.StatusMessage);
             Assert.Equal("500", action.Post(new LoginVerifyRequest { SharePointBaseUrl = "https://contoso.example", Username = "admin@contoso.example", Password = "pw", Language = "nl", AppCatalog = "missing" }).StatusCode);
+        }
+    
+        [Fact]
+        public void MoveTasksMovesAProductsTasksToTheCustomerOrganisation()
+        {
+            var db = _test.Db;
+            int hostEp = Seed.EnterprisePerspective(db, "GM", "Main", out _);
+            int customerEp = Seed.EnterprisePerspective(db, "Customer", "Main", out _);
+            int taskType = Seed.MetaItemType(db, "Task"), objectType = Seed.MetaItemType(db, "Object");
+            int hostTasks = Seed.MetaItem(db, "GM Tasks", taskType, hostEp);
+            int customerTasks = Seed.MetaItem(db, "Tasks", taskType, customerEp);
+            Seed.MetaItem(db, "Steps", Seed.MetaItemType(db, "Step"), customerEp);
+            int products = Seed.MetaItem(db, "Products", objectType, hostEp);
+            int roles = Seed.MetaItem(db, "Roles", Seed.MetaItemType(db, "SystemRole"), customerEp);
+            int users = Seed.MetaItem(db, "Users", Seed.MetaItemType(db, "SystemUser"), customerEp);
+            int hostProduct = Seed.TaskProperty(db, hostTasks, "GM product", products), hostRole = Seed.TaskProperty(db, hostTasks, "GM Role", roles);
+            Seed.TaskProperty(db, customerTasks, "GM product", products);
+            int customerRole = Seed.TaskProperty(db, customerTasks, "GM Role", roles);
+            int advanced = Seed.Item(db, products, "Advanced"), basic = Seed.Item(db, products, "Basic");
+            int manager = Seed.Item(db, roles, "Manager"), admin = Seed.Item(db, users, "Admin");
+            var values = new ItemPropertyAction(db, null);
+            int Task(string name, int product)
+            {
+                int id = Seed.Item(db, hostTasks, name);
+                values.Put(new ItemPropertyPutRequest { ItemId = id, MetaItemPropertyId = hostProduct, ObjectItems = "{\"Id\":" + product + "}" });
+                values.Put(new ItemPropertyPutRequest { ItemId = id, MetaItemPropertyId = hostRole, ObjectItems = "{\"Id\":" + manager + "}" });
+                return id;
+            }
+            int audit = Task("Audit", advanced), intake = Task("Intake", basic);
+            // The role-to-task and role-to-admin links need their meta item relations.
+            var metaRelations = new TestSyncLibrary.Repository.MetaItemRelationRepository(db);
+            metaRelations.Add(new TestSyncLibrary.Repository.Models.MetaItemRelation { FromMetaItemId = roles, ToMetaItemId = customerTasks, IsPrimary = true, Status = Seed.Live });
+            metaRelations.Add(new TestSyncLibrary.Repository.Models.MetaItemRelation { FromMetaItemId = roles, ToMetaItemId = users, IsPrimary = true, Status = Seed.Live });
+
+            var response = new WebShopAction(db, null, 1).Post(new MoveTasksRequest { Product = "Advanced", AdminId = admin });
+
+            Assert.Null(response.StatusCode);
+            var items = new ItemAction(db, null);
+            Assert.Equal((customerTasks, hostTasks), (items.Get(new ItemRequest { Id = audit }).Item.MetaItemId, items.Get(new ItemRequest { Id = intake }).Item.MetaItemId));
+            var moved = values.Get(new ItemPropertyListRequest { Id = audit }).ItemProperties;
+            Assert.Equal("Manager", Assert.Single(moved.Single(p => p.MetaItemPropertyId == customerRole).PropertyValueItems).Name);
+            var userRoles = new UserAction(db, null, "tenant").Get(new UserRolesRequest { Id = admin, TenantId = "t1" }).Roles;
+            Assert.Equal(new[] { "Favorite", "Manager" }, userRoles.Select(r => r.Name));
+            var rolesTasks = new UserAction(db, null, "tenant").Get(new RolesTasksRequest { TenantId = "t1" }).Roles;
+            Assert.Equal("Audit", Assert.Single(rolesTasks.Single(r => r.Id == manager).Tasks).Name);
         }
     }
 }
