@@ -1,5 +1,8 @@
 using SharePointStandIn;
+using TestSyncLibrary.Actions.ExportActions;
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemMetaitemRelationActions;
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.UserActions;
 using TestSyncLibrary.Actions.WebShopActions;
@@ -81,6 +84,60 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(new[] { "Favorite", "Manager" }, userRoles.Select(r => r.Name));
             var rolesTasks = new UserAction(db, null, "tenant").Get(new RolesTasksRequest { TenantId = "t1" }).Roles;
             Assert.Equal("Audit", Assert.Single(rolesTasks.Single(r => r.Id == manager).Tasks).Name);
+        }
+    
+        [Fact]
+        public async System.Threading.Tasks.Task ADConnectorStoresTheSettingsOnTheSyncItem()
+        {
+            var db = _test.Db;
+            int ep = Seed.EnterprisePerspective(db, "GM", "Main", out _);
+            int type = Seed.MetaItemType(db, "Object");
+            int services = Seed.MetaItem(db, "WebServiceApplication", type, ep);
+            int gmRoles = Seed.MetaItem(db, "GM Role", type, ep);
+            var properties = new MetaItemPropertyAction(db, null);
+            foreach (var name in new[] { "UserName", "ServicePassword", "BaseURL", "Domain" })
+            {
+                await properties.Post(new MetaItemPropertyPostRequest { MetaItemId = services, Name = name, ValueType = "String" });
+            }
+            var action = new WebShopAction(db, null, 1);
+            var request = new ADConnectorRequest { ClientId = "client-1", ClientSecret = "secret", TenantName = "contoso", ADDomainId = "dom-9", preferredLanguage = "EN" };
+
+            action.Post(request);
+            request.ClientId = "client-2";
+            action.Post(request);
+
+            var items = new TestSyncLibrary.Repository.ItemRepository(db);
+            var sync = Assert.Single(items.GetItemByNameAndMetaItemId("AzureActiveDirectorySync", services));
+            var values = new ItemPropertyAction(db, null).Get(new ItemPropertyListRequest { Id = sync.Id }).ItemProperties.ToDictionary(p => p.Name, p => p.PropertyValueWord);
+            Assert.Equal(("client-2", "secret", "contoso", "dom-9"), (values["UserName"], values["ServicePassword"], values["BaseURL"], values["Domain"]));
+            Assert.Single(items.GetItemByNameAndMetaItemId("EvveVo webservice configurator", gmRoles));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AzureADMappingsAreCreatedReadAndUpdated()
+        {
+            var db = _test.Db;
+            int ep = Seed.EnterprisePerspective(db, "GM", "Main", out _);
+            int type = Seed.MetaItemType(db, "Object");
+            int employees = Seed.MetaItem(db, "Employee", type, ep);
+            int services = Seed.MetaItem(db, "WebServiceApplication", type, ep);
+            await new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = employees, Name = "Mail", ValueType = "String" });
+            int service = Seed.Item(db, services, "AzureActiveDirectorySync");
+            new ItemMetaitemRelationAction(db, null).Post(new ItemMetaitemRelationPostRequest { ItemIds = service.ToString(), MetaitemId = employees });
+            int relationId = new TestSyncLibrary.Repository.ItemMetaitemRelationRepository(db).GetAll().Single().Id;
+            var action = new SyncAzureADAction(db, null, 1);
+
+            var created = action.Post(new CreateAzureADMappingRequest { Name = "ad users", MappingJson = "{\"mail\":\"Mail\"}", ItemMetaItemRelationId = relationId });
+            Assert.Equal("200", created.StatusCode);
+            Assert.Equal("400", action.Post(new CreateAzureADMappingRequest { Name = "ad users", MappingJson = "{}", ItemMetaItemRelationId = relationId }).StatusCode);
+            Assert.Equal("200", action.Put(new UpdateMappingJsonRequest { Id = created.Id, Name = "ad users", MappingJson = "{\"mail\":\"Email\"}" }).StatusCode);
+            Assert.Equal("400", action.Put(new UpdateMappingJsonRequest { Id = created.Id + 1, Name = "x", MappingJson = "{}" }).StatusCode);
+
+            var mapping = action.Get(new GetAzureADMappingRequest { ItemMetaItemRelationId = relationId });
+            Assert.Equal(new[] { "Employee", "Mail" }, mapping.MetaitemProperties.Select(p => p.ColumnName));
+            Assert.Equal(created.Id + "|ad users|{\"mail\":\"Email\"}", Assert.Single(mapping.SpColumnMappings));
+            var status = action.Get(new AzureADImportStatusRequest());
+            Assert.Equal(("200", false), (status.StatusCode, status.IsXmlExportCompeted));
         }
     }
 }
