@@ -1,0 +1,71 @@
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Repository;
+using TestSyncLibrary.Repository.Models;
+using TestSyncLibrary.DapperExtensions.Interfaces;
+
+namespace TestSyncLibrary.Tests
+{
+    /// <summary>
+    /// Seeds for the user, permission, web shop and utility tests: items made through ItemAction.
+    /// </summary>
+    public static partial class Seed
+    {
+        /// <summary>A top-level item of the meta item, created as a caller creates it; returns its id.</summary>
+        public static int Item(IGenericDatabase db, int metaItemId, string name, int? parentId = null)
+        {
+            var response = new ItemAction(db, null).Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId, TenantId = "t1" });
+            if (response.Id <= 0)
+            {
+                throw new InvalidOperationException("Seed item " + name + ": " + response.StatusCode + " " + response.StatusMessage);
+            }
+            return response.Id;
+        }
+
+        /// <summary>
+        /// A meta item property made through MetaItemPropertyAction, with the implementation term that
+        /// the task move matches source and target properties by (nothing in the library writes one).
+        /// </summary>
+        public static int TaskProperty(IGenericDatabase db, int metaItemId, string name, int valueMetaItemId)
+        {
+            int id = new TestSyncLibrary.Actions.MetaItemPropertyActions.MetaItemPropertyAction(db, null).Post(new TestSyncLibrary.Actions.MetaItemPropertyActions.MetaItemPropertyPostRequest { MetaItemId = metaItemId, Name = name, ValueType = "Object", ValueMetaItemId = valueMetaItemId }).Result.Id;
+            new MetaItemPropertyWordRepository(db).Add(new MetaItemPropertyWord { MetaItemPropertyId = id, WordId = Word(db, name), WordPurpose = (int)TestSyncLibrary.Common.Enums.WordPurpose.Implementation_term, Status = Live });
+            return id;
+        }
+
+        /// <summary>
+        /// A system meta item: a meta item whose name word has the root word "MetaItem" as its semantic word.
+        /// </summary>
+        public static int SystemMetaItem(IGenericDatabase db, string name, int typeId, int enterprisePerspectiveId)
+        {
+            int id = MetaItem(db, name, typeId, enterprisePerspectiveId);
+            var words = new WordRepository(db);
+            var root = words.GetWordByValue("MetaItem").FirstOrDefault(w => w.SemanticWordId == null);
+            int rootId = root != null ? root.Id : Word(db, "MetaItem");
+            var word = words.GetById(new MetaItemWordRepository(db).GetAll().Single(w => w.MetaItemId == id).WordId);
+            word.SemanticWordId = rootId;
+            words.Update(word);
+            return id;
+        }
+
+        /// <summary>
+        /// Relates two items through ItemRelationAction, first adding the meta item relation that it
+        /// requires (nothing in the library creates one without a meta-model editor).
+        /// </summary>
+        public static void Relation(IGenericDatabase db, int fromItemId, int toItemId)
+        {
+            var items = new ItemRepository(db);
+            int fromMetaItemId = items.GetById(fromItemId).MetaItemId, toMetaItemId = items.GetById(toItemId).MetaItemId;
+            var metaRelations = new MetaItemRelationRepository(db);
+            if (!metaRelations.GetMetaItemRelationsByMetaItemIds(fromMetaItemId, toMetaItemId).Any())
+            {
+                metaRelations.Add(new MetaItemRelation { FromMetaItemId = fromMetaItemId, ToMetaItemId = toMetaItemId, IsPrimary = true, Status = Live });
+            }
+            var response = new ItemRelationAction(db, null).Post(new ItemRelationPostRequest { FromItemId = fromItemId, ToItemId = toItemId, TenantId = "t1" });
+            if (response.StatusCode != "200")
+            {
+                throw new InvalidOperationException("Seed relation: " + response.StatusCode + " " + response.StatusMessage);
+            }
+        }
+    }
+}
