@@ -32,20 +32,5 @@ namespace TestSyncLibrary.Tests
             new MetaItemEnterprisePerspectiveRepository(db).Add(new MetaItemEnterprisePerspective { MetaItemId = id, EnterprisePerspectiveId = enterprisePerspectiveId, Status = Live });
             return id;
         }
-
-        /// <summary>
-        /// A system meta item: its name word has the root semantic word "MetaItem" (seeded here,
-        /// as the tenant database holds it).
-        /// </summary>
-        public static int SystemMetaItem(IGenericDatabase db, string name, int typeId, int enterprisePerspectiveId)
-        {
-            int id = MetaItem(db, name, typeId, enterprisePerspectiveId);
-            var words = new WordRepository(db);
-            int root = Word(db, "MetaItem");
-            var nameWord = words.GetById(new MetaItemWordRepository(db).GetByMetaItemId_WithWord(id).Single().WordId);
-            nameWord.SemanticWordId = root;
-            words.Update(nameWord);
-            return id;
-        }
     }
 }
