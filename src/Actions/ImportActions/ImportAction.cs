@@ -239,6 +239,53 @@ namespace TestSyncLibrary.Actions.ImportActions
             return response;
         }
 
+        /// <summary>
+        /// Imports each listed file (ImportFileList: JSON of ImportFileDto) of the upload folder
+        /// UID through its mapping, one ImportData per row; the progress goes to the cache keys
+        /// that Post(ImportStatusRequest) reads.
+        /// </summary>
+        public ImportResponse Post(ImportRequest request)
+        {
+            ImportResponse response = new ImportResponse();
+            CacheManager cache = new CacheManager(new MemoryCacher());
+            cache.Update(CacheKeys.ImportDoneStatus, false);
+            try
+            {
+                List<MetaItem> userMetaItem = _metaItemRepository.GetMetaItemsByType("SystemUser", 0).ToList();
+                response.StatusCode = "200";
+                foreach (ImportFileDto file in GetDtoListObject<ImportFileDto>(request.ImportFileList))
+                {
+                    string filePath = Path.Combine(request.UID, file.FileName);
+                    ImportMappings mapping = _importMappingRepository.GetMappingById(file.MappingId);
+                    if (mapping == null || !IsFileExist(filePath))
+                    {
+                        response.StatusCode = "404";
+                        response.StatusMessage = string.Format(TestSyncLibrary.Resources.Resources.Resource.RecordNotFound, file.FileName);
+                        continue;
+                    }
+                    MetaItemViewDto metaItemViewDto = GetDtoObject<MetaItemViewDto>(mapping.ImportMappingJSON);
+                    List<CSVRecord> records = CsvFile.Read(filePath, new CsvDefinition { FieldSeparator = request.FieldSeperator }).ToList();
+                    ImportStatusDto status = new ImportStatusDto { FileName = file.FileName, TotalRecords = records.Count, Status = "InProgress" };
+                    for (int i = 0; i < records.Count; i++)
+                    {
+                        ImportData(records[i], metaItemViewDto, userMetaItem, true, i + 1, file.FileName);
+                        itemStack.Clear();
+                        status.ProcessedRecords = i + 1;
+                        cache.Update(string.Format(CacheKeys.ImportStatusKey, request.UID + "\\" + file.FileName), status);
+                    }
+                    status.Status = "Completed";
+                }
+            }
+            catch (Exception ex)
+            {
+                TestSyncLibrary.Common.Logger.Error(ex);
+                response.StatusCode = "500";
+                response.StatusMessage = TestSyncLibrary.Resources.Resources.Resource.ResponseWithErrorMessage + ex.Message;
+            }
+            cache.Update(CacheKeys.ImportDoneStatus, true);
+            return response;
+        }
+
         public ImportStatusResponse Post(ImportStatusRequest request)
         {
             ImportStatusResponse response = new ImportStatusResponse();
@@ -1154,7 +1201,8 @@ namespace TestSyncLibrary.Actions.ImportActions
                             Id = itemPropertyID,
                             ItemId = itemID,
                             MetaItemPropertyId = propertyViewDTO.Id,
-                            ValueWord = (metaItemPropertyValueType == MetaItemPropertyValueType.Object || metaItemPropertyValueType == MetaItemPropertyValueType.ObjectMultiSelect) ? null : propertyValue,
+                            // Put encrypts a password itself, so it gets the cell text; the log keeps the encrypted one.
+                            ValueWord = (metaItemPropertyValueType == MetaItemPropertyValueType.Object || metaItemPropertyValueType == MetaItemPropertyValueType.ObjectMultiSelect) ? null : metaItemPropertyValueType == MetaItemPropertyValueType.Password ? csvRecordLine[propertyViewDTO.CSVHeaderName] : propertyValue,
                             ObjectItems = (metaItemPropertyValueType == MetaItemPropertyValueType.Object || metaItemPropertyValueType == MetaItemPropertyValueType.ObjectMultiSelect) ? propertyValue : null
                         };
                         ItemPropertyCRUDResponse itemPropertyCRUDResponse = itemPropertyAction.Put(itemPropertyPutRequest);
@@ -1261,8 +1309,8 @@ namespace TestSyncLibrary.Actions.ImportActions
                         returnValue = propertyValue;
                         break;
                     case MetaItemPropertyValueType.Password:
-                        // A Password column is encrypted before it is stored; the value written
-                        // back is not the cell text.
+                        // A Password column is encrypted, so the import log never holds the cell
+                        // text.
                         returnValue = CryptorEngine.Encrypt(propertyValue, true);
                         break;
                     case MetaItemPropertyValueType.Date:

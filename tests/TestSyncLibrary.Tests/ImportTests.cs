@@ -1,0 +1,105 @@
+using System.Text.Json;
+using TestSyncLibrary.Actions.ImportActions;
+using TestSyncLibrary.Actions.ImportLogActions;
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Common.Enums;
+using TestSyncLibrary.Common.Util;
+using TestSyncLibrary.Repository;
+using Xunit;
+
+namespace TestSyncLibrary.Tests
+{
+    /// <summary>
+    /// Data import (P19): mappings, the CSV row import, its log and rollback, SharePoint column files, task import.
+    /// The import status lives in a process-wide cache, so these tests run one after another (one class).
+    /// </summary>
+    public class ImportTests : IDisposable
+    {
+        private readonly TestDatabase _test = new TestDatabase();
+        private readonly string _folder = Directory.CreateTempSubdirectory("import").FullName;
+
+        public void Dispose()
+        {
+            _test.Dispose();
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>The mapping of the test CSV: Application (name, Owner, Secret) with a linked Server.</summary>
+        private string Mapping(int applicationId, int serverId)
+        {
+            var server = new MetaItemViewDto { Id = serverId, FetchType = FetchType.Link };
+            server.ViewProperties.Add(new MetaItemPropertyViewDto { Id = -1, CSVHeaderName = "Server" });
+            var application = new MetaItemViewDto { Id = applicationId, FetchType = FetchType.MetaItem, ViewMetaItems = { server } };
+            application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = -1, CSVHeaderName = "Application" });
+            application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = Seed.PropertyId(_test.Db, applicationId, "Owner"), CSVHeaderName = "Owner" });
+            application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = Seed.PropertyId(_test.Db, applicationId, "Secret"), CSVHeaderName = "Secret" });
+            return JsonSerializer.Serialize(application);
+        }
+
+        /// <summary>Writes apps.csv and imports it through a new mapping; returns the import's response.</summary>
+        private ImportResponse ImportApps(ImportAction import, out int applicationId, out int serverId)
+        {
+            int enterpriseId = Seed.ImportModel(_test.Db, out applicationId, out serverId);
+            int viewId = Seed.CombinedView(_test.Db, enterpriseId, "Applications", "{}");
+            int mappingId = import.Post(new CreateImportMappingRequest { Name = "Apps", CombinedViewId = viewId, MappingJson = Mapping(applicationId, serverId) }).Id;
+            File.WriteAllText(Path.Combine(_folder, "apps.csv"), "Application;Owner;Secret;Server\nCRM;Ann;s3cret;srv1\nERP;Bob;;srv1\n");
+            return import.Post(new ImportRequest
+            {
+                UID = _folder,
+                FieldSeperator = ';',
+                ImportFileList = JsonSerializer.Serialize(new[] { new ImportFileDto { MappingId = mappingId, FileName = "apps.csv" } })
+            });
+        }
+
+        [Fact]
+        public void MappingsOfACombinedViewAreCreatedRenamedAndDeleted()
+        {
+            int enterpriseId = Seed.ImportModel(_test.Db, out _, out _);
+            int viewId = Seed.CombinedView(_test.Db, enterpriseId, "Applications", "{\"Id\":1}");
+            var import = new ImportAction(_test.Db, null);
+
+            var created = import.Post(new CreateImportMappingRequest { Name = "Apps", CombinedViewId = viewId, MappingJson = "{}" });
+            var renamed = import.Put(new ImportMappingJsonRequest { Id = created.Id, Name = "Apps 2", MappingJson = "{\"Id\":7}" });
+            // A second mapping with a taken name (in another case) is refused.
+            Assert.Equal("400", import.Post(new CreateImportMappingRequest { Name = "apps 2", CombinedViewId = viewId, MappingJson = "{}" }).StatusCode);
+
+            Assert.Equal("200", renamed.StatusCode);
+            Assert.Equal("{\"Id\":7}", import.GetImportMapping(new GetImportMappingRequest { MappingId = created.Id }).ImportMapping);
+            var view = Assert.Single(import.GetCombinedViews(new GetCombinedViewsRequest { OrgId = enterpriseId }).Views);
+            Assert.Equal(("Applications", "{\"Id\":1}"), (view.CombinedViewName, view.CombinedViewJson));
+            Assert.Equal(new[] { created.Id + "|Apps 2" }, view.MappingName);
+
+            Assert.Equal("200", import.Delete(new ImportMappingDeleteRequest { Id = created.Id }).StatusCode);
+            Assert.Empty(Assert.Single(import.GetCombinedViews(new GetCombinedViewsRequest { OrgId = enterpriseId }).Views).MappingName);
+            Assert.Null(import.GetImportMapping(new GetImportMappingRequest { MappingId = created.Id }).ImportMapping);
+        }
+
+        [Fact]
+        public void ImportingACsvCreatesItemsPropertiesRelationsAndLogRows()
+        {
+            var import = new ImportAction(_test.Db, null);
+
+            var response = ImportApps(import, out int applicationId, out int serverId);
+
+            Assert.Equal("200", response.StatusCode);
+            var items = new ItemRepository(_test.Db);
+            var crm = new ItemAction(_test.Db, null).Get(new ItemRequest { Id = items.GetItemByNameAndMetaItemId("CRM", applicationId).Single().Id, IncludeProperties = true }).Item;
+            var server = items.GetItemByNameAndMetaItemId("srv1", serverId).Single();
+            Assert.Equal("Ann", crm.ItemProperties.Single(p => p.Name == "Owner").PropertyValueWord);
+            string secret = crm.ItemProperties.Single(p => p.Name == "Secret").PropertyValueWord;
+            Assert.NotEqual("s3cret", secret);
+            Assert.Equal("s3cret", CryptorEngine.Decrypt(secret, true));
+            int erpId = items.GetItemByNameAndMetaItemId("ERP", applicationId).Single().Id;
+            // One server, related to both applications.
+            var relations = new ItemRelationRepository(_test.Db);
+            Assert.All(new[] { crm.Id, erpId }, id => Assert.Single(relations.GetItemRelationsByFromAndToItemId(server.Id, id)));
+            // Rows: 2 applications, 1 new and 1 existing server, 3 properties, 2 relations.
+            var logs = new ImportLogRepository(_test.Db).GetLogsForRollback("apps.csv", false).ToList();
+            Assert.Equal(new[] { 4, 3, 2 }, new[] { "Item", "ItemProperty", "ItemRelation" }.Select(e => logs.Count(l => l.EntityName == e)));
+            // The import leaves "done" in the cache; the status poll reports it once.
+            var status = import.Post(new ImportStatusRequest { UID = _folder, FileNames = new List<string> { "apps.csv" } });
+            Assert.True(status.IsImportCompeted);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
+using TestSyncLibrary.Actions.MetaItemRelationActions;
+using TestSyncLibrary.Actions.ViewActions;
+using TestSyncLibrary.DapperExtensions.Interfaces;
+
+namespace TestSyncLibrary.Tests
+{
+    public static partial class Seed
+    {
+        /// <summary>
+        /// Meta model for the import tests: "Application" with a free-text "Owner" and a Password
+        /// "Secret", and "Server", whose items may relate to applications. Returns the enterprise id.
+        /// </summary>
+        public static int ImportModel(IGenericDatabase db, out int applicationId, out int serverId)
+        {
+            int enterprisePerspectiveId = EnterprisePerspective(db, "Org", "Architecture", out int enterpriseId);
+            int typeId = MetaItemType(db, "Object");
+            applicationId = MetaItem(db, "Application", typeId, enterprisePerspectiveId);
+            serverId = MetaItem(db, "Server", typeId, enterprisePerspectiveId);
+            var properties = new MetaItemPropertyAction(db, null);
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Owner", ValueType = "FreeValue" }).Wait();
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Secret", ValueType = "Password" }).Wait();
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = serverId, ToMetaItemId = applicationId });
+            return enterpriseId;
+        }
+
+        /// <summary>
+        /// A combined view ("CustomGridView" type) of the enterprise, made through ViewAction; returns its id.
+        /// </summary>
+        public static int CombinedView(IGenericDatabase db, int enterpriseId, string name, string viewJson)
+        {
+            int enterprisePerspectiveId = EnterprisePerspective(db, "System", "Views", out _);
+            int typeId = MetaItemType(db, "System");
+            MetaItem(db, "Views", typeId, enterprisePerspectiveId);
+            int viewTypeId = MetaItem(db, "View Type", typeId, enterprisePerspectiveId);
+            int customGridId = new ItemAction(db, null).Post(new ItemPostRequest { MetaItemId = viewTypeId, Name = "CustomGridView" }).Id;
+            return new ViewAction(db, null).Post(new ViewPostRequest { Name = name, TypeId = customGridId, ViewJSON = viewJson, OrgId = enterpriseId, ReturnDataInResponse = false }).Id;
+        }
+
+        /// <summary>The id of the meta item property with this name.</summary>
+        public static int PropertyId(IGenericDatabase db, int metaItemId, string name)
+        {
+            return new MetaItemPropertyAction(db, null).Get(new MetaItemPropertyListRequest { Id = metaItemId }).MetaItemProperties.Single(p => p.Name == name).Id;
+        }
+    }
+}
