@@ -48,7 +48,7 @@ namespace TestSyncLibrary.Tests
             {
                 UID = _folder,
                 FieldSeperator = ';',
-                ImportFileList = JsonSerializer.Serialize(new[] { new ImportFileDto { MappingId = mappingId, FileName = "apps.csv" } })
+                ImportFileList = JsonSerializer.Serialize(new[] { new ImportFileDto { MappingId = mappingId, FileName = "missing.csv" }, new ImportFileDto { MappingId = mappingId, FileName = "apps.csv" } })
             });
         }
 
@@ -82,7 +82,8 @@ namespace TestSyncLibrary.Tests
 
             var response = ImportApps(import, out int applicationId, out int serverId);
 
-            Assert.Equal("200", response.StatusCode);
+            // missing.csv is not in the folder: it is reported, and apps.csv is imported all the same.
+            Assert.Equal("404", response.StatusCode);
             var items = new ItemRepository(_test.Db);
             var crm = new ItemAction(_test.Db, null).Get(new ItemRequest { Id = items.GetItemByNameAndMetaItemId("CRM", applicationId).Single().Id, IncludeProperties = true }).Item;
             var server = items.GetItemByNameAndMetaItemId("srv1", serverId).Single();
@@ -100,6 +101,70 @@ namespace TestSyncLibrary.Tests
             // The import leaves "done" in the cache; the status poll reports it once.
             var status = import.Post(new ImportStatusRequest { UID = _folder, FileNames = new List<string> { "apps.csv" } });
             Assert.True(status.IsImportCompeted);
+        }
+    
+        [Fact]
+        public void RollbackOfAnImportedFileRemovesItsRelationsPropertiesAndItems()
+        {
+            var import = new ImportAction(_test.Db, null);
+            ImportApps(import, out int applicationId, out int serverId);
+            var items = new ItemRepository(_test.Db);
+            int crmId = items.GetItemByNameAndMetaItemId("CRM", applicationId).Single().Id;
+            int serverItemId = items.GetItemByNameAndMetaItemId("srv1", serverId).Single().Id;
+            var logs = new ImportLogAction(_test.Db, null);
+
+            // The file name is matched without regard to case.
+            logs.Rollback(new ImportRollbackRequest { FileName = "APPS.csv" });
+
+            Assert.Empty(new ItemRelationRepository(_test.Db).GetItemRelationsByFromAndToItemId(serverItemId, crmId));
+            // Properties and items are deleted softly: Deleted joins their status.
+            Assert.All(new ItemPropertyRepository(_test.Db).GetPropertiesByItemId(crmId), p => Assert.Contains("\"Status\":4,", p.Status));
+            Assert.All(new[] { crmId, serverItemId }, id => Assert.Contains("\"Status\":4,", items.GetById(id).Status));
+            Assert.Empty(new ImportLogRepository(_test.Db).GetLogsForRollback("apps.csv"));
+        }
+
+        [Fact]
+        public void ImportLogRowsListTheImportedColumnsPerItem()
+        {
+            Seed.ImportModel(_test.Db, out int applicationId, out _);
+            int crmId = new ItemAction(_test.Db, null).Post(new ItemPostRequest { MetaItemId = applicationId, Name = "CRM" }).Id;
+            var logs = new ImportLogAction(_test.Db, null);
+
+            // CSVRowNo names the item and NewId the property made for the column.
+            logs.Post(new CreateImportLogRequest { FIleName = "columns.csv", EntityName = "MetaItemProperty", CSVRowNo = crmId, NewId = Seed.PropertyId(_test.Db, applicationId, "Owner"), Comments = "Column", ItemName = "owner" });
+            logs.Post(new CreateImportLogRequest { FIleName = "columns.csv", EntityName = "MetaItemProperty", CSVRowNo = crmId, NewId = Seed.PropertyId(_test.Db, applicationId, "Secret"), Comments = "Column", ItemName = "secret" });
+            // A row whose item does not exist is left out.
+            logs.Post(new CreateImportLogRequest { FIleName = "columns.csv", EntityName = "MetaItemProperty", CSVRowNo = 999, NewId = 1, Comments = "Column" });
+            var result = logs.Get(new ImportSPColumnResultRequest { FileName = "columns.csv" });
+
+            var item = Assert.Single(result.ImportSpColumnResults);
+            Assert.Equal((crmId, "CRM"), (item.ItemId, item.ItemName));
+            Assert.Equal(new[] { "Owner", "Secret" }, item.Children.Select(c => c.ItemName));
+        }
+
+        [Fact]
+        public void SharePointColumnFilesAreReadAndColumnMappingsKept()
+        {
+            // Mappings are listed once the WebMethodGroup meta item of enterprise 1 exists.
+            int enterprisePerspectiveId = Seed.EnterprisePerspective(_test.Db, "System", "Architecture", out _);
+            Seed.MetaItem(_test.Db, "WebMethodGroup", Seed.MetaItemType(_test.Db, "Object"), enterprisePerspectiveId);
+            File.WriteAllText(Path.Combine(_folder, "columns.csv"),
+                "DisplayName;Type;Zaaktype/Documentonderwerp\nStart date;DateTime;casetype\nStart date;DateTime;casetype\nStart date_0;Note;casetype\nAuthor;Text;document\n");
+            File.WriteAllText(Path.Combine(_folder, "notes.txt"), "not a column file");
+            var columns = new ImportSPColumnsAction(_test.Db, null);
+
+            var file = Assert.Single(columns.GetSPColumnImportedFile(new GetSPColumnImportedFileRequest { ImportPath = _folder, Culture = "en-US" }).Files);
+            var created = columns.Post(new CreateSpImportMappingRequest { Name = "Columns", MappingJson = "[]" });
+            columns.Put(new UpdateMappingJsonRequest { Id = created.Id, Name = "Columns 2", MappingJson = "[1]" });
+            var mappings = columns.GetSPColumnMapping(new GetSPColumnMappingColumnRequest { Culture = "en-US" }).SpColumnMappings;
+            columns.Delete(new DeleteImportMappingRequest { Id = created.Id });
+
+            Assert.Equal("columns.csv", file.FileName);
+            // Rows repeat and the hidden "_0" twin of a note column is skipped: two columns remain, by name.
+            Assert.Equal(new[] { ("Author", "Documentonderwerp", "FreeValue"), ("Start date", "Zaaktype", "Date") },
+                file.Columns.Select(c => (c.ColumnName, c.ColumnMetaItem, c.ColumnTypeDisplayName)));
+            Assert.Equal(new[] { created.Id + "|Columns 2|[1]" }, mappings);
+            Assert.Empty(columns.GetSPColumnMapping(new GetSPColumnMappingColumnRequest { Culture = "en-US" }).SpColumnMappings);
         }
     }
 }
