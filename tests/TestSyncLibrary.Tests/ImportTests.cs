@@ -2,6 +2,7 @@ using System.Text.Json;
 using TestSyncLibrary.Actions.ImportActions;
 using TestSyncLibrary.Actions.ImportLogActions;
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Util;
@@ -165,6 +166,43 @@ namespace TestSyncLibrary.Tests
                 file.Columns.Select(c => (c.ColumnName, c.ColumnMetaItem, c.ColumnTypeDisplayName)));
             Assert.Equal(new[] { created.Id + "|Columns 2|[1]" }, mappings);
             Assert.Empty(columns.GetSPColumnMapping(new GetSPColumnMappingColumnRequest { Culture = "en-US" }).SpColumnMappings);
+        }
+
+        [Fact]
+        public void ImportingATaskCreatesTheTaskItsStepsPropertiesAndViews()
+        {
+            int enterpriseId = Seed.TaskModel(_test.Db, out int taskMetaItemId, out int stepMetaItemId);
+            var zone = new ZoneDto { Id = 1, Component = new ComponentDto { Name = "Item Box", ComponentId = 99, Views = new List<ViewDto>
+            {
+                new ViewDto { Name = "Task tree", MetaItemName = "Task", ViewType = "Tree View" },
+                // A view of a meta item this enterprise lacks is dropped and named in the answer.
+                new ViewDto { Name = "Orders", MetaItemName = "Order", ViewType = "Tree View" }
+            } } };
+            var template = new TemplateDataDto { Steps = new List<StepDto> { new StepDto { Id = 5, Name = "Define", PageLayout = new PageLayoutDto { Zones = new List<ZoneDto> { zone } } } } };
+
+            var response = new ImportAction(_test.Db, null).Post(new ImportTaskRequest
+            {
+                OrgId = enterpriseId,
+                Name = "Onboarding",
+                Json = JsonSerializer.Serialize(template),
+                ChildItems = JsonSerializer.Serialize(new[] { new ItemDto { Id = 5, Name = "Define" } }),
+                ItemProperties = JsonSerializer.Serialize(new[] { new ItemPropertyDto { Name = "PageName", PropertyValueWord = "OnboardingPage" } })
+            });
+
+            Assert.Equal("200", response.StatusCode);
+            Assert.Contains("Orders", response.StatusMessage);
+            var items = new ItemRepository(_test.Db);
+            var task = items.GetItemByNameAndMetaItemId("Onboarding", taskMetaItemId).Single();
+            var step = items.GetItemByNameAndMetaItemId("Define", stepMetaItemId).Single();
+            Assert.Equal(task.Id, step.ParentId);
+            var properties = new ItemPropertyAction(_test.Db, null).Get(new ItemPropertyListRequest { Id = task.Id }).ItemProperties;
+            Assert.Equal("OnboardingPage", properties.Single(p => p.Name == "PageName").PropertyValueWord);
+            // The stored template points at the new step, the component item and the imported view.
+            var stored = JsonSerializer.Deserialize<TemplateDataDto>(items.GetById(task.Id).ItemJSON).Steps.Single();
+            var component = stored.PageLayout.Zones.Single().Component;
+            Assert.Equal(step.Id, stored.Id);
+            Assert.Equal(items.GetItemByNameAndMetaItemId("Item Box", new MetaItemRepository(_test.Db).GetMetaItemByName("UI Components").Single().Id).Single().Id, component.ComponentId);
+            Assert.Equal(new ViewRepository(_test.Db).GetViewsByName("Task tree").Single().Id, Assert.Single(component.Views).Id);
         }
     }
 }

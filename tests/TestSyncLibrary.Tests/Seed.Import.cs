@@ -43,5 +43,25 @@ namespace TestSyncLibrary.Tests
         {
             return new MetaItemPropertyAction(db, null).Get(new MetaItemPropertyListRequest { Id = metaItemId }).MetaItemProperties.Single(p => p.Name == name).Id;
         }
+
+        /// <summary>
+        /// Meta model for tasks in a new enterprise: "Task" (with a PageName property, "ContainerPage" by
+        /// default, so every task gets one) and "Step", the "UI Components" item "Item Box", and what
+        /// views need ("Views", "View Type" with "Tree View"). Returns the enterprise id.
+        /// </summary>
+        public static int TaskModel(IGenericDatabase db, out int taskMetaItemId, out int stepMetaItemId)
+        {
+            int enterprisePerspectiveId = EnterprisePerspective(db, "Org", "Tasks", out int enterpriseId);
+            int objectTypeId = MetaItemType(db, "Object");
+            taskMetaItemId = MetaItem(db, "Task", MetaItemType(db, "Task"), enterprisePerspectiveId);
+            stepMetaItemId = MetaItem(db, "Step", MetaItemType(db, "Step"), enterprisePerspectiveId);
+            new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = taskMetaItemId, Name = "PageName", ValueType = "FreeValue", DefaultWordValue = "ContainerPage" }).Wait();
+            var items = new ItemAction(db, null);
+            items.Post(new ItemPostRequest { MetaItemId = MetaItem(db, "UI Components", objectTypeId, enterprisePerspectiveId), Name = "Item Box" });
+            MetaItem(db, "Property Components", objectTypeId, enterprisePerspectiveId);
+            MetaItem(db, "Views", objectTypeId, enterprisePerspectiveId);
+            items.Post(new ItemPostRequest { MetaItemId = MetaItem(db, "View Type", objectTypeId, enterprisePerspectiveId), Name = "Tree View" });
+            return enterpriseId;
+        }
     }
 }
