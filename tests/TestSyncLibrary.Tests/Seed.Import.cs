@@ -1,8 +1,11 @@
+using System.Text.Json;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.ViewActions;
+using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.DapperExtensions.Interfaces;
+using TestSyncLibrary.Repository;
 
 namespace TestSyncLibrary.Tests
 {
@@ -62,6 +65,24 @@ namespace TestSyncLibrary.Tests
             MetaItem(db, "Views", objectTypeId, enterprisePerspectiveId);
             items.Post(new ItemPostRequest { MetaItemId = MetaItem(db, "View Type", objectTypeId, enterprisePerspectiveId), Name = "Tree View" });
             return enterpriseId;
+        }
+
+        /// <summary>
+        /// A task (of TaskModel) with one step whose page shows a tree view of the Task meta item, its
+        /// template stored as the task's and the step's JSON. Returns the task id.
+        /// </summary>
+        public static int Task(IGenericDatabase db, int enterpriseId, int taskMetaItemId, int stepMetaItemId, string name, out int stepId)
+        {
+            var items = new ItemAction(db, null);
+            int viewTypeId = new ItemRepository(db).GetItemByNameAndMetaItemId("Tree View", new MetaItemRepository(db).GetMetaItemByName("View Type").Single().Id).Single().Id;
+            int viewId = new ViewAction(db, null).Post(new ViewPostRequest { Name = name + " tree", TypeId = viewTypeId, StartPointMetaItemId = taskMetaItemId, OrgId = enterpriseId, ReturnDataInResponse = false }).Id;
+            int taskId = items.Post(new ItemPostRequest { MetaItemId = taskMetaItemId, Name = name }).Id;
+            stepId = items.Post(new ItemPostRequest { MetaItemId = stepMetaItemId, ParentId = taskId, Name = name + " step" }).Id;
+            var component = new ComponentDto { Name = "Item Box", Views = new List<ViewDto> { new ViewDto { Id = viewId } } };
+            var step = new StepDto { Id = stepId, MetaItemId = stepMetaItemId, PageLayout = new PageLayoutDto { Zones = new List<ZoneDto> { new ZoneDto { Id = 1, Component = component } } } };
+            items.UpdateJson(stepId, JsonSerializer.Serialize(step));
+            items.UpdateJson(taskId, JsonSerializer.Serialize(new TemplateDataDto { Steps = new List<StepDto> { step } }));
+            return taskId;
         }
     }
 }

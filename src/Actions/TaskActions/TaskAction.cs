@@ -877,7 +877,7 @@ namespace TestSyncLibrary.Actions.TaskActions
             {
                 var taskItem = itemAction.Get(new ItemActions.ItemRequest
                 {
-                    Id = request.Id
+                    Id = request.Id, IncludeChildItems = true
                 },
                     true,
                     true
@@ -936,7 +936,7 @@ namespace TestSyncLibrary.Actions.TaskActions
                 {
                     var taskItem = itemAction.Get(new ItemActions.ItemRequest
                     {
-                        Id = request.TaskId
+                        Id = request.TaskId, IncludeChildItems = true
                     },
                         true,
                         true

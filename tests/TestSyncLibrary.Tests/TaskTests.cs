@@ -1,0 +1,44 @@
+using System.Text.Json;
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Actions.MetaItemRelationActions;
+using TestSyncLibrary.Actions.TaskActions;
+using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Repository;
+using Xunit;
+
+namespace TestSyncLibrary.Tests
+{
+    /// <summary>
+    /// Tasks and steps (P20) through TaskAction.
+    /// </summary>
+    public class TaskTests : IDisposable
+    {
+        private readonly TestDatabase _test = new TestDatabase();
+
+        public void Dispose() => _test.Dispose();
+
+        [Fact]
+        public void TasksAreListedWithTheirStepsTemplateAndMetaItems()
+        {
+            int enterpriseId = Seed.TaskModel(_test.Db, out int taskMetaItemId, out int stepMetaItemId);
+            int taskId = Seed.Task(_test.Db, enterpriseId, taskMetaItemId, stepMetaItemId, "Onboarding", out int stepId);
+            DebugSink.On(); var tasks = new TaskAction(_test.Db, null);
+
+            var task = Assert.Single(tasks.Get(new TaskListRequest { OrgId = enterpriseId }).Tasks);
+            var step = Assert.Single(tasks.Get(new StepsByTaskRequest { Id = taskId, OrgId = enterpriseId }).Steps);
+            var template = tasks.Get(new TaskTemplateRequest { Id = taskId }).TaskTemplate;
+            var tree = tasks.Get(new TaskWiseMetaItemRequest()).Tasks;
+
+            // (GetAllTasks selects no item name, so the list carries the id and page.)
+            Assert.Equal((taskId, "ContainerPage"), (task.Id, task.PageName));
+            Assert.Equal((stepId, "Onboarding step"), (step.Id, step.Name));
+            var view = Assert.Single(Assert.Single(template.TemplateData.Steps).PageLayout.Zones.Single().Component.Views);
+            Assert.Equal(("Onboarding tree", "Task"), (view.Name, view.MetaItemName));
+            // Enterprise > task > step > meta item of the step's view.
+            Assert.Equal(new[] { "Org", "Onboarding", "Onboarding step", "Task" }, tree.OrderBy(n => n.key).Select(n => n.name));
+            // A step is no task.
+            Assert.Equal("404", tasks.Get(new TaskTemplateRequest { Id = stepId }).StatusCode);
+        }
+    }
+}
