@@ -84,5 +84,16 @@ namespace TestSyncLibrary.Tests
             items.UpdateJson(taskId, JsonSerializer.Serialize(new TemplateDataDto { Steps = new List<StepDto> { step } }));
             return taskId;
         }
+
+        /// <summary>
+        /// An item of a new meta item of the given type (e.g. SystemRole, SystemUser) whose items may
+        /// relate to tasks; returns the item id.
+        /// </summary>
+        public static int TaskHolder(IGenericDatabase db, string typeName, string itemName, int taskMetaItemId)
+        {
+            int metaItemId = MetaItem(db, typeName, MetaItemType(db, typeName), EnterprisePerspective(db, typeName, typeName, out _));
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = metaItemId, ToMetaItemId = taskMetaItemId });
+            return new ItemAction(db, null).Post(new ItemPostRequest { MetaItemId = metaItemId, Name = itemName }).Id;
+        }
     }
 }

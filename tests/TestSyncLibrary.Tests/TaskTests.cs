@@ -23,7 +23,7 @@ namespace TestSyncLibrary.Tests
         {
             int enterpriseId = Seed.TaskModel(_test.Db, out int taskMetaItemId, out int stepMetaItemId);
             int taskId = Seed.Task(_test.Db, enterpriseId, taskMetaItemId, stepMetaItemId, "Onboarding", out int stepId);
-            DebugSink.On(); var tasks = new TaskAction(_test.Db, null);
+            var tasks = new TaskAction(_test.Db, null);
 
             var task = Assert.Single(tasks.Get(new TaskListRequest { OrgId = enterpriseId }).Tasks);
             var step = Assert.Single(tasks.Get(new StepsByTaskRequest { Id = taskId, OrgId = enterpriseId }).Steps);
@@ -39,6 +39,28 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(new[] { "Org", "Onboarding", "Onboarding step", "Task" }, tree.OrderBy(n => n.key).Select(n => n.name));
             // A step is no task.
             Assert.Equal("404", tasks.Get(new TaskTemplateRequest { Id = stepId }).StatusCode);
+        }
+
+        [Fact]
+        public void RolesAndFavouritesListTheirTasks()
+        {
+            int enterpriseId = Seed.TaskModel(_test.Db, out int taskMetaItemId, out int stepMetaItemId);
+            int taskId = Seed.Task(_test.Db, enterpriseId, taskMetaItemId, stepMetaItemId, "Onboarding", out _);
+            int roleId = Seed.TaskHolder(_test.Db, "SystemRole", "Editor", taskMetaItemId);
+            int userId = Seed.TaskHolder(_test.Db, "SystemUser", "ann", taskMetaItemId);
+            var relations = new ItemRelationAction(_test.Db, null);
+            relations.Post(new ItemRelationPostRequest { FromItemId = roleId, ToItemId = taskId });
+            relations.Post(new ItemRelationPostRequest { FromItemId = userId, ToItemId = taskId, IsFavoriteTaskRelation = true });
+            var tasks = new TaskAction(_test.Db, null);
+
+            var forRole = Assert.Single(tasks.Get(new TaskListForRoleRequest { Id = roleId, EnterpriseId = enterpriseId }).Tasks);
+            var favourite = Assert.Single(tasks.Get(new TaskListForRoleRequest { Id = -777, UserId = userId }).Tasks);
+            // "7#1#2" is no role#enterprise pair and is skipped.
+            var all = tasks.Post(new RolewiseTaskListRequest { RoleIds = $"{roleId}#{enterpriseId},7#1#2,-777#0", UserId = userId });
+
+            Assert.Equal((taskId, "Editor", "Task"), (forRole.Id, forRole.RoleName, forRole.MetaItemName));
+            Assert.Equal((taskId, "Favorite"), (favourite.Id, favourite.RoleName));
+            Assert.Equal(new[] { (taskId, roleId), (taskId, -777) }, all.Select(t => (t.Id, t.RoleId)));
         }
     }
 }
