@@ -62,5 +62,34 @@ namespace TestSyncLibrary.Tests
             Assert.Equal((taskId, "Favorite"), (favourite.Id, favourite.RoleName));
             Assert.Equal(new[] { (taskId, roleId), (taskId, -777) }, all.Select(t => (t.Id, t.RoleId)));
         }
+
+        [Fact]
+        public void AStepIsUpdatedAndTasksAreCopiedAndMovedToAnotherEnterprise()
+        {
+            int enterpriseId = Seed.TaskModel(_test.Db, out int taskMetaItemId, out int stepMetaItemId);
+            int taskId = Seed.Task(_test.Db, enterpriseId, taskMetaItemId, stepMetaItemId, "Onboarding", out int stepId);
+            var tasks = new TaskAction(_test.Db, null);
+            var step = Assert.Single(tasks.Get(new TaskTemplateRequest { Id = taskId }).TaskTemplate.TemplateData.Steps);
+            step.PageLayout.Zones.Add(new ZoneDto { Id = 2, Component = new ComponentDto { Name = "Notes" } });
+
+            var updated = tasks.UpdateTaskJson(new StepPutRequest { TaskId = taskId, Id = stepId, TemplateData = JsonSerializer.Serialize(step) });
+            // Without the step's data nothing is updated.
+            Assert.Equal("300", tasks.UpdateTaskJson(new StepPutRequest { TaskId = taskId, Id = stepId }).StatusCode);
+
+            Assert.Equal("200", updated.StatusCode);
+            var zones = Assert.Single(tasks.Get(new TaskTemplateRequest { Id = taskId }).TaskTemplate.TemplateData.Steps).PageLayout.Zones;
+            Assert.Equal(new[] { "Item Box", "Notes" }, zones.Select(z => z.Component.Name));
+
+            int otherEnterpriseId = Seed.TaskModel(_test.Db, out int otherTaskMetaItemId, out int otherStepMetaItemId);
+            var copied = tasks.Post(new CopyToEnterpriseRequest { Id = taskId, FromEnterpriseId = enterpriseId, ToEnterpriseId = otherEnterpriseId });
+            var moved = tasks.Post(new MoveToEnterpriseRequest { Id = taskId, FromEnterpriseId = enterpriseId, ToEnterpriseId = otherEnterpriseId });
+
+            Assert.Equal(("200", "200"), (copied.StatusCode, moved.StatusCode));
+            Assert.Empty(tasks.Get(new TaskListRequest { OrgId = enterpriseId }).Tasks);
+            var items = new ItemRepository(_test.Db);
+            Assert.Equal(2, tasks.Get(new TaskListRequest { OrgId = otherEnterpriseId }).Tasks.Count);
+            Assert.Equal(otherStepMetaItemId, items.GetById(stepId).MetaItemId);
+            Assert.Equal(2, items.GetItemByNameAndMetaItemId("Onboarding", otherTaskMetaItemId).Count());
+        }
     }
 }
