@@ -5,6 +5,7 @@ using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.TaskActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Repository;
+using TestSyncLibrary.Repository.Models;
 using Xunit;
 
 namespace TestSyncLibrary.Tests
@@ -90,6 +91,33 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(2, tasks.Get(new TaskListRequest { OrgId = otherEnterpriseId }).Tasks.Count);
             Assert.Equal(otherStepMetaItemId, items.GetById(stepId).MetaItemId);
             Assert.Equal(2, items.GetItemByNameAndMetaItemId("Onboarding", otherTaskMetaItemId).Count());
+        }
+
+        [Fact]
+        public void TaskTemplatesAreListedAndImportedFromTheShippedFile()
+        {
+            int enterpriseId = Seed.TaskModel(_test.Db, out _, out _);
+            int uiComponentsId = new MetaItemRepository(_test.Db).GetMetaItemByName("UI Components").Single().Id;
+            int componentId = new ItemAction(_test.Db, null).Post(new ItemPostRequest { MetaItemId = uiComponentsId, Name = "Sync Azure AD" }).Id;
+            // Nothing in the library registers components.
+            new ComponentListRepository(_test.Db).Add(new ComponentList { ItemId = componentId, Path = "./SyncAzureAD" });
+            var tasks = new TaskAction(_test.Db, null);
+            var request = new ImportTaskTemplatePostRequest { Id = 34, EnterpriseId = enterpriseId, TaskName = "Azure Ad Sync", Culture = "en-US" };
+
+            var offered = Assert.Single(tasks.Get(new TaskListForImportRequest { Culture = "en-US" }).Tasks);
+            var imported = tasks.Post(request);
+            // A second task of the same name is refused.
+            var again = tasks.Post(request);
+
+            Assert.Equal((34, "Azure AD sync"), (offered.Id, offered.Name));
+            Assert.Equal("200", imported.StatusCode);
+            Assert.Equal("500", again.StatusCode);
+            // The steps query gives a row per word of the step (here its name and display name).
+            var step = Assert.Single(tasks.Get(new StepsByTaskRequest { Id = imported.Id, OrgId = enterpriseId }).Steps.DistinctBy(s => s.Id));
+            Assert.Equal("Connect Azure AD", step.Name);
+            // The stored template names the new step and the component.
+            var stored = JsonSerializer.Deserialize<TemplateDataDto>(new ItemRepository(_test.Db).GetById(imported.Id).ItemJSON).Steps.Single();
+            Assert.Equal((step.Id, componentId), (stored.Id, stored.PageLayout.Zones.Single().Component.ComponentId));
         }
     }
 }

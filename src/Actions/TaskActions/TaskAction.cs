@@ -318,7 +318,7 @@ namespace TestSyncLibrary.Actions.TaskActions
                 response.Tasks = new List<ImportTaskDto>();
                 if (Directory.Exists(directoryPath))
                 {
-                    string temppath = this.directoryPath + "\\ImportDefaultTask.xml";
+                    string temppath = Path.Combine(this.directoryPath, "ImportDefaultTask.xml");
                     if (System.IO.File.Exists(temppath))
                     {
                         XmlDocument doc = new XmlDocument();
@@ -380,7 +380,7 @@ namespace TestSyncLibrary.Actions.TaskActions
             {
                 if (Directory.Exists(directoryPath))
                 {
-                    string temppath = this.directoryPath + "\\ImportDefaultTask.xml";
+                    string temppath = Path.Combine(this.directoryPath, "ImportDefaultTask.xml");
                     // Every component is loaded once up front. Placeholders in the step JSON are
                     // resolved from this list by component Path.
                     var allComponent = _componentListRepository.GetAll().ToList();
@@ -811,7 +811,7 @@ namespace TestSyncLibrary.Actions.TaskActions
                                     //Updating Steps in Task ITEMJSON
                                     if (taskId > 0)
                                     {
-                                        var postJson = "{\"Steps\":[" + stepJsonString + "}";
+                                        var postJson = "{\"Steps\":[" + stepJsonString + "]}";
                                         var updatedTask = itemAction.Put(new ItemJSONRequest
                                         {
                                             Id = taskId,
