@@ -3,6 +3,7 @@ using TestSyncLibrary.Actions.ImportActions;
 using TestSyncLibrary.Actions.ImportLogActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Util;
@@ -203,6 +204,36 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(step.Id, stored.Id);
             Assert.Equal(items.GetItemByNameAndMetaItemId("Item Box", new MetaItemRepository(_test.Db).GetMetaItemByName("UI Components").Single().Id).Single().Id, component.ComponentId);
             Assert.Equal(new ViewRepository(_test.Db).GetViewsByName("Task tree").Single().Id, Assert.Single(component.Views).Id);
+        }
+
+        [Fact]
+        public void CellsAreStoredByTheirPropertyType()
+        {
+            int enterpriseId = Seed.ImportModel(_test.Db, out int applicationId, out int serverId);
+            var properties = new MetaItemPropertyAction(_test.Db, null);
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Active", ValueType = "Boolean" }).Wait();
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Live", ValueType = "Date" }).Wait();
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Host", ValueType = "Object", ValueMetaItemId = serverId }).Wait();
+            var application = new MetaItemViewDto { Id = applicationId, FetchType = FetchType.MetaItem };
+            application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = -1, CSVHeaderName = "Name" });
+            foreach (string name in new[] { "Active", "Live", "Host" })
+            {
+                application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = Seed.PropertyId(_test.Db, applicationId, name), CSVHeaderName = name });
+            }
+            var import = new ImportAction(_test.Db, null);
+            int mappingId = import.Post(new CreateImportMappingRequest { Name = "Types", CombinedViewId = Seed.CombinedView(_test.Db, enterpriseId, "Types", "{}"), MappingJson = JsonSerializer.Serialize(application) }).Id;
+            // "Ja" is yes; "perhaps" is neither yes nor no and is not stored; an unknown host is created.
+            File.WriteAllText(Path.Combine(_folder, "types.csv"), "Name,Active,Live,Host\nCRM,Ja,2024-03-05,srv9\nERP,perhaps,,\n");
+
+            import.Post(new ImportRequest { UID = _folder, FieldSeperator = ',', ImportFileList = JsonSerializer.Serialize(new[] { new ImportFileDto { MappingId = mappingId, FileName = "types.csv" } }) });
+
+            var items = new ItemRepository(_test.Db);
+            var values = new ItemPropertyAction(_test.Db, null);
+            var crm = values.Get(new ItemPropertyListRequest { Id = items.GetItemByNameAndMetaItemId("CRM", applicationId).Single().Id }).ItemProperties;
+            var erp = values.Get(new ItemPropertyListRequest { Id = items.GetItemByNameAndMetaItemId("ERP", applicationId).Single().Id }).ItemProperties;
+            Assert.Equal(("true", "2024-3-5"), (crm.Single(p => p.Name == "Active").PropertyValueWord, crm.Single(p => p.Name == "Live").PropertyValueWord));
+            Assert.Equal("srv9", Assert.Single(crm.Single(p => p.Name == "Host").PropertyValueItems).Name);
+            Assert.All(erp, p => Assert.True(string.IsNullOrEmpty(p.PropertyValueWord) && p.PropertyValueItems.Count == 0));
         }
     }
 }
