@@ -1,0 +1,92 @@
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
+using TestSyncLibrary.Actions.ViewActions;
+using TestSyncLibrary.Common.Enums;
+using TestSyncLibrary.DapperExtensions.Interfaces;
+using TestSyncLibrary.Repository;
+using TestSyncLibrary.Repository.Models;
+
+namespace TestSyncLibrary.Tests
+{
+    /// <summary>
+    /// Seeds for the SharePoint export jobs: the web service with its method groups, a site that an
+    /// earlier export put on SharePoint, and a list item whose combined view goes to a SharePoint list.
+    /// </summary>
+    public static partial class Seed
+    {
+        /// <summary>Ids of the export model.</summary>
+        public sealed class ExportModel
+        {
+            public int Perspective, WebMethodGroup, Application, ListMeta, Owner;
+            public int SiteManagement, ListManagement, Portal, AppsList, User, View;
+            public int SiteRelation, ListRelation, ListConfigRelation;
+            public string SiteUrl;
+        }
+
+        /// <summary>
+        /// Meta items WebService (type WebserviceType) > WebMethodGroup, Site, List, Application (with an
+        /// "Owner" property) and WebServiceApplication (with a "username" property); method groups
+        /// "Site Management" > "List Management"; the site "Portal" exported to <paramref name="siteUrl"/> by
+        /// the application "EvveVo Office365"; the list "Apps" under the portal in the service tree, and
+        /// the applications "Billing" and "CRM" shown by the combined view "Apps view".
+        /// </summary>
+        public static ExportModel ViewExportModel(IGenericDatabase db, string siteUrl)
+        {
+            var m = new ExportModel { SiteUrl = siteUrl };
+            m.Perspective = EnterprisePerspective(db, "Enterprise", "Perspective", out _);
+            int component = MetaItemType(db, "Component");
+            int webService = MetaItem(db, "WebService", MetaItemType(db, "WebserviceType"), m.Perspective);
+            m.WebMethodGroup = MetaItem(db, "WebMethodGroup", component, m.Perspective, webService);
+            int site = MetaItem(db, "Site", component, m.Perspective);
+            m.ListMeta = MetaItem(db, "List", component, m.Perspective);
+            m.Application = MetaItem(db, "Application", component, m.Perspective);
+            int wsa = MetaItem(db, "WebServiceApplication", component, m.Perspective);
+            int answer = MetaItem(db, "Answer", component, m.Perspective);
+            int user = MetaItem(db, "User", component, m.Perspective);
+            MetaItem(db, "Views", component, m.Perspective);
+            int viewType = MetaItem(db, "ViewType", component, m.Perspective);
+
+            var properties = new MetaItemPropertyAction(db, null);
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = wsa, Name = "username", ValueType = "FreeValue", DefaultWordValue = "admin@contoso.test" }).Wait();
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = m.Application, Name = "Owner", ValueType = "FreeValue", DefaultWordValue = "Nobody" }).Wait();
+            m.Owner = new MetaItemPropertyRepository(db).GetAll().Single(p => p.MetaItemId == m.Application).Id;
+
+            var items = new ItemAction(db, null, 1);
+            int Item(int metaItemId, string name, int parentId = 0) => items.Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId }).Id;
+            int sharePoint = Item(webService, "SharePoint");
+            m.SiteManagement = Item(m.WebMethodGroup, "Site Management", sharePoint);
+            m.ListManagement = Item(m.WebMethodGroup, "List Management", m.SiteManagement);
+            m.Portal = Item(site, "Portal");
+            m.AppsList = Item(m.ListMeta, "Apps");
+            Item(m.Application, "Billing");
+            Item(m.Application, "CRM");
+            int application = Item(wsa, "EvveVo Office365");
+            m.User = Item(user, "Tester");
+            int yes = Item(answer, "Yes");
+            var views = new ViewAction(db, null);
+            views.ValidateWord(yes);
+
+            // The service tree: the portal under "Site Management", the list under the portal.
+            var relations = new ItemServiceRelationRepository(db);
+            m.SiteRelation = relations.Add(new ItemServiceRelation { ItemId = m.Portal, ServiceId = m.SiteManagement, Status = Live }).Id;
+            m.ListRelation = relations.Add(new ItemServiceRelation { ItemId = m.AppsList, ServiceId = m.ListManagement, ParentItemServiceId = m.SiteRelation, Status = Live }).Id;
+
+            // "List Management" configures lists (meta item List): showOnQuickLaunch = Yes.
+            m.ListConfigRelation = new ItemMetaitemRelationRepository(db).Add(new ItemMetaitemRelation { ItemId = m.ListManagement, MetaitemId = m.ListMeta, Status = Live }).Id;
+            int quickLaunch = new ItemMetaitemRelationPropertyRepository(db).Add(new ItemMetaitemRelationProperty { ItemMetaitemRelationId = m.ListConfigRelation, Sequence = 1, ValueType = (int)MetaItemPropertyValueType.Object, ValueMetaItemId = answer, Status = Live }).Id;
+            var propertyWords = new ItemMetaitemRelationPropertyWordRepository(db);
+            propertyWords.Add(new ItemMetaitemRelationPropWord { ItemMetaitemRelationPropertyId = quickLaunch, WordId = Word(db, "showOnQuickLaunch"), WordPurpose = (int)WordPurpose.Name, Status = Live });
+            propertyWords.Add(new ItemMetaitemRelationPropWord { ItemMetaitemRelationPropertyId = quickLaunch, ObjectItemId = "[{\"Id\":" + yes + "}]", WordPurpose = 4, Status = Live });
+
+            // An earlier site export left the portal's URL in the export log.
+            new AppExportLogRepository(db).Add(new ApplicationExportLog { ItemIdChild = m.Portal, ItemIdParent = 0, ItemIdService = m.SiteManagement, ResponseData = siteUrl, ApplicationId = application, Status = Live });
+
+            // The combined view: applications with their name (the Title) and owner.
+            string viewJson = "{\"Id\":" + m.Application + ",\"Name\":\"Application\",\"ViewProperties\":["
+                + "{\"Id\":-1,\"Name\":\"Name\",\"DisplayName\":\"Application\",\"Sequence\":1,\"IsSelected\":true,\"MetaItemId\":" + m.Application + "},"
+                + "{\"Id\":" + m.Owner + ",\"Name\":\"Owner\",\"DisplayName\":\"Owner\",\"Sequence\":2,\"IsSelected\":true,\"MetaItemId\":" + m.Application + "}]}";
+            m.View = views.Post(new ViewPostRequest { Name = "Apps view", TypeId = Item(viewType, "CustomGridView"), StartPointMetaItemId = m.Application, ViewJSON = viewJson, OrgId = 1, ReturnDataInResponse = false }).Id;
+            return m;
+        }
+    }
+}

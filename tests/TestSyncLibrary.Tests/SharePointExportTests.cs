@@ -1,0 +1,63 @@
+using ExportActions;
+using Microsoft.SharePoint.Client;
+using SharePointStandIn;
+using TestSyncLibrary.Actions.ExportActions;
+using TestSyncLibrary.Repository;
+using Xunit;
+
+namespace TestSyncLibrary.Tests
+{
+    /// <summary>
+    /// Export to SharePoint (P14-P18) through the export actions, on the SQL Server stand-in and the
+    /// in-memory SharePoint.
+    /// </summary>
+    [Collection("SharePoint")]
+    public class SharePointExportTests : IDisposable
+    {
+        private const string SiteUrl = "https://contoso.sharepoint.test/sites/portal";
+        private readonly TestDatabase _test = new TestDatabase();
+
+        public SharePointExportTests()
+        {
+            SharePointFarm.Reset();
+            SharePointFarm.AddSite(SiteUrl, "Portal");
+        }
+
+        public void Dispose() => _test.Dispose();
+
+        private static List ReadList(ClientContext context, string title)
+        {
+            var list = context.Web.Lists.GetByTitle(title);
+            context.Load(list);
+            context.Load(list.Fields);
+            context.Load(list.Views);
+            context.ExecuteQuery();
+            return list;
+        }
+
+        [Fact]
+        public void CombinedViewBecomesAListWithItsColumnsViewAndRows()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            var export = new SharePointViewExportAction(_test.Db, null);
+
+            var plan = export.Get(new RelatedListCombineViewRequest { ExportListItemId = m.AppsList, StatusId = 7 });
+            var result = export.Post(new SharePointViewExportRequest { StartPointViewId = m.View, ItemId = m.AppsList, MetaItemId = m.Application, ViewName = "Applications", StatusId = 7, ModifiedBy = m.User });
+
+            Assert.Equal("200", plan.StatusCode);
+            Assert.Equal("200", result.StatusCode);
+            using var context = new ClientContext(SiteUrl);
+            var list = ReadList(context, "Apps");
+            Assert.Contains(list.Fields, f => f.Title == "Owner");
+            Assert.Contains(list.Views, v => v.Title == "Applications");
+            var items = list.GetItems(CamlQuery.CreateAllItemsQuery(100));
+            context.Load(items);
+            context.ExecuteQuery();
+            Assert.Equal(new[] { "Billing", "CRM" }, items.Select(i => (string)i["Title"]).OrderBy(t => t));
+            var status = export.Get(new ListViewExportStatusRequest { StatusId = 7 });
+            Assert.Equal(100, status.ExportPercentage);
+            Assert.True(Assert.Single(status.WebServiceExportResult).ExportSuccessful);
+            Assert.Single(new AppExportLogRepository(_test.Db).GetChildExportLog(m.AppsList, m.ListManagement, m.Portal));
+        }
+    }
+}
