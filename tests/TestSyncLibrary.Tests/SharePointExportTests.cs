@@ -35,6 +35,9 @@ namespace TestSyncLibrary.Tests
             return list;
         }
 
+        private static SharePointItemExportResponse ExportApps(SharePointViewExportAction export, Seed.ExportModel m, long statusId) =>
+            export.Post(new SharePointViewExportRequest { StartPointViewId = m.View, ItemId = m.AppsList, MetaItemId = m.Application, ViewName = "Applications", StatusId = statusId, ModifiedBy = m.User });
+
         [Fact]
         public void CombinedViewBecomesAListWithItsColumnsViewAndRows()
         {
@@ -42,7 +45,7 @@ namespace TestSyncLibrary.Tests
             var export = new SharePointViewExportAction(_test.Db, null);
 
             var plan = export.Get(new RelatedListCombineViewRequest { ExportListItemId = m.AppsList, StatusId = 7 });
-            var result = export.Post(new SharePointViewExportRequest { StartPointViewId = m.View, ItemId = m.AppsList, MetaItemId = m.Application, ViewName = "Applications", StatusId = 7, ModifiedBy = m.User });
+            var result = ExportApps(export, m, 7);
 
             Assert.Equal("200", plan.StatusCode);
             Assert.Equal("200", result.StatusCode);
@@ -58,6 +61,24 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(100, status.ExportPercentage);
             Assert.True(Assert.Single(status.WebServiceExportResult).ExportSuccessful);
             Assert.Single(new AppExportLogRepository(_test.Db).GetChildExportLog(m.AppsList, m.ListManagement, m.Portal));
+        }
+
+        [Fact]
+        public void ExportLogsAreListedAndDeletedWithTheirFiles()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            ExportApps(new SharePointViewExportAction(_test.Db, null), m, 8);
+            var logs = new ExportLogAction(_test.Db);
+
+            var log = Assert.Single(logs.Get(new SharePointExportLogRequest()).ExportLogs);
+            string file = Path.Combine(AppContext.BaseDirectory, log.FilePath);
+            Assert.Equal("Apps", log.ItemName);
+            Assert.True(System.IO.File.Exists(file));
+            Assert.Contains("View exported", System.IO.File.ReadAllText(file));
+
+            Assert.Equal("200", logs.Delete(new ExportLogListDeleteRequest { ExportLogFiles = "[" + log.Id + "]" }).StatusCode);
+            Assert.False(System.IO.File.Exists(file));
+            Assert.Empty(logs.Get(new SharePointExportLogRequest()).ExportLogs);
         }
     }
 }
