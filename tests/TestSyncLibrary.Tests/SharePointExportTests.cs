@@ -64,6 +64,25 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
+        public void ContentTypeUpdateActionExportsTheCombinedViewTheSameWay()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            var export = new SharePointContentTypeUpdateAction(_test.Db, null);
+
+            Assert.Equal("200", export.Get(new RelatedListCombineViewRequest { ExportListItemId = m.AppsList, StatusId = 9 }).StatusCode);
+            var result = export.Post(new SharePointViewExportRequest { StartPointViewId = m.View, ItemId = m.AppsList, MetaItemId = m.Application, ViewName = "Applications", StatusId = 9, ModifiedBy = m.User });
+
+            Assert.Equal("200", result.StatusCode);
+            using var context = new ClientContext(SiteUrl);
+            var list = ReadList(context, "Apps");
+            var items = list.GetItems(CamlQuery.CreateAllItemsQuery(100));
+            context.Load(items);
+            context.ExecuteQuery();
+            Assert.Equal(new[] { "Nobody", "Nobody" }, items.Select(i => (string)i["Owner"]));
+            Assert.Equal(100, export.Get(new ListViewExportStatusRequest { StatusId = 9 }).ExportPercentage);
+        }
+
+        [Fact]
         public void ExportLogsAreListedAndDeletedWithTheirFiles()
         {
             var m = Seed.ViewExportModel(_test.Db, SiteUrl);

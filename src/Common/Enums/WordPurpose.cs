@@ -66,9 +66,10 @@ namespace TestSyncLibrary.Common.Enums
         Label = 11,
 
         /// <summary>
-        /// MetaItem_Promote_Object of an item meta item relation property
+        /// The object items of an item meta item relation property: the word that the relation
+        /// property actions write as its PropertyDefaultValue
         /// </summary>
-        MetaItem_Promote_Object = 12,
+        MetaItem_Promote_Object = PropertyDefaultValue,
 
         /// <summary>
         /// Status text of an item
