@@ -88,5 +88,43 @@ namespace TestSyncLibrary.Tests
             m.View = views.Post(new ViewPostRequest { Name = "Apps view", TypeId = Item(viewType, "CustomGridView"), StartPointMetaItemId = m.Application, ViewJSON = viewJson, OrgId = 1, ReturnDataInResponse = false }).Id;
             return m;
         }
+
+        /// <summary>Ids of the column model.</summary>
+        public sealed class ColumnModel
+        {
+            public int ContentType, Invoice, Owner, Reviewed, Category, ColumnManagement;
+        }
+
+        /// <summary>
+        /// The content type meta item "ContentType" with the properties "Owner" and "Reviewed" in the category
+        /// "General", and its item "Invoice", related to the method groups "ContentType Management" and its
+        /// child "ContentType Column Management".
+        /// </summary>
+        public static ColumnModel ExportColumnModel(IGenericDatabase db)
+        {
+            var m = new ColumnModel();
+            int perspective = EnterprisePerspective(db, "Enterprise", "Perspective", out _);
+            int component = MetaItemType(db, "Component");
+            int webMethodGroup = MetaItem(db, "WebMethodGroup", component, perspective);
+            m.ContentType = MetaItem(db, "ContentType", component, perspective);
+            var items = new ItemAction(db, null, 1);
+            int Item(int metaItemId, string name, int parentId = 0) => items.Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId }).Id;
+            m.Category = Item(MetaItem(db, "Category", component, perspective), "General");
+            var properties = new MetaItemPropertyAction(db, null);
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = m.ContentType, Name = "Owner", ValueType = "FreeValue", CategoryId = m.Category }).Wait();
+            properties.Post(new MetaItemPropertyPostRequest { MetaItemId = m.ContentType, Name = "Reviewed", ValueType = "FreeValue", CategoryId = m.Category }).Wait();
+            var ids = new MetaItemPropertyRepository(db).GetAll().Where(p => p.MetaItemId == m.ContentType).OrderBy(p => p.Id).Select(p => p.Id).ToList();
+            (m.Owner, m.Reviewed) = (ids[0], ids[1]);
+            // The meta item's default category order (the first entry of the list is skipped).
+            properties.Post(new MetaItemPropertyCategorySequencePostRequest { MetaItemId = m.ContentType, CategoryIds = new List<int> { 0, m.Category } });
+
+            int management = Item(webMethodGroup, "ContentType Management");
+            m.ColumnManagement = Item(webMethodGroup, "ContentType Column Management", management);
+            m.Invoice = Item(m.ContentType, "Invoice");
+            var relations = new ItemRelationRepository(db);
+            relations.Add(new ItemRelation { FromItemId = m.Invoice, ToItemId = management, Status = Live });
+            relations.Add(new ItemRelation { FromItemId = m.Invoice, ToItemId = m.ColumnManagement, Status = Live });
+            return m;
+        }
     }
 }
