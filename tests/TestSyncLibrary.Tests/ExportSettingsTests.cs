@@ -1,5 +1,7 @@
 using TestSyncLibrary.Actions.ExportActions;
+using System.Text.Json;
 using TestSyncLibrary.Actions.ItemServiceRelationActions;
+using TestSyncLibrary.Common.Dto;
 using Xunit;
 
 namespace TestSyncLibrary.Tests
@@ -37,6 +39,38 @@ namespace TestSyncLibrary.Tests
             var category = Assert.Single(preview.Children);
             Assert.Equal("General", category.ItemName);
             Assert.Equal(new[] { "Reviewed", "Owner" }, category.Children.Select(c => c.ItemName));
+        }
+
+        [Fact]
+        public void ServiceTreeShowsTheListUnderItsSite()
+        {
+            var m = Seed.ViewExportModel(_test.Db, "https://contoso.sharepoint.test/sites/portal");
+
+            var tree = new ItemServiceRelationAction(_test.Db, null).Get(new ItemServiceRelationListRequest { Id = m.AppsList });
+
+            Assert.Equal("200", tree.StatusCode);
+            var site = Assert.Single(tree.ItemServiceRelations);
+            Assert.Equal(("Portal", "Site Management"), (site.ItemName, site.ServiceName));
+            var list = Assert.Single(site.Children);
+            Assert.Equal(("Apps", "List Management", m.ListRelation), (list.ItemName, list.ServiceName, list.Id));
+        }
+
+        [Fact]
+        public void PageLayoutGetsWebPartDefaultsAndKeepsAChangedProperty()
+        {
+            var (home, webPart, title) = Seed.PageModel(_test.Db);
+            var pages = new EvveVoPageAction(_test.Db, null);
+
+            var page = pages.Get(new SharePointPageItemDataRequest { Id = home }).PageData;
+            Assert.Equal("Home", page.Name);
+            page.PageLayout = new EvveVoPageLayoutDto { Id = 1, Sections = new List<EvveVoSectionDto> { new EvveVoSectionDto { Id = 3, WebPart = new EvveVoWebPartDto { WebPartId = webPart, Properties = new List<ItemPropertyDto>() } } } };
+            Assert.Equal("200", pages.Put(new SPPageLayoutPutRequest { Id = home, TemplateData = JsonSerializer.Serialize(page) }).StatusCode);
+            Assert.Equal("Welcome", Assert.Single(pages.Get(new SPWebPartPropertiesRequest { Id = home, ZoneId = 3, WebPartId = webPart }).ItemProperties).PropertyValueWord);
+
+            Assert.Equal("200", pages.Put(new SPWebPartPropertyPutRequest { Id = home, ZoneId = 3, WebPartId = webPart, PropertyId = title, ValueWord = "Hello" }).StatusCode);
+
+            var stored = pages.Get(new SharePointPageItemDataRequest { Id = home }).PageData;
+            Assert.Equal("Hello", Assert.Single(Assert.Single(stored.PageLayout.Sections).WebPart.Properties).PropertyValueWord);
         }
     }
 }

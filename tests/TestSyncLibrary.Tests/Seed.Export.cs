@@ -126,5 +126,22 @@ namespace TestSyncLibrary.Tests
             relations.Add(new ItemRelation { FromItemId = m.Invoice, ToItemId = m.ColumnManagement, Status = Live });
             return m;
         }
+
+        /// <summary>
+        /// A page "Home" under the method group "Page Management", and a web part meta item "Banner" whose
+        /// property "Title text" defaults to "Welcome"; returns (page, web part, property).
+        /// </summary>
+        public static (int page, int webPart, int property) PageModel(IGenericDatabase db)
+        {
+            int perspective = EnterprisePerspective(db, "Enterprise", "Perspective", out _);
+            int component = MetaItemType(db, "Component");
+            int webPart = MetaItem(db, "Banner", component, perspective);
+            new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = webPart, Name = "Title text", ValueType = "FreeValue", DefaultWordValue = "Welcome" }).Wait();
+            var items = new ItemAction(db, null, 1);
+            int pageManagement = items.Post(new ItemPostRequest { MetaItemId = MetaItem(db, "WebMethodGroup", component, perspective), Name = "Page Management" }).Id;
+            int home = items.Post(new ItemPostRequest { MetaItemId = MetaItem(db, "Page", component, perspective), Name = "Home" }).Id;
+            new ItemServiceRelationRepository(db).Add(new ItemServiceRelation { ItemId = home, ServiceId = pageManagement, Status = Live });
+            return (home, webPart, new MetaItemPropertyRepository(db).GetAll().Single(p => p.MetaItemId == webPart).Id);
+        }
     }
 }
