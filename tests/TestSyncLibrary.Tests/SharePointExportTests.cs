@@ -99,5 +99,19 @@ namespace TestSyncLibrary.Tests
             Assert.False(System.IO.File.Exists(file));
             Assert.Empty(logs.Get(new SharePointExportLogRequest()).ExportLogs);
         }
+
+        [Fact]
+        public void ViewSyncForOneListWritesTheViewAsCsv()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            string file = @"D:\ToDelete\NewSync\Apps.txt";
+            System.IO.File.Delete(file);
+
+            new SharePointViewExportAction(_test.Db, null).SharePointViewSync(SiteUrl, "Apps", "Apps view");
+
+            var lines = System.IO.File.ReadAllLines(file);
+            System.IO.File.Delete(file);
+            Assert.Equal(new[] { "Application;Owner", "Billing;Nobody", "CRM;Nobody" }, lines);
+        }
     }
 }
