@@ -18,16 +18,17 @@ namespace TestSyncLibrary.Tests
         public sealed class ExportModel
         {
             public int Perspective, WebMethodGroup, Application, ListMeta, Owner;
-            public int SiteManagement, ListManagement, Portal, AppsList, User, View;
+            public int SiteManagement, ListManagement, Portal, AppsList, User, View, Office365;
             public int SiteRelation, ListRelation, ListConfigRelation;
             public string SiteUrl;
         }
 
         /// <summary>
         /// Meta items WebService (type WebserviceType) > WebMethodGroup, Site, List, Application (with an
-        /// "Owner" property) and WebServiceApplication (with a "username" property); method groups
-        /// "Site Management" > "List Management"; the site "Portal" exported to <paramref name="siteUrl"/> by
-        /// the application "EvveVo Office365"; the list "Apps" under the portal in the service tree, and
+        /// "Owner" property) and WebServiceApplication (of its own type, with a "username" property); method
+        /// groups "Site Management" > "List Management" of the web service "SharePoint"; the site "Portal"
+        /// exported to <paramref name="siteUrl"/> by the application "EvveVo Office365" (related to the web
+        /// service); the list "Apps" under the portal in the service tree, and
         /// the applications "Billing" and "CRM" shown by the combined view "Apps view".
         /// </summary>
         public static ExportModel ViewExportModel(IGenericDatabase db, string siteUrl)
@@ -40,7 +41,7 @@ namespace TestSyncLibrary.Tests
             int site = MetaItem(db, "Site", component, m.Perspective);
             m.ListMeta = MetaItem(db, "List", component, m.Perspective);
             m.Application = MetaItem(db, "Application", component, m.Perspective);
-            int wsa = MetaItem(db, "WebServiceApplication", component, m.Perspective);
+            int wsa = MetaItem(db, "WebServiceApplication", MetaItemType(db, "WebServiceApplication"), m.Perspective);
             int answer = MetaItem(db, "Answer", component, m.Perspective);
             int user = MetaItem(db, "User", component, m.Perspective);
             MetaItem(db, "Views", component, m.Perspective);
@@ -60,7 +61,8 @@ namespace TestSyncLibrary.Tests
             m.AppsList = Item(m.ListMeta, "Apps");
             Item(m.Application, "Billing");
             Item(m.Application, "CRM");
-            int application = Item(wsa, "EvveVo Office365");
+            int application = m.Office365 = Item(wsa, "EvveVo Office365");
+            new ItemRelationRepository(db).Add(new ItemRelation { FromItemId = application, ToItemId = sharePoint, Status = Live });
             m.User = Item(user, "Tester");
             int yes = Item(answer, "Yes");
             var views = new ViewAction(db, null);

@@ -83,6 +83,25 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
+        public void ProvisioningExportIsPlannedAndItsProgressCleared()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            var export = new SharePointExportAction(_test.Db, null, m.User);
+
+            var application = Assert.Single(export.Get(new WebServiceApplicationItemRequest { Id = m.Portal }).Items);
+            Assert.Equal(("EvveVo Office365", true), (application.Name, application.Exported));
+            Assert.Equal(new[] { "Site Management", "List Management" }, export.Get(new WebmethodGroupItemsRequest { WSApplicationItemId = m.Office365 }).Items.Select(i => i.Name));
+            var plan = export.Get(new RelatedItemListByItemIdRequest { Id = m.Portal, StatusId = 11 });
+            Assert.Equal(new[] { "Portal", "Apps->Portal" }, plan.Items.Select(i => i.BelongsTo));
+
+            var status = export.Get(new SharePointItemExportStatusRequest { StatusId = 11 });
+            Assert.Equal(1, status.ExportPercentage);
+            Assert.Equal(2, status.WebServiceExportResult.Count);
+            export.Post(new ClearItemExportStatusCacheRequest { StatusId = 11 });
+            Assert.Empty(export.Get(new SharePointItemExportStatusRequest { StatusId = 11 }).WebServiceExportResult);
+        }
+
+        [Fact]
         public void ExportLogsAreListedAndDeletedWithTheirFiles()
         {
             var m = Seed.ViewExportModel(_test.Db, SiteUrl);
