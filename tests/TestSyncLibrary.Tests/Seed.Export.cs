@@ -145,5 +145,33 @@ namespace TestSyncLibrary.Tests
             new ItemServiceRelationRepository(db).Add(new ItemServiceRelation { ItemId = home, ServiceId = pageManagement, Status = Live });
             return (home, webPart, new MetaItemPropertyRepository(db).GetAll().Single(p => p.MetaItemId == webPart).Id);
         }
+
+        /// <summary>
+        /// What the content-type console tool reads: the application "EvveVo Office365" (with a user name),
+        /// the method groups "SiteCollection Management" and "ContentType Management sitecollectie" under
+        /// meta item 24 (the id the console tools look them up by), the site "Portal" exported to
+        /// <paramref name="siteUrl"/> and its content type "Invoice" logged with <paramref name="storedId"/>;
+        /// returns the content type's export log id.
+        /// </summary>
+        public static int ContentTypeUpdateModel(IGenericDatabase db, string siteUrl, string storedId)
+        {
+            int perspective = EnterprisePerspective(db, "Enterprise", "Perspective", out _);
+            int component = MetaItemType(db, "Component");
+            var metaItems = new MetaItemRepository(db);
+            while (metaItems.Add(new MetaItem { Type = component, Status = Deleted, Style = "{}" }).Id < 23) { }
+            int webMethodGroup = MetaItem(db, "WebMethodGroup", component, perspective);
+            int wsa = MetaItem(db, "WebServiceApplication", component, perspective);
+            new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = wsa, Name = "username", ValueType = "FreeValue", DefaultWordValue = "admin@contoso.test" }).Wait();
+            var items = new ItemAction(db, null, 1);
+            int Item(int metaItemId, string name) => items.Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name }).Id;
+            Item(wsa, "EvveVo Office365");
+            int siteCollectionManagement = Item(webMethodGroup, "SiteCollection Management");
+            int contentTypeManagement = Item(webMethodGroup, "ContentType Management sitecollectie");
+            int portal = Item(MetaItem(db, "Site", component, perspective), "Portal");
+            int invoice = Item(MetaItem(db, "ContentType", component, perspective), "Invoice");
+            var logs = new AppExportLogRepository(db);
+            logs.Add(new ApplicationExportLog { ItemIdChild = portal, ItemIdParent = 0, ItemIdService = siteCollectionManagement, ResponseData = siteUrl, Status = Live });
+            return logs.Add(new ApplicationExportLog { ItemIdChild = invoice, ItemIdParent = portal, ItemIdService = contentTypeManagement, ResponseData = storedId, Status = Live }).Id;
+        }
     }
 }

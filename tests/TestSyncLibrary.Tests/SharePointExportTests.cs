@@ -132,5 +132,30 @@ namespace TestSyncLibrary.Tests
             System.IO.File.Delete(file);
             Assert.Equal(new[] { "Application;Owner", "Billing;Nobody", "CRM;Nobody" }, lines);
         }
+
+        [Fact]
+        public void ContentTypeConsoleToolRewritesAStoredIdThatDiffersFromTheSite()
+        {
+            using var context = new ClientContext(SiteUrl);
+            var parent = context.Web.ContentTypes.GetById("0x01");
+            var invoice = context.Web.ContentTypes.Add(new ContentTypeCreationInformation { Name = "Invoice", ParentContentType = parent });
+            context.Load(invoice);
+            context.ExecuteQuery();
+            int logId = Seed.ContentTypeUpdateModel(_test.Db, SiteUrl, "0x0100DEAD");
+            var (input, output) = (Console.In, Console.Out);
+            Console.SetIn(new StringReader("portal\ny\nn\n"));
+            Console.SetOut(new StringWriter());
+            try
+            {
+                new SharePointContentTypeUpdateAction(_test.Db, null).SharePointContentTypeUpdate();
+            }
+            finally
+            {
+                Console.SetIn(input);
+                Console.SetOut(output);
+            }
+
+            Assert.Equal(invoice.Id.StringValue, new AppExportLogRepository(_test.Db).GetById(logId).ResponseData);
+        }
     }
 }
