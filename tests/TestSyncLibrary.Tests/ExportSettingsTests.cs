@@ -72,5 +72,18 @@ namespace TestSyncLibrary.Tests
             var stored = pages.Get(new SharePointPageItemDataRequest { Id = home }).PageData;
             Assert.Equal("Hello", Assert.Single(Assert.Single(stored.PageLayout.Sections).WebPart.Properties).PropertyValueWord);
         }
+
+        [Fact]
+        public void ExportSettingMistakesAreRefused()
+        {
+            var m = Seed.ExportColumnModel(_test.Db);
+            var columns = new MetaItemPropertyForSpColumnAction(_test.Db, null);
+
+            // Hiding a column that was never selected, listing columns of an item without column management.
+            Assert.Equal("500", columns.Post(new SPColumnPostRequest { Id = m.Owner, ItemId = m.Invoice, IsHiddenColumn = true, Checked = true }).StatusCode);
+            Assert.Equal("500", columns.Get(new MetaItemPropertyListForSPColumnRequest { Id = m.ContentType, ItemId = m.Category }).StatusCode);
+            Assert.Equal("400", columns.Get(new MetaItemPropertyListForSPColumnRequest { Id = 0, ItemId = m.Invoice }).StatusCode);
+            Assert.Empty(new ItemServiceRelationAction(_test.Db, null).Get(new SharePointColumnListRequest { Id = m.Invoice }).ItemServiceRelations.Single().Children);
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace TestSyncLibrary.Tests
         public sealed class ExportModel
         {
             public int Perspective, WebMethodGroup, Application, ListMeta, Owner;
-            public int SiteManagement, ListManagement, Portal, AppsList, User, View, Office365;
+            public int SharePoint, SiteManagement, ListManagement, Portal, AppsList, User, View, Office365;
             public int SiteRelation, ListRelation, ListConfigRelation;
             public string SiteUrl;
         }
@@ -37,6 +37,9 @@ namespace TestSyncLibrary.Tests
             m.Perspective = EnterprisePerspective(db, "Enterprise", "Perspective", out _);
             int component = MetaItemType(db, "Component");
             int webService = MetaItem(db, "WebService", MetaItemType(db, "WebserviceType"), m.Perspective);
+            // The console tools look the method groups up under meta item 24.
+            var metaItems = new MetaItemRepository(db);
+            while (metaItems.Add(new MetaItem { Type = component, Status = Deleted, Style = "{}" }).Id < 23) { }
             m.WebMethodGroup = MetaItem(db, "WebMethodGroup", component, m.Perspective, webService);
             int site = MetaItem(db, "Site", component, m.Perspective);
             m.ListMeta = MetaItem(db, "List", component, m.Perspective);
@@ -54,7 +57,7 @@ namespace TestSyncLibrary.Tests
 
             var items = new ItemAction(db, null, 1);
             int Item(int metaItemId, string name, int parentId = 0) => items.Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId }).Id;
-            int sharePoint = Item(webService, "SharePoint");
+            int sharePoint = m.SharePoint = Item(webService, "SharePoint");
             m.SiteManagement = Item(m.WebMethodGroup, "Site Management", sharePoint);
             m.ListManagement = Item(m.WebMethodGroup, "List Management", m.SiteManagement);
             m.Portal = Item(site, "Portal");
@@ -172,6 +175,38 @@ namespace TestSyncLibrary.Tests
             var logs = new AppExportLogRepository(db);
             logs.Add(new ApplicationExportLog { ItemIdChild = portal, ItemIdParent = 0, ItemIdService = siteCollectionManagement, ResponseData = siteUrl, Status = Live });
             return logs.Add(new ApplicationExportLog { ItemIdChild = invoice, ItemIdParent = portal, ItemIdService = contentTypeManagement, ResponseData = storedId, Status = Live }).Id;
+        }
+
+        /// <summary>
+        /// The console view sync on top of <see cref="ViewExportModel"/>: the portal under "SiteCollection
+        /// Management" (exported there), the list "Apps" under "List Management sitecollectie", and its
+        /// relation to "ListManagement Configuration Columns" whose property "ListViewName" names "Apps view".
+        /// </summary>
+        public static void ViewSyncModel(IGenericDatabase db, ExportModel m)
+        {
+            var items = new ItemAction(db, null, 1);
+            int Item(int metaItemId, string name, int parentId) => items.Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId }).Id;
+            int siteCollectionManagement = Item(m.WebMethodGroup, "SiteCollection Management", m.SharePoint);
+            int listManagement = Item(m.WebMethodGroup, "List Management sitecollectie", siteCollectionManagement);
+            int configuration = Item(m.WebMethodGroup, "ListManagement Configuration Columns", m.SharePoint);
+            int viewName = Item(m.ListMeta, "Apps view", 0);
+            new AppExportLogRepository(db).Add(new ApplicationExportLog { ItemIdChild = m.Portal, ItemIdParent = 0, ItemIdService = siteCollectionManagement, ResponseData = m.SiteUrl, Status = Live });
+            var relations = new ItemServiceRelationRepository(db);
+            int site = relations.Add(new ItemServiceRelation { ItemId = m.Portal, ServiceId = siteCollectionManagement, ParentItemServiceId = m.SiteRelation, Status = Live }).Id;
+            relations.Add(new ItemServiceRelation { ItemId = m.AppsList, ServiceId = listManagement, ParentItemServiceId = site, Status = Live });
+
+            // The method group meta item is found by its name word as a meta item word.
+            var words = new WordRepository(db);
+            var groupWord = words.GetById(new MetaItemWordRepository(db).GetAll().First(w => w.MetaItemId == m.WebMethodGroup).WordId);
+            groupWord.SemanticWordId = (int)SemanticWord.MetaItem;
+            words.Update(groupWord);
+
+            int configRelation = new ItemMetaitemRelationRepository(db).Add(new ItemMetaitemRelation { ItemId = configuration, MetaitemId = m.ListMeta, Status = Live }).Id;
+            int listViewName = new ItemMetaitemRelationPropertyRepository(db).Add(new ItemMetaitemRelationProperty { ItemMetaitemRelationId = configRelation, Sequence = 1, ValueType = (int)MetaItemPropertyValueType.Object, ValueMetaItemId = m.ListMeta, Status = Live }).Id;
+            new ItemMetaitemRelationPropertyWordRepository(db).Add(new ItemMetaitemRelationPropWord { ItemMetaitemRelationPropertyId = listViewName, WordId = Word(db, "ListViewName"), WordPurpose = (int)WordPurpose.Name, Status = Live });
+            int itemRelation = new ItemRelationRepository(db).Add(new ItemRelation { FromItemId = m.AppsList, ToItemId = configuration, Status = Live }).Id;
+            int property = new ItemRelationPropertyRepository(db).Add(new ItemRelationProperty { ItemRelationId = itemRelation, ItemMetaItemRelationPropertyId = listViewName, Status = Live }).Id;
+            new ItemRelationPropertyWordRepository(db).Add(new ItemRelationPropertyWord { ItemRelationPropertyId = property, ObjectItemId = "[{\"Id\":" + viewName + "}]", WordPurpose = (int)WordPurpose.PropertyDefaultValue, Status = Live });
         }
     }
 }

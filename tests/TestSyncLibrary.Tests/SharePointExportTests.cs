@@ -2,6 +2,7 @@ using ExportActions;
 using Microsoft.SharePoint.Client;
 using SharePointStandIn;
 using TestSyncLibrary.Actions.ExportActions;
+using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Repository;
 using Xunit;
 
@@ -142,20 +143,68 @@ namespace TestSyncLibrary.Tests
             context.Load(invoice);
             context.ExecuteQuery();
             int logId = Seed.ContentTypeUpdateModel(_test.Db, SiteUrl, "0x0100DEAD");
+            WithConsole("portal\ny\nn\n", new SharePointContentTypeUpdateAction(_test.Db, null).SharePointContentTypeUpdate);
+
+            Assert.Equal(invoice.Id.StringValue, new AppExportLogRepository(_test.Db).GetById(logId).ResponseData);
+        }
+
+        private static void WithConsole(string answers, Action run)
+        {
             var (input, output) = (Console.In, Console.Out);
-            Console.SetIn(new StringReader("portal\ny\nn\n"));
+            Console.SetIn(new StringReader(answers));
             Console.SetOut(new StringWriter());
             try
             {
-                new SharePointContentTypeUpdateAction(_test.Db, null).SharePointContentTypeUpdate();
+                run();
             }
             finally
             {
                 Console.SetIn(input);
                 Console.SetOut(output);
             }
+        }
 
-            Assert.Equal(invoice.Id.StringValue, new AppExportLogRepository(_test.Db).GetById(logId).ResponseData);
+        [Fact]
+        public void ViewSyncConsoleToolReplacesTheListItemsByTheViewRows()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            var export = new SharePointViewExportAction(_test.Db, null);
+            ExportApps(export, m, 13);
+            Seed.ViewSyncModel(_test.Db, m);
+            new ItemAction(_test.Db, null, 1).Post(new ItemPostRequest { MetaItemId = m.Application, Name = "HR" });
+
+            WithConsole("portal\nY\nN\n\n", export.SharePointViewSync);
+
+            using var context = new ClientContext(SiteUrl);
+            var items = ReadList(context, "Apps").GetItems(CamlQuery.CreateAllItemsQuery(100));
+            context.Load(items);
+            context.ExecuteQuery();
+            Assert.Equal(new[] { "Billing", "CRM", "HR" }, items.Select(i => (string)i["Title"]).OrderBy(t => t));
+            Assert.True(items.All(i => i.Id > 2));
+        }
+
+        [Fact]
+        public void ExportMistakesAreRefusedOrSkipped()
+        {
+            var m = Seed.ViewExportModel(_test.Db, SiteUrl);
+            var viewExport = new SharePointViewExportAction(_test.Db, null);
+
+            // No start point chosen, no relation tree for the list's view, a portal name that is not exported.
+            Assert.Equal("500", new SharePointExportAction(_test.Db, null, m.User).Post(new SharePointItemExportRequest { ApplicationIds = new List<int> { m.Office365 }, ModifiedBy = m.User }).StatusCode);
+            Assert.Equal("500", viewExport.Get(new RelatedListCombineViewRequest { ExportListItemId = m.User, StatusId = 14 }).StatusCode);
+            WithConsole("intranet\n\n", viewExport.SharePointViewSync);
+            using var context = new ClientContext(SiteUrl);
+            context.Load(context.Web.Lists);
+            context.ExecuteQuery();
+            Assert.DoesNotContain(context.Web.Lists, l => l.Title == "Apps");
+
+            // A log whose file is already gone is still deleted.
+            ExportApps(viewExport, m, 14);
+            var logs = new ExportLogAction(_test.Db);
+            var log = Assert.Single(logs.Get(new SharePointExportLogRequest()).ExportLogs);
+            System.IO.File.Delete(Path.Combine(AppContext.BaseDirectory, log.FilePath));
+            Assert.Equal("200", logs.Delete(new ExportLogListDeleteRequest { ExportLogFiles = "[" + log.Id + "]" }).StatusCode);
+            Assert.Empty(logs.Get(new SharePointExportLogRequest()).ExportLogs);
         }
     }
 }
