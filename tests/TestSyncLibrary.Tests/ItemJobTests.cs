@@ -1,5 +1,8 @@
 using TestSyncLibrary.Actions.ItemActions;
-using TestSyncLibrary.Actions.MetaItemPropertyActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
+using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Repository;
+using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Common.Enums;
 using Xunit;
 
@@ -18,7 +21,7 @@ namespace TestSyncLibrary.Tests
         public void ItemIsCreatedReadRenamedPublishedAndDeleted()
         {
             var (app, _) = Seed.ItemModel(_test.Db);
-            new MetaItemPropertyAction(_test.Db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = app, Name = "Owner", ValueType = "FreeValue", DefaultWordValue = "Nobody" }).Wait();
+            Seed.MetaItemProperty(_test.Db, app, "Owner", MetaItemPropertyValueType.FreeValue, "Nobody");
             var items = new ItemAction(_test.Db, null, 1);
 
             var created = items.Post(new ItemPostRequest { MetaItemId = app, Name = "Billing", ShortName = "BILLING", Description = "Pays" });
@@ -39,6 +42,42 @@ namespace TestSyncLibrary.Tests
 
             Assert.Equal("200", items.Delete(new ItemDeleteRequest { Id = created.Id }).StatusCode);
             Assert.Empty(items.Get(new ItemListByMetaItemRequest { Id = app }).Items);
+        }
+
+        [Fact]
+        public void ItemIsCopiedWithRelationsAndDiagramsMovedAndReordered()
+        {
+            var (app, module) = Seed.ItemModel(_test.Db);
+            Seed.MetaItemRelation(_test.Db, app, app);
+            int owner = Seed.MetaItemProperty(_test.Db, app, "Owner", MetaItemPropertyValueType.FreeValue);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            new ItemPropertyAction(_test.Db, null).Put(new ItemPropertyPutRequest { ItemId = billing, MetaItemPropertyId = owner, ValueWord = "Alice" });
+            int payroll = Seed.Item(_test.Db, app, "Payroll");
+            int ledger = Seed.Item(_test.Db, module, "Ledger", billing);
+            int journal = Seed.Item(_test.Db, module, "Journal", billing);
+            new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = payroll });
+            new DiagramRepository(_test.Db).Add(new Diagram { Name = "Flows", StartPointItemId = billing, DiagramJson = "{\"nodes\":[],\"links\":[]}" });
+            var items = new ItemAction(_test.Db, null, 1);
+
+            var copy = items.Copy(new ItemCopyRequest { Id = billing, DestinationMetaItemtId = app, ItemName = "Billing 2" });
+            Assert.Equal("200", copy.StatusCode);
+            var copied = items.Get(new ItemRequest { Id = copy.Id, IncludeProperties = true }).Item;
+            Assert.Equal("Billing 2", copied.Name);
+            Assert.Equal("Alice", Assert.Single(copied.ItemProperties).PropertyValueWord);
+
+            var withDiagrams = items.CopyWithDiagrams(new ItemCopyWithDiagramsRequest { Id = billing, DestinationMetaItemtId = app, ItemName = "Billing 3" });
+            Assert.Equal("200", withDiagrams.StatusCode);
+            var relations = new ItemRelationAction(_test.Db, null).Get(new ItemRelationListByItemIdRequest { Id = withDiagrams.Id }).ItemRelations;
+            var relation = Assert.Single(relations);
+            Assert.Equal(new[] { "Billing 3", "Payroll" }, new[] { relation.FromItemName, relation.ToItemName }.OrderBy(n => n));
+            Assert.Equal("Flows", Assert.Single(new DiagramRepository(_test.Db).GetDiagramsByStartPoint(withDiagrams.Id)).Name);
+
+            Assert.Equal("200", items.Move(new ItemMoveRequest { Id = ledger, DestinationItemId = payroll }).StatusCode);
+            Assert.Equal(payroll, items.Get(new ItemRequest { Id = ledger }).Item.ParentId);
+
+            int audit = Seed.Item(_test.Db, module, "Audit", billing);
+            Assert.Equal("200", items.ReOrder(new ItemReOrderRequest { Id = audit, ParentId = billing, DestinationId = 0 }).StatusCode);
+            Assert.Equal(new[] { "Audit", "Journal" }, items.Get(new ChildItemsRequest { Id = billing }).Items.Select(i => i.Name));
         }
     }
 }
