@@ -384,7 +384,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                 foreach (var property in itemProperties)
                 {
                     string wordvalue = string.Empty;
-                    var itemPropertyWord = this.GetItemPropertyWords(property.Id).Where(w => w.WordPurpose.Equals(WordPurpose.PropertyValue) && !w.Status.Any(s => s.Status.Equals(EntityStatus.Deleted))).FirstOrDefault();
+                    var itemPropertyWord = this.GetItemPropertyWords(property.Id).Where(w => w.WordPurpose.Equals((int)WordPurpose.PropertyValue) && !w.Status.Any(s => s.Status.Equals((int)EntityStatus.Deleted))).FirstOrDefault();
 
                     if (itemPropertyWord != null)
                     {
@@ -1050,7 +1050,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                 // The first live PropertyValue word is used here, unlike the list mappers, which
                 // take the word with the highest Id.
                 var itemPropertyWord = this.GetItemPropertyWords(repoItemPoperty.Id)
-                    .Where(w => w.WordPurpose.Equals(WordPurpose.PropertyValue) && !w.Status.Any(s => s.Status.Equals(EntityStatus.Deleted))).FirstOrDefault();
+                    .Where(w => w.WordPurpose.Equals((int)WordPurpose.PropertyValue) && !w.Status.Any(s => s.Status.Equals((int)EntityStatus.Deleted))).FirstOrDefault();
 
                 MetaItemPropertyRequest metaItemPropertyRequest = new MetaItemPropertyRequest { Id = repoItemPoperty.MetaItemPropertyId };
                 var metaItemProperty = (this.metaItemPropertyAction.Get(metaItemPropertyRequest) as MetaItemPropertyResponse).MetaItemProperty;
@@ -1338,7 +1338,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
         {
             // An update keeps the old values as history. Each live PropertyValue word is marked
             // Deleted before the new word is added.
-            foreach (var exiswords in this._itemPropertyWordRepository.GetAllWordsById(itemPropertyId).Where(ew => ew.WordPurpose.Equals(WordPurpose.PropertyValue) && !this.GetDtoListObject<StatusDto>(ew.Status).Any(s => s.Status.Equals(EntityStatus.Deleted))))
+            foreach (var exiswords in this._itemPropertyWordRepository.GetAllWordsById(itemPropertyId).Where(ew => ew.WordPurpose.Equals((int)WordPurpose.PropertyValue) && !this.GetDtoListObject<StatusDto>(ew.Status).Any(s => s.Status.Equals((int)EntityStatus.Deleted))))
             {
                 exiswords.Status = this.AppendAndGetWordStatusJson(WordStatus.Deleted, exiswords.Status);
                 this._itemPropertyWordRepository.Update(exiswords);
