@@ -4,6 +4,7 @@ using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Common.Enums;
+using TestSyncLibrary.Common.Util;
 using Xunit;
 
 namespace TestSyncLibrary.Tests
@@ -78,6 +79,30 @@ namespace TestSyncLibrary.Tests
             int audit = Seed.Item(_test.Db, module, "Audit", billing);
             Assert.Equal("200", items.ReOrder(new ItemReOrderRequest { Id = audit, ParentId = billing, DestinationId = 0 }).StatusCode);
             Assert.Equal(new[] { "Audit", "Journal" }, items.Get(new ChildItemsRequest { Id = billing }).Items.Select(i => i.Name));
+        }
+
+        [Fact]
+        public void ItemPropertyValuesAreAddedSetReadAndDeletedWithPasswordsEncrypted()
+        {
+            var (app, _) = Seed.ItemModel(_test.Db);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            int owner = Seed.MetaItemProperty(_test.Db, app, "Owner", MetaItemPropertyValueType.FreeValue, "Nobody");
+            int secret = Seed.MetaItemProperty(_test.Db, app, "Secret", MetaItemPropertyValueType.Password);
+            var properties = new ItemPropertyAction(_test.Db, null);
+
+            var posted = properties.Post(new ItemPropertyPostRequest { ItemId = billing, MetaItemPropertyId = owner });
+            Assert.Equal("200", posted.StatusCode);
+            Assert.Equal("Nobody", properties.Get(new ItemPropertyRequest { Id = posted.Id }).ItemProperty.PropertyValueWord);
+            Assert.Equal("200", properties.Put(new ItemPropertyPutRequest { Id = posted.Id, ItemId = billing, MetaItemPropertyId = owner, ValueWord = "Alice" }).StatusCode);
+            var password = properties.Put(new ItemPropertyPutRequest { ItemId = billing, MetaItemPropertyId = secret, ValueWord = "s3cret" });
+
+            var stored = properties.Get(new ItemPropertyByMetaItemPropertyIdRequest { Id = billing, MetaItemPropertyId = secret }).ItemProperty.PropertyValueWord;
+            Assert.NotEqual("s3cret", stored);
+            Assert.Equal("s3cret", CryptorEngine.Decrypt(stored, true));
+            Assert.Equal("Alice", properties.Get(new ItemPropertyRequest { Id = posted.Id }).ItemProperty.PropertyValueWord);
+
+            Assert.Equal("200", properties.Delete(new ItemPropertyRequest { Id = password.Id }).StatusCode);
+            Assert.DoesNotContain(properties.Get(new ItemPropertyListRequest { Id = billing }).ItemProperties, p => p.Id == password.Id);
         }
     }
 }
