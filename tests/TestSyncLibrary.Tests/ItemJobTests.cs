@@ -1,7 +1,9 @@
+using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Repository;
+using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Repository.Models;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Util;
@@ -103,6 +105,53 @@ namespace TestSyncLibrary.Tests
 
             Assert.Equal("200", properties.Delete(new ItemPropertyRequest { Id = password.Id }).StatusCode);
             Assert.DoesNotContain(properties.Get(new ItemPropertyListRequest { Id = billing }).ItemProperties, p => p.Id == password.Id);
+        }
+
+        [Fact]
+        public void ItemRelationsArePostedOneAndAsListReadAndDeleted()
+        {
+            var (app, _) = Seed.ItemModel(_test.Db);
+            Seed.MetaItemRelation(_test.Db, app, app);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            int payroll = Seed.Item(_test.Db, app, "Payroll");
+            int ledger = Seed.Item(_test.Db, app, "Ledger");
+            var relations = new ItemRelationAction(_test.Db, null);
+
+            var one = relations.Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = payroll });
+            Assert.Equal("200", one.StatusCode);
+            Assert.Equal("200", relations.Post(new ItemRelationPostListRequest { RelationArray = "[{\"FromItemId\":" + billing + ",\"ToItemId\":" + ledger + "}]" }).StatusCode);
+            var read = relations.Get(new ItemRelationByIdRequest { Id = one.Id }).ItemRelation;
+            Assert.Equal(("Billing", "Payroll"), (read.FromItemName, read.ToItemName));
+            Assert.Equal(new[] { "Ledger", "Payroll" }, relations.Get(new ItemRelationListByItemIdRequest { Id = billing }).ItemRelations.Select(r => r.ToItemName).OrderBy(n => n));
+
+            Assert.Equal("200", relations.Delete(new ItemRelationDeleteRequest { Id = one.Id }).StatusCode);
+            Assert.Equal("Ledger", Assert.Single(relations.Get(new ItemRelationListByItemIdRequest { Id = billing }).ItemRelations).ToItemName);
+
+            var unknown = relations.Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = 999 });
+            Assert.Equal(("400", "StartPoint " + string.Format(Resource.RecordNotFound, SystemMetaItems.Item)), (unknown.StatusCode, unknown.StatusMessage));
+        }
+
+        [Fact]
+        public void FavouriteTasksAreCappedByTheSetting()
+        {
+            int perspective = Seed.EnterprisePerspective(_test.Db, "Enterprise", "Perspective", out _);
+            int employee = Seed.MetaItem(_test.Db, "Employee", Seed.MetaItemType(_test.Db, "SystemUser"), perspective);
+            int task = Seed.MetaItem(_test.Db, "Task", Seed.MetaItemType(_test.Db, "Task"), perspective);
+            Seed.MetaItemRelation(_test.Db, employee, task);
+            int alice = Seed.Item(_test.Db, employee, "Alice");
+            var relations = new ItemRelationAction(_test.Db, null);
+
+            // App.config allows two favourites (MaxFavoriteTaskAllowed).
+            var answers = new[] { "Plan", "Build", "Ship" }.Select(name => relations.Post(new ItemRelationPostRequest
+            {
+                FromItemId = alice,
+                ToItemId = Seed.Item(_test.Db, task, name),
+                IsFavoriteTaskRelation = true
+            })).ToList();
+
+            Assert.Equal(new[] { "200", "200", "300" }, answers.Select(a => a.StatusCode));
+            Assert.Equal(Resource.FavoriteMaxReached, answers[2].StatusMessage);
+            Assert.Equal(2, relations.GetUserAndTaskItemRelationList(alice, 0).Count);
         }
     }
 }
