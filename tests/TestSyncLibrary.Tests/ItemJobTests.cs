@@ -1,7 +1,11 @@
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemMetaitemRelationActions;
+using TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
+using TestSyncLibrary.Actions.ItemRelationPropertyActions;
+using TestSyncLibrary.Actions.MetaItemRelationPropertyActions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Repository.Models;
@@ -152,6 +156,54 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(new[] { "200", "200", "300" }, answers.Select(a => a.StatusCode));
             Assert.Equal(Resource.FavoriteMaxReached, answers[2].StatusMessage);
             Assert.Equal(2, relations.GetUserAndTaskItemRelationList(alice, 0).Count);
+        }
+
+        [Fact]
+        public void RelationPropertyValuesAreSetOnItemRelationsAndItemMetaItemLinks()
+        {
+            var (app, module) = Seed.ItemModel(_test.Db);
+            int relation = Seed.MetaItemRelation(_test.Db, app, app);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            int itemRelation = new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = Seed.Item(_test.Db, app, "Payroll") }).Id;
+            int role = new MetaItemRelationPropertyAction(_test.Db, null).Post(new MetaItemRelationPropertyPostRequest { MetaItemRelationId = relation, Name = "Role", ValueType = "FreeValue", DefaultWordValue = "Peer" }).Id;
+            var irp = new ItemRelationPropertyAction(_test.Db, null);
+
+            var derived = Assert.Single(irp.Get(new ItemRelationPropertyListRequest { Id = itemRelation }).ItemRelationProperties);
+            Assert.Equal(("Role", "Peer"), (derived.Name, derived.PropertyValueWord));
+            irp.Put(new ItemRelationPropertyPutRequest { ItemRelationId = itemRelation, MetaItemRelationPropertyId = role, ValueWord = "Feeds" });
+            Assert.Equal("Feeds", irp.Get(new ItemRelationPropertyRequest { Id = derived.Id }).ItemRelationProperty.PropertyValueWord);
+            Assert.Equal("200", irp.Delete(new ItemRelationPropertyRequest { Id = derived.Id }).StatusCode);
+            Assert.Equal("200", irp.Post(new ItemRelationPropertyPostRequest { ItemRelationId = itemRelation, MetaItemRelationPropertyId = role }).StatusCode);
+            Assert.Equal("Peer", irp.Get(new ItemRelationPropertyByMetaItemPropertyIdRequest { Id = itemRelation, ItemRelationPropertyId = role }).ItemRelationProperty.PropertyValueWord);
+
+            int link = new ItemMetaitemRelationAction(_test.Db, null).Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module }).Id;
+            var imrp = new ItemMetaitemRelationPropertyAction(_test.Db, null);
+            var budget = imrp.Post(new ItemMetaitemRelationPropertyPostRequest { ItemMetaitemRelationId = link, Name = "Budget", ValueType = "Number", DefaultWordValue = "10" });
+            Assert.Equal("200", budget.StatusCode);
+            Assert.Equal("200", imrp.Put(new ItemMetaitemRelationPropertyPutRequest { Id = budget.Id, Name = "Budget", ValueType = "Number", DefaultWordValue = "20" }).StatusCode);
+            Assert.Equal("20", imrp.Get(new ItemMetaitemRelationPropertyRequest { Id = budget.Id }).ItemMetaitemRelationProperty.DefaultWordValue);
+            var wrapped = new WrapperItemMetaItemRelationPropertyAction(_test.Db, null).Get(new WrapperItemMetaitemRelationPropertyRequest { Id = budget.Id }).ItemMetaitemRelationProperty;
+            Assert.Equal(("Budget", "20"), (wrapped.Name, wrapped.PropertyValueWord));
+            Assert.Equal("200", imrp.Delete(new ItemMetaitemRelationPropertyDeleteRequest { Id = budget.Id }).StatusCode);
+            Assert.Empty(imrp.Get(new ItemMetaitemRelationPropertyListRequest { Id = link }).ItemMetaitemRelationProperties);
+        }
+
+        [Fact]
+        public void ItemsAreLinkedToMetaItemsReadAndUnlinked()
+        {
+            var (app, module) = Seed.ItemModel(_test.Db);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            var links = new ItemMetaitemRelationAction(_test.Db, null);
+
+            var posted = links.Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module });
+            Assert.Equal("200", posted.StatusCode);
+            Assert.Equal(module, Assert.Single(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations).MetaitemId);
+            Assert.Equal(billing, Assert.Single(links.Get(new ItemMetaitemRelationByMetaitemIdRequest { MetaitemId = module }).ItemMetaitemRelations).ItemId);
+            var again = links.Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module });
+            Assert.Equal(("400", Resource.RelationAlreadyExists), (again.StatusCode, again.StatusMessage));
+
+            Assert.Equal("200", links.Delete(new ItemMetaitemRelationDeleteRequest { Id = posted.Id }).StatusCode);
+            Assert.Empty(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations);
         }
     }
 }
