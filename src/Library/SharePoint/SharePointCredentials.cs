@@ -59,11 +59,11 @@ namespace TestSyncLibrary.Library.SharePoint
 
         public ClientContext CreateClientContext(string siteUrl)
         {
-            // Password credentials never produce a context here; callers get null unless a token
-            // delegate was given.
+            // Password credentials sign the context itself; the SOAP posts read them back from
+            // clientContext.Credentials.
             if (Delegate == null)
             {
-                return null;
+                return new ClientContext(siteUrl) { Credentials = Credentials };
             }
             var context = new ClientContext(siteUrl);
             // The handler runs before every request, so the delegate is called again each time and
