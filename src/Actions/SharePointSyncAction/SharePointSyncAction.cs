@@ -1600,7 +1600,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                                                                         {
                                                                             Logger.Info("Sync Site  : " + SiteURL + " List " + singleListView.ListName + " for deleting records");
                                                                             string filter = GetCamlFilterQuery(IsRelationIDAvailable, startPointItem.Name, startPointItem.Id, excludedColumnHiddenValue, startPointColumn, startPointValue, filterField2, relatedItemID);
-
+                                                                            exportManager.SyncViewForStartPoint(SiteURL, exportedView.ListName, viewCSV, filter, startPointItem.Name, syncAction);
 
                                                                         }
                                                                         else
