@@ -9,6 +9,7 @@ using TestSyncLibrary.Actions.MetaItemRelationPropertyActions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Resources.Resources;
 using TestSyncLibrary.Repository.Models;
+using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Common.Util;
 using Xunit;
@@ -130,9 +131,6 @@ namespace TestSyncLibrary.Tests
 
             Assert.Equal("200", relations.Delete(new ItemRelationDeleteRequest { Id = one.Id }).StatusCode);
             Assert.Equal("Ledger", Assert.Single(relations.Get(new ItemRelationListByItemIdRequest { Id = billing }).ItemRelations).ToItemName);
-
-            var unknown = relations.Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = 999 });
-            Assert.Equal(("400", "StartPoint " + string.Format(Resource.RecordNotFound, SystemMetaItems.Item)), (unknown.StatusCode, unknown.StatusMessage));
         }
 
         [Fact]
@@ -199,11 +197,58 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("200", posted.StatusCode);
             Assert.Equal(module, Assert.Single(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations).MetaitemId);
             Assert.Equal(billing, Assert.Single(links.Get(new ItemMetaitemRelationByMetaitemIdRequest { MetaitemId = module }).ItemMetaitemRelations).ItemId);
-            var again = links.Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module });
-            Assert.Equal(("400", Resource.RelationAlreadyExists), (again.StatusCode, again.StatusMessage));
 
             Assert.Equal("200", links.Delete(new ItemMetaitemRelationDeleteRequest { Id = posted.Id }).StatusCode);
             Assert.Empty(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations);
+        }
+
+        [Fact]
+        public void HarmlessMistakesAreAnsweredWithTheCodesOwnStatusAndMessage()
+        {
+            var (app, module) = Seed.ItemModel(_test.Db);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            var items = new ItemAction(_test.Db, null, 1);
+            string itemNotFound = string.Format(Resource.RecordNotFound, SystemMetaItems.Item);
+            new ItemMetaitemRelationAction(_test.Db, null).Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module });
+
+            var answers = new (AbstractResponse answer, string status, string message)[]
+            {
+                (items.Post(new ItemPostRequest { MetaItemId = app, Name = " " }), "400", Resource.InvalidRequestMessage),
+                (items.Post(new ItemPostRequest { MetaItemId = app, Name = "billing" }), "400", Resource.ItemWithNameExists),
+                (items.Post(new ItemPostRequest { MetaItemId = module, Name = "Ledger" }), "400", "Parent " + itemNotFound),
+                (items.Delete(new ItemDeleteRequest { Id = 999 }), "400", itemNotFound),
+                (items.Copy(new ItemCopyRequest { Id = billing, ItemName = "Billing 2" }), "400", Resource.CopyItemInvalidRequest),
+                (new ItemPropertyAction(_test.Db, null).Get(new ItemPropertyRequest { Id = 999 }), "400", string.Format(Resource.RecordNotFound, SystemMetaItems.ItemProperty)),
+                (new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = 999 }), "400", "StartPoint " + itemNotFound),
+                (new ItemRelationPropertyAction(_test.Db, null).Get(new ItemRelationPropertyRequest { Id = 999 }), "400", string.Format(Resource.RecordNotFound, SystemMetaItems.ItemRelationProperty)),
+                (new ItemMetaitemRelationAction(_test.Db, null).Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module }), "400", Resource.RelationAlreadyExists),
+            };
+
+            Assert.All(answers, a => Assert.Equal((a.status, a.message), (a.answer.StatusCode, a.answer.StatusMessage)));
+        }
+
+        [Fact]
+        public void StatusHistoriesAreListsThatPublishToggleAndDeleteAppend()
+        {
+            var (app, _) = Seed.ItemModel(_test.Db);
+            int secret = Seed.MetaItemProperty(_test.Db, app, "Secret", MetaItemPropertyValueType.Password);
+            int billing = Seed.Item(_test.Db, app, "Billing");
+            var items = new ItemAction(_test.Db, null, 1);
+            var properties = new ItemPropertyAction(_test.Db, null);
+            int[] Statuses(string json) => System.Text.Json.JsonSerializer.Deserialize<List<StatusDto>>(json).Select(s => s.Status).ToArray();
+
+            Assert.Equal(new[] { 1, 3 }, Statuses(items.Publish(new ItemPublishRequest { Id = billing }).ItemStatus));
+            Assert.Equal(new[] { 1 }, Statuses(items.Publish(new ItemPublishRequest { Id = billing }).ItemStatus));
+
+            int property = properties.Put(new ItemPropertyPutRequest { ItemId = billing, MetaItemPropertyId = secret, ValueWord = "first" }).Id;
+            properties.Put(new ItemPropertyPutRequest { Id = property, ItemId = billing, MetaItemPropertyId = secret, ValueWord = "second" });
+            var words = properties.GetItemPropertyWords(property);
+            Assert.Equal(new[] { new[] { 1, 4 }, new[] { 1 } }, words.Select(w => w.Status.Select(s => s.Status).ToArray()));
+            Assert.Equal("second", CryptorEngine.Decrypt(properties.Get(new ItemPropertyRequest { Id = property }).ItemProperty.PropertyValueWord, true));
+
+            items.Delete(new ItemDeleteRequest { Id = billing });
+            Assert.Equal(new[] { 1, 4 }, Statuses(new ItemRepository(_test.Db).GetById(billing).Status));
+            Assert.Equal("", items.Get(billing));
         }
     }
 }
