@@ -62,7 +62,7 @@ namespace TestSyncLibrary.Tests
             new ItemPropertyAction(_test.Db, null).Put(new ItemPropertyPutRequest { ItemId = billing, MetaItemPropertyId = owner, ValueWord = "Alice" });
             int payroll = Seed.Item(_test.Db, app, "Payroll");
             int ledger = Seed.Item(_test.Db, module, "Ledger", billing);
-            int journal = Seed.Item(_test.Db, module, "Journal", billing);
+            Seed.Item(_test.Db, module, "Journal", billing);
             new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = payroll });
             new DiagramRepository(_test.Db).Add(new Diagram { Name = "Flows", StartPointItemId = billing, DiagramJson = "{\"nodes\":[],\"links\":[]}" });
             var items = new ItemAction(_test.Db, null, 1);
