@@ -58,11 +58,11 @@ namespace TestSyncLibrary.Tests
             var (app, module) = Seed.ItemModel(_test.Db);
             Seed.MetaItemRelation(_test.Db, app, app);
             int owner = Seed.MetaItemProperty(_test.Db, app, "Owner", MetaItemPropertyValueType.FreeValue);
-            int billing = Seed.Item(_test.Db, app, "Billing");
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
             new ItemPropertyAction(_test.Db, null).Put(new ItemPropertyPutRequest { ItemId = billing, MetaItemPropertyId = owner, ValueWord = "Alice" });
-            int payroll = Seed.Item(_test.Db, app, "Payroll");
-            int ledger = Seed.Item(_test.Db, module, "Ledger", billing);
-            Seed.Item(_test.Db, module, "Journal", billing);
+            int payroll = Seed.PostedItem(_test.Db, app, "Payroll");
+            int ledger = Seed.PostedItem(_test.Db, module, "Ledger", billing);
+            Seed.PostedItem(_test.Db, module, "Journal", billing);
             new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = payroll });
             new DiagramRepository(_test.Db).Add(new Diagram { Name = "Flows", StartPointItemId = billing, DiagramJson = "{\"nodes\":[],\"links\":[]}" });
             var items = new ItemAction(_test.Db, null, 1);
@@ -83,7 +83,7 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("200", items.Move(new ItemMoveRequest { Id = ledger, DestinationItemId = payroll }).StatusCode);
             Assert.Equal(payroll, items.Get(new ItemRequest { Id = ledger }).Item.ParentId);
 
-            int audit = Seed.Item(_test.Db, module, "Audit", billing);
+            int audit = Seed.PostedItem(_test.Db, module, "Audit", billing);
             Assert.Equal("200", items.ReOrder(new ItemReOrderRequest { Id = audit, ParentId = billing, DestinationId = 0 }).StatusCode);
             Assert.Equal(new[] { "Audit", "Journal" }, items.Get(new ChildItemsRequest { Id = billing }).Items.Select(i => i.Name));
         }
@@ -92,7 +92,7 @@ namespace TestSyncLibrary.Tests
         public void ItemPropertyValuesAreAddedSetReadAndDeletedWithPasswordsEncrypted()
         {
             var (app, _) = Seed.ItemModel(_test.Db);
-            int billing = Seed.Item(_test.Db, app, "Billing");
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
             int owner = Seed.MetaItemProperty(_test.Db, app, "Owner", MetaItemPropertyValueType.FreeValue, "Nobody");
             int secret = Seed.MetaItemProperty(_test.Db, app, "Secret", MetaItemPropertyValueType.Password);
             var properties = new ItemPropertyAction(_test.Db, null);
@@ -117,9 +117,9 @@ namespace TestSyncLibrary.Tests
         {
             var (app, _) = Seed.ItemModel(_test.Db);
             Seed.MetaItemRelation(_test.Db, app, app);
-            int billing = Seed.Item(_test.Db, app, "Billing");
-            int payroll = Seed.Item(_test.Db, app, "Payroll");
-            int ledger = Seed.Item(_test.Db, app, "Ledger");
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
+            int payroll = Seed.PostedItem(_test.Db, app, "Payroll");
+            int ledger = Seed.PostedItem(_test.Db, app, "Ledger");
             var relations = new ItemRelationAction(_test.Db, null);
 
             var one = relations.Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = payroll });
@@ -140,14 +140,14 @@ namespace TestSyncLibrary.Tests
             int employee = Seed.MetaItem(_test.Db, "Employee", Seed.MetaItemType(_test.Db, "SystemUser"), perspective);
             int task = Seed.MetaItem(_test.Db, "Task", Seed.MetaItemType(_test.Db, "Task"), perspective);
             Seed.MetaItemRelation(_test.Db, employee, task);
-            int alice = Seed.Item(_test.Db, employee, "Alice");
+            int alice = Seed.PostedItem(_test.Db, employee, "Alice");
             var relations = new ItemRelationAction(_test.Db, null);
 
             // App.config allows two favourites (MaxFavoriteTaskAllowed).
             var answers = new[] { "Plan", "Build", "Ship" }.Select(name => relations.Post(new ItemRelationPostRequest
             {
                 FromItemId = alice,
-                ToItemId = Seed.Item(_test.Db, task, name),
+                ToItemId = Seed.PostedItem(_test.Db, task, name),
                 IsFavoriteTaskRelation = true
             })).ToList();
 
@@ -161,8 +161,8 @@ namespace TestSyncLibrary.Tests
         {
             var (app, module) = Seed.ItemModel(_test.Db);
             int relation = Seed.MetaItemRelation(_test.Db, app, app);
-            int billing = Seed.Item(_test.Db, app, "Billing");
-            int itemRelation = new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = Seed.Item(_test.Db, app, "Payroll") }).Id;
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
+            int itemRelation = new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = Seed.PostedItem(_test.Db, app, "Payroll") }).Id;
             int role = new MetaItemRelationPropertyAction(_test.Db, null).Post(new MetaItemRelationPropertyPostRequest { MetaItemRelationId = relation, Name = "Role", ValueType = "FreeValue", DefaultWordValue = "Peer" }).Id;
             var irp = new ItemRelationPropertyAction(_test.Db, null);
 
@@ -190,7 +190,7 @@ namespace TestSyncLibrary.Tests
         public void ItemsAreLinkedToMetaItemsReadAndUnlinked()
         {
             var (app, module) = Seed.ItemModel(_test.Db);
-            int billing = Seed.Item(_test.Db, app, "Billing");
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
             var links = new ItemMetaitemRelationAction(_test.Db, null);
 
             var posted = links.Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module });
@@ -206,7 +206,7 @@ namespace TestSyncLibrary.Tests
         public void HarmlessMistakesAreAnsweredWithTheCodesOwnStatusAndMessage()
         {
             var (app, module) = Seed.ItemModel(_test.Db);
-            int billing = Seed.Item(_test.Db, app, "Billing");
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
             var items = new ItemAction(_test.Db, null, 1);
             string itemNotFound = string.Format(Resource.RecordNotFound, SystemMetaItems.Item);
             new ItemMetaitemRelationAction(_test.Db, null).Post(new ItemMetaitemRelationPostRequest { ItemIds = billing.ToString(), MetaitemId = module });
@@ -232,7 +232,7 @@ namespace TestSyncLibrary.Tests
         {
             var (app, _) = Seed.ItemModel(_test.Db);
             int secret = Seed.MetaItemProperty(_test.Db, app, "Secret", MetaItemPropertyValueType.Password);
-            int billing = Seed.Item(_test.Db, app, "Billing");
+            int billing = Seed.PostedItem(_test.Db, app, "Billing");
             var items = new ItemAction(_test.Db, null, 1);
             var properties = new ItemPropertyAction(_test.Db, null);
             int[] Statuses(string json) => System.Text.Json.JsonSerializer.Deserialize<List<StatusDto>>(json).Select(s => s.Status).ToArray();

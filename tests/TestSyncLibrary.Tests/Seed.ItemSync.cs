@@ -43,20 +43,20 @@ namespace TestSyncLibrary.Tests
             // The application item's credentials.
             int userName = MetaItemProperty(db, webServiceApplication, "username", MetaItemPropertyValueType.FreeValue);
             int password = MetaItemProperty(db, webServiceApplication, "servicepassword", MetaItemPropertyValueType.Password);
-            int office365 = Item(db, webServiceApplication, "EvveVo Office365");
+            int office365 = PostedItem(db, webServiceApplication, "EvveVo Office365");
             var properties = new ItemPropertyAction(db, null);
             properties.Put(new ItemPropertyPutRequest { ItemId = office365, MetaItemPropertyId = userName, ValueWord = "sync@contoso.test" });
             properties.Put(new ItemPropertyPutRequest { ItemId = office365, MetaItemPropertyId = password, ValueWord = "s3cret" });
 
             // The configuration item names each list's view through the object property ListViewName.
-            int configuration = Item(db, webMethodGroup, "ListManagement Configuration Columns");
-            int appsView = Item(db, viewName, "Apps view");
+            int configuration = PostedItem(db, webMethodGroup, "ListManagement Configuration Columns");
+            int appsView = PostedItem(db, viewName, "Apps view");
             int link = new ItemMetaitemRelationAction(db, null).Post(new ItemMetaitemRelationPostRequest { ItemIds = configuration.ToString(), MetaitemId = list }).Id;
             new ItemMetaitemRelationPropertyAction(db, null).Post(new ItemMetaitemRelationPropertyPostRequest
             {
                 ItemMetaitemRelationId = link, Name = "ListViewName", ValueType = "Object", ValueMetaItemId = viewName, DefaultObjectItemIds = "[{\"Id\":" + appsView + "}]"
             });
-            int apps = Item(db, list, "Apps");
+            int apps = PostedItem(db, list, "Apps");
             new ItemRelationAction(db, null).Post(new ItemRelationPostRequest { FromItemId = apps, ToItemId = configuration });
 
             // An earlier export put the portal and, under it, the list on SharePoint.
@@ -67,7 +67,7 @@ namespace TestSyncLibrary.Tests
             string json = "{\"Id\":" + application + ",\"Name\":\"Application\",\"FetchType\":4,\"ViewMetaItems\":[],\"ViewProperties\":["
                 + "{\"Id\":-1,\"Name\":\"Name\",\"DisplayName\":\"Application\",\"Sequence\":1,\"IsSelected\":true,\"MetaItemId\":" + application + "},"
                 + "{\"Id\":-2,\"Name\":\"ItemId\",\"DisplayName\":\"ItemId\",\"Sequence\":2,\"IsSelected\":true,\"MetaItemId\":" + application + "}]}";
-            new ViewAction(db, null).Post(new ViewPostRequest { Name = "Apps view", TypeId = Item(db, viewType, "CustomGridView"), StartPointMetaItemId = application, ViewJSON = json, OrgId = 1, ReturnDataInResponse = false });
+            new ViewAction(db, null).Post(new ViewPostRequest { Name = "Apps view", TypeId = PostedItem(db, viewType, "CustomGridView"), StartPointMetaItemId = application, ViewJSON = json, OrgId = 1, ReturnDataInResponse = false });
             return application;
         }
 

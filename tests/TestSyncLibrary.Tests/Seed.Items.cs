@@ -21,7 +21,7 @@ namespace TestSyncLibrary.Tests
         }
 
         /// <summary>An item made through ItemAction.Post; returns its id.</summary>
-        public static int Item(IGenericDatabase db, int metaItemId, string name, int? parentId = null)
+        public static int PostedItem(IGenericDatabase db, int metaItemId, string name, int? parentId = null)
         {
             return new ItemAction(db, null, 1).Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId }).Id;
         }
