@@ -49,6 +49,22 @@ namespace TestSyncLibrary.Tests
         }
 
         /// <summary>
+        /// A new enterprise, which must get the given id, holding a Task meta item that items of
+        /// fromMetaItemId may relate to (the target of a task import); returns the Task meta item id.
+        /// </summary>
+        public static int ImportTarget(IGenericDatabase db, int enterpriseId, int fromMetaItemId)
+        {
+            int ep = EnterprisePerspective(db, "Org", "Tasks", out int id);
+            if (id != enterpriseId)
+            {
+                throw new InvalidOperationException("Seed enterprise got id " + id);
+            }
+            int taskMetaItemId = MetaItem(db, "Task", MetaItemType(db, "Task"), ep);
+            new TestSyncLibrary.Actions.MetaItemRelationActions.MetaItemRelationAction(db, null).Post(new TestSyncLibrary.Actions.MetaItemRelationActions.MetaItemRelationRequest { FromMetaItemId = fromMetaItemId, ToMetaItemId = taskMetaItemId });
+            return taskMetaItemId;
+        }
+
+        /// <summary>
         /// Relates two items through ItemRelationAction, first adding the meta item relation that it
         /// requires (nothing in the library creates one without a meta-model editor).
         /// </summary>

@@ -2,6 +2,7 @@ using SharePointStandIn;
 using TestSyncLibrary.Actions.ExportActions;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemMetaitemRelationActions;
+using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.UserActions;
@@ -94,6 +95,8 @@ namespace TestSyncLibrary.Tests
             int type = Seed.MetaItemType(db, "Object");
             int services = Seed.MetaItem(db, "WebServiceApplication", type, ep);
             int gmRoles = Seed.MetaItem(db, "GM Role", type, ep);
+            // The sync task is imported into enterprise 2 and linked from the configurator role.
+            int taskMetaItem = Seed.ImportTarget(db, 2, gmRoles);
             var properties = new MetaItemPropertyAction(db, null);
             foreach (var name in new[] { "UserName", "ServicePassword", "BaseURL", "Domain" })
             {
@@ -110,7 +113,11 @@ namespace TestSyncLibrary.Tests
             var sync = Assert.Single(items.GetItemByNameAndMetaItemId("AzureActiveDirectorySync", services));
             var values = new ItemPropertyAction(db, null).Get(new ItemPropertyListRequest { Id = sync.Id }).ItemProperties.ToDictionary(p => p.Name, p => p.PropertyValueWord);
             Assert.Equal(("client-2", "secret", "contoso", "dom-9"), (values["UserName"], values["ServicePassword"], values["BaseURL"], values["Domain"]));
-            Assert.Single(items.GetItemByNameAndMetaItemId("EvveVo webservice configurator", gmRoles));
+            var configurator = Assert.Single(items.GetItemByNameAndMetaItemId("EvveVo webservice configurator", gmRoles));
+            // The second call finds the task name taken, so the task is imported and linked once.
+            var task = Assert.Single(items.GetItemByNameAndMetaItemId("Azure Ad Sync", taskMetaItem));
+            var links = new ItemRelationAction(db, null).Get(new ItemRelationPostRequest { FromItemId = configurator.Id, ToItemId = task.Id });
+            Assert.Single(links.ItemRelations);
         }
 
         [Fact]
