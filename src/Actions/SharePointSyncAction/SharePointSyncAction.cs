@@ -72,9 +72,9 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
 
             return true;
         }
-        private AuthenticationInfo GetAuthenticationDetails(ItemDto applicationItem)
+        private TestSyncLibrary.Actions.ExportActions.AuthenticationInfo GetAuthenticationDetails(ItemDto applicationItem)
         {
-            AuthenticationInfo authentication = null;
+            TestSyncLibrary.Actions.ExportActions.AuthenticationInfo authentication = null;
 
             try
             {
@@ -118,7 +118,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                             domain = domainProperty.PropertyValueWord;
 
                         exportDto.Domain = domain;
-                        authentication = new AuthenticationInfo()
+                        authentication = new TestSyncLibrary.Actions.ExportActions.AuthenticationInfo()
                         {
                             UserName = userName,
                             Password = password,

@@ -29,7 +29,7 @@ namespace TestSyncLibrary.Library.SharePoint
     {
         #region Variables
 
-        AuthenticationInfo authenticationInfo;
+        TestSyncLibrary.Actions.ExportActions.AuthenticationInfo authenticationInfo;
 
         #endregion
 
@@ -45,7 +45,7 @@ namespace TestSyncLibrary.Library.SharePoint
 
             try
             {
-                this.authenticationInfo = new AuthenticationInfo();
+                this.authenticationInfo = new TestSyncLibrary.Actions.ExportActions.AuthenticationInfo();
 
                 this.authenticationInfo.UserName = ((NetworkCredential)clientContext.Credentials).UserName;
                 this.authenticationInfo.Password = ((NetworkCredential)clientContext.Credentials).Password;
