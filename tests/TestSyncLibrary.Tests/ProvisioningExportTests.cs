@@ -1,0 +1,86 @@
+using ExportActions;
+using Microsoft.SharePoint.Client;
+using SharePointStandIn;
+using TestSyncLibrary.Actions.ExportActions;
+using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ViewActions;
+using TestSyncLibrary.Repository;
+using Xunit;
+
+namespace TestSyncLibrary.Tests
+{
+    /// <summary>
+    /// Provisioning export (P14): SharePointExportAction.Post walks the service tree of a start item and
+    /// creates what the seeded web-method model asks for in the in-memory SharePoint.
+    /// </summary>
+    [Collection("SharePoint")]
+    public class ProvisioningExportTests : IDisposable
+    {
+        private const string SiteUrl = "https://contoso.sharepoint.test/sites/portal";
+        private readonly TestDatabase _test = new TestDatabase();
+
+        public ProvisioningExportTests()
+        {
+            SharePointFarm.Reset();
+            SharePointFarm.AddSite(SiteUrl, "Portal");
+        }
+
+        public void Dispose() => _test.Dispose();
+
+        private static SharePointItemExportResponse Export(SharePointExportAction export, Seed.ExportModel m, int startPoint, long statusId)
+        {
+            export.Get(new RelatedItemListByItemIdRequest { Id = startPoint, StatusId = statusId });
+            return export.Post(new SharePointItemExportRequest { StartPointItemId = startPoint, ApplicationIds = new List<int> { m.Office365 }, StatusId = statusId, ModifiedBy = m.User });
+        }
+
+        private static List ReadList(ClientContext context, Guid id)
+        {
+            context.Load(context.Web.Lists);
+            context.ExecuteQuery();
+            return context.Web.Lists.Single(l => l.Id == id);
+        }
+
+        [Fact]
+        public void ListUnderTheExportedPortalIsCreatedThenUpdated()
+        {
+            var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
+
+            var first = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 21);
+            new ItemAction(_test.Db, null, 1).Put(new ItemPutRequest { Id = m.AppsList, Name = "Applications" });
+            new ViewAction(_test.Db, null).ValidateWord(m.AppsList);
+            var second = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 22);
+
+            Assert.Equal(("200", "200"), (first.StatusCode, second.StatusCode));
+            var log = Assert.Single(new AppExportLogRepository(_test.Db).GetAll(), l => l.ItemIdChild == m.AppsList && l.ItemIdService == m.ListManagement);
+            using var context = new ClientContext(SiteUrl);
+            var list = ReadList(context, new Guid(log.ResponseData));
+            context.Load(list.Views);
+            context.Load(list.Fields);
+            context.ExecuteQuery();
+            Assert.Equal("Applications", list.Title);
+            Assert.DoesNotContain(context.Web.Lists, l => l.Title == "Apps");
+            Assert.Contains(list.Views, v => v.Title == "Apps overview");
+            Assert.True(list.Fields.Single(f => f.InternalName == "Title").Indexed);
+            var files = new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs;
+            Assert.Equal(new[] { "Applications", "Apps" }, files.Select(f => f.ItemName).OrderBy(n => n));
+            Assert.Contains("<List Title=\"Applications\" />", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Applications").FilePath)));
+        }
+
+        [Fact]
+        public void ListUnderAPortalTheApplicationNeverExportedIsNotCreated()
+        {
+            var m = Seed.ProvisioningModel(_test.Db, SiteUrl, portalExported: false);
+
+            var result = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 23);
+
+            Assert.Equal("500", result.StatusCode);
+            using var context = new ClientContext(SiteUrl);
+            context.Load(context.Web.Lists);
+            context.ExecuteQuery();
+            Assert.DoesNotContain(context.Web.Lists, l => l.Title == "Apps");
+            Assert.DoesNotContain(new AppExportLogRepository(_test.Db).GetAll(), l => l.ItemIdChild == m.AppsList);
+            var file = Assert.Single(new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs).FilePath;
+            Assert.Contains("because Parent : Portal", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, file)));
+        }
+    }
+}
