@@ -41,7 +41,7 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
-        public void ListUnderTheExportedPortalIsCreatedThenUpdated()
+        public void ListAndSubSiteUnderTheExportedPortalAreCreatedAndTheListUpdated()
         {
             var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
 
@@ -49,9 +49,18 @@ namespace TestSyncLibrary.Tests
             new ItemAction(_test.Db, null, 1).Put(new ItemPutRequest { Id = m.AppsList, Name = "Applications" });
             new ViewAction(_test.Db, null).ValidateWord(m.AppsList);
             var second = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 22);
+            int team = Seed.SubSite(_test.Db, m, "Team");
+            var site = Export(new SharePointExportAction(_test.Db, null, m.User), m, team, 24);
 
-            Assert.Equal(("200", "200"), (first.StatusCode, second.StatusCode));
-            var log = Assert.Single(new AppExportLogRepository(_test.Db).GetAll(), l => l.ItemIdChild == m.AppsList && l.ItemIdService == m.ListManagement);
+            Assert.Equal(("200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode));
+            var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
+            var log = Assert.Single(logs, l => l.ItemIdChild == m.AppsList && l.ItemIdService == m.ListManagement);
+            using (var teamContext = new ClientContext(Assert.Single(logs, l => l.ItemIdChild == team).ResponseData))
+            {
+                teamContext.Load(teamContext.Web);
+                teamContext.ExecuteQuery();
+                Assert.Equal(("Team", SiteUrl + "/Team"), (teamContext.Web.Title, teamContext.Web.Url));
+            }
             using var context = new ClientContext(SiteUrl);
             var list = ReadList(context, new Guid(log.ResponseData));
             context.Load(list.Views);
@@ -62,8 +71,8 @@ namespace TestSyncLibrary.Tests
             Assert.Contains(list.Views, v => v.Title == "Apps overview");
             Assert.True(list.Fields.Single(f => f.InternalName == "Title").Indexed);
             var files = new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs;
-            Assert.Equal(new[] { "Applications", "Apps" }, files.Select(f => f.ItemName).OrderBy(n => n));
-            Assert.Contains("<List Title=\"Applications\" />", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Applications").FilePath)));
+            Assert.Equal(new[] { "Applications", "Apps", "Team" }, files.Select(f => f.ItemName).OrderBy(n => n));
+            Assert.Contains("Service : CreateSite, Item : Team", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Team").FilePath)));
         }
 
         [Fact]

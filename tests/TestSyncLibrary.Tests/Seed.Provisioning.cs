@@ -12,6 +12,8 @@ namespace TestSyncLibrary.Tests
     /// </summary>
     public static partial class Seed
     {
+        private const string TenantUrl = "https://contoso.sharepoint.test/";
+
         /// <summary>
         /// <see cref="ViewExportModel"/> plus: the application's URL settings (the portal's service
         /// "managesite" gives the base URL), the unique keys of "Site Management" (managesite) and "List
@@ -30,13 +32,14 @@ namespace TestSyncLibrary.Tests
 
             // The application: where the base URL comes from and the tenant's URLs.
             int wsa = new ItemRepository(db).GetById(m.Office365).MetaItemId;
-            foreach (var (name, value) in new[] { ("getbaseurlfromservice", "true"), ("serviceforbaseurl", "managesite"), ("baseurl", siteUrl),
+            foreach (var (name, value) in new[] { ("getbaseurlfromservice", "true"), ("serviceforbaseurl", "managetenant"), ("baseurl", TenantUrl),
                 ("adminurl", "https://contoso-admin.sharepoint.test"), ("contenthuburl", "https://contoso.sharepoint.test/sites/hub") })
             {
                 Set(m.Office365, Property(wsa, name), value);
             }
 
-            // The method groups' unique keys.
+            // The unique keys: the web service's names the tenant (its export log holds the base URL).
+            Set(m.SharePoint, Property(new ItemRepository(db).GetById(m.SharePoint).MetaItemId, "UniqueKey"), "managetenant");
             int uniqueKey = Property(m.WebMethodGroup, "UniqueKey");
             Set(m.SiteManagement, uniqueKey, "managesite");
             Set(m.ListManagement, uniqueKey, "managelist");
@@ -44,7 +47,7 @@ namespace TestSyncLibrary.Tests
             // Methods, their input parameters (Type, IsAttribute, DefaultValue, ConstantValue,
             // IncludeValueFromExportLog) and the output parameter type the code looks up.
             int method = MetaItem(db, "WebMethod", component, m.Perspective);
-            int type = Property(method, "Type"), methodName = Property(method, "MethodName");
+            int type = Property(method, "Type"), methodName = Property(method, "MethodName"), dynamicUrl = Property(method, "CreateDynamicURL");
             int input = MetaItem(db, "InputParameter", MetaItemType(db, "InputParameter"), m.Perspective);
             MetaItem(db, "OutputParameter", MetaItemType(db, "OutputParameter"), m.Perspective);
             int parameter = MetaItem(db, "Parameter", component, m.Perspective);
@@ -60,32 +63,53 @@ namespace TestSyncLibrary.Tests
                 }
                 return id;
             }
-            int Method(string name, string methodType, string fullName)
+            int Method(string name, string methodType, string fullName, int group)
             {
-                int id = PostedItem(db, method, name, m.ListManagement);
+                int id = PostedItem(db, method, name, group);
                 Set(id, type, methodType);
                 Set(id, methodName, fullName);
+                Set(id, dynamicUrl, "true");
                 return PostedItem(db, input, "Parameters", id);
             }
 
-            int create = Method("Create list", "Create", "CreateList");
+            int create = Method("Create list", "Create", "CreateList", m.ListManagement);
             Parameter(create, "listName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
             Parameter(create, "templateID", ("Type", "constant"), ("ConstantValue", "100"));
             Parameter(create, "Views", ("Type", "constant"), ("ConstantValue", "[{\"viewName\":\"Apps overview\",\"columns\":[\"Title\"]}]"));
             Parameter(create, "Indexes", ("Type", "constant"), ("ConstantValue", "[\"Title\"]"));
 
-            int update = Method("Update list", "Update", "UpdateList");
+            int update = Method("Update list", "Update", "UpdateList", m.ListManagement);
             Parameter(update, "listName", ("IncludeValueFromExportLog", "true"));
             int listProperties = PostedItem(db, dto, "listProperties", update);
             Parameter(PostedItem(db, dto, "List", listProperties), "Title", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
 
-            new Actions.ViewActions.ViewAction(db, null).ValidateWord(m.AppsList);
+            // "Create site" (CreateSite: a team site named after the item, under the site of its parent).
+            int createSite = Method("Create site", "Create", "CreateSite", m.SiteManagement);
+            Parameter(createSite, "Title", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            Parameter(createSite, "urlName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            Parameter(createSite, "templateName", ("Type", "constant"), ("ConstantValue", "STS#3"));
+            Parameter(createSite, "lcid", ("Type", "constant"), ("ConstantValue", "1033"));
+            new ItemMetaitemRelationRepository(db).Add(new ItemMetaitemRelation { ItemId = m.SiteManagement, MetaitemId = new ItemRepository(db).GetById(m.Portal).MetaItemId, Status = Live });
+
+            var views = new Actions.ViewActions.ViewAction(db, null);
+            views.ValidateWord(m.AppsList);
             // An earlier provisioning export by the application put the portal on SharePoint.
             if (portalExported)
             {
-                new AppExportLogRepository(db).Add(new ApplicationExportLog { ItemIdChild = m.Portal, ItemIdParent = m.Office365, ItemIdService = m.SiteManagement, ResponseData = siteUrl, ApplicationId = m.Office365, Status = Live });
+                var logs = new AppExportLogRepository(db);
+                int tenant = logs.Add(new ApplicationExportLog { ItemIdChild = m.SharePoint, ItemIdParent = m.Office365, ItemIdService = m.SharePoint, ResponseData = TenantUrl, ApplicationId = m.Office365, Status = Live }).Id;
+                logs.Add(new ApplicationExportLog { ItemIdChild = m.Portal, ItemIdParent = m.Office365, ItemIdService = m.SiteManagement, RelationId = tenant, ResponseData = siteUrl, ApplicationId = m.Office365, Status = Live });
             }
             return m;
+        }
+
+        /// <summary>A site item with a validated name under the portal in the service tree ("Site Management"); returns its id.</summary>
+        public static int SubSite(IGenericDatabase db, ExportModel m, string name)
+        {
+            int site = PostedItem(db, new ItemRepository(db).GetById(m.Portal).MetaItemId, name);
+            new Actions.ViewActions.ViewAction(db, null).ValidateWord(site);
+            new ItemServiceRelationRepository(db).Add(new ItemServiceRelation { ItemId = site, ServiceId = m.SiteManagement, ParentItemServiceId = m.SiteRelation, Status = Live });
+            return site;
         }
     }
 }
