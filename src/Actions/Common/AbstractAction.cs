@@ -94,7 +94,7 @@ namespace TestSyncLibrary.Actions.Common
 
         public string GetWordStatusJson(WordStatus wordStatus)
         {
-            return GetJsonString(PrepareStatusDto((int)wordStatus, UserId));
+            return GetJsonString(new List<StatusDto> { PrepareStatusDto((int)wordStatus, UserId) });
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace TestSyncLibrary.Actions.Common
 
         public string GetEntityStatusJson(EntityStatus entityStatus)
         {
-            return GetJsonString(PrepareStatusDto((int)entityStatus, UserId));
+            return GetJsonString(new List<StatusDto> { PrepareStatusDto((int)entityStatus, UserId) });
         }
 
         /// <summary>
