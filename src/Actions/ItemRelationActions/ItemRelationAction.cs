@@ -231,7 +231,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
         public string GetListOfActivityTask(int ItemId)
         {
             int purposeId = _wordRepository.GetWordByValue("BPMNTaskType").FirstOrDefault().Id;
-            ItemWord itemWord = _itemWordRepository.GetWordByItemAndPurposeFilterDeleted(ItemId, (int)WordPurpose.AdminName).FirstOrDefault();
+            ItemWord itemWord = _itemWordRepository.GetWordByItemAndPurposeFilterDeleted(ItemId, (int)WordPurpose.Name).FirstOrDefault();
             int wordId = itemWord.WordId;
             var word = _wordRepository.GetById(wordId);
             return word.Value;
@@ -727,7 +727,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                             // "sitecollectie" variant) have document and folder children. These
                             // get the same service linking against the other item, with the
                             // content type item passed as documentSetId.
-                            var itemWord = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { fromItemServiceRelation.ServiceId }, (int)WordPurpose.AdminName, false).FirstOrDefault();
+                            var itemWord = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { fromItemServiceRelation.ServiceId }, (int)WordPurpose.Name, false).FirstOrDefault();
                             string wordValue = string.Empty;
                             if (itemWord != null)
                             {
@@ -753,7 +753,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                                 // Checked only when the from side is not a content type service.
                                 // For the to side, documentSetId is still taken from
                                 // fromItemServiceRelation.ItemId.
-                                itemWord = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { toItemServiceRelation.ServiceId }, (int)WordPurpose.AdminName, false).FirstOrDefault();
+                                itemWord = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { toItemServiceRelation.ServiceId }, (int)WordPurpose.Name, false).FirstOrDefault();
                                 wordValue = string.Empty;
                                 if (itemWord != null)
                                 {
@@ -1472,13 +1472,13 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                 }
                 foreach (var repoItemRelation in repoItemRelations)
                 {
-                    var fromNameWord = repoItemRelation.FromItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.AdminName);
+                    var fromNameWord = repoItemRelation.FromItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                     var fromNmae = fromNameWord != null ? words.FirstOrDefault(obj => obj.Id == fromNameWord.WordId).Value : string.Empty;
                     // Throws when a meta item word is missing from the fetched words; the catch
                     // then truncates the result.
                     var fromMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.FromItem.MetaItemWordId).Value;
 
-                    var toNameWord = repoItemRelation.ToItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.AdminName);
+                    var toNameWord = repoItemRelation.ToItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                     var toName = toNameWord != null ? words.FirstOrDefault(obj => obj.Id == toNameWord.WordId).Value : string.Empty;
                     var toMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.ToItem.MetaItemWordId).Value;
 
@@ -1539,7 +1539,7 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
         }
         private string GetItemName(int ItemId)
         {
-            ItemWord itemWord = _itemWordRepository.GetWordByItemAndPurposeFilterDeleted(ItemId, (int)WordPurpose.AdminName).FirstOrDefault();
+            ItemWord itemWord = _itemWordRepository.GetWordByItemAndPurposeFilterDeleted(ItemId, (int)WordPurpose.Name).FirstOrDefault();
             int wordId = itemWord.WordId;
             var word = _wordRepository.GetById(wordId);
             return word.Value;
