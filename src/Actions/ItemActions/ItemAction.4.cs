@@ -450,12 +450,12 @@ namespace TestSyncLibrary.Actions.ItemActions
 
                     if (canItemBeDeleted)
                     {
-                        // Words, relations and the name are kept when any name word is active and
+                        // Words, relations and the name are kept when any name word is validated and
                         // not removed. The deleted item still holds its name in that case.
                         var hideWord = _itemWordRepository.GetWordByItemAndPurpose(request.Id, (int)WordPurpose.Name);
 
                         bool canWordsBeRemoved = true;
-                        if (hideWord.Any(i => !GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals(Convert.ToInt32(WordStatus.Removed))) &&  GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals(Convert.ToInt32(WordStatus.Active)))))
+                        if (hideWord.Any(i => !GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals(Convert.ToInt32(WordStatus.Removed))) &&  GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals(Convert.ToInt32(WordStatus.Validated)))))
                         {
                             canWordsBeRemoved = false;
                         }
