@@ -52,5 +52,43 @@ namespace TestSyncLibrary.Tests
         {
             new ItemRelationAction(db, null).Post(new ItemRelationPostRequest { FromItemId = fromItemId, ToItemId = toItemId });
         }
+
+        /// <summary>
+        /// The "Views" and "View Type" meta items that ViewAction looks up by name, with one "View Type"
+        /// item per type name (made through ItemAction); returns the type item ids by name.
+        /// </summary>
+        public static Dictionary<string, int> ViewTypes(IGenericDatabase db, int enterprisePerspectiveId, params string[] typeNames)
+        {
+            int system = MetaItemType(db, "System");
+            MetaItem(db, "Views", system, enterprisePerspectiveId);
+            int viewType = MetaItem(db, "View Type", system, enterprisePerspectiveId);
+            return typeNames.ToDictionary(n => n, n => NewItem(db, viewType, n));
+        }
+
+        /// <summary>A view made through ViewAction.Post; returns its id.</summary>
+        public static int NewView(IGenericDatabase db, string name, int typeId, int startMetaItemId, string viewJson)
+        {
+            return new ViewAction(db, null).Post(new ViewPostRequest { Name = name, TypeId = typeId, StartPointMetaItemId = startMetaItemId, ViewJSON = viewJson, ReturnDataInResponse = false }).Id;
+        }
+
+        /// <summary>
+        /// The JSON of a view over a start meta item (the MetaItemViewDto that ItemAction.Get(ItemByViewRequest)
+        /// reads): the item name (-1), the property Owner and the child meta item Step with its name.
+        /// </summary>
+        public static string ProcessViewJson(ViewModel m)
+        {
+            return "{\"Id\":" + m.Process + ",\"Name\":\"Process\",\"FetchType\":\"MetaItem\",\"ViewProperties\":["
+                + "{\"Id\":-1,\"Name\":\"Process\",\"DisplayName\":\"Process\",\"Sequence\":1,\"UniqueId\":1,\"IsSelected\":true},"
+                + "{\"Id\":" + m.Owner + ",\"Name\":\"Owner\",\"DisplayName\":\"Owner\",\"Sequence\":2,\"UniqueId\":2,\"IsSelected\":true}],"
+                + "\"ViewMetaItems\":[{\"Id\":" + m.Step + ",\"Name\":\"Step\",\"FetchType\":\"Child\",\"ViewMetaItems\":[],\"ViewProperties\":["
+                + "{\"Id\":-1,\"Name\":\"Step\",\"DisplayName\":\"Step\",\"Sequence\":3,\"UniqueId\":3,\"IsSelected\":true,\"MetaItemId\":" + m.Step + "}]}]}";
+        }
+
+        /// <summary>The definition form of a view (ViewDefinationDto): meta items with their chosen properties.</summary>
+        public static string DefinitionJson(params (int metaItemId, int[] propertyIds)[] metaItems)
+        {
+            return "{\"DefinationView\":[{\"Data\":[" + string.Join(",", metaItems.Select(mi => "{\"MetaItemId\":\"" + mi.metaItemId + "\",\"Properties\":["
+                + string.Join(",", mi.propertyIds.Select(p => "{\"MetaItemPropertyId\":\"" + p + "\"}")) + "]}")) + "]}]}";
+        }
     }
 }
