@@ -60,12 +60,15 @@ namespace TestSyncLibrary.Repository
         }
 
         /// <summary>
-        /// Relations of the meta item at either end; withoutWords returns the plain rows.
+        /// Relations of the meta item at either end, with the other end in MetaItemRelatedId;
+        /// withoutWords returns the plain rows.
         /// </summary>
         public IEnumerable<MetaItemRelation> GetMetaItemRelationsByMetaItemId2(int metaItemId, bool withoutWords)
         {
             string condition = $"(MR.FromMetaItemId = {ParameterPrefix}Id OR MR.ToMetaItemId = {ParameterPrefix}Id)";
-            return withoutWords ? Query(condition, new { Id = metaItemId }) : QueryWithWords(condition, new { Id = metaItemId });
+            var relations = withoutWords ? Query(condition, new { Id = metaItemId }) : QueryWithWords(condition, new { Id = metaItemId });
+            // MetaItemRelatedId is the other end from metaItemId (the diagram builders read it).
+            return relations.Select(r => { r.MetaItemRelatedId = r.FromMetaItemId == metaItemId ? r.ToMetaItemId : r.FromMetaItemId; return r; }).ToList();
         }
 
         /// <summary>
