@@ -165,5 +165,84 @@ namespace TestSyncLibrary.Tests
                 .Select(l => $"{l.GetProperty("text").GetString()}:{l.GetProperty("from").GetString()}>{l.GetProperty("to").GetString()}@{l.GetProperty("time").GetInt32()}"));
             Assert.Equal(new[] { "Clerk", "Chef" }, Texts(json.GetProperty("node")));
         }
+
+        [Fact]
+        public void BpmnDiagramPlacesTheActivitiesOfEachStatusInTheirLanes()
+        {
+            var db = _test.Db;
+            int task = Seed.MetaItem(db, "Task", Seed.MetaItemType(db, "Activity"), _m.Perspective, _m.Step);
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = task, ToMetaItemId = task });
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = task, ToMetaItemId = _m.Role });
+            int send = Seed.NewItem(db, task, "Send", _invoice);
+            int check = Seed.NewItem(db, task, "Check", _invoice);
+            Seed.Relate(db, send, check);
+            Seed.Relate(db, send, _clerk);
+            // The BPMN type classes the generator requires; a task type item related to an activity sets its task type.
+            int bpmnType = Seed.MetaItem(db, "BPMNType", Seed.MetaItemType(db, "BPMN"), _m.Perspective);
+            int taskType = Seed.MetaItem(db, "BPMNTaskType", Seed.MetaItemType(db, "BPMN task"), _m.Perspective, bpmnType);
+            Seed.MetaItem(db, "BPMNSubprocessType", Seed.MetaItemType(db, "BPMN subprocess"), _m.Perspective, bpmnType);
+            Seed.MetaItem(db, "BPMNGatewayType", Seed.MetaItemType(db, "BPMN gateway"), _m.Perspective, bpmnType);
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = task, ToMetaItemId = taskType });
+            int userTask = Seed.NewItem(db, taskType, "User task", Seed.NewItem(db, bpmnType, "Types"));
+            int taskTypeProperty = new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = taskType, Name = "TaskType", ValueType = "FreeValue" }).GetAwaiter().GetResult().Id;
+            Seed.SetProperty(db, userTask, taskTypeProperty, "1");
+            Seed.Relate(db, send, userTask);
+            // The process is the pool; its Step children are the status columns, their Task children the activities, Roles the lanes.
+            int view = View("Swimlanes", "{\"type\":\"BPMNDiagram2\",\"mappings\":[{\"property\":\"status\",\"values\":" + Values(_m.Step) + "},"
+                + "{\"property\":\"activity\",\"values\":" + Values(task) + "},{\"property\":\"lane\",\"values\":" + Values(_m.Role) + "}]}");
+
+            var json = Generate(view, _billing);
+
+            var nodes = json.GetProperty("nodes").EnumerateArray().ToList();
+            var activities = nodes.Where(n => n.GetProperty("category").GetString() == "activity").Select(n => (n.GetProperty("text").GetString(), n.GetProperty("group").GetString()));
+            Assert.Equal(new[] { ("Send", $"{_billing}-{_clerk}-{_invoice}"), ("Check", $"{_billing}-0-{_invoice}") }, activities);
+            Assert.Equal(new[] { "1", "0" }, nodes.Where(n => n.GetProperty("category").GetString() == "activity").Select(n => n.GetProperty("taskType").GetString()));
+            var named = nodes.Where(n => n.TryGetProperty("key", out _) && n.TryGetProperty("text", out _)).Select(n => (n.GetProperty("key").GetString(), n.GetProperty("text").GetString())).ToList();
+            Assert.Contains(($"S{_billing}", "Billing"), named);
+            Assert.Contains(($"{_billing}-{_clerk}", "Clerk"), named);
+            Assert.Contains(($"{_billing}-{_invoice}", "Invoice"), named);
+            var link = Assert.Single(json.GetProperty("links").EnumerateArray());
+            Assert.Equal((send.ToString(), check.ToString()), (link.GetProperty("from").GetString(), link.GetProperty("to").GetString()));
+        }
+
+        [Fact]
+        public void EnterprisePerspectiveDiagramGroupsThePerspectivesInTheirEnterprise()
+        {
+            var db = _test.Db;
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = _m.Process, ToMetaItemId = _m.Step });
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = _m.Step, ToMetaItemId = _m.Step });
+            int collect = Seed.NewItem(db, _m.Step, "Collect", _billing);
+            Seed.Relate(db, _invoice, collect);
+            Seed.Relate(db, _billing, _invoice);
+            int view = View("Enterprise", "{\"type\":\"EPDiagram\",\"mappings\":[{\"property\":\"startPoint\",\"values\":" + Values(_m.Process) + "},{\"property\":\"perspective\",\"values\":" + Values(_m.Step) + "}]}");
+
+            var json = Generate(view, _billing);
+
+            Assert.Equal(new[] { "Billing:Enterprise:", "Invoice:SimpleNode:" + _billing, "Collect:SimpleNode:" + _billing }, json.GetProperty("nodes").EnumerateArray()
+                .Select(n => n.GetProperty("text").GetString() + ":" + n.GetProperty("category").GetString() + ":" + (n.TryGetProperty("group", out var g) ? g.GetString() : "")));
+            Assert.Equal(new[] { $"{_invoice}>{collect}", $"{_billing}>{_invoice}" }, json.GetProperty("links").EnumerateArray().Select(l => l.GetProperty("from").GetString() + ">" + l.GetProperty("to").GetString()));
+            Assert.Equal("Step", json.GetProperty("content")[1].GetProperty("name").GetString());
+        }
+
+        [Fact]
+        public void BadDiagramRequestsAreRefusedOrLeaveTheDiagramAsItWas()
+        {
+            var diagrams = new DiagramAction(_test.Db, null);
+            int tree = View("Tree", "{\"type\":\"HierarchicalDiagram\",\"mappings\":[]}");
+
+            Assert.Equal("400", diagrams.Get(new DiagramByViewAndStartPointRequest { ViewId = tree + 100, StartPointId = _billing }).StatusCode);
+            Assert.Equal("400", diagrams.Get(new DiagramByViewAndStartPointRequest { ViewId = tree, StartPointId = _billing + 100 }).StatusCode);
+            Assert.Equal(string.Format(Resources.Resources.Resource.RecordNotFound, "Diagram"), diagrams.Put(new DiagramPutRequest { Id = 999, DiagramJson = "{}" }).StatusMessage);
+
+            // A hierarchical diagram saved with another item first is not stored.
+            var stored = Generate(tree, _billing);
+            int id = new DiagramRepository(_test.Db).GetDiagramByViewAndStartPoint(tree, _billing).Single().Id;
+            string moved = "{\"diagramType\":\"HierarchicalDiagram\",\"nodes\":[{\"key\":\"" + _invoice + "\"}],\"links\":[]}";
+            Assert.NotEqual(moved, diagrams.Put(new DiagramPutRequest { Id = id, DiagramJson = moved }).Diagram.DiagramJson);
+
+            // A template of a type no generator knows gives an empty diagram with no type.
+            var unknown = Generate(View("Other", "{\"type\":\"Gantt\",\"mappings\":[]}"), _billing);
+            Assert.Equal(("", 0), (unknown.GetProperty("diagramType").GetString(), unknown.GetProperty("nodes").GetArrayLength()));
+        }
     }
 }
