@@ -25,10 +25,10 @@ namespace TestSyncLibrary.Tests
             var db = _test.Db;
             _m = Seed.ProcessModel(db);
             _type = Seed.ViewTypes(db, _m.Perspective, "CustomDiagramView")["CustomDiagramView"];
-            _billing = Seed.NewItem(db, _m.Process, "Billing");
-            _payroll = Seed.NewItem(db, _m.Process, "Payroll");
-            _clerk = Seed.NewItem(db, _m.Role, "Clerk");
-            _invoice = Seed.NewItem(db, _m.Step, "Invoice", _billing);
+            _billing = Seed.PostedItem(db, _m.Process, "Billing");
+            _payroll = Seed.PostedItem(db, _m.Process, "Payroll");
+            _clerk = Seed.PostedItem(db, _m.Role, "Clerk");
+            _invoice = Seed.PostedItem(db, _m.Step, "Invoice", _billing);
             Seed.Relate(db, _billing, _clerk);
         }
 
@@ -67,8 +67,8 @@ namespace TestSyncLibrary.Tests
             int pallete = Seed.MetaItem(db, "Pallete", system, _m.Perspective);
             int templates = Seed.MetaItem(db, "Diagram Templates", system, _m.Perspective);
             new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = pallete, ToMetaItemId = templates });
-            int shapes = Seed.NewItem(db, pallete, "Shapes");
-            Seed.Relate(db, shapes, Seed.NewItem(db, templates, "Swimlanes"));
+            int shapes = Seed.PostedItem(db, pallete, "Shapes");
+            Seed.Relate(db, shapes, Seed.PostedItem(db, templates, "Swimlanes"));
             int palleteView = View("Pallete View", "{}");
             var listed = diagrams.GetDiagramTemplates(new DiagramTemplateRequest { TypeId = _type });
             Assert.Equal("Swimlanes", Assert.Single(listed.DiagramTemplates).Name);
@@ -116,7 +116,7 @@ namespace TestSyncLibrary.Tests
         [Fact]
         public void HierarchicalDiagramIsTheTreeBelowTheStartItem()
         {
-            int collect = Seed.NewItem(_test.Db, _m.Step, "Collect", _billing);
+            int collect = Seed.PostedItem(_test.Db, _m.Step, "Collect", _billing);
             int view = View("Tree", "{\"type\":\"HierarchicalDiagram\",\"mappings\":[{\"property\":\"startPoint\",\"values\":" + Values(_m.Process) + "}]}");
 
             var json = Generate(view, _billing);
@@ -149,14 +149,14 @@ namespace TestSyncLibrary.Tests
             var db = _test.Db;
             int from = new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = _m.Step, Name = "From", ValueType = "Object", ValueMetaItemId = _m.Role }).GetAwaiter().GetResult().Id;
             int to = new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = _m.Step, Name = "To", ValueType = "Object", ValueMetaItemId = _m.Role }).GetAwaiter().GetResult().Id;
-            int chef = Seed.NewItem(db, _m.Role, "Chef");
+            int chef = Seed.PostedItem(db, _m.Role, "Chef");
             void Message(int step, int sender, int receiver)
             {
                 new ItemPropertyAction(db, null).Put(new ItemPropertyPutRequest { ItemId = step, MetaItemPropertyId = from, ObjectItems = "[{\"Id\":" + sender + "}]" });
                 new ItemPropertyAction(db, null).Put(new ItemPropertyPutRequest { ItemId = step, MetaItemPropertyId = to, ObjectItems = "[{\"Id\":" + receiver + "}]" });
             }
             Message(_invoice, _clerk, chef);
-            Message(Seed.NewItem(db, _m.Step, "Cook", _billing), chef, _clerk);
+            Message(Seed.PostedItem(db, _m.Step, "Cook", _billing), chef, _clerk);
             int view = View("Sequence", "{\"type\":\"SequenceDiagram\",\"mappings\":[]}");
 
             var json = Generate(view, _billing);
@@ -173,8 +173,8 @@ namespace TestSyncLibrary.Tests
             int task = Seed.MetaItem(db, "Task", Seed.MetaItemType(db, "Activity"), _m.Perspective, _m.Step);
             new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = task, ToMetaItemId = task });
             new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = task, ToMetaItemId = _m.Role });
-            int send = Seed.NewItem(db, task, "Send", _invoice);
-            int check = Seed.NewItem(db, task, "Check", _invoice);
+            int send = Seed.PostedItem(db, task, "Send", _invoice);
+            int check = Seed.PostedItem(db, task, "Check", _invoice);
             Seed.Relate(db, send, check);
             Seed.Relate(db, send, _clerk);
             // The BPMN type classes the generator requires; a task type item related to an activity sets its task type.
@@ -183,7 +183,7 @@ namespace TestSyncLibrary.Tests
             Seed.MetaItem(db, "BPMNSubprocessType", Seed.MetaItemType(db, "BPMN subprocess"), _m.Perspective, bpmnType);
             Seed.MetaItem(db, "BPMNGatewayType", Seed.MetaItemType(db, "BPMN gateway"), _m.Perspective, bpmnType);
             new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = task, ToMetaItemId = taskType });
-            int userTask = Seed.NewItem(db, taskType, "User task", Seed.NewItem(db, bpmnType, "Types"));
+            int userTask = Seed.PostedItem(db, taskType, "User task", Seed.PostedItem(db, bpmnType, "Types"));
             int taskTypeProperty = new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = taskType, Name = "TaskType", ValueType = "FreeValue" }).GetAwaiter().GetResult().Id;
             Seed.SetProperty(db, userTask, taskTypeProperty, "1");
             Seed.Relate(db, send, userTask);
@@ -211,7 +211,7 @@ namespace TestSyncLibrary.Tests
             var db = _test.Db;
             new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = _m.Process, ToMetaItemId = _m.Step });
             new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = _m.Step, ToMetaItemId = _m.Step });
-            int collect = Seed.NewItem(db, _m.Step, "Collect", _billing);
+            int collect = Seed.PostedItem(db, _m.Step, "Collect", _billing);
             Seed.Relate(db, _invoice, collect);
             Seed.Relate(db, _billing, _invoice);
             int view = View("Enterprise", "{\"type\":\"EPDiagram\",\"mappings\":[{\"property\":\"startPoint\",\"values\":" + Values(_m.Process) + "},{\"property\":\"perspective\",\"values\":" + Values(_m.Step) + "}]}");

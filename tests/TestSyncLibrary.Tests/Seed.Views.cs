@@ -35,12 +35,6 @@ namespace TestSyncLibrary.Tests
             return m;
         }
 
-        /// <summary>An item made through ItemAction.Post; returns its id.</summary>
-        public static int NewItem(IGenericDatabase db, int metaItemId, string name, int? parentId = null)
-        {
-            return new ItemAction(db, null, 1).Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId }).Id;
-        }
-
         /// <summary>A property value set through ItemPropertyAction.Put.</summary>
         public static void SetProperty(IGenericDatabase db, int itemId, int metaItemPropertyId, string value)
         {
@@ -62,7 +56,7 @@ namespace TestSyncLibrary.Tests
             int system = MetaItemType(db, "System");
             MetaItem(db, "Views", system, enterprisePerspectiveId);
             int viewType = MetaItem(db, "View Type", system, enterprisePerspectiveId);
-            return typeNames.ToDictionary(n => n, n => NewItem(db, viewType, n));
+            return typeNames.ToDictionary(n => n, n => PostedItem(db, viewType, n));
         }
 
         /// <summary>A view made through ViewAction.Post; returns its id.</summary>

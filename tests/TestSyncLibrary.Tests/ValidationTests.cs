@@ -20,9 +20,9 @@ namespace TestSyncLibrary.Tests
         {
             var db = _test.Db;
             var m = Seed.ProcessModel(db);
-            int billing = Seed.NewItem(db, m.Process, "Billing");
-            int payroll = Seed.NewItem(db, m.Process, "Payroll");
-            int clerk = Seed.NewItem(db, m.Role, "Clerk");
+            int billing = Seed.PostedItem(db, m.Process, "Billing");
+            int payroll = Seed.PostedItem(db, m.Process, "Payroll");
+            int clerk = Seed.PostedItem(db, m.Role, "Clerk");
             Seed.SetProperty(db, billing, m.Owner, "Alice");
             Seed.Relate(db, billing, clerk);
             var validation = new ValidationAction(db, null, 1);
@@ -59,7 +59,7 @@ namespace TestSyncLibrary.Tests
         {
             var db = _test.Db;
             var m = Seed.ProcessModel(db);
-            int billing = Seed.NewItem(db, m.Process, "Billing");
+            int billing = Seed.PostedItem(db, m.Process, "Billing");
             var validation = new ValidationAction(db, null, 1);
             validation.Post(new ValidateItemWordListRequest { Ids = new List<int> { billing } });
             new ItemAction(db, null, 1).Delete(new ItemDeleteRequest { Id = billing });

@@ -77,11 +77,11 @@ namespace TestSyncLibrary.Tests
         {
             var db = _test.Db;
             int view = Seed.NewView(db, "Processes", _types["CustomGridView"], _m.Process, Seed.ProcessViewJson(_m));
-            int billing = Seed.NewItem(db, _m.Process, "Billing");
+            int billing = Seed.PostedItem(db, _m.Process, "Billing");
             Seed.SetProperty(db, billing, _m.Owner, "Alice");
-            Seed.NewItem(db, _m.Step, "Invoice", billing);
-            Seed.NewItem(db, _m.Step, "Collect", billing);
-            Seed.NewItem(db, _m.Process, "Payroll");
+            Seed.PostedItem(db, _m.Step, "Invoice", billing);
+            Seed.PostedItem(db, _m.Step, "Collect", billing);
+            Seed.PostedItem(db, _m.Process, "Payroll");
 
             var csv = new ItemAction(db, null).Get(new ItemByViewRequest { ViewId = view, Id = _m.Process, IsMetaItem = true, IsCSVExport = true });
 
@@ -94,8 +94,8 @@ namespace TestSyncLibrary.Tests
         public void HierarchicalViewDataFollowsTheChildItems()
         {
             var db = _test.Db;
-            int billing = Seed.NewItem(db, _m.Process, "Billing");
-            int invoice = Seed.NewItem(db, _m.Step, "Invoice", billing);
+            int billing = Seed.PostedItem(db, _m.Process, "Billing");
+            int invoice = Seed.PostedItem(db, _m.Step, "Invoice", billing);
             int view = Seed.NewView(db, "Tree", _types["HierarchicalView"], _m.Process, Seed.DefinitionJson((_m.Step, new int[0])));
 
             var data = (ViewDataDto)new ViewDataAction(db, null).Get(new ViewDataRequest { Id = view, ItemId = billing }).objectData;
@@ -107,9 +107,9 @@ namespace TestSyncLibrary.Tests
         public void GridExportOfAViewFromAStartItem()
         {
             var db = _test.Db;
-            int billing = Seed.NewItem(db, _m.Process, "Billing");
+            int billing = Seed.PostedItem(db, _m.Process, "Billing");
             Seed.SetProperty(db, billing, _m.Owner, "Alice");
-            int clerk = Seed.NewItem(db, _m.Role, "Clerk");
+            int clerk = Seed.PostedItem(db, _m.Role, "Clerk");
             Seed.Relate(db, billing, clerk);
             int view = Seed.NewView(db, "Grid", _types["CustomGridView"], _m.Process, Seed.DefinitionJson((_m.Process, new[] { _m.Owner }), (_m.Role, new int[0])));
 
@@ -138,7 +138,7 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(Resources.Resources.Resource.no_mappings, views.validateDiagramView("{\"type\":\"BPMNDiagram\",\"mappings\":[{\"property\":\"pool\",\"value\":0}]}").Message);
             Assert.Null(views.validateDiagramView("{\"type\":\"HierarchicalDiagram\",\"mappings\":[]}"));
             // Rows come only for the view's own start point; a view id of 0 exports nothing.
-            int role = Seed.NewItem(db, _m.Role, "Clerk");
+            int role = Seed.PostedItem(db, _m.Role, "Clerk");
             Assert.Null(new ItemAction(db, null).Get(new ItemByViewRequest { ViewId = view, Id = role, IsCSVExport = true }).Data);
             Assert.Equal("404", new CustomGridExportAction(db, null).Get(new CSVExportRequest { ViewId = 0 }).StatusCode);
         }
