@@ -27,10 +27,10 @@ namespace TestSyncLibrary.Tests
 
         public void Dispose() => _test.Dispose();
 
-        private static SharePointItemExportResponse Export(SharePointExportAction export, Seed.ExportModel m, int startPoint, long statusId)
+        private static SharePointItemExportResponse Export(SharePointExportAction export, Seed.ExportModel m, int startPoint, long statusId, bool columns = false)
         {
             export.Get(new RelatedItemListByItemIdRequest { Id = startPoint, StatusId = statusId });
-            return export.Post(new SharePointItemExportRequest { StartPointItemId = startPoint, ApplicationIds = new List<int> { m.Office365 }, StatusId = statusId, ModifiedBy = m.User });
+            return export.Post(new SharePointItemExportRequest { StartPointItemId = startPoint, ApplicationIds = new List<int> { m.Office365 }, StatusId = statusId, ModifiedBy = m.User, CTColumnSync = columns });
         }
 
         private static List ReadList(ClientContext context, Guid id)
@@ -73,6 +73,34 @@ namespace TestSyncLibrary.Tests
             var files = new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs;
             Assert.Equal(new[] { "Applications", "Apps", "Team" }, files.Select(f => f.ItemName).OrderBy(n => n));
             Assert.Contains("Service : CreateSite, Item : Team", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Team").FilePath)));
+        }
+
+        [Fact]
+        public void ContentTypeWithASiteColumnIsCreatedInThePortalAndAddedToTheList()
+        {
+            var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
+            var c = Seed.ContentTypes(_test.Db, m);
+
+            var list = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 31);
+            var contentType = Export(new SharePointExportAction(_test.Db, null, m.User), m, c.Invoice, 32, columns: true);
+
+            Assert.Equal(("200", "200"), (list.StatusCode, contentType.StatusCode));
+            var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
+            string id = Assert.Single(logs, l => l.ItemIdChild == c.Invoice && l.ItemIdService == c.ContentTypeManagement).ResponseData;
+            Assert.Equal("Owner", Assert.Single(logs, l => l.MetaitemPropertyId == c.Owner).ResponseData);
+            using var context = new ClientContext(SiteUrl);
+            var invoice = context.Web.ContentTypes.GetById(id);
+            var apps = ReadList(context, new Guid(logs.Single(l => l.ItemIdChild == m.AppsList).ResponseData));
+            context.Load(invoice);
+            context.Load(invoice.Fields);
+            context.Load(apps.ContentTypes);
+            context.Load(context.Site.RootWeb.Fields);
+            context.ExecuteQuery();
+            Assert.Equal(("Invoice", "Provisioned"), (invoice.Name, invoice.Group));
+            Assert.StartsWith("0x01", id);
+            Assert.Contains(context.Site.RootWeb.Fields, f => f.InternalName == "Owner");
+            Assert.Contains(invoice.Fields, f => f.InternalName == "Owner");
+            Assert.Contains(apps.ContentTypes, t => t.Name == "Invoice");
         }
 
         [Fact]

@@ -26,8 +26,7 @@ namespace TestSyncLibrary.Tests
         {
             var m = ViewExportModel(db, siteUrl);
             int component = MetaItemType(db, "Component");
-            var properties = new ItemPropertyAction(db, null);
-            void Set(int itemId, int propertyId, string value) => properties.Put(new ItemPropertyPutRequest { ItemId = itemId, MetaItemPropertyId = propertyId, ValueWord = value });
+            void Set(int itemId, int propertyId, string value) => SetProperty(db, itemId, propertyId, value);
             int Property(int metaItemId, string name) => MetaItemProperty(db, metaItemId, name, MetaItemPropertyValueType.FreeValue);
 
             // The application: where the base URL comes from and the tenant's URLs.
@@ -45,32 +44,23 @@ namespace TestSyncLibrary.Tests
             Set(m.ListManagement, uniqueKey, "managelist");
 
             // Methods, their input parameters (Type, IsAttribute, DefaultValue, ConstantValue,
-            // IncludeValueFromExportLog) and the output parameter type the code looks up.
+            // IncludeValueFromExportLog, GetFromRoot, GetFromRootService, Combine Parent) and the output
+            // parameter type the code looks up.
             int method = MetaItem(db, "WebMethod", component, m.Perspective);
-            int type = Property(method, "Type"), methodName = Property(method, "MethodName"), dynamicUrl = Property(method, "CreateDynamicURL");
-            int input = MetaItem(db, "InputParameter", MetaItemType(db, "InputParameter"), m.Perspective);
+            foreach (var name in new[] { "Type", "MethodName", "CreateDynamicURL" })
+            {
+                Property(method, name);
+            }
+            MetaItem(db, "InputParameter", MetaItemType(db, "InputParameter"), m.Perspective);
             MetaItem(db, "OutputParameter", MetaItemType(db, "OutputParameter"), m.Perspective);
             int parameter = MetaItem(db, "Parameter", component, m.Perspective);
-            int dto = MetaItem(db, "Dto", component, m.Perspective);
-            var keys = new[] { "Type", "IsAttribute", "DefaultValue", "ConstantValue", "IncludeValueFromExportLog" };
-            var parameterProperties = keys.ToDictionary(k => k, k => Property(parameter, k));
-            int Parameter(int parentId, string name, params (string key, string value)[] values)
+            MetaItem(db, "Dto", component, m.Perspective);
+            foreach (var key in new[] { "Type", "IsAttribute", "DefaultValue", "ConstantValue", "IncludeValueFromExportLog", "GetFromRoot", "GetFromRootService", "Combine Parent" })
             {
-                int id = PostedItem(db, parameter, name, parentId);
-                foreach (var (key, value) in values.Append(("IsAttribute", "true")))
-                {
-                    Set(id, parameterProperties[key], value);
-                }
-                return id;
+                Property(parameter, key);
             }
-            int Method(string name, string methodType, string fullName, int group)
-            {
-                int id = PostedItem(db, method, name, group);
-                Set(id, type, methodType);
-                Set(id, methodName, fullName);
-                Set(id, dynamicUrl, "true");
-                return PostedItem(db, input, "Parameters", id);
-            }
+            int Method(string name, string methodType, string fullName, int group) => WebMethod(db, name, methodType, fullName, group);
+            void Parameter(int parentId, string name, params (string key, string value)[] values) => WebParameter(db, parentId, name, values);
 
             int create = Method("Create list", "Create", "CreateList", m.ListManagement);
             Parameter(create, "listName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
@@ -80,8 +70,7 @@ namespace TestSyncLibrary.Tests
 
             int update = Method("Update list", "Update", "UpdateList", m.ListManagement);
             Parameter(update, "listName", ("IncludeValueFromExportLog", "true"));
-            int listProperties = PostedItem(db, dto, "listProperties", update);
-            Parameter(PostedItem(db, dto, "List", listProperties), "Title", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            Parameter(Dto(db, Dto(db, update, "listProperties"), "List"), "Title", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
 
             // "Create site" (CreateSite: a team site named after the item, under the site of its parent).
             int createSite = Method("Create site", "Create", "CreateSite", m.SiteManagement);
@@ -110,6 +99,104 @@ namespace TestSyncLibrary.Tests
             new Actions.ViewActions.ViewAction(db, null).ValidateWord(site);
             new ItemServiceRelationRepository(db).Add(new ItemServiceRelation { ItemId = site, ServiceId = m.SiteManagement, ParentItemServiceId = m.SiteRelation, Status = Live });
             return site;
+        }
+
+        /// <summary>Ids of the content type model.</summary>
+        public sealed class ContentTypeModel
+        {
+            public int ContentTypeManagement, Invoice, Owner;
+        }
+
+        /// <summary>
+        /// On top of <see cref="ProvisioningModel"/>: the application works online ("office365 cloud"); the meta
+        /// item "ContentType" with the property "Owner"; the method groups "ContentType Management"
+        /// (managecontenttype, under "Site Management": CreateContentType named after the item, parent 0x01,
+        /// group "Provisioned", in the site itself), its child "ContentType Column Management"
+        /// (ManageContentTypeColumn: CreateColumn for the properties chosen as columns) and "ContentType For
+        /// List" (managecontenttypeforlist, under "List Management": the content type logged under
+        /// managecontenttype applied to the parent list); the content type "Invoice" under the portal, its
+        /// columns and the list "Apps" in the service tree, with "Owner" chosen as its column.
+        /// </summary>
+        public static ContentTypeModel ContentTypes(IGenericDatabase db, ExportModel m)
+        {
+            var c = new ContentTypeModel();
+            var items = new ItemRepository(db);
+            int wsa = items.GetById(m.Office365).MetaItemId;
+            SetProperty(db, m.Office365, MetaItemProperty(db, wsa, "office365 cloud", MetaItemPropertyValueType.FreeValue), "true");
+            int contentType = MetaItem(db, "ContentType", MetaItemType(db, "Component"), m.Perspective);
+            c.Owner = MetaItemProperty(db, contentType, "Owner", MetaItemPropertyValueType.FreeValue);
+            int order = MetaItemProperty(db, m.WebMethodGroup, "Order", MetaItemPropertyValueType.FreeValue);
+            int Group(string name, int parentId, string uniqueKey)
+            {
+                int id = PostedItem(db, m.WebMethodGroup, name, parentId);
+                SetProperty(db, id, PropertyId(db, m.WebMethodGroup, "UniqueKey"), uniqueKey);
+                SetProperty(db, id, order, "1");
+                new ItemMetaitemRelationRepository(db).Add(new ItemMetaitemRelation { ItemId = id, MetaitemId = contentType, Status = Live });
+                return id;
+            }
+            c.ContentTypeManagement = Group("ContentType Management", m.SiteManagement, "managecontenttype");
+            int columns = Group("ContentType Column Management", c.ContentTypeManagement, "ManageContentTypeColumn");
+            int forList = Group("ContentType For List", m.ListManagement, "managecontenttypeforlist");
+
+            int create = WebMethod(db, "Create content type", "Create", "CreateContentType", c.ContentTypeManagement);
+            WebParameter(db, create, "DisplayName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            foreach (var (name, value) in new[] { ("onlineParentType", "0x01"), ("PublishToHub", "No"), ("PublishToSiteCollection", "No") })
+            {
+                WebParameter(db, create, name, ("Type", "constant"), ("ConstantValue", value));
+            }
+            int properties = Dto(db, Dto(db, create, "contentTypeProperties"), "ContentType");
+            WebParameter(db, properties, "Group", ("Type", "constant"), ("ConstantValue", "Provisioned"));
+            WebParameter(db, properties, "Name", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            WebMethod(db, "Create column", "Create", "CreateColumn", columns);
+            int apply = WebMethod(db, "Apply content type", "Create", "ApplyContentTypeToList", forList);
+            WebParameter(db, apply, "contentTypeId", ("GetFromRoot", "true"), ("GetFromRootService", "managecontenttype"));
+            WebParameter(db, apply, "listName", ("IncludeValueFromExportLog", "true"), ("Combine Parent", "true"));
+
+            c.Invoice = PostedItem(db, contentType, "Invoice");
+            SetProperty(db, c.Invoice, c.Owner, "Finance");
+            new Actions.ViewActions.ViewAction(db, null).ValidateWord(c.Invoice);
+            var relations = new ItemRelationRepository(db);
+            relations.Add(new ItemRelation { FromItemId = c.Invoice, ToItemId = c.ContentTypeManagement, Status = Live });
+            relations.Add(new ItemRelation { FromItemId = c.Invoice, ToItemId = columns, Status = Live });
+            new Actions.ExportActions.MetaItemPropertyForSpColumnAction(db, null).Post(new Actions.ExportActions.SPColumnPostRequest { Id = c.Owner, ItemId = c.Invoice, IsColumnExported = true });
+            var tree = new ItemServiceRelationRepository(db);
+            int site = tree.Add(new ItemServiceRelation { ItemId = c.Invoice, ServiceId = c.ContentTypeManagement, ParentItemServiceId = m.SiteRelation, Status = Live }).Id;
+            tree.Add(new ItemServiceRelation { ItemId = c.Invoice, ServiceId = columns, ParentItemServiceId = site, Status = Live });
+            tree.Add(new ItemServiceRelation { ItemId = c.Invoice, ServiceId = forList, ParentItemServiceId = m.ListRelation, Status = Live });
+            return c;
+        }
+
+        /// <summary>A web method (Type, MethodName, CreateDynamicURL) under a method group; returns its "Parameters" item.</summary>
+        private static int WebMethod(IGenericDatabase db, string name, string methodType, string fullName, int groupId)
+        {
+            int method = MetaItemId(db, "WebMethod");
+            int id = PostedItem(db, method, name, groupId);
+            foreach (var (property, value) in new[] { ("Type", methodType), ("MethodName", fullName), ("CreateDynamicURL", "true") })
+            {
+                SetProperty(db, id, PropertyId(db, method, property), value);
+            }
+            return PostedItem(db, MetaItemId(db, "InputParameter"), "Parameters", id);
+        }
+
+        /// <summary>An input parameter (an attribute) with its settings under a method's parameters or a Dto.</summary>
+        private static void WebParameter(IGenericDatabase db, int parentId, string name, params (string key, string value)[] values)
+        {
+            int parameter = MetaItemId(db, "Parameter");
+            int id = PostedItem(db, parameter, name, parentId);
+            foreach (var (key, value) in values.Append(("IsAttribute", "true")))
+            {
+                SetProperty(db, id, PropertyId(db, parameter, key), value);
+            }
+        }
+
+        /// <summary>A Dto (a child element) under a method's parameters or another Dto; returns its id.</summary>
+        private static int Dto(IGenericDatabase db, int parentId, string name) => PostedItem(db, MetaItemId(db, "Dto"), name, parentId);
+
+        private static int MetaItemId(IGenericDatabase db, string name) => new MetaItemRepository(db).GetMetaItemByName(name).First().Id;
+
+        private static void SetProperty(IGenericDatabase db, int itemId, int propertyId, string value)
+        {
+            new ItemPropertyAction(db, null).Put(new ItemPropertyPutRequest { ItemId = itemId, MetaItemPropertyId = propertyId, ValueWord = value });
         }
     }
 }
