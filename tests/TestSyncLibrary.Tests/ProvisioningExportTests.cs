@@ -51,8 +51,10 @@ namespace TestSyncLibrary.Tests
             var second = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 22);
             int team = Seed.SubSite(_test.Db, m, "Team");
             var site = Export(new SharePointExportAction(_test.Db, null, m.User), m, team, 24);
+            var (tenant, projects) = Seed.SiteCollection(_test.Db, m, "Projects");
+            var collection = Export(new SharePointExportAction(_test.Db, null, m.User), m, tenant, 25);
 
-            Assert.Equal(("200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode));
+            Assert.Equal(("200", "200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode, collection.StatusCode));
             var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
             var log = Assert.Single(logs, l => l.ItemIdChild == m.AppsList && l.ItemIdService == m.ListManagement);
             using (var teamContext = new ClientContext(Assert.Single(logs, l => l.ItemIdChild == team).ResponseData))
@@ -60,6 +62,13 @@ namespace TestSyncLibrary.Tests
                 teamContext.Load(teamContext.Web);
                 teamContext.ExecuteQuery();
                 Assert.Equal(("Team", SiteUrl + "/Team"), (teamContext.Web.Title, teamContext.Web.Url));
+            }
+            using (var projectsContext = new ClientContext(Assert.Single(logs, l => l.ItemIdChild == projects).ResponseData))
+            {
+                projectsContext.Load(projectsContext.Site);
+                projectsContext.Load(projectsContext.Web);
+                projectsContext.ExecuteQuery();
+                Assert.Equal(("Projects", "https://contoso.sharepoint.test/sites/Projects"), (projectsContext.Web.Title, projectsContext.Site.Url));
             }
             using var context = new ClientContext(SiteUrl);
             var list = ReadList(context, new Guid(log.ResponseData));
@@ -71,7 +80,7 @@ namespace TestSyncLibrary.Tests
             Assert.Contains(list.Views, v => v.Title == "Apps overview");
             Assert.True(list.Fields.Single(f => f.InternalName == "Title").Indexed);
             var files = new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs;
-            Assert.Equal(new[] { "Applications", "Apps", "Team" }, files.Select(f => f.ItemName).OrderBy(n => n));
+            Assert.Equal(new[] { "Applications", "Apps", "Team", "https://contoso.sharepoint.test/" }, files.Select(f => f.ItemName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Contains("Service : CreateSite, Item : Team", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Team").FilePath)));
         }
 

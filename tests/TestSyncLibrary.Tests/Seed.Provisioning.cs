@@ -32,7 +32,7 @@ namespace TestSyncLibrary.Tests
             // The application: where the base URL comes from and the tenant's URLs.
             int wsa = new ItemRepository(db).GetById(m.Office365).MetaItemId;
             foreach (var (name, value) in new[] { ("getbaseurlfromservice", "true"), ("serviceforbaseurl", "managetenant"), ("baseurl", TenantUrl),
-                ("adminurl", "https://contoso-admin.sharepoint.test"), ("contenthuburl", "https://contoso.sharepoint.test/sites/hub") })
+                ("adminurl", "https://contoso-admin.sharepoint.test"), ("contenthuburl", "https://contoso.sharepoint.test/sites/hub"), ("office365 cloud", "true") })
             {
                 Set(m.Office365, Property(wsa, name), value);
             }
@@ -108,8 +108,7 @@ namespace TestSyncLibrary.Tests
         }
 
         /// <summary>
-        /// On top of <see cref="ProvisioningModel"/>: the application works online ("office365 cloud"); the meta
-        /// item "ContentType" with the property "Owner"; the method groups "ContentType Management"
+        /// On top of <see cref="ProvisioningModel"/>: the meta item "ContentType" with the property "Owner"; the method groups "ContentType Management"
         /// (managecontenttype, under "Site Management": CreateContentType named after the item, parent 0x01,
         /// group "Provisioned", in the site itself), its child "ContentType Column Management"
         /// (ManageContentTypeColumn: CreateColumn for the properties chosen as columns) and "ContentType For
@@ -120,9 +119,6 @@ namespace TestSyncLibrary.Tests
         public static ContentTypeModel ContentTypes(IGenericDatabase db, ExportModel m)
         {
             var c = new ContentTypeModel();
-            var items = new ItemRepository(db);
-            int wsa = items.GetById(m.Office365).MetaItemId;
-            SetProperty(db, m.Office365, MetaItemProperty(db, wsa, "office365 cloud", MetaItemPropertyValueType.FreeValue), "true");
             int contentType = MetaItem(db, "ContentType", MetaItemType(db, "Component"), m.Perspective);
             c.Owner = MetaItemProperty(db, contentType, "Owner", MetaItemPropertyValueType.FreeValue);
             int order = MetaItemProperty(db, m.WebMethodGroup, "Order", MetaItemPropertyValueType.FreeValue);
@@ -164,6 +160,43 @@ namespace TestSyncLibrary.Tests
             tree.Add(new ItemServiceRelation { ItemId = c.Invoice, ServiceId = columns, ParentItemServiceId = site, Status = Live });
             tree.Add(new ItemServiceRelation { ItemId = c.Invoice, ServiceId = forList, ParentItemServiceId = m.ListRelation, Status = Live });
             return c;
+        }
+
+        /// <summary>
+        /// A site collection under a tenant in the service tree: "Tenant Management" (managetenant, under the web
+        /// service, no methods: its item's name is the base URL) with the tenant item named after the base URL, and
+        /// below it "SiteCollection Management" (managesitecollection: CreateSiteCollection with Url and Title = the
+        /// item's name, template STS#3, lcid 1033, the application's admin URL) with the item; returns (tenant, item).
+        /// </summary>
+        public static (int tenant, int collection) SiteCollection(IGenericDatabase db, ExportModel m, string name)
+        {
+            int uniqueKey = PropertyId(db, m.WebMethodGroup, "UniqueKey");
+            int tenantManagement = PostedItem(db, m.WebMethodGroup, "Tenant Management", m.SharePoint);
+            SetProperty(db, tenantManagement, uniqueKey, "managetenant");
+            int management = PostedItem(db, m.WebMethodGroup, "SiteCollection Management", tenantManagement);
+            SetProperty(db, management, uniqueKey, "managesitecollection");
+            SetProperty(db, management, MetaItemProperty(db, m.WebMethodGroup, "Order", MetaItemPropertyValueType.FreeValue), "1");
+            int create = WebMethod(db, "Create site collection", "Create", "CreateSiteCollection", management);
+            WebParameter(db, create, "Url", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            WebParameter(db, create, "Title", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            WebParameter(db, create, "templateName", ("Type", "constant"), ("ConstantValue", "STS#3"));
+            WebParameter(db, create, "lcid", ("Type", "constant"), ("ConstantValue", "1033"));
+            WebParameter(db, create, "adminURL", ("Type", "string"));
+
+            int tenantMeta = MetaItem(db, "Tenant", MetaItemType(db, "Component"), m.Perspective);
+            int site = new ItemRepository(db).GetById(m.Portal).MetaItemId;
+            var configuration = new ItemMetaitemRelationRepository(db);
+            configuration.Add(new ItemMetaitemRelation { ItemId = tenantManagement, MetaitemId = tenantMeta, Status = Live });
+            configuration.Add(new ItemMetaitemRelation { ItemId = management, MetaitemId = site, Status = Live });
+            int tenant = PostedItem(db, tenantMeta, TenantUrl);
+            int collection = PostedItem(db, site, name);
+            var views = new Actions.ViewActions.ViewAction(db, null);
+            views.ValidateWord(tenant);
+            views.ValidateWord(collection);
+            var tree = new ItemServiceRelationRepository(db);
+            int tenantRelation = tree.Add(new ItemServiceRelation { ItemId = tenant, ServiceId = tenantManagement, Status = Live }).Id;
+            tree.Add(new ItemServiceRelation { ItemId = collection, ServiceId = management, ParentItemServiceId = tenantRelation, Status = Live });
+            return (tenant, collection);
         }
 
         /// <summary>A web method (Type, MethodName, CreateDynamicURL) under a method group; returns its "Parameters" item.</summary>
