@@ -41,7 +41,7 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
-        public void ListAndSubSiteUnderTheExportedPortalAreCreatedAndTheListUpdated()
+        public void SiteCollectionSubSiteListAndPageAreCreatedAndTheListUpdated()
         {
             var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
 
@@ -53,8 +53,10 @@ namespace TestSyncLibrary.Tests
             var site = Export(new SharePointExportAction(_test.Db, null, m.User), m, team, 24);
             var (tenant, projects) = Seed.SiteCollection(_test.Db, m, "Projects");
             var collection = Export(new SharePointExportAction(_test.Db, null, m.User), m, tenant, 25);
+            int news = Seed.Page(_test.Db, m, "News", "TwoColumn");
+            var page = Export(new SharePointExportAction(_test.Db, null, m.User), m, news, 26);
 
-            Assert.Equal(("200", "200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode, collection.StatusCode));
+            Assert.Equal(("200", "200", "200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode, collection.StatusCode, page.StatusCode));
             var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
             var log = Assert.Single(logs, l => l.ItemIdChild == m.AppsList && l.ItemIdService == m.ListManagement);
             using (var teamContext = new ClientContext(Assert.Single(logs, l => l.ItemIdChild == team).ResponseData))
@@ -76,12 +78,15 @@ namespace TestSyncLibrary.Tests
             context.Load(list.Fields);
             context.ExecuteQuery();
             Assert.Equal("Applications", list.Title);
+            var newsPage = context.Web.LoadClientSidePage("News.aspx");
+            Assert.Equal(("News", 2), (newsPage.PageTitle, Assert.Single(newsPage.Sections).Columns.Count));
+            Assert.Equal("/sites/portal/SitePages/News.aspx", Assert.Single(logs, l => l.ItemIdChild == news).ResponseData);
             Assert.DoesNotContain(context.Web.Lists, l => l.Title == "Apps");
             Assert.Contains(list.Views, v => v.Title == "Apps overview");
             Assert.True(list.Fields.Single(f => f.InternalName == "Title").Indexed);
             var files = new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs;
-            Assert.Equal(new[] { "Applications", "Apps", "Team", "https://contoso.sharepoint.test/" }, files.Select(f => f.ItemName).OrderBy(n => n, StringComparer.Ordinal));
-            Assert.Contains("Service : CreateSite, Item : Team", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Team").FilePath)));
+            Assert.Equal(new[] { "Applications", "Apps", "News", "Team", "https://contoso.sharepoint.test/" }, files.Select(f => f.ItemName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Contains("Service : CreatePage, Item : News", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "News").FilePath)));
         }
 
         [Fact]

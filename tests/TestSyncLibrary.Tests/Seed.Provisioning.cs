@@ -199,6 +199,26 @@ namespace TestSyncLibrary.Tests
             return (tenant, collection);
         }
 
+        /// <summary>
+        /// A page item under the portal in the service tree: "Page Management" (managepage, under "Site
+        /// Management": CreatePage with pageName = the item's name and the layout <paramref name="layout"/>);
+        /// returns the item's id.
+        /// </summary>
+        public static int Page(IGenericDatabase db, ExportModel m, string name, string layout)
+        {
+            int management = PostedItem(db, m.WebMethodGroup, "Page Management", m.SiteManagement);
+            SetProperty(db, management, PropertyId(db, m.WebMethodGroup, "UniqueKey"), "managepage");
+            int create = WebMethod(db, "Create page", "Create", "CreatePage", management);
+            WebParameter(db, create, "pageName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            WebParameter(db, create, "pageLayoutInfo", ("Type", "constant"), ("ConstantValue", layout));
+            int pageMeta = MetaItem(db, "Page", MetaItemType(db, "Component"), m.Perspective);
+            new ItemMetaitemRelationRepository(db).Add(new ItemMetaitemRelation { ItemId = management, MetaitemId = pageMeta, Status = Live });
+            int page = PostedItem(db, pageMeta, name);
+            new Actions.ViewActions.ViewAction(db, null).ValidateWord(page);
+            new ItemServiceRelationRepository(db).Add(new ItemServiceRelation { ItemId = page, ServiceId = management, ParentItemServiceId = m.SiteRelation, Status = Live });
+            return page;
+        }
+
         /// <summary>A web method (Type, MethodName, CreateDynamicURL) under a method group; returns its "Parameters" item.</summary>
         private static int WebMethod(IGenericDatabase db, string name, string methodType, string fullName, int groupId)
         {
