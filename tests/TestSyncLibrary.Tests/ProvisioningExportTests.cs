@@ -90,15 +90,17 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
-        public void ContentTypeWithASiteColumnIsCreatedInThePortalAndAddedToTheList()
+        public void ContentTypeWithASiteColumnGoesToTheListAndAFolderToALibrary()
         {
             var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
             var c = Seed.ContentTypes(_test.Db, m);
 
             var list = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 31);
             var contentType = Export(new SharePointExportAction(_test.Db, null, m.User), m, c.Invoice, 32, columns: true);
+            var (documents, archive) = Seed.LibraryFolder(_test.Db, m, "Documents", "Archive");
+            var library = Export(new SharePointExportAction(_test.Db, null, m.User), m, documents, 33);
 
-            Assert.Equal(("200", "200"), (list.StatusCode, contentType.StatusCode));
+            Assert.Equal(("200", "200", "200"), (list.StatusCode, contentType.StatusCode, library.StatusCode));
             var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
             string id = Assert.Single(logs, l => l.ItemIdChild == c.Invoice && l.ItemIdService == c.ContentTypeManagement).ResponseData;
             Assert.Equal("Owner", Assert.Single(logs, l => l.MetaitemPropertyId == c.Owner).ResponseData);
@@ -115,6 +117,13 @@ namespace TestSyncLibrary.Tests
             Assert.Contains(context.Site.RootWeb.Fields, f => f.InternalName == "Owner");
             Assert.Contains(invoice.Fields, f => f.InternalName == "Owner");
             Assert.Contains(apps.ContentTypes, t => t.Name == "Invoice");
+            var documentsLibrary = ReadList(context, new Guid(logs.Single(l => l.ItemIdChild == documents).ResponseData));
+            context.Load(documentsLibrary.RootFolder);
+            context.ExecuteQuery();
+            var archiveFolder = context.Web.GetFolderByServerRelativeUrl(documentsLibrary.RootFolder.ServerRelativeUrl + "/" + Assert.Single(logs, l => l.ItemIdChild == archive).ResponseData);
+            context.Load(archiveFolder);
+            context.ExecuteQuery();
+            Assert.Equal("Archive", archiveFolder.Name);
         }
 
         [Fact]

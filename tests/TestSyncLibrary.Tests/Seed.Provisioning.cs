@@ -16,7 +16,8 @@ namespace TestSyncLibrary.Tests
 
         /// <summary>
         /// <see cref="ViewExportModel"/> plus: the application's URL settings (the portal's service
-        /// "managesite" gives the base URL), the unique keys of "Site Management" (managesite) and "List
+        /// "managesite" gives the base URL) and online mode ("office365 cloud"), the method group properties
+        /// "UniqueKey" and "Order" (child groups with an order are walked), the unique keys of "Site Management" (managesite) and "List
         /// Management" (managelist), the methods "Create list" (CreateList: listName = the item's name,
         /// templateID 100, a view "Apps overview" showing Title, Title indexed) and "Update list" (UpdateList: listName = the logged list id, listProperties/List
         /// Title = the item's name) with their input parameters, the validated list name "Apps", and the
@@ -40,6 +41,7 @@ namespace TestSyncLibrary.Tests
             // The unique keys: the web service's names the tenant (its export log holds the base URL).
             Set(m.SharePoint, Property(new ItemRepository(db).GetById(m.SharePoint).MetaItemId, "UniqueKey"), "managetenant");
             int uniqueKey = Property(m.WebMethodGroup, "UniqueKey");
+            Property(m.WebMethodGroup, "Order");
             Set(m.SiteManagement, uniqueKey, "managesite");
             Set(m.ListManagement, uniqueKey, "managelist");
 
@@ -121,7 +123,7 @@ namespace TestSyncLibrary.Tests
             var c = new ContentTypeModel();
             int contentType = MetaItem(db, "ContentType", MetaItemType(db, "Component"), m.Perspective);
             c.Owner = MetaItemProperty(db, contentType, "Owner", MetaItemPropertyValueType.FreeValue);
-            int order = MetaItemProperty(db, m.WebMethodGroup, "Order", MetaItemPropertyValueType.FreeValue);
+            int order = PropertyId(db, m.WebMethodGroup, "Order");
             int Group(string name, int parentId, string uniqueKey)
             {
                 int id = PostedItem(db, m.WebMethodGroup, name, parentId);
@@ -175,7 +177,7 @@ namespace TestSyncLibrary.Tests
             SetProperty(db, tenantManagement, uniqueKey, "managetenant");
             int management = PostedItem(db, m.WebMethodGroup, "SiteCollection Management", tenantManagement);
             SetProperty(db, management, uniqueKey, "managesitecollection");
-            SetProperty(db, management, MetaItemProperty(db, m.WebMethodGroup, "Order", MetaItemPropertyValueType.FreeValue), "1");
+            SetProperty(db, management, PropertyId(db, m.WebMethodGroup, "Order"), "1");
             int create = WebMethod(db, "Create site collection", "Create", "CreateSiteCollection", management);
             WebParameter(db, create, "Url", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
             WebParameter(db, create, "Title", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
@@ -217,6 +219,45 @@ namespace TestSyncLibrary.Tests
             new Actions.ViewActions.ViewAction(db, null).ValidateWord(page);
             new ItemServiceRelationRepository(db).Add(new ItemServiceRelation { ItemId = page, ServiceId = management, ParentItemServiceId = m.SiteRelation, Status = Live });
             return page;
+        }
+
+        /// <summary>
+        /// A document library with a folder in the service tree: "Library Management" (managedocumentlibrary,
+        /// under "Site Management": CreateList with listName = the item's name, template 101) with the library
+        /// item <paramref name="library"/> under the portal, and "Folder Management" (managefolder, under it:
+        /// CreateFolder with listName = the library's logged id, folderPath = the parent folder path from the
+        /// export log, folderName = the item's name) with the folder item <paramref name="folder"/> under the
+        /// library, so that exporting the library also creates the folder; returns (library, folder).
+        /// </summary>
+        public static (int library, int folder) LibraryFolder(IGenericDatabase db, ExportModel m, string library, string folder)
+        {
+            int uniqueKey = PropertyId(db, m.WebMethodGroup, "UniqueKey");
+            int libraries = PostedItem(db, m.WebMethodGroup, "Library Management", m.SiteManagement);
+            SetProperty(db, libraries, uniqueKey, "managedocumentlibrary");
+            int createLibrary = WebMethod(db, "Create library", "Create", "CreateList", libraries);
+            WebParameter(db, createLibrary, "listName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+            WebParameter(db, createLibrary, "templateID", ("Type", "constant"), ("ConstantValue", "101"));
+            int folders = PostedItem(db, m.WebMethodGroup, "Folder Management", libraries);
+            SetProperty(db, folders, uniqueKey, "managefolder");
+            SetProperty(db, folders, PropertyId(db, m.WebMethodGroup, "Order"), "1");
+            int createFolder = WebMethod(db, "Create folder", "Create", "CreateFolder", folders);
+            WebParameter(db, createFolder, "listName", ("IncludeValueFromExportLog", "true"), ("Combine Parent", "true"));
+            WebParameter(db, createFolder, "folderPath", ("Type", "string"), ("IncludeValueFromExportLog", "true"), ("Combine Parent", "true"));
+            WebParameter(db, createFolder, "folderName", ("Type", "string"), ("DefaultValue", "{{ItemName}}"));
+
+            int folderMeta = MetaItem(db, "Folder", MetaItemType(db, "Component"), m.Perspective);
+            var configuration = new ItemMetaitemRelationRepository(db);
+            configuration.Add(new ItemMetaitemRelation { ItemId = libraries, MetaitemId = m.ListMeta, Status = Live });
+            configuration.Add(new ItemMetaitemRelation { ItemId = folders, MetaitemId = folderMeta, Status = Live });
+            int libraryItem = PostedItem(db, m.ListMeta, library);
+            int folderItem = PostedItem(db, folderMeta, folder);
+            var views = new Actions.ViewActions.ViewAction(db, null);
+            views.ValidateWord(libraryItem);
+            views.ValidateWord(folderItem);
+            var tree = new ItemServiceRelationRepository(db);
+            int libraryRelation = tree.Add(new ItemServiceRelation { ItemId = libraryItem, ServiceId = libraries, ParentItemServiceId = m.SiteRelation, Status = Live }).Id;
+            tree.Add(new ItemServiceRelation { ItemId = folderItem, ServiceId = folders, ParentItemServiceId = libraryRelation, Status = Live });
+            return (libraryItem, folderItem);
         }
 
         /// <summary>A web method (Type, MethodName, CreateDynamicURL) under a method group; returns its "Parameters" item.</summary>
