@@ -27,10 +27,10 @@ namespace TestSyncLibrary.Tests
 
         public void Dispose() => _test.Dispose();
 
-        private static SharePointItemExportResponse Export(SharePointExportAction export, Seed.ExportModel m, int startPoint, long statusId)
+        private static SharePointItemExportResponse Export(SharePointExportAction export, Seed.ExportModel m, int startPoint, long statusId, bool columns = false)
         {
             export.Get(new RelatedItemListByItemIdRequest { Id = startPoint, StatusId = statusId });
-            return export.Post(new SharePointItemExportRequest { StartPointItemId = startPoint, ApplicationIds = new List<int> { m.Office365 }, StatusId = statusId, ModifiedBy = m.User });
+            return export.Post(new SharePointItemExportRequest { StartPointItemId = startPoint, ApplicationIds = new List<int> { m.Office365 }, StatusId = statusId, ModifiedBy = m.User, CTColumnSync = columns });
         }
 
         private static List ReadList(ClientContext context, Guid id)
@@ -41,7 +41,7 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
-        public void ListAndSubSiteUnderTheExportedPortalAreCreatedAndTheListUpdated()
+        public void SiteCollectionSubSiteListAndPageAreCreatedAndTheListUpdated()
         {
             var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
 
@@ -51,8 +51,12 @@ namespace TestSyncLibrary.Tests
             var second = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 22);
             int team = Seed.SubSite(_test.Db, m, "Team");
             var site = Export(new SharePointExportAction(_test.Db, null, m.User), m, team, 24);
+            var (tenant, projects) = Seed.SiteCollection(_test.Db, m, "Projects");
+            var collection = Export(new SharePointExportAction(_test.Db, null, m.User), m, tenant, 25);
+            int news = Seed.Page(_test.Db, m, "News", "TwoColumn");
+            var page = Export(new SharePointExportAction(_test.Db, null, m.User), m, news, 26);
 
-            Assert.Equal(("200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode));
+            Assert.Equal(("200", "200", "200", "200", "200"), (first.StatusCode, second.StatusCode, site.StatusCode, collection.StatusCode, page.StatusCode));
             var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
             var log = Assert.Single(logs, l => l.ItemIdChild == m.AppsList && l.ItemIdService == m.ListManagement);
             using (var teamContext = new ClientContext(Assert.Single(logs, l => l.ItemIdChild == team).ResponseData))
@@ -61,18 +65,65 @@ namespace TestSyncLibrary.Tests
                 teamContext.ExecuteQuery();
                 Assert.Equal(("Team", SiteUrl + "/Team"), (teamContext.Web.Title, teamContext.Web.Url));
             }
+            using (var projectsContext = new ClientContext(Assert.Single(logs, l => l.ItemIdChild == projects).ResponseData))
+            {
+                projectsContext.Load(projectsContext.Site);
+                projectsContext.Load(projectsContext.Web);
+                projectsContext.ExecuteQuery();
+                Assert.Equal(("Projects", "https://contoso.sharepoint.test/sites/Projects"), (projectsContext.Web.Title, projectsContext.Site.Url));
+            }
             using var context = new ClientContext(SiteUrl);
             var list = ReadList(context, new Guid(log.ResponseData));
             context.Load(list.Views);
             context.Load(list.Fields);
             context.ExecuteQuery();
             Assert.Equal("Applications", list.Title);
+            var newsPage = context.Web.LoadClientSidePage("News.aspx");
+            Assert.Equal(("News", 2), (newsPage.PageTitle, Assert.Single(newsPage.Sections).Columns.Count));
+            Assert.Equal("/sites/portal/SitePages/News.aspx", Assert.Single(logs, l => l.ItemIdChild == news).ResponseData);
             Assert.DoesNotContain(context.Web.Lists, l => l.Title == "Apps");
             Assert.Contains(list.Views, v => v.Title == "Apps overview");
             Assert.True(list.Fields.Single(f => f.InternalName == "Title").Indexed);
             var files = new ExportLogAction(_test.Db).Get(new SharePointExportLogRequest()).ExportLogs;
-            Assert.Equal(new[] { "Applications", "Apps", "Team" }, files.Select(f => f.ItemName).OrderBy(n => n));
-            Assert.Contains("Service : CreateSite, Item : Team", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "Team").FilePath)));
+            Assert.Equal(new[] { "Applications", "Apps", "News", "Team", "https://contoso.sharepoint.test/" }, files.Select(f => f.ItemName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Contains("Service : CreatePage, Item : News", System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, files.Single(f => f.ItemName == "News").FilePath)));
+        }
+
+        [Fact]
+        public void ContentTypeWithASiteColumnGoesToTheListAndAFolderToALibrary()
+        {
+            var m = Seed.ProvisioningModel(_test.Db, SiteUrl);
+            var c = Seed.ContentTypes(_test.Db, m);
+
+            var list = Export(new SharePointExportAction(_test.Db, null, m.User), m, m.AppsList, 31);
+            var contentType = Export(new SharePointExportAction(_test.Db, null, m.User), m, c.Invoice, 32, columns: true);
+            var (documents, archive) = Seed.LibraryFolder(_test.Db, m, "Documents", "Archive");
+            var library = Export(new SharePointExportAction(_test.Db, null, m.User), m, documents, 33);
+
+            Assert.Equal(("200", "200", "200"), (list.StatusCode, contentType.StatusCode, library.StatusCode));
+            var logs = new AppExportLogRepository(_test.Db).GetAll().ToList();
+            string id = Assert.Single(logs, l => l.ItemIdChild == c.Invoice && l.ItemIdService == c.ContentTypeManagement).ResponseData;
+            Assert.Equal("Owner", Assert.Single(logs, l => l.MetaitemPropertyId == c.Owner).ResponseData);
+            using var context = new ClientContext(SiteUrl);
+            var invoice = context.Web.ContentTypes.GetById(id);
+            var apps = ReadList(context, new Guid(logs.Single(l => l.ItemIdChild == m.AppsList).ResponseData));
+            context.Load(invoice);
+            context.Load(invoice.Fields);
+            context.Load(apps.ContentTypes);
+            context.Load(context.Site.RootWeb.Fields);
+            context.ExecuteQuery();
+            Assert.Equal(("Invoice", "Provisioned"), (invoice.Name, invoice.Group));
+            Assert.StartsWith("0x01", id);
+            Assert.Contains(context.Site.RootWeb.Fields, f => f.InternalName == "Owner");
+            Assert.Contains(invoice.Fields, f => f.InternalName == "Owner");
+            Assert.Contains(apps.ContentTypes, t => t.Name == "Invoice");
+            var documentsLibrary = ReadList(context, new Guid(logs.Single(l => l.ItemIdChild == documents).ResponseData));
+            context.Load(documentsLibrary.RootFolder);
+            context.ExecuteQuery();
+            var archiveFolder = context.Web.GetFolderByServerRelativeUrl(documentsLibrary.RootFolder.ServerRelativeUrl + "/" + Assert.Single(logs, l => l.ItemIdChild == archive).ResponseData);
+            context.Load(archiveFolder);
+            context.ExecuteQuery();
+            Assert.Equal("Archive", archiveFolder.Name);
         }
 
         [Fact]
