@@ -287,10 +287,5 @@ namespace TestSyncLibrary.Tests
         private static int Dto(IGenericDatabase db, int parentId, string name) => PostedItem(db, MetaItemId(db, "Dto"), name, parentId);
 
         private static int MetaItemId(IGenericDatabase db, string name) => new MetaItemRepository(db).GetMetaItemByName(name).First().Id;
-
-        private static void SetProperty(IGenericDatabase db, int itemId, int propertyId, string value)
-        {
-            new ItemPropertyAction(db, null).Put(new ItemPropertyPutRequest { ItemId = itemId, MetaItemPropertyId = propertyId, ValueWord = value });
-        }
     }
 }
