@@ -1,6 +1,7 @@
 using ExportActions;
 using TestSyncLibrary.Actions.ExportActions;
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.ViewActions;
 using TestSyncLibrary.Actions.ViewDataActions;
 using TestSyncLibrary.Common.Dto;
@@ -22,7 +23,7 @@ namespace TestSyncLibrary.Tests
         public ViewTests()
         {
             _m = Seed.ProcessModel(_test.Db);
-            _types = Seed.ViewTypes(_test.Db, _m.Perspective, "CustomGridView", "HierarchicalView");
+            _types = Seed.ViewTypes(_test.Db, _m.Perspective, "CustomGridView", "HierarchicalView", "Tree View", "Table View");
         }
 
         public void Dispose() => _test.Dispose();
@@ -65,6 +66,15 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("200", imported.StatusCode);
             Assert.Equal(imported.Id, views.Import(new ViewDto { Name = "Imported", MetaItemName = "Process", ViewType = "HierarchicalView" }, 0).View.Id);
             Assert.Equal("HierarchicalView", views.Get(new ViewRequest { Id = imported.Id }).View.ViewType);
+            // The toolbox groups the views by type; by start meta item, views that are neither tree, table nor custom grid are "Specific View".
+            Assert.Equal(new[] { "CustomGridView:Process list", "HierarchicalView:Imported" }, views.Get(new ViewTypesWithViewsRequest { Culture = "en-US" }).ViewTypes.Select(g => g.ViewType + ":" + Assert.Single(g.Views).Name));
+            Assert.Equal(new[] { "Tree View:", "Table View:", "Specific View:Imported" }, views.Get(new ViewsBasedonMetaitemRequest { Id = _m.Process }).ViewTypes.Select(g => g.ViewType + ":" + string.Join(",", g.Views.Select(v => v.Name))));
+            // The templates of a view type are the "View Templates" items related to its item.
+            int templates = Seed.MetaItem(db, "View Templates", Seed.MetaItemType(db, "Template"), _m.Perspective);
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = new ItemAction(db, null).GeMetatItemIdByName("View Type"), ToMetaItemId = templates });
+            Seed.Relate(db, _types["CustomGridView"], Seed.PostedItem(db, templates, "Process grid"));
+            var viewTemplates = views.Get(new ViewTemplatesByViewTypeRequest { Id = _types["CustomGridView"] }).ViewTemplates;
+            Assert.Equal(("CustomGridView", "Process grid"), (viewTemplates.Name, Assert.Single(viewTemplates.Templates).Name));
 
             var confirm = views.Delete(new ConfirmViewDeleteRequest { Id = created.Id });
             Assert.True(confirm.StatusCode == "200" && confirm.IsViewDeleteAllowed);
