@@ -206,6 +206,31 @@ namespace TestSyncLibrary.Tests
         }
 
         [Fact]
+        public void OlderBpmnDiagramPutsTheActivitiesInTheirLanesInTheStartItemPool()
+        {
+            var db = _test.Db;
+            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = _m.Step, ToMetaItemId = _m.Step });
+            int collect = Seed.PostedItem(db, _m.Step, "Collect", _billing);
+            Seed.Relate(db, _invoice, collect);
+            Seed.Relate(db, _invoice, _clerk);
+            int bpmnType = Seed.MetaItem(db, "BPMNType", Seed.MetaItemType(db, "BPMN"), _m.Perspective);
+            foreach (string name in new[] { "BPMNTaskType", "BPMNSubprocessType", "BPMNGatewayType" })
+                Seed.MetaItem(db, name, Seed.MetaItemType(db, name), _m.Perspective, bpmnType);
+            // No pool mapping: the start item is the pool; its Step children are the activities, Roles the lanes.
+            int view = View("Process", "{\"type\":\"BPMNDiagram\",\"mappings\":[{\"property\":\"startPoint\",\"value\":" + _m.Process + "},"
+                + "{\"property\":\"activity\",\"value\":" + _m.Step + "},{\"property\":\"lane\",\"value\":" + _m.Role + "}]}");
+
+            var json = Generate(view, _billing);
+
+            // An activity without a lane goes into the lane "1" made for it.
+            Assert.Equal(new[] { $"{_clerk}:Lane:{_billing}", $"{_invoice}:activity:{_clerk}", $"{collect}:activity:1", $"{_billing}:Pool:", $"1:Lane:{_billing}" }, json.GetProperty("nodes").EnumerateArray()
+                .Select(n => n.GetProperty("key").GetString() + ":" + n.GetProperty("category").GetString() + ":" + (n.TryGetProperty("group", out var g) ? g.GetString() : "")));
+            Assert.Equal(new[] { "Clerk", "Invoice", "Collect", "Billing" }, Texts(json.GetProperty("nodes")));
+            var link = Assert.Single(json.GetProperty("links").EnumerateArray());
+            Assert.Equal((_invoice.ToString(), collect.ToString()), (link.GetProperty("from").GetString(), link.GetProperty("to").GetString()));
+        }
+
+        [Fact]
         public void EnterprisePerspectiveDiagramGroupsThePerspectivesInTheirEnterprise()
         {
             var db = _test.Db;
