@@ -1,4 +1,3 @@
-using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
@@ -7,21 +6,10 @@ using TestSyncLibrary.DapperExtensions.Interfaces;
 namespace TestSyncLibrary.Tests
 {
     /// <summary>
-    /// Seeds for the user, permission, web shop and utility tests: items made through ItemAction.
+    /// Seeds for the user, permission, web shop and utility tests.
     /// </summary>
     public static partial class Seed
     {
-        /// <summary>A top-level item of the meta item, created as a caller creates it; returns its id.</summary>
-        public static int Item(IGenericDatabase db, int metaItemId, string name, int? parentId = null)
-        {
-            var response = new ItemAction(db, null).Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name, ParentId = parentId, TenantId = "t1" });
-            if (response.Id <= 0)
-            {
-                throw new InvalidOperationException("Seed item " + name + ": " + response.StatusCode + " " + response.StatusMessage);
-            }
-            return response.Id;
-        }
-
         /// <summary>
         /// A meta item property made through MetaItemPropertyAction, with the implementation term that
         /// the task move matches source and target properties by (nothing in the library writes one).
