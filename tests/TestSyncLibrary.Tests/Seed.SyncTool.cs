@@ -23,9 +23,7 @@ namespace TestSyncLibrary.Tests
         public static int View(IGenericDatabase db, string viewName, int metaItemId, int enterprisePerspectiveId)
         {
             // ViewAction.Post links the view's words to the "Views" meta item; its TypeId is a "View Type" item.
-            int systemType = MetaItemType(db, "System");
-            MetaItem(db, "Views", systemType, enterprisePerspectiveId);
-            int typeId = Items(db, MetaItem(db, "View Type", systemType, enterprisePerspectiveId), "CustomGridView")[0];
+            int typeId = ViewTypes(db, enterprisePerspectiveId, "CustomGridView")["CustomGridView"];
             string json = "{\"Id\":" + metaItemId + ",\"Name\":\"List\",\"FetchType\":\"MetaItem\",\"ViewMetaItems\":[],\"ViewProperties\":["
                 + "{\"Id\":-1,\"Name\":\"Name\",\"DisplayName\":\"Name\",\"Sequence\":1},{\"Id\":-2,\"Name\":\"ItemId\",\"DisplayName\":\"ItemId\",\"Sequence\":2}]}";
             var response = new ViewAction(db, null).Post(new ViewPostRequest { Name = viewName, TypeId = typeId, StartPointMetaItemId = metaItemId, ViewJSON = json, ReturnDataInResponse = false });
