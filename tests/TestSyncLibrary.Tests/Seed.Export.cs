@@ -164,7 +164,7 @@ namespace TestSyncLibrary.Tests
             while (metaItems.Add(new MetaItem { Type = component, Status = Deleted, Style = "{}" }).Id < 23) { }
             int webMethodGroup = MetaItem(db, "WebMethodGroup", component, perspective);
             int wsa = MetaItem(db, "WebServiceApplication", component, perspective);
-            new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = wsa, Name = "username", ValueType = "FreeValue", DefaultWordValue = "admin@contoso.test" }).Wait();
+            MetaItemProperty(db, wsa, "username", MetaItemPropertyValueType.FreeValue, "admin@contoso.test");
             var items = new ItemAction(db, null, 1);
             int Item(int metaItemId, string name) => items.Post(new ItemPostRequest { MetaItemId = metaItemId, Name = name }).Id;
             Item(wsa, "EvveVo Office365");

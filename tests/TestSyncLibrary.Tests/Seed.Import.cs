@@ -1,9 +1,9 @@
 using System.Text.Json;
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.MetaItemPropertyActions;
-using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.ViewActions;
 using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 using TestSyncLibrary.Repository;
 
@@ -24,7 +24,7 @@ namespace TestSyncLibrary.Tests
             var properties = new MetaItemPropertyAction(db, null);
             properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Owner", ValueType = "FreeValue" }).Wait();
             properties.Post(new MetaItemPropertyPostRequest { MetaItemId = applicationId, Name = "Secret", ValueType = "Password" }).Wait();
-            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = serverId, ToMetaItemId = applicationId });
+            MetaItemRelation(db, serverId, applicationId);
             return enterpriseId;
         }
 
@@ -58,7 +58,7 @@ namespace TestSyncLibrary.Tests
             int objectTypeId = MetaItemType(db, "Object");
             taskMetaItemId = MetaItem(db, "Task", MetaItemType(db, "Task"), enterprisePerspectiveId);
             stepMetaItemId = MetaItem(db, "Step", MetaItemType(db, "Step"), enterprisePerspectiveId);
-            new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = taskMetaItemId, Name = "PageName", ValueType = "FreeValue", DefaultWordValue = "ContainerPage" }).Wait();
+            MetaItemProperty(db, taskMetaItemId, "PageName", MetaItemPropertyValueType.FreeValue, "ContainerPage");
             var items = new ItemAction(db, null);
             items.Post(new ItemPostRequest { MetaItemId = MetaItem(db, "UI Components", objectTypeId, enterprisePerspectiveId), Name = "Item Box" });
             MetaItem(db, "Property Components", objectTypeId, enterprisePerspectiveId);
@@ -92,7 +92,7 @@ namespace TestSyncLibrary.Tests
         public static int TaskHolder(IGenericDatabase db, string typeName, string itemName, int taskMetaItemId)
         {
             int metaItemId = MetaItem(db, typeName, MetaItemType(db, typeName), EnterprisePerspective(db, typeName, typeName, out _));
-            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = metaItemId, ToMetaItemId = taskMetaItemId });
+            MetaItemRelation(db, metaItemId, taskMetaItemId);
             return new ItemAction(db, null).Post(new ItemPostRequest { MetaItemId = metaItemId, Name = itemName }).Id;
         }
     }

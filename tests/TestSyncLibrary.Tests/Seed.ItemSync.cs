@@ -1,8 +1,6 @@
 using Dapper;
-using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemMetaitemRelationActions;
 using TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions;
-using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ViewActions;
 using TestSyncLibrary.Common.Enums;
@@ -57,7 +55,7 @@ namespace TestSyncLibrary.Tests
                 ItemMetaitemRelationId = link, Name = "ListViewName", ValueType = "Object", ValueMetaItemId = viewName, DefaultObjectItemIds = "[{\"Id\":" + appsView + "}]"
             });
             int apps = PostedItem(db, list, "Apps");
-            new ItemRelationAction(db, null).Post(new ItemRelationPostRequest { FromItemId = apps, ToItemId = configuration });
+            Relate(db, apps, configuration);
 
             // An earlier export put the portal and, under it, the list on SharePoint.
             var logs = new AppExportLogRepository(db);

@@ -48,7 +48,7 @@ namespace TestSyncLibrary.Tests
                 throw new InvalidOperationException("Seed enterprise got id " + id);
             }
             int taskMetaItemId = MetaItem(db, "Task", MetaItemType(db, "Task"), ep);
-            new TestSyncLibrary.Actions.MetaItemRelationActions.MetaItemRelationAction(db, null).Post(new TestSyncLibrary.Actions.MetaItemRelationActions.MetaItemRelationRequest { FromMetaItemId = fromMetaItemId, ToMetaItemId = taskMetaItemId });
+            MetaItemRelation(db, fromMetaItemId, taskMetaItemId);
             return taskMetaItemId;
         }
 

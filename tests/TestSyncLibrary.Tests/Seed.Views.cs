@@ -1,9 +1,8 @@
 using TestSyncLibrary.Actions.ItemActions;
 using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
-using TestSyncLibrary.Actions.MetaItemPropertyActions;
-using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.ViewActions;
+using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions.Interfaces;
 
 namespace TestSyncLibrary.Tests
@@ -29,9 +28,9 @@ namespace TestSyncLibrary.Tests
             m.Process = MetaItem(db, "Process", type, m.Perspective);
             m.Step = MetaItem(db, "Step", type, m.Perspective, m.Process);
             m.Role = MetaItem(db, "Role", type, m.Perspective);
-            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = m.Process, ToMetaItemId = m.Role });
-            new MetaItemRelationAction(db, null).Post(new MetaItemRelationRequest { FromMetaItemId = m.Step, ToMetaItemId = m.Role });
-            m.Owner = new MetaItemPropertyAction(db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = m.Process, Name = "Owner", ValueType = "FreeValue" }).GetAwaiter().GetResult().Id;
+            MetaItemRelation(db, m.Process, m.Role);
+            MetaItemRelation(db, m.Step, m.Role);
+            m.Owner = MetaItemProperty(db, m.Process, "Owner", MetaItemPropertyValueType.FreeValue);
             return m;
         }
 
