@@ -6,11 +6,12 @@ namespace TestSyncLibrary.DapperExtensions.Mappers
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class IgnorePropertyAttribute : Attribute
     {
+        /// <summary>
+        /// The models write [IgnoreProperty(true)] or [IgnoreProperty]; the mapper only checks
+        /// that the attribute is there.
+        /// </summary>
         public IgnorePropertyAttribute(bool ignore = true)
         {
-            Value = ignore;
         }
-
-        public bool Value { get; private set; }
     }
 }
