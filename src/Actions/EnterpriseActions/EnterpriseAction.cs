@@ -5,7 +5,6 @@ using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common;
 using TestSyncLibrary.Common.Cache;
-using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions;

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.DiagramActions;
 using TestSyncLibrary.Common;
-using TestSyncLibrary.Common.Constants;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.DapperExtensions;
