@@ -17,11 +17,11 @@ namespace TestSyncLibrary.Actions.SysMetaItemActions
     /// </summary>
     public class SysMetaItemAction : AbstractAction
     {
-        private string tenantName;
-
+        /// <summary>
+        /// tenantName is taken because UserAction passes it; the licence is looked up by request.TenantId.
+        /// </summary>
         public SysMetaItemAction(IGenericDatabase TenantDbContext, MongoDatabase MongoDatabase, string tenantName) : base(TenantDbContext, MongoDatabase)
         {
-            this.tenantName = tenantName;
         }
 
         /// <summary>
