@@ -64,7 +64,7 @@ public partial class ItemAction : AbstractAction
             if (ValidateBasicRequest(parentItemId, response))
             {
                 var childItems = _itemRepository.GetChildItems(parentItemId)
-                    .Where(i => (metaItemId == null || i.MetaItemId == metaItemId) && !GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals((int)WordStatus.Deleted)))
+                    .Where(i => (metaItemId == null || i.MetaItemId == metaItemId) && !GetDtoListObject<StatusDto>(i.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted)))
                     .ToList();
                 response.Items = MapItemsInfo(childItems, includeChildItems, includeProperties).OrderBy(o => o.Sequence).ToList();
                 response.StatusCode = "200";
