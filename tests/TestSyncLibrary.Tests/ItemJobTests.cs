@@ -63,6 +63,7 @@ namespace TestSyncLibrary.Tests
             int payroll = Seed.PostedItem(_test.Db, app, "Payroll");
             int ledger = Seed.PostedItem(_test.Db, module, "Ledger", billing);
             Seed.PostedItem(_test.Db, module, "Journal", billing);
+            Seed.PostedItem(_test.Db, module, "Entry", ledger);
             new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = billing, ToItemId = payroll });
             new DiagramRepository(_test.Db).Add(new Diagram { Name = "Flows", StartPointItemId = billing, DiagramJson = "{\"nodes\":[],\"links\":[]}" });
             var items = new ItemAction(_test.Db, null, 1);
@@ -72,6 +73,11 @@ namespace TestSyncLibrary.Tests
             var copied = items.Get(new ItemRequest { Id = copy.Id, IncludeProperties = true }).Item;
             Assert.Equal("Billing 2", copied.Name);
             Assert.Equal("Alice", Assert.Single(copied.ItemProperties).PropertyValueWord);
+            // The copy carries the children and theirs.
+            Assert.Equal(new[] { "Journal", "Ledger" }, copied.ChildItems.Select(c => c.Name).OrderBy(n => n));
+            Assert.Equal("Entry", Assert.Single(copied.ChildItems.Single(c => c.Name == "Ledger").ChildItems).Name);
+            // The same object copies the same item again.
+            Assert.Equal("200", items.Copy(new ItemCopyRequest { Id = billing, DestinationMetaItemtId = app, ItemName = "Billing 4" }).StatusCode);
 
             var withDiagrams = items.CopyWithDiagrams(new ItemCopyWithDiagramsRequest { Id = billing, DestinationMetaItemtId = app, ItemName = "Billing 3" });
             Assert.Equal("200", withDiagrams.StatusCode);
@@ -79,6 +85,7 @@ namespace TestSyncLibrary.Tests
             var relation = Assert.Single(relations);
             Assert.Equal(new[] { "Billing 3", "Payroll" }, new[] { relation.FromItemName, relation.ToItemName }.OrderBy(n => n));
             Assert.Equal("Flows", Assert.Single(new DiagramRepository(_test.Db).GetDiagramsByStartPoint(withDiagrams.Id)).Name);
+            Assert.Equal(new[] { "Journal", "Ledger" }, items.Get(new ChildItemsRequest { Id = withDiagrams.Id }).Items.Select(i => i.Name).OrderBy(n => n));
 
             Assert.Equal("200", items.Move(new ItemMoveRequest { Id = ledger, DestinationItemId = payroll }).StatusCode);
             Assert.Equal(payroll, items.Get(new ItemRequest { Id = ledger }).Item.ParentId);

@@ -91,6 +91,8 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(2, tasks.Get(new TaskListRequest { OrgId = otherEnterpriseId }).Tasks.Count);
             Assert.Equal(otherStepMetaItemId, items.GetById(stepId).MetaItemId);
             Assert.Equal(2, items.GetItemByNameAndMetaItemId("Onboarding", otherTaskMetaItemId).Count());
+            // The copy took its step along.
+            Assert.Equal(2, items.GetItemByNameAndMetaItemId("Onboarding step", otherStepMetaItemId).Count());
         }
 
         [Fact]

@@ -30,6 +30,9 @@ public partial class ItemAction : AbstractAction
                
                 return response;
             }
+            // The source-to-copy id map is instance state that CopyItem fills; it starts empty for
+            // each copy, so copying the same item again through this object does not collide.
+            itemDictionary.Clear();
 
             var sourceItem = Get(new ItemRequest
             {
@@ -191,7 +194,7 @@ public partial class ItemAction : AbstractAction
             {
                 return response;
             }
-           
+            itemDictionary.Clear();
             int? destinationItemParentId = null;
             int destinationMetaItemId = 0;
             

@@ -12,15 +12,18 @@ namespace TestSyncLibrary.Actions.ItemActions
     public class ItemRequest : AbstractRequest
     {
         public int Id { get; set; }
-        public bool IncludeChildItems { get; set; }
+        /// <summary>
+        /// Child items are loaded unless a caller asks for none.
+        /// </summary>
+        public bool IncludeChildItems { get; set; } = true;
         public bool IncludeProperties { get; set; }
         public int VersionNumber { get; set; }
         public bool fetchValidated { get; set; }
         public bool fetchHistoric { get; set; }
         /// <summary>
-        /// Query-string form of the child items flag ("true"/"false").
+        /// Query-string form of the child items flag ("true"/"false"); it sets IncludeChildItems.
         /// </summary>
-        public string includeChildItems { get; set; }
+        public string includeChildItems { get => IncludeChildItems.ToString().ToLower(); set => IncludeChildItems = bool.Parse(value); }
     }
 
     /// <summary>

@@ -877,7 +877,7 @@ namespace TestSyncLibrary.Actions.TaskActions
             {
                 var taskItem = itemAction.Get(new ItemActions.ItemRequest
                 {
-                    Id = request.Id, IncludeChildItems = true
+                    Id = request.Id
                 },
                     true,
                     true
@@ -936,7 +936,7 @@ namespace TestSyncLibrary.Actions.TaskActions
                 {
                     var taskItem = itemAction.Get(new ItemActions.ItemRequest
                     {
-                        Id = request.TaskId, IncludeChildItems = true
+                        Id = request.TaskId
                     },
                         true,
                         true
