@@ -1,4 +1,5 @@
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ValidationActions;
 using TestSyncLibrary.Common;
 using Xunit;
@@ -23,6 +24,7 @@ namespace TestSyncLibrary.Tests
             int billing = Seed.PostedItem(db, m.Process, "Billing");
             int payroll = Seed.PostedItem(db, m.Process, "Payroll");
             int clerk = Seed.PostedItem(db, m.Role, "Clerk");
+            Seed.SetProperty(db, payroll, m.Owner, "Bob");
             Seed.SetProperty(db, billing, m.Owner, "Alice");
             Seed.Relate(db, billing, clerk);
             var validation = new ValidationAction(db, null, 1);
@@ -35,6 +37,10 @@ namespace TestSyncLibrary.Tests
 
             var validated = validation.Post(new ValidateItemWordListRequest { Ids = new List<int> { billing, payroll }, PropertyIds = new List<string> { $"{m.Owner}-{billing}" }, RelationIds = new List<string> { $"{billing}-{clerk}" } });
             Assert.Equal("200", validated.StatusCode);
+            // Only Billing's Owner value was validated.
+            var properties = new ItemPropertyAction(db, null);
+            Assert.Empty(properties.Get(new ItemPropertyListRequest { Id = billing }, true).ItemProperties);
+            Assert.Equal("Bob", Assert.Single(properties.Get(new ItemPropertyListRequest { Id = payroll }, true).ItemProperties).PropertyValueWord);
             Assert.Empty(validation.Get(new NewItemWordListByMetaitemIdRequest { MetaItemId = m.Process }).NewItemWords);
             Assert.Equal(new[] { "Billing", "Payroll" }, validation.Get(new ValidatedMetaitemWordListByMetaitemIdRequest { MetaitemId = m.Process }).DeletedItemWords.Select(w => w.ItemName).OrderBy(n => n));
 

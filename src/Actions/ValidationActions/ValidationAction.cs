@@ -29,6 +29,7 @@ namespace TestSyncLibrary.Actions.ValidationActions
         private MetaItemRepository _metaItemRepository;
         private ItemServiceRelationRepository _itemServiceRelationRepository;
         private ItemPropertyWordRepository _itemPropertyWordRepository;
+        private ItemPropertyRepository _itemPropertyRepository;
         private ItemRelationRepository _itemRelationRepository;
         private EnterpriseRepository _enterpriseRepository;
         private ItemAction itemAction;
@@ -477,9 +478,6 @@ namespace TestSyncLibrary.Actions.ValidationActions
                         // 500.
                         int MetaItemPropertyId = Convert.ToInt32(PropertyId.Split('-')[0]);
                         int ItemId = Convert.ToInt32(PropertyId.Split('-')[1]);
-                        // MetaItemPropertyId is passed but the lookup below filters only by item
-                        // and purpose, so the first unvalidated property word of the item is the
-                        // one validated.
                         ItemPropertyWord itemPropertyWordToValidate = GetActiveItemPropertyWordToValidate(MetaItemPropertyId, WordPurpose.PropertyDefaultValue, ItemId, out ItemProperties);
                         ValidateItemProperty(itemPropertyWordToValidate, response);
                     }
@@ -804,6 +802,7 @@ namespace TestSyncLibrary.Actions.ValidationActions
                 _metaItemRepository = new MetaItemRepository(TenantDbContext);
                 _itemServiceRelationRepository = new ItemServiceRelationRepository(TenantDbContext);
                 _itemPropertyWordRepository = new ItemPropertyWordRepository(TenantDbContext);
+                _itemPropertyRepository = new ItemPropertyRepository(TenantDbContext);
                 _itemRelationRepository = new ItemRelationRepository(TenantDbContext);
                 _enterpriseRepository = new EnterpriseRepository(TenantDbContext);
                 itemAction = new ItemAction(TenantDbContext, MongoDatabase);
@@ -1426,7 +1425,8 @@ namespace TestSyncLibrary.Actions.ValidationActions
         }
         private ItemPropertyWord GetActiveItemPropertyWordToValidate(int MetaItemPropertyId, WordPurpose wordPurpose, int ItemId, out IList<ItemPropertyWord> ItemProperties)
         {
-            ItemProperties = _itemPropertyWordRepository.GetItemPropertyWordlst(ItemId, (int)wordPurpose).ToList();
+            int itemPropertyId = _itemPropertyRepository.GetPropertiesByItemIdandMetaItemPropertyId(MetaItemPropertyId, ItemId).Select(obj => obj.Id).FirstOrDefault();
+            ItemProperties = _itemPropertyWordRepository.GetItemPropertyWordlst(itemPropertyId, (int)wordPurpose).ToList();
 
             ItemPropertyWord repoItemWordToValidate = ItemProperties.Where(obj => !this.GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals((int)WordStatus.Validated) || w.Status.Equals((int)WordStatus.Deleted))).FirstOrDefault();
             return repoItemWordToValidate;
