@@ -529,3 +529,15 @@ CREATE TABLE Word (
     ExportId INT NOT NULL,
     LanguageCulture NVARCHAR(MAX)
 );
+
+-- The semantic words of the enterprise-architecture objects, at the ids that
+-- Common/Enums/GeaObjectSemanticWord gives them (the value is the enum member's name).
+SET IDENTITY_INSERT Word ON;
+INSERT INTO Word (Id, Value, ExportId) VALUES
+    (2, 'Enterprise', 0),
+    (3, 'Perspective', 0),
+    (1463, 'SenseMetaItem', 0),
+    (1464, 'RelaventRelation', 0),
+    (1465, 'BusinessQuestion', 0),
+    (1466, 'GuidingStatement', 0);
+SET IDENTITY_INSERT Word OFF;

@@ -56,11 +56,13 @@ namespace TestSyncLibrary.Stubs.SqlServer
         }
 
         /// <summary>
-        /// T-SQL DDL to SQLite: an INT IDENTITY key becomes an autoincrement rowid key, and
-        /// NVARCHAR columns become TEXT compared case-insensitively (SQL Server's default collation).
+        /// T-SQL DDL to SQLite: an INT IDENTITY key becomes an autoincrement rowid key, NVARCHAR
+        /// columns become TEXT compared case-insensitively (SQL Server's default collation), and
+        /// SET IDENTITY_INSERT is dropped (SQLite takes an explicit key as it is).
         /// </summary>
         private static string SchemaToSqlite(string ddl)
         {
+            ddl = Regex.Replace(ddl, @"\bSET\s+IDENTITY_INSERT\s+\w+\s+(ON|OFF)\s*;", "", RegexOptions.IgnoreCase);
             ddl = Regex.Replace(ddl, @"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
             return Regex.Replace(ddl, @"\bNVARCHAR\s*\(\s*(MAX|\d+)\s*\)", "TEXT COLLATE NOCASE", RegexOptions.IgnoreCase);
         }

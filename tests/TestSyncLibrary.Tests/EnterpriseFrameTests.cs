@@ -39,6 +39,7 @@ namespace TestSyncLibrary.Tests
             var twin = action.Post(new EnterprisePostRequest { Name = "ACME" });
             Assert.Equal(("400", string.Format(Resource.SameName_ValidationMessage, "Enterprise")), (twin.StatusCode, twin.StatusMessage));
             var read = Ok(action.Get(new EnterpriseRequest { Id = acme })).Enterprise;
+            Assert.Equal("400", action.Get(new EnterpriseRequest { Id = acme + 100 }).StatusCode);
             Assert.Equal(("Acme", "AC", "Makes things"), (read.Name, read.ShortName, read.Description));
 
             int sales = Perspective(acme, "Sales");
@@ -107,7 +108,7 @@ namespace TestSyncLibrary.Tests
             // A perspective that does not exist cannot be linked.
             Assert.Equal(string.Format(Resource.RecordNotFound, "Perspective"), action.Post(new RelaventRelationRequest { FromId = sales, ToId = finance + 100 }).StatusMessage);
 
-            action.Delete(new RelaventRelationRequest { FromId = sales, ToId = finance });
+            Ok(action.Delete(new RelaventRelationRequest { FromId = sales, ToId = finance }));
             Assert.Empty(action.Get(new RelaventRelationListRequest { Id = sales }).PerspectiveRelations);
         }
 
@@ -141,7 +142,7 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("400", twin.StatusCode);
 
             var read = Ok(action.Get(new GeaObjectPropertyRequest { Id = size })).GeaObjectProperty;
-            Assert.Equal(("Size", "Number", "10", acme), (read.Name, read.Type, read.Value, read.GeaObjectId));
+            Assert.Equal(("Size", "Number", "10", acme, "Enterprise"), (read.Name, read.Type, read.Value, read.GeaObjectId, read.SignificantName));
             Ok(action.Put(new GeaObjectPropertyPutRequest { Id = size, Name = "Headcount", Type = "Number", Value = "250" }));
             read = Assert.Single(Ok(action.Get(new GeaObjectPropertyListRequest { Id = acme, SignificantName = "Enterprise" })).GeaObjectProperties);
             Assert.Equal(("Headcount", "250"), (read.Name, read.Value));

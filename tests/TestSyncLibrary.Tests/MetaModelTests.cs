@@ -152,6 +152,10 @@ namespace TestSyncLibrary.Tests
             Assert.Equal((0, Resource.MIRelationProperty_SameName_ValidationMessage), (twin.Id, twin.StatusMessage));
             var read = Ok(action.Get(new MetaItemRelationPropertyRequest { Id = role })).MetaItemRelationProperty;
             Assert.Equal(("Role", "R", "Buyer", false), (read.Name, read.ShortName, read.DefaultWordValue, read.IsPropertyInUse));
+            // Unknown ids keep the refusal's status (the list and name lookups set none).
+            Assert.Equal(("400", null, null), (action.Get(new MetaItemRelationPropertyRequest { Id = role + 100 }).StatusCode,
+                action.Get(new MetaItemRelationPropertyListRequest { Id = relation + 100 }).StatusCode,
+                action.Get(new MetaItemRelationPropertyByNameRequest { Id = relation + 100, Name = "Role" }).StatusCode));
 
             // The item relation holds the old default, and follows it to the new one.
             Ok(action.Put(new MetaItemRelationPropertyPutRequest { Id = role, Name = "Part", ShortName = "P", ValueType = "FreeValue", DefaultWordValue = "Payer" }));

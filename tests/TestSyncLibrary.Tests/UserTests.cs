@@ -107,7 +107,9 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("500", duplicate.StatusCode);
             Assert.Contains("already exists", duplicate.StatusMessage);
             Assert.Equal(new[] { "Anna" }, action.Get(new AllUserListRequest { TenantId = "t1" }).Users.Select(u => u.Name));
-            Assert.Null(action.Get(new UserRequest { Name = "Bob", TenantId = "t1" }).User);
+            var bob = action.Get(new UserRequest { Name = "Bob", TenantId = "t1" });
+            Assert.Equal("300", bob.StatusCode);
+            Assert.Null(bob.User);
         }
 
         [Fact]

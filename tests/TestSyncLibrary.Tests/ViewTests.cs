@@ -151,6 +151,7 @@ namespace TestSyncLibrary.Tests
             int role = Seed.PostedItem(db, _m.Role, "Clerk");
             Assert.Null(new ItemAction(db, null).Get(new ItemByViewRequest { ViewId = view, Id = role, IsCSVExport = true }).Data);
             Assert.Equal("404", new CustomGridExportAction(db, null).Get(new CSVExportRequest { ViewId = 0 }).StatusCode);
+            Assert.Equal("400", new ViewDataAction(db, null).Get(new ViewDataRequest { Id = 0 }).StatusCode);
         }
     }
 }

@@ -36,14 +36,12 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             EnterpriseResponse response = new EnterpriseResponse();
             try
             {
-                // On an invalid id the status from validation is overwritten with success below,
-                // and Enterprise is left null.
                 if (ValidateRequest(request.Id, response))
                 {
                     var repoEnterprices = _enterpriseRepository.GetEnterprise(request.Id, true).ToList();
                     response.Enterprise = MapEnterprises(repoEnterprices).FirstOrDefault();
+                    response.StatusCode = StatusCode.Success;
                 }
-                response.StatusCode = StatusCode.Success;
                 return response;
             }
             catch (Exception ex)

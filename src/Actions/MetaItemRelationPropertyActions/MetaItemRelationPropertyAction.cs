@@ -57,10 +57,8 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     // throws into the catch below.
                     response.MetaItemRelationProperty = MapMetaItemRelationProperty(repoProperty, request.IncludeCategoryName) as MetaItemRelationPropertyDto;
                     response.MetaItemRelationProperty.IsPropertyInUse = IsPropertyInUse(repoProperty, response.MetaItemRelationProperty.ValueType);
-
+                    response.StatusCode = StatusCode.Success;
                 }
-
-                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {
@@ -86,10 +84,8 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     mappedProperties = MapMetaItemRelationProperties(repoProperties, request.IncludeCategoryName);
                     // Sorted by name using the default string comparer.
                     response.MetaItemRelationProperties = mappedProperties.OrderBy(o => o.Name).ToList();
-
+                    response.StatusCode = StatusCode.Success;
                 }
-
-                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {
@@ -117,10 +113,8 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     // without regard to case. "length" will not find "Length", and the result is
                     // null.
                     response.MetaItemRelationProperty = Get(MetaitemRelationPropertyRequest).MetaItemRelationProperties.Where(w => w.Name.Equals(request.Name)).FirstOrDefault();
-
+                    response.StatusCode = StatusCode.Success;
                 }
-
-                response.StatusCode = StatusCode.Success;
             }
             catch (Exception ex)
             {

@@ -123,7 +123,9 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                         _perspectiveRelationRepository.Update(repoPerspectiveRelation);
                     });
                     // Map repo databse to response
-                    response = Get(request);
+                    response.PerspectiveRelation = this.MapPerspectiveRelation(repoPerspectiveRelation);
+                    response.StatusCode = "200";
+                    response.StatusMessage = Resource.DeleteSuccessMessage;
                 }
 
                 return response;

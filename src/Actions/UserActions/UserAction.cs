@@ -89,14 +89,13 @@ namespace TestSyncLibrary.Actions.UserActions
                     // that itemAction returns.
                     userResponse.Item.EnterpriseIds = user.EnterpriseIds;
                     response.User = userResponse.Item;
+                    response.StatusCode = "200";
                 }
                 else
                 {
                     response.StatusCode = "300";
                     response.StatusMessage = userResponse.StatusMessage;
                 }
-
-                response.StatusCode = "200";
             }
             catch (Exception ex)
             {

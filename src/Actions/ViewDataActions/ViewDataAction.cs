@@ -60,10 +60,8 @@ namespace TestSyncLibrary.Actions.ViewDataActions
                 if (ValidateRequest(request, response))
                 {
                     response = FetchViewData(request);
+                    response.StatusCode = "200";
                 }
-                // Runs after both branches, so a failed validation that set 400 is overwritten
-                // with 200 here; callers see the reason only in StatusMessage.
-                response.StatusCode = "200";
                 return response;
             }
             catch (Exception ex)
