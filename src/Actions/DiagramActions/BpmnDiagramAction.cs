@@ -442,7 +442,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
             SetGroupRowColumn();
             ArrangeNodes();
             // Saved free shapes are added after ArrangeNodes, so they stay at the end of the list.
-            nodes.AddRange(dbNodes.Where(x => x.category == "shape"));
+            nodes.AddRange(dbNodes.Where(x => x.category == "shape" && !nodes.Contains(x)));
         }
 
         /// <summary>
