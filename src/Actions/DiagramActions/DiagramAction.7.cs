@@ -513,7 +513,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
 
                     if (parent != null)
                     {
-                        IEnumerable<node> children = nodes.Where(x => x.parent == parent.key && x.loc != "");
+                        IEnumerable<node> children = nodes.Where(x => x.key != node.key && x.parent == parent.key && x.loc != "" && x.loc != null);
 
                         if (children.Count() > 0)
                         {
