@@ -157,6 +157,8 @@ namespace TestSyncLibrary.Tests
             }
             Message(_invoice, _clerk, chef);
             Message(Seed.PostedItem(db, _m.Step, "Cook", _billing), chef, _clerk);
+            // A child with a sender and no receiver is no message.
+            new ItemPropertyAction(db, null).Put(new ItemPropertyPutRequest { ItemId = Seed.PostedItem(db, _m.Step, "Wait", _billing), MetaItemPropertyId = from, ObjectItems = "[{\"Id\":" + _clerk + "}]" });
             int view = View("Sequence", "{\"type\":\"SequenceDiagram\",\"mappings\":[]}");
 
             var json = Generate(view, _billing);

@@ -227,8 +227,8 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 {
                     // Marker mode, used when no cell property name is set. A related pair gets a
                     // "ThinX" cell in lightblue. In the second grid, a related pair replaces any
-                    // existing node at the slot with a blue "ThinXX" cell. Unrelated pairs get a
-                    // plain "Cover" cell with no color.
+                    // existing node at the slot with a blue "ThinXX" cell. In the first grid,
+                    // unrelated pairs get a plain "Cover" cell with no color.
                     foreach (var colitem in rowNodeHelper.colMetaItems)
                     {
                         var check2Relation = rowNodeHelper.relationItems
@@ -262,7 +262,8 @@ namespace TestSyncLibrary.Actions.DiagramActions
                             nclass = "Cover";
                         }
 
-                        nodes.Add(new node { text = string.Empty, category = nclass, row = row, col = colpos, group = rowNodeHelper.keyId, color = ncolor });
+                        if (!rowNodeHelper.isSecond)
+                            nodes.Add(new node { text = string.Empty, category = nclass, row = row, col = colpos, group = rowNodeHelper.keyId, color = ncolor });
                         colpos++;
                     }
                 }
@@ -378,6 +379,9 @@ namespace TestSyncLibrary.Actions.DiagramActions
             // participants are first mentioned.
             foreach (var item in items.OrderBy(x => x.Sequence))
             {
+                if (item.ItemProperties.Count < 2 || item.ItemProperties.Take(2).Any(p => p.Words == null || !p.Words.Any()
+                        || p.Words[0].ObjectItems == null || !p.Words[0].ObjectItems.Any()))
+                    continue;
                 var link = new link { text = item.Name };
                 // The property with the lower MetaItemPropertyId is treated as the sender and the
                 // other as the receiver.
@@ -396,7 +400,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
 
                 foreach (var w in item.ItemProperties.SelectMany(x => x.Words))
                 {
-                    foreach (var objItem in w.ObjectItems)
+                    foreach (var objItem in w.ObjectItems ?? new List<Item>())
                     {
                         if (!nodes.Exists(x => x.key == objItem.Name))
                         {
@@ -439,8 +443,10 @@ namespace TestSyncLibrary.Actions.DiagramActions
             var nodes2 = new List<node>();
             foreach (var groupNode in nodes)
             {
-                // A lane's activation bar runs from its earliest message time to its latest. Every
-                // lane node was created from some message, so a match exists.
+                // A lane's activation bar runs from its earliest message time to its latest. A
+                // lane that is not an endpoint of any message gets no bar.
+                if (!links.Any(x => x.from == groupNode.key || x.to == groupNode.key))
+                    continue;
                 var startT = links.Where(x => x.from == groupNode.key || x.to == groupNode.key).OrderBy(x => x.time).FirstOrDefault().time;
                 var endT = links.Where(x => x.from == groupNode.key || x.to == groupNode.key).OrderByDescending(x => x.time).FirstOrDefault().time;
                 var duration = (endT - startT);
