@@ -1,3 +1,4 @@
+using TestSyncLibrary.Actions.MetaItemPropertyActions;
 using TestSyncLibrary.Actions.ExportActions;
 using System.Text.Json;
 using TestSyncLibrary.Actions.ItemServiceRelationActions;
@@ -34,6 +35,9 @@ namespace TestSyncLibrary.Tests
             Assert.True(owner.IsHiddenColumn && owner.ColumnOnlyForContentType);
             Assert.False(reviewed.IsHiddenColumn);
             Assert.Equal((2, 1), (owner.Sequence, reviewed.Sequence));
+            // A value type that the culture's type list does not name is listed too.
+            new MetaItemPropertyAction(_test.Db, null).Post(new MetaItemPropertyPostRequest { MetaItemId = m.ContentType, Name = "Mail", ValueType = "Email", CategoryId = m.Category }).Wait();
+            Assert.Contains("Mail", columns.Get(new MetaItemPropertyListForSPColumnRequest { Id = m.ContentType, ItemId = m.Invoice, Culture = "en-US" }).MetaItemProperties.Select(c => c.Name));
 
             var preview = Assert.Single(new ItemServiceRelationAction(_test.Db, null).Get(new SharePointColumnListRequest { Id = m.Invoice }).ItemServiceRelations);
             var category = Assert.Single(preview.Children);

@@ -214,7 +214,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 ColumnInheritedFromParent = cExportLogEntries.Contains(metaItemProperty.Id),
                                 ColumnOnlyForContentType = columnOnlyForCT,
                                 CTColumnMgmtId = contentTypeColumnMgmtId,
-                                Type = buildInProperties.MetaItemPropertyTypes != null ? buildInProperties.MetaItemPropertyTypes.Where(o => o.DataValue == metaItemProperty.ValueType).FirstOrDefault().DataKey : metaItemProperty.ValueType,
+                                Type = buildInProperties.MetaItemPropertyTypes != null ? buildInProperties.MetaItemPropertyTypes.Where(o => o.DataValue == metaItemProperty.ValueType).Select(o => o.DataKey).FirstOrDefault() : metaItemProperty.ValueType,
                                 IsCustomColumn = false,
                                 IsExported = metaItemPropertyListForItem.Contains(metaItemProperty.Id),
                                 IsHiddenColumn = propertyJsonObj.IsHiddenColumn,
@@ -279,9 +279,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                         }
                         
                         // Custom columns with no known category go one place after the highest
-                        // category sequence seen so far. Max throws if no built-in properties were
-                        // mapped.
-                        var categoryId = mipropertyToSharePointColumns.Max(obj => obj.CategorySequence)+1;
+                        // category sequence seen so far. With no built-in properties mapped they
+                        // start at 1.
+                        var categoryId = mipropertyToSharePointColumns.Select(obj => obj.CategorySequence).DefaultIfEmpty(0).Max()+1;
                         var buildInprops = new List<int>();
                         // Custom-column relations (parent service id null) for this item and,
                         // below, for the parent item. Both are keyed by RelatedItemId.
