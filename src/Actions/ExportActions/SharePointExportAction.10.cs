@@ -30,10 +30,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                     // no word can count as updated.
                     var lastStatus = GetDtoListObject<StatusDto>(applicationExportLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
 
-                    // Enum.Parse runs before the null check on MetaItemProperty below and throws
-                    // if ValueType is not a member name or number. The catch block then turns that
-                    // into a false result.
-                    var metaItemPropertyValueType = (int)Enum.Parse(typeof(MetaItemPropertyValueType), itemProperty.MetaItemProperty.ValueType);
+                    // Enum.Parse throws if ValueType is not a member name or number. The catch
+                    // block then turns that into a false result.
+                    var metaItemPropertyValueType = itemProperty.MetaItemProperty != null ? (int)Enum.Parse(typeof(MetaItemPropertyValueType), itemProperty.MetaItemProperty.ValueType) : 0;
                     if (itemProperty.MetaItemProperty != null
                         && itemProperty.MetaItemProperty.ValueMetaItemId != null
                         && GetObjectPropertyValueTypes().Contains(metaItemPropertyValueType))
@@ -68,12 +67,11 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     var itemWord = itemAction.GetItemWord(itemId, WordPurpose.Name, -1);
                                     if (itemWord != null && lastStatus != null)
                                     {
-                                        // Only the status entry with value 2 is compared. If a
-                                        // word has no such entry, the Date access throws and the
-                                        // outer catch makes the result false.
+                                        // Only the status entry with value 2 is compared. A word
+                                        // with no such entry is skipped.
                                         var wordLastStatus = GetDtoListObject<StatusDto>(itemWord.Status).Where(w => w.Status.Equals(2)).FirstOrDefault();
 
-                                        if (Convert.ToDateTime(wordLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
+                                        if (wordLastStatus != null && Convert.ToDateTime(wordLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                         {
                                             return true;
                                         }
@@ -92,7 +90,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 // For plain values the first status entry with value 2 of each
                                 // name word is compared with the baseline.
                                 var ipLastStatus = ipw.Status.Where(obj => obj.Status == 2).FirstOrDefault();
-                                if (Convert.ToDateTime(ipLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
+                                if (ipLastStatus != null && Convert.ToDateTime(ipLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                 {
                                     return true;
                                 }
@@ -107,7 +105,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     string valueType = itemRelationProperty.MetaItemProperty != null ? itemRelationProperty.MetaItemProperty.ValueType : itemRelationProperty.ItemMetaItemProperty != null ? itemRelationProperty.ItemMetaItemProperty.ValueType : "0";
                     // A value of 0 here sends the check to the plain-value branch below, even when
                     // the value type is an object type.
-                    var valueMetaItemId = itemRelationProperty.MetaItemProperty == null ? itemRelationProperty.ItemMetaItemProperty == null ? 0 : itemRelationProperty.ItemMetaItemProperty.ValueMetaItemId.Value : itemRelationProperty.MetaItemProperty.ValueMetaItemId.Value;
+                    var valueMetaItemId = itemRelationProperty.MetaItemProperty == null ? itemRelationProperty.ItemMetaItemProperty == null ? 0 : itemRelationProperty.ItemMetaItemProperty.ValueMetaItemId ?? 0 : itemRelationProperty.MetaItemProperty.ValueMetaItemId ?? 0;
                     var lastStatus = GetDtoListObject<StatusDto>(applicationExportLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
 
                     var metaItemPropertyValueType = (int)Enum.Parse(typeof(MetaItemPropertyValueType), valueType);
@@ -138,7 +136,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     {
                                         var wordLastStatus = GetDtoListObject<StatusDto>(itemWord.Status).Where(w => w.Status.Equals(2)).FirstOrDefault();
 
-                                        if (Convert.ToDateTime(wordLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
+                                        if (wordLastStatus != null && Convert.ToDateTime(wordLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                         {
                                             return true;
                                         }
@@ -155,7 +153,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                             if (lastStatus != null)
                             {
                                 var ipLastStatus = ipw.Status.Where(obj => obj.Status == 2).FirstOrDefault();
-                                if (Convert.ToDateTime(ipLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
+                                if (ipLastStatus != null && Convert.ToDateTime(ipLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                 {
                                     return true;
                                 }
@@ -213,8 +211,8 @@ namespace TestSyncLibrary.Actions.ExportActions
         private string InvokeMethod(ServiceInfo serviceObject, string soapMessage)
         {
             string response = "";
-            // The flag is reset on every call. It ends up false only when the response carries an
-            // error, so each call reports its own outcome.
+            // The flag is reset on every call. It ends up false when the request fails or the
+            // response carries an error, so each call reports its own outcome.
             exportCompletedSucessfully = true;
             try
             {
@@ -241,6 +239,7 @@ namespace TestSyncLibrary.Actions.ExportActions
             catch (Exception exception)
             {
                 Logger.Error("Export failed : InvokeMethod ->", exception);
+                exportCompletedSucessfully = false;
                 // A failed apply-content-type call clears this flag.
                 // SetServiceTypeForEmptyResponse then turns later ApplyContentTypeToList services
                 // into "None".
@@ -340,6 +339,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 Logger.Info("Url: " + serviceObject.BaseURL + serviceObject.DynamicPart);
                 Logger.Info("XmlElementExport: " + xmlElementExport.ToString());
                 Logger.Error("Export failed : InvokeCSOMMethod ->", exception);
+                exportCompletedSucessfully = false;
             }
 
             // The enterprise field list is cleared after every call, even a failed one, so fields
