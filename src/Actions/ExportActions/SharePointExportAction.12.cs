@@ -85,8 +85,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                     if (!parentPresent)
                     {
                         // Collects the other relations that are not deleted, not yet ordered and
-                        // have the same parent item, sorted by "Order" as a string, so "10" sorts
-                        // before "9". The current relation is added last.
+                        // have the same parent item, sorted by "Order" as a number, so "9" sorts
+                        // before "10". The current relation is added last.
                         var temp = itemServiceRelations
                             .SelectMany(serviceRelation => serviceProperties[serviceRelation.ServiceId], (serviceRelation, property) => new
                             {
@@ -98,7 +98,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                                         && itemServiceRelation.ServiceId > 0
                                         && serviceItems[a.serviceRelation.ServiceId].ParentId == serviceItems[itemServiceRelation.ServiceId].ParentId
                                         && a.property.MetaItemProperty.Name.Equals("Order"))
-                            .OrderBy(a => a.property.PropertyValueWord)
+                            .OrderBy(a => int.TryParse(a.property.PropertyValueWord, out var orderValue) ? orderValue : int.MaxValue)
+                            .ThenBy(a => a.property.PropertyValueWord)
                             .Select(a => a.serviceRelation)
                             .ToList();
                         temp.Add(itemServiceRelation);
@@ -207,10 +208,10 @@ namespace TestSyncLibrary.Actions.ExportActions
             }
             else if (checkMiProp && parentitemId > 0)
             {
-                // The service condition passes for any positive serviceItemId. Only a null or
-                // non-positive id requires an equal ItemIdService.
+                // The log must belong to the same service, so ItemIdService must equal
+                // serviceItemId.
                 appLogDto = appExpLogs.LastOrDefault(obj => (parentExpLog == null || (obj.RelationId != null && obj.RelationId == parentExpLog.Id)) && obj.MetaitemPropertyId != null && obj.MetaitemPropertyId == metaItemProperty.Id &&
-               obj.ItemIdParent == parentitemId && ((serviceItemId > 0) ? true : obj.ItemIdService != null && serviceItemId == obj.ItemIdService));
+               obj.ItemIdParent == parentitemId && obj.ItemIdService != null && serviceItemId == obj.ItemIdService);
             }
             return appLogDto;
         }

@@ -326,7 +326,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
         /// <summary>
         /// Returns the "webmethodgroup" children that have an "Order" property, sorted by that
-        /// value as text. Groups without Order are left out, and a group with more than one Order
+        /// value as a number. Groups without Order are left out, and a group with more than one Order
         /// property appears more than once. On error, whatever was collected is returned, which is
         /// empty.
         /// </summary>
@@ -339,7 +339,7 @@ namespace TestSyncLibrary.Actions.ExportActions
             {
                 List<ItemDto> methGrpChildServicesOrderList = service.ChildItems.Cast<ItemDto>().SelectMany(methodGroupItem => methodGroupItem.ItemProperties.Cast<ItemPropertyDto>(), (methodGroupItem, property) => new { methodGroupItem, property })
                                                   .Where(a => a.methodGroupItem.SignificantName.ToLower().Equals("webmethodgroup")
-                                                                && a.property.MetaItemProperty.Name.Equals("Order")).OrderBy(s => s.property.PropertyValueWord).Select(a => a.methodGroupItem).ToList();
+                                                                && a.property.MetaItemProperty.Name.Equals("Order")).OrderBy(s => int.TryParse(s.property.PropertyValueWord, out var orderValue) ? orderValue : int.MaxValue).ThenBy(s => s.property.PropertyValueWord).Select(a => a.methodGroupItem).ToList();
 
                 if (methGrpChildServicesOrderList.Count > 0)
                 {
