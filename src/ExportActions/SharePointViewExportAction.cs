@@ -556,7 +556,7 @@ namespace ExportActions
                                                                                     {
                                                                                         foreach (FirstLevelItemDto itm in choiceItemsData)
                                                                                         {
-                                                                                            choicesXml = choicesXml + "<CHOICE>" + itm.Name + "</CHOICE>";
+                                                                                            choicesXml = choicesXml + "<CHOICE>" + System.Security.SecurityElement.Escape(itm.Name) + "</CHOICE>";
                                                                                         }
                                                                                     }
                                                                                 }
@@ -573,7 +573,7 @@ namespace ExportActions
                                                                                     {
                                                                                         foreach (FirstLevelItemDto itm in choiceItemsData)
                                                                                         {
-                                                                                            choicesXml = choicesXml + "<CHOICE>" + itm.Name + "</CHOICE>";
+                                                                                            choicesXml = choicesXml + "<CHOICE>" + System.Security.SecurityElement.Escape(itm.Name) + "</CHOICE>";
                                                                                         }
                                                                                     }
                                                                                 }
@@ -606,7 +606,7 @@ namespace ExportActions
                                                                                     {
                                                                                         foreach (FirstLevelItemDto itm in choiceItemsData)
                                                                                         {
-                                                                                            choicesXml = choicesXml + "<CHOICE>" + itm.Name + "</CHOICE>";
+                                                                                            choicesXml = choicesXml + "<CHOICE>" + System.Security.SecurityElement.Escape(itm.Name) + "</CHOICE>";
                                                                                         }
                                                                                     }
                                                                                 }

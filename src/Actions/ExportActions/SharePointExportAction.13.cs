@@ -233,7 +233,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                     columnType = "Choice";
                                                     // Choice values are the names of the first-level
                                                     // items of the value meta item. Names are
-                                                    // concatenated without XML escaping. For example,
+                                                    // XML-escaped and concatenated. For example,
                                                     // items "A" and "B" give
                                                     // "<CHOICES><CHOICE>A</CHOICE><CHOICE>B</CHOICE></CHOICES>".
                                                     columnCustomXml = "<CHOICES>";
@@ -244,7 +244,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             foreach (var choices in firstLevelItems)
                                                             {
-                                                                columnCustomXml += "<CHOICE>" + choices.Name + "</CHOICE>";
+                                                                columnCustomXml += "<CHOICE>" + System.Security.SecurityElement.Escape(choices.Name) + "</CHOICE>";
                                                             }
                                                         }
                                                     }
@@ -262,7 +262,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             foreach (var choices in firstLevelItems)
                                                             {
-                                                                columnCustomXml += "<CHOICE>" + choices.Name + "</CHOICE>";
+                                                                columnCustomXml += "<CHOICE>" + System.Security.SecurityElement.Escape(choices.Name) + "</CHOICE>";
                                                             }
                                                         }
                                                     }
@@ -290,7 +290,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             foreach (var choices in firstLevelItems)
                                                             {
-                                                                columnCustomXml += "<CHOICE>" + choices.Name + "</CHOICE>";
+                                                                columnCustomXml += "<CHOICE>" + System.Security.SecurityElement.Escape(choices.Name) + "</CHOICE>";
                                                             }
                                                         }
                                                     }
@@ -415,10 +415,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         miPropDto.Sequence = this.GetDtoListObject<PropertyJsonDto>(idNew.PropertyJSON).Select(w => w.Sequence).FirstOrDefault();
                                                     }
                                                 }                                         
-                                                // FirstOrDefault returns null when no sequence row
-                                                // has this category, so .Sequence throws and this
-                                                // column is left out of the forms sync.
-                                                miPropDto.CategorySequence = (propCatSeqList.Count > 0 && mpro.CategoryId != null) ? propCatSeqList.Where(obj => obj.CategoryId == mpro.CategoryId).FirstOrDefault().Sequence : mpro.CategorySequence;
+                                                // When no sequence row has this category, the
+                                                // property's own category sequence is used.
+                                                miPropDto.CategorySequence = (propCatSeqList.Any(seq => seq.CategoryId == mpro.CategoryId) && mpro.CategoryId != null) ? propCatSeqList.Where(obj => obj.CategoryId == mpro.CategoryId).FirstOrDefault().Sequence : mpro.CategorySequence;
                                             }
                                             miPropDtoList.Add(miPropDto);
                                         }
@@ -492,6 +491,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     // property. Its last argument is false, where the first pass's
                                     // overload takes none.
                                     serviceInstance = CreateServiceObject(obj, serviceItem, applicationItem, parentItem, out appExportLog, parentExpLog, dynamicPart, false);
+                                    var appUrl = exportDto.ContentHubUrl;
 
                                     if (serviceInstance != null)
                                     {
@@ -514,10 +514,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                                         else if (String.Compare(serviceInstance.serviceType, "create", true) == 0 && parentExpLog != null && parentExpLog.ResponseData2 != null && parentExpLog.ResponseData2 == "publishedToSiteCollection" ||
                                             (String.Compare(serviceInstance.serviceType, "update", true) == 0 && appExportLog != null && appExportLog.ResponseData2 != null && appExportLog.ResponseData2 == "publishedToSiteCollection"))
                                         {
-                                            // The returned URL is discarded here, so extra field
-                                            // updates in this pass always go to the content hub
-                                            // URL.
-                                            setSiteCollectionURLasServiceURL(serviceInstance, true);
+                                            // The returned URL is kept so extra field updates in
+                                            // this pass go to the site collection.
+                                            appUrl = setSiteCollectionURLasServiceURL(serviceInstance, true);
 
                                             publishedToHubResult = "publishedToSiteCollection";
                                         }
@@ -527,14 +526,13 @@ namespace TestSyncLibrary.Actions.ExportActions
                                             // when service type is publishtov2 and published content type already published as part of item.
                                             siteColumnresult = this.GetContentTypeColumnResponseAlreadyPublishedInHub(item, appExportLog, serviceInstance, obj.Id, true);
 
-                                            // Unlike the first pass, this runs even when no
-                                            // existing column was found, so siteColumnresult may
-                                            // be empty.
+                                            // Unlike the first pass, the flags are read even when no
+                                            // existing column was found; the update needs a name.
                                             var ishiddenFlag = false; ishiddenFlag = this.GetDtoListObject<PropertyJsonDto>(itemServiceRelation.PropertyJSON).Select(w => w.IsHiddenColumn).FirstOrDefault();
                                             var requiredFlag = false; requiredFlag = this.GetDtoListObject<PropertyJsonDto>(itemServiceRelation.PropertyJSON).Select(w => w.IsRequiredColumn).FirstOrDefault();
-                                            if (ishiddenFlag || requiredFlag || itemServiceRelation.IsInheritedColumn)
+                                            if (!string.IsNullOrEmpty(siteColumnresult) && (ishiddenFlag || requiredFlag || itemServiceRelation.IsInheritedColumn))
                                             {
-                                                ExportManager sMngr = new ExportManager(exportDto.ContentHubUrl, SpCredentials, exportDto);
+                                                ExportManager sMngr = new ExportManager(appUrl, SpCredentials, exportDto);
                                                 WriteToLogFile(exportLogFile, $"Update extra information for column: {obj.Name}");
                                                 sMngr.UpdateExtraColumnField(siteColumnresult, parentExpLog.ResponseData, ishiddenFlag, requiredFlag, itemServiceRelation.IsInheritedColumn, exportDto);
                                             }
@@ -563,14 +561,14 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                     columnCustomXml = "<Customization><ArrayOfProperty>";
 
                                                     // Only properties that have a word value are
-                                                    // written. Names and values are concatenated without
-                                                    // escaping.
+                                                    // written. Names and values are XML-escaped before
+                                                    // they are concatenated.
                                                     foreach (var prop in obj.ItemProperties.Where(obj => !string.IsNullOrEmpty(obj.PropertyValueWord)))
                                                     {
                                                         var customName = prop.MetaItemProperty.ShortName;
                                                         var customValue = GetValidatedItemPropertyName(prop);
                                                         // This is to set an attribute that is used to validate the object message sent with these exported columns
-                                                        columnCustomXml += "<Property><Name>" + customName + "</Name><Value xmlns:q2=\"http://www.w3.org/2001/XMLSchema\" p4:type=\"q2:string\" xmlns:p4=\"http://www.w3.org/2001/XMLSchema-instance\">" + customValue + @"</Value></Property>";
+                                                        columnCustomXml += "<Property><Name>" + System.Security.SecurityElement.Escape(customName) + "</Name><Value xmlns:q2=\"http://www.w3.org/2001/XMLSchema\" p4:type=\"q2:string\" xmlns:p4=\"http://www.w3.org/2001/XMLSchema-instance\">" + System.Security.SecurityElement.Escape(customValue) + @"</Value></Property>";
                                                     }
                                                     columnCustomXml += "</ArrayOfProperty></Customization>";                                                    
                                                 }
@@ -686,10 +684,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             miPropDto.CategoryName = itemObj.Name;
                                                         }
-                                                        // -1 marks a category that has no sequence. A
-                                                        // category missing from a non-empty list throws
-                                                        // here, and the column drops out of the forms sync.
-                                                        miPropDto.CategorySequence = (propCatSeqList.Count > 0 && miPropDto.CategoryId > 0) ? propCatSeqList.Where(obj => obj.CategoryId == miPropDto.CategoryId).FirstOrDefault().Sequence : -1;    
+                                                        // -1 marks a category that has no sequence,
+                                                        // including one missing from the list.
+                                                        miPropDto.CategorySequence = (propCatSeqList.Any(seq => seq.CategoryId == miPropDto.CategoryId) && miPropDto.CategoryId > 0) ? propCatSeqList.Where(obj => obj.CategoryId == miPropDto.CategoryId).FirstOrDefault().Sequence : -1;    
                                                     }                                                
                                                 }                                             
                                                 miPropDtoList.Add(miPropDto);

@@ -232,7 +232,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             foreach (var choice in choices)
                                                             {
-                                                                choiceXml = choiceXml + "<CHOICE>" + choice.Name + "</CHOICE>";
+                                                                choiceXml = choiceXml + "<CHOICE>" + System.Security.SecurityElement.Escape(choice.Name) + "</CHOICE>";
                                                             }
                                                         }
                                                     }
@@ -255,7 +255,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             foreach (var choice in choices)
                                                             {
-                                                                choiceXml = choiceXml + "<CHOICE>" + choice.Name + "</CHOICE>";
+                                                                choiceXml = choiceXml + "<CHOICE>" + System.Security.SecurityElement.Escape(choice.Name) + "</CHOICE>";
                                                             }
                                                         }
                                                     }
@@ -289,7 +289,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                         {
                                                             foreach (var choice in choices)
                                                             {
-                                                                choiceXml = choiceXml + "<CHOICE>" + choice.Name + "</CHOICE>";
+                                                                choiceXml = choiceXml + "<CHOICE>" + System.Security.SecurityElement.Escape(choice.Name) + "</CHOICE>";
                                                             }
                                                         }
                                                     }
