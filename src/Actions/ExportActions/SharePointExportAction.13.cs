@@ -324,7 +324,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                                         WriteToLogFile(exportLogFile, string.Format("Service : {0}, Item : {1}, Column : {2}", serviceInstance.MethodName, item.Name, mpro.Name));
                                         // read result and create application log.
-                                        siteColumnresult = this.InvokeCSOMMethod(serviceInstance, serviceUniqueKey, createSiteColumn);
+                                        siteColumnresult = createSiteColumn == null ? string.Empty : this.InvokeCSOMMethod(serviceInstance, serviceUniqueKey, createSiteColumn);
                                     }
 
                                     // A non-empty result means the column exists or was just
@@ -595,7 +595,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                 WriteToLogFile(exportLogFile, string.Format("Service : {0}, Item : {1}, Column : {2}", serviceInstance.MethodName, item.Name, obj.Name));
 
                                                 // read result and create application log.
-                                                siteColumnresult = this.InvokeCSOMMethod(serviceInstance, serviceUniqueKey, createSiteColumnForSV);
+                                                siteColumnresult = createSiteColumnForSV == null ? string.Empty : this.InvokeCSOMMethod(serviceInstance, serviceUniqueKey, createSiteColumnForSV);
                                             }
                                         }
 

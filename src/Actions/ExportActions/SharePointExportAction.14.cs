@@ -83,6 +83,11 @@ namespace TestSyncLibrary.Actions.ExportActions
                 }
             }
 
+            if (exportService == null)
+            {
+                return null;
+            }
+
             //Settings attrubute for Create/Update
             exportService.SetAttributeValue("DisplayName", displayName);
             exportService.SetAttributeValue("Type", siteColumnValueType);
