@@ -183,10 +183,14 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     if (type.Equals("delete") || type.Equals("update"))
                                     {
                                         string newURL = exportLog.ResponseData;
-                                        // A missing stored URL marks the export as not completed.
-                                        // The Substring call below still runs, so a null URL
-                                        // throws there.
+                                        // A missing stored URL marks the export as not completed:
+                                        // the item is closed as a failure and no call is made.
                                         exportCompleted = !string.IsNullOrEmpty(newURL);
+                                        if (!exportCompleted)
+                                        {
+                                            SetExportStatusForItem(currentItemServServiceRelation, item, exportCompleted, false, statusId, "");
+                                            continue;
+                                        }
                                         try
                                         {
                                             // String newURL get the new URL for public URL 
@@ -277,7 +281,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 // After a real service call, completion follows the shared success
                                 // flag that ProcessServiceParameter is expected to set, not the
                                 // returned response.
-                                exportCompleted = exportCompletedSucessfully;
+                                exportCompleted = isParentItemAppExist && exportCompletedSucessfully;
                             }
 
                             bool SkipCTasResponse = false;
@@ -295,8 +299,8 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                                 // For site, site collection and page creation, an empty first
                                 // parsed response means creation failed. When that happens,
-                                // logging, the status update and the ExportLog entry are all
-                                // skipped, and the status stays in progress.
+                                // the status is closed as a failure, and logging and the
+                                // ExportLog entry are skipped.
                                 if (parentMetaItem != null && type != null && type.Equals("create"))
                                 {
                                     if (startServiceUniqueName.ToLower().Equals(ConstManageSite) || startServiceUniqueName.ToLower().Equals(ConstManageSiteCollection) || startServiceUniqueName.ToLower().Equals(ConstManagePage))
@@ -307,6 +311,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                                         if (string.IsNullOrEmpty(responseList[0]))
                                         {
                                             SkipCTasResponse = true;
+                                            exportCompleted = false;
+                                            SetExportStatusForItem(currentItemServServiceRelation, item, exportCompleted, false, statusId, "");
                                         }
                                     }
                                 }
@@ -568,9 +574,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                             }
                             else
                             {
-                                // An empty response closes the status using the shared success
-                                // flag.
-                                SetExportStatusForItem(currentItemServServiceRelation, item, exportCompletedSucessfully, false, statusId, string.Empty);
+                                // An empty response closes the status using exportCompleted.
+                                SetExportStatusForItem(currentItemServServiceRelation, item, exportCompleted, false, statusId, string.Empty);
                             }
                         }
                         else // Metaitem is not a service
@@ -588,8 +593,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                             {
                                 string newURL = appExpAlreadyExist.ResponseData;
                                 exportCompleted = !string.IsNullOrEmpty(newURL);
-                                // This throws if ResponseData is null or shorter than baseURL.
-                                newDynamicPart = newURL.Substring(baseURL.Length);
+                                // This throws if ResponseData is shorter than baseURL.
+                                newDynamicPart = exportCompleted ? newURL.Substring(baseURL.Length) : newDynamicPart;
                             }
                             SetExportStatusForItem(currentItemServServiceRelation, item, exportCompleted, false, statusId, "");
                         }
