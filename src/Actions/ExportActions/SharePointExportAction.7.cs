@@ -589,6 +589,7 @@ namespace TestSyncLibrary.Actions.ExportActions
             }
             catch (Exception ex)
             {
+                TestSyncLibrary.Common.Logger.Error("Export failed : CreateXmlObjectForDto ->", ex);
             }
         }
     }
