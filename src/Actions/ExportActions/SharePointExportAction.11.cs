@@ -254,9 +254,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                 if (valueType == (int)MetaItemPropertyValueType.Many && itemPropertyValueMetaItemId != null)
                 {
                     List<ObjectItemDto> propertyValueItems = itemProperty != null ? itemProperty.PropertyValueItems.ToList() : itemRelationProperty.PropertyValueItems.ToList();
-                    // ToList never returns null, so this fallback to the default items does not
-                    // run; an empty value list yields an empty string.
-                    if (itemProperty == null && propertyValueItems == null)
+                    // A relation property with no values falls back to the default items.
+                    if (itemProperty == null && propertyValueItems.Count == 0)
                     {
                         propertyValueItems = itemRelationProperty.ItemMetaItemProperty.DefaultObjectItems.ToList();
                     }

@@ -93,7 +93,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 if (itemPropertyValueType == MetaItemPropertyValueType.RelationObjectStrong && valueMetaItemId != null)
                 {
                     List<ObjectItemDto> objectItems = itemRelationProperty.PropertyValueItems.ToList();
-                    if (objectItems == null)
+                    if (objectItems == null || objectItems.Count == 0)
                     {
                         objectItems = itemRelationProperty.ItemMetaItemProperty.DefaultObjectItems.ToList();
                     }
@@ -492,7 +492,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     {
                         // Each part of this condition compares the same name with a different
                         // literal.
-                        if (!serviceObject.MethodName.Equals("ManageContact") || !serviceObject.MethodName.Equals("ManageGroup") || !serviceObject.MethodName.Equals("ManageUser"))
+                        if (!serviceObject.MethodName.Equals("ManageContact") && !serviceObject.MethodName.Equals("ManageGroup") && !serviceObject.MethodName.Equals("ManageUser"))
                         {
                             xDoc.Add(xEle);
                             responseXML = xDoc.ToString();
