@@ -347,7 +347,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                         #region Export Items From ViewJSON
 
-                        if ((!string.IsNullOrEmpty(listViewItemsResponce.Data)) & DoNotExportListItems)
+                        if ((!string.IsNullOrEmpty(listViewItemsResponce.Data)) & !DoNotExportListItems)
                         {
                             try
                             {
