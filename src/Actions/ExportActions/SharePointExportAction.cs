@@ -337,6 +337,7 @@ namespace TestSyncLibrary.Actions.ExportActions
         public SharePointItemExportResponse Post(SharePointItemExportRequest request)
         {
             bool isExported = false;
+            bool anyApplicationFailed = false;
             SharePointItemExportResponse response = new SharePointItemExportResponse();
             try
             {
@@ -425,7 +426,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                                         iContentTypeMgmtId = ctMgmt.ItemId;
                                     }
                                 }
-                                isExported = StartPointExportApplication(application, request.SingleItemExport, request.StatusId, applicationItem.ItemProperties);
+                                isExported = StartPointExportApplication(application, request.SingleItemExport, request.StatusId, applicationItem.ItemProperties) && !anyApplicationFailed;
+                                if (!isExported)
+                                    anyApplicationFailed = true;
                                 response.Id = request.StartPointItemId;
 
                                 if (isExported == true)
