@@ -104,7 +104,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                             MetaItemPropertyInformation prop = new MetaItemPropertyInformation()
                             {
                                 ColumnName = metaitemProperty.Word.Value,
-                                ColumnType = propertyType.MetaItemPropertyTypes != null ? propertyType.MetaItemPropertyTypes.Where(o => o.DataValue == propType).FirstOrDefault().DataKey : propType,
+                                ColumnType = propertyType.MetaItemPropertyTypes != null ? (propertyType.MetaItemPropertyTypes.Where(o => o.DataValue == propType).FirstOrDefault()?.DataKey ?? propType) : propType,
                                 ColumnMetaItemPropertyId = mitemProperty.Id
                             };
                             response.MetaitemProperties.Add(prop);
@@ -141,7 +141,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 // string is then looked up as a DataValue in the same way as a
                                 // known type.
                                 propType = mapType(resType.Trim());
-                                var ctype = propertyType.MetaItemPropertyTypes != null ? propertyType.MetaItemPropertyTypes.Where(o => o.DataValue == propType).FirstOrDefault().DataKey : propType;
+                                var ctype = propertyType.MetaItemPropertyTypes != null ? (propertyType.MetaItemPropertyTypes.Where(o => o.DataValue == propType).FirstOrDefault()?.DataKey ?? propType) : propType;
                                 AzureADData azuredata = new AzureADData()
                                 {
                                     Id = resItem.Id,

@@ -101,7 +101,7 @@ namespace TestSyncLibrary.Actions.ImportActions
                                         var type = colType;
                                         if (!IsCustomType)
                                         {
-                                            type = types.MetaItemPropertyTypes != null ? types.MetaItemPropertyTypes.Where(o => o.DataValue == colType).FirstOrDefault().DataKey : colType;
+                                            type = types.MetaItemPropertyTypes != null ? (types.MetaItemPropertyTypes.Where(o => o.DataValue == colType).FirstOrDefault()?.DataKey ?? colType) : colType;
                                         }
                                         var metaitemName = currentrecord["Zaaktype/Documentonderwerp"].Trim().ToLower() == "casetype" ? "Zaaktype" : "Documentonderwerp";
                                         var columnToAdd = new ColumnInformation()
@@ -168,7 +168,7 @@ namespace TestSyncLibrary.Actions.ImportActions
                                     var columnToAdd = new MetaItemPropertyInformation()
                                     {
                                         ColumnName = metaItemWordProperty.Word.Value,
-                                        ColumnType = types.MetaItemPropertyTypes != null ? types.MetaItemPropertyTypes.Where(o => o.DataValue == colType).FirstOrDefault().DataKey : colType,
+                                        ColumnType = types.MetaItemPropertyTypes != null ? (types.MetaItemPropertyTypes.Where(o => o.DataValue == colType).FirstOrDefault()?.DataKey ?? colType) : colType,
                                         ColumnMetaItem = (metaItemName.ToLower().Contains("zaaktype") || metaItemName.ToLower().Contains("casetype")) ? "Zaaktype" :
                                                          (metaItemName.ToLower().Contains("document")) ? "Documentonderwerp" : metaItemName,
 
