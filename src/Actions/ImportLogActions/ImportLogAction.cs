@@ -87,12 +87,16 @@ namespace TestSyncLibrary.Actions.ImportLogActions
                 // The filtered sequences below are evaluated lazily, each one enumerating this
                 // result again.
                 IEnumerable<ImportLog> logsToRollback = _importLogRepository.GetLogsForRollback(request.FileName, true);
-                RollbackItemRelation(logsToRollback.Where<ImportLog>(obj => obj.EntityName == "ItemRelation"));
-                RollbackItemProperty(logsToRollback.Where<ImportLog>(obj => obj.EntityName == "ItemProperty"));
-                // The bool results are ignored: a failed delete still leaves StatusCode unset
-                // rather than an error, and its log keeps its old status so a later rollback
-                // retries it.
-                RollbackItem(logsToRollback.Where<ImportLog>(obj => obj.EntityName == "Item"));
+                bool relationsDone = RollbackItemRelation(logsToRollback.Where<ImportLog>(obj => obj.EntityName == "ItemRelation"));
+                bool propertiesDone = RollbackItemProperty(logsToRollback.Where<ImportLog>(obj => obj.EntityName == "ItemProperty"));
+                // A failed delete makes the response an error, and its log keeps its old status
+                // so a later rollback retries it.
+                bool itemsDone = RollbackItem(logsToRollback.Where<ImportLog>(obj => obj.EntityName == "Item"));
+                if (!(relationsDone && propertiesDone && itemsDone))
+                {
+                    abstractResponse.StatusCode = "500";
+                    abstractResponse.StatusMessage = Resource.ResponseWithErrorMessage;
+                }
             }
             catch (Exception ex)
             {
