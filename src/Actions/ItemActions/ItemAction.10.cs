@@ -188,7 +188,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                             ShortName = shortName,
                             Description = description,
                             DisplayName = displayName,
-                            SignificantName = repoItem.MetaItemWordId > 0 ? words.FirstOrDefault(obj => obj.Id == repoItem.MetaItemWordId).Value : string.Empty,
+                            SignificantName = repoItem.MetaItemWordId > 0 ? words.FirstOrDefault(obj => obj.Id == repoItem.MetaItemWordId)?.Value ?? string.Empty : string.Empty,
                             SignificantWordId = repoItem.MetaItemId,
                             MetaItemId = repoItem.MetaItemId,
                             ParentId = repoItem.ParentId,
@@ -320,7 +320,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             {
                 parentId = _itemRepository.GetById(itemId.Value).ParentId;
             }
-            if (parentId != null && parentId > 0)
+            if (parentId != null && parentId > 0 && parentId != itemId.Value)
             {
                 itemHirarchy = "->" + itemHirarchy;
                 itemHirarchy = GetItemWordValue(parentId.Value, WordPurpose.Name) + itemHirarchy;

@@ -1474,13 +1474,11 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                 {
                     var fromNameWord = repoItemRelation.FromItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                     var fromNmae = fromNameWord != null ? words.FirstOrDefault(obj => obj.Id == fromNameWord.WordId).Value : string.Empty;
-                    // Throws when a meta item word is missing from the fetched words; the catch
-                    // then truncates the result.
-                    var fromMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.FromItem.MetaItemWordId).Value;
+                    var fromMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.FromItem.MetaItemWordId)?.Value ?? string.Empty;
 
                     var toNameWord = repoItemRelation.ToItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                     var toName = toNameWord != null ? words.FirstOrDefault(obj => obj.Id == toNameWord.WordId).Value : string.Empty;
-                    var toMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.ToItem.MetaItemWordId).Value;
+                    var toMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.ToItem.MetaItemWordId)?.Value ?? string.Empty;
 
                     // toNameWord is not null-checked here, so a target item without an admin name
                     // word stops the mapping at that relation. An empty Culture means "en-Us".
