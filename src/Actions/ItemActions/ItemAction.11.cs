@@ -312,7 +312,7 @@ namespace TestSyncLibrary.Actions.ItemActions
 
                                     // For a leaf copy, response.Id is replaced by the new child's
                                     // parent id, or 0 when it has none.
-                                    if (itemToCopy.ChildItems.Count == 0)
+                                    if (itemToCopy.ChildItems == null || itemToCopy.ChildItems.Count == 0)
                                         response.Id = childItem.Item.ParentId.HasValue? childItem.Item.ParentId.Value : 0;
                                 }
                             }
