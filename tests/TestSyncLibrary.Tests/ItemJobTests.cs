@@ -83,7 +83,7 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("200", withDiagrams.StatusCode);
             var relations = new ItemRelationAction(_test.Db, null).Get(new ItemRelationListByItemIdRequest { Id = withDiagrams.Id }).ItemRelations;
             var relation = Assert.Single(relations);
-            Assert.Equal(new[] { "Billing 3", "Payroll" }, new[] { relation.FromItemName, relation.ToItemName }.OrderBy(n => n));
+            Assert.Equal(("Billing 3", "Payroll"), (relation.FromItemName, relation.ToItemName));
             Assert.Equal("Flows", Assert.Single(new DiagramRepository(_test.Db).GetDiagramsByStartPoint(withDiagrams.Id)).Name);
             Assert.Equal(new[] { "Journal", "Ledger" }, items.Get(new ChildItemsRequest { Id = withDiagrams.Id }).Items.Select(i => i.Name).OrderBy(n => n));
 

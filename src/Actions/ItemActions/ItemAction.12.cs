@@ -54,20 +54,20 @@ namespace TestSyncLibrary.Actions.ItemActions
 
                     ItemRelationCRUDResponse relationResponse = new ItemRelationCRUDResponse();
 
-                    // The copy reverses the direction of the source relation. If the source item
-                    // was the origin, the copy runs from the old target to the new item. Otherwise
-                    // it runs from the new item to the old origin.
+                    // The copy keeps the direction of the source relation. If the source item
+                    // was the origin, the copy runs from the new item to the old target. Otherwise
+                    // it runs from the old origin to the new item.
                     if (sourceItem.Id == sourceRelation.FromItemId)
                     {
-                        relationResponse = itemRelationAction.Post(new ItemRelationPostRequest { FromItemId = sourceRelation.ToItemId, ToItemId = response.Id });
-                        fromItemId = sourceRelation.ToItemId;
-                        toItemId = response.Id;
+                        relationResponse = itemRelationAction.Post(new ItemRelationPostRequest { FromItemId = response.Id, ToItemId = sourceRelation.ToItemId });
+                        fromItemId = response.Id;
+                        toItemId = sourceRelation.ToItemId;
                     }
                     else
                     {
-                        relationResponse = itemRelationAction.Post(new ItemRelationPostRequest { FromItemId = response.Id, ToItemId = sourceRelation.FromItemId });
-                        fromItemId = response.Id;
-                        toItemId = sourceRelation.FromItemId;
+                        relationResponse = itemRelationAction.Post(new ItemRelationPostRequest { FromItemId = sourceRelation.FromItemId, ToItemId = response.Id });
+                        fromItemId = sourceRelation.FromItemId;
+                        toItemId = response.Id;
                     }
                     // When the relation already exists, Post returns no id. The existing row is
                     // looked up by its endpoints so that properties can still be copied onto it
