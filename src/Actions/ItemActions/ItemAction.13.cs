@@ -116,6 +116,10 @@ namespace TestSyncLibrary.Actions.ItemActions
                     {
 
                         ItemRelation systemRelForRepoIMR = _itemRelationRepository.GetItemRelationsByFromItemIdAndToItemId(repoIMR.ItemId, newItemId).FirstOrDefault();
+                        if (systemRelForRepoIMR == null)
+                        {
+                            continue;
+                        }
                         IEnumerable<ItemRelationProperty> newItemRelationProperties = _itemRelationPropertyRepository.GetIRPropertiesWithId(systemRelForRepoIMR.Id);
                         IEnumerable<ItemMetaitemRelationProperty> exiIMRPropertiesOnCreatedIMR = _itemMetaitemRelationPropertyRepository.GetPropertiesByRelationId(repoIMR.Id);
 
