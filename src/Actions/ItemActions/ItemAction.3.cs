@@ -32,7 +32,7 @@ public partial class ItemAction : AbstractAction
         {
             if (ValidateMetaItemRequest(request.Id, response))
             {
-                IList<Item> repoItems = null;
+                IList<Item> repoItems = new List<Item>();
                 IList<Item> filteredChildRepoItems = null;
                 List<Item> itemsWithoutlLevel = null;
                 List<Item> repoItemHierarchyItems = null;
@@ -135,7 +135,7 @@ public partial class ItemAction : AbstractAction
                 }
 
                 #region add belongs to for item hierarchy
-                if (request.IncludeItemHeirarchy && response.Items != null && levels != null)
+                if (request.IncludeItemHeirarchy && response.Items != null && levels != null && repoItemHierarchyItems != null)
                 {
                     foreach (var item in response.Items)
                     {
@@ -196,6 +196,10 @@ public partial class ItemAction : AbstractAction
                         ids.Add(intElement);
                     }
                 }
+            }
+            var parentHierarchyNode = Descendants(items).Where(x => ids.Contains(x.Id)).ToList();
+            foreach (var node in matchedNodes)
+            {
                 if (node.ChildItems != null)
                 {
                     // Children are cleared so the tree is rebuilt only from matched nodes and
@@ -203,7 +207,6 @@ public partial class ItemAction : AbstractAction
                     node.ChildItems.Clear();
                 }
             }
-            var parentHierarchyNode = Descendants(items).Where(x => ids.Contains(x.Id));
             if (parentHierarchyNode.Any())
             {
                 // ToList materialises the lazy Descendants sequence before children are cleared.
@@ -416,7 +419,10 @@ public partial class ItemAction : AbstractAction
                             {
                                 value = "*****";
                             }
-                            row[itemProperty.MetaItemProperty.Name] = value;
+                            if (itemProperty.MetaItemProperty != null)
+                            {
+                                row[itemProperty.MetaItemProperty.Name] = value;
+                            }
                         }
                     }
                 }
