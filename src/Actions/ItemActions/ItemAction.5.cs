@@ -71,6 +71,11 @@ public partial class ItemAction : AbstractAction
             }
             response = CopyItem(request.ItemName, destinationItemParentId, sourceItem, false,
                 destinationMetaItemId);
+            if (response.Id <= 0)
+            {
+                response.StatusMessage = Resource.ItemCopiedFailMessage;
+                return response;
+            }
             itemIds.Add(sourceItem.Id, response.Id);
             var childresponse = new ItemCRUDResponse();
             if (sourceItem.ChildItems != null)
