@@ -231,7 +231,11 @@ public partial class ItemAction : AbstractAction
                 var applicationRoleWordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", (int)SemanticWord.MetaItem).Select(s => s.Id).FirstOrDefault();
                 if (applicationRoleWordId > 0)
                 {
-                    systemRoleMetaItems.Add(_metaItemRepository.GetMetaItemByWordId(applicationRoleWordId, 1, 0, request.OrgId).FirstOrDefault());
+                    var applicationRoleMetaItem = _metaItemRepository.GetMetaItemByWordId(applicationRoleWordId, 1, 0, request.OrgId).FirstOrDefault();
+                    if (applicationRoleMetaItem != null)
+                    {
+                        systemRoleMetaItems.Add(applicationRoleMetaItem);
+                    }
                 }
             }
 

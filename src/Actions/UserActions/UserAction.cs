@@ -310,9 +310,11 @@ namespace TestSyncLibrary.Actions.UserActions
                         var wordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", 24).Select(s => s.Id).FirstOrDefault();
                         if (wordId > 0)
                         {
-                            // This adds the first meta item found for that word, which may be null
-                            // if none exists.
-                            userRoleMetaitems.Add(_metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, request.OrgId).FirstOrDefault());
+                            var specificRoleMetaItem = _metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, request.OrgId).FirstOrDefault();
+                            if (specificRoleMetaItem != null)
+                            {
+                                userRoleMetaitems.Add(specificRoleMetaItem);
+                            }
                         }
                     }
 
@@ -394,7 +396,11 @@ namespace TestSyncLibrary.Actions.UserActions
                         var wordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", 24).Select(s => s.Id).FirstOrDefault();
                         if (wordId > 0)
                         {
-                            userRoleMetaitems.Add(_metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, request.OrgId).FirstOrDefault());
+                            var specificRoleMetaItem = _metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, request.OrgId).FirstOrDefault();
+                            if (specificRoleMetaItem != null)
+                            {
+                                userRoleMetaitems.Add(specificRoleMetaItem);
+                            }
                         }
                     }
 
@@ -516,7 +522,11 @@ namespace TestSyncLibrary.Actions.UserActions
                     var wordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", 24).Select(s => s.Id).FirstOrDefault();
                     if (wordId > 0)
                     {
-                        userRoleMetaitems.Add(_metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, request.OrgId).FirstOrDefault());
+                        var specificRoleMetaItem = _metaItemRepository.GetMetaItemByWordId(wordId, 1, 0, request.OrgId).FirstOrDefault();
+                        if (specificRoleMetaItem != null)
+                        {
+                            userRoleMetaitems.Add(specificRoleMetaItem);
+                        }
                     }
 
                     if (userRoleMetaitems.Count > 0)
