@@ -68,7 +68,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                 {
                     // Takes every ID from the batch start up to and including the current one.
                     itemIds = itemIdList.Skip(skip).Take(counter + 1 - skip).ToList();
-                    skip = counter;
+                    skip = counter + 1;
                     charSize = 0;
                     List<ItemProperty> ips = _itemPropertyRepository.GetPropertiesByItemIds(itemIds, false, false).ToList();
                     itemPropertyValues.AddRange(ips);
@@ -115,7 +115,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                     if (charSize > this.recordCount || counter == allObjectItemIds.Count - 1)
                     {
                         objectIds = allObjectItemIds.Skip(skip).Take(counter + 1 - skip).ToList();
-                        skip = counter;
+                        skip = counter + 1;
                         charSize = 0;
                         List<Item> appendedList = _itemRepository
                         .GetAllItemsByItemIds(objectIds, false).ToList();
@@ -192,7 +192,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                 if (charSize > this.recordCount || i == list.Count - 1)
                 {
                     itemsByItemIds = list.Skip(skip).Take(i + 1 - skip).ToList();
-                    skip = i;
+                    skip = i + 1;
                     charSize = 0;
                     IEnumerable<MetaItemViewDto> childMetaItems = existingMetaItemView.ViewMetaItems.Where(obj => obj.FetchType == FetchType.Child);
                     if (childMetaItems.Any())

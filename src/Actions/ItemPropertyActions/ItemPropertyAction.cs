@@ -802,9 +802,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     objectItemsIdList = wordIds.Skip(skipCount).Take((i + 1) - skipCount).ToList();
                     IEnumerable<Item> objectItemsList = this._itemRepository.GetAllItemsByItemIds(objectItemsIdList);
                     finalObjectItemsListing.AddRange(objectItemsList);
-                    // As in GetWords, the next batch starts at index i, so the item at that index
-                    // can be returned twice.
-                    skipCount = i;
+                    skipCount = i + 1;
                     totalLength = 0;
                 }
             }
@@ -1018,11 +1016,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     wordslist = wordIds.Skip(skipCount).Take((i + 1) - skipCount).ToList();//Get index wise word id from the list
                     IEnumerable<Word> dbObjectItemResult = this._wordRepository.GetAllWords(wordslist);//Get words from DB
                     finalwordLiisting.AddRange(dbObjectItemResult);//Append list to the final list of word result
-                    // The next batch starts at index i, the id that closed this batch, so that id
-                    // is requested again in the next batch and can appear twice in the result.
-                    // Callers look words up with FirstOrDefault, so a repeated word does not
-                    // change the values they read.
-                    skipCount = i;
+                    skipCount = i + 1;
                     totalLength = 0;
                 }
             }

@@ -1974,13 +1974,11 @@ namespace TestSyncLibrary.Actions.ViewActions
                 totalLength += wordIds[i].ToString().Length;
                 if (totalLength > batch || i == wordIds.Count - 1)
                 {
-                    // Take(i - skipCount + 1) includes index i. Then skipCount is set to i rather
-                    // than i + 1, so the id at the boundary is fetched again in the next batch.
-                    // For example, with a flush at i = 300 the next batch starts at 300.
+                    // Take(i - skipCount + 1) includes index i, so the next batch starts at i + 1.
                     ids = wordIds.Skip(skipCount).Take(i - skipCount + 1).ToList();
                     IEnumerable<Word> listWords = _wordRepository.GetAllWords(ids);
                     wordList.AddRange(listWords);
-                    skipCount = i;
+                    skipCount = i + 1;
                     totalLength = 0;
                 }
             }
