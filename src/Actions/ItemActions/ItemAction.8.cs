@@ -319,7 +319,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                         if (objItem != null)
                         {
                             propertyValue = string.Format(
-                                string.IsNullOrEmpty(propertyValue) ? "{0}" : propertyValue + ",{0}", objItem.Name);
+                                string.IsNullOrEmpty(propertyValue) ? "{1}" : "{0},{1}", propertyValue, objItem.Name);
                         }
                     }
                 }

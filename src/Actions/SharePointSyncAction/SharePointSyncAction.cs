@@ -1064,7 +1064,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                         propertyObjectItems.FirstOrDefault(obj => obj.Id == item.Id);
                         if (itemData != null)
                         {
-                            PropertyValue = string.Format(string.IsNullOrEmpty(PropertyValue) ? "{0}" : PropertyValue + ",{0}", itemData.Name);
+                            PropertyValue = string.Format(string.IsNullOrEmpty(PropertyValue) ? "{1}" : "{0},{1}", PropertyValue, itemData.Name);
                         }
                     }
                 }
