@@ -362,9 +362,7 @@ namespace TestSyncLibrary.Actions.ImportActions
                 // Get the Task MetaItem
                 MetaItemDto taskMetaItem = metaItemAction.GetMetaItemByType("Task", request.OrgId).FirstOrDefault();
 
-                // Trim is called before the whitespace check, so a null Name throws and the
-                // request is answered with a 500 and not a 400.
-                if (string.IsNullOrWhiteSpace(request.Name.Trim()))
+                if (string.IsNullOrWhiteSpace(request.Name?.Trim()))
                 {
                     return new AbstractResponse()
                     {

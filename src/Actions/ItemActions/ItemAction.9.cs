@@ -92,7 +92,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             }
 
             // VALIDATION ON ITEM NAME
-            if (string.IsNullOrEmpty(request.Name.Trim()))
+            if (string.IsNullOrEmpty(request.Name?.Trim()))
             {
                 response.StatusMessage = Resource.InvalidRequestMessage;
                 return false;
@@ -347,12 +347,11 @@ namespace TestSyncLibrary.Actions.ItemActions
                 }
                 else
                 {
-                    // Category usage is checked only when no object uses the item. Relations used
-                    // as categories appear in the message only when at least one meta item also
-                    // uses the item as a category.
+                    // Category usage is checked only when no object uses the item. Use by either
+                    // meta items or meta item relations as a category blocks the delete.
                     var metaItemsUsedAsCategory = _metaItemRepository.GetMetaItemByCategoryItem(itemId).ToList();
                     var metaItemRelationsUsedAsCategory = _metaItemRelationRepository.GetMetaItemByCategoryItem(itemId).ToList();
-                    if (metaItemsUsedAsCategory != null && metaItemsUsedAsCategory.Count > 0)
+                    if ((metaItemsUsedAsCategory != null && metaItemsUsedAsCategory.Count > 0) || (metaItemRelationsUsedAsCategory != null && metaItemRelationsUsedAsCategory.Count > 0))
                     {
                         validationStatus = false;
                         itemResponse.StatusMessage = Resource.ItemInUseAsCategory + GetMetaItemNames(metaItemsUsedAsCategory, metaItemRelationsUsedAsCategory);
