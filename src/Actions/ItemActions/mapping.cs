@@ -113,7 +113,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                 {
                     result = (prop.value);
                 }
-                if (this.property.ToLower().Equals("pool") || this.property.ToLower().Equals("lane") || this.property.ToLower().Equals("status"))
+                else if (this.property.ToLower().Equals("pool") || this.property.ToLower().Equals("lane") || this.property.ToLower().Equals("status"))
                 {
                     result = null;
                 }
