@@ -204,9 +204,14 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("200", posted.StatusCode);
             Assert.Equal(module, Assert.Single(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations).MetaitemId);
             Assert.Equal(billing, Assert.Single(links.Get(new ItemMetaitemRelationByMetaitemIdRequest { MetaitemId = module }).ItemMetaitemRelations).ItemId);
+            int clone = Seed.ClonedMetaItem(_test.Db, module, new MetaItemRepository(_test.Db).GetById(module).Type, 0);
+            int payroll = Seed.PostedItem(_test.Db, app, "Payroll");
+            links.Post(new ItemMetaitemRelationPostRequest { ItemIds = payroll.ToString(), MetaitemId = module });
 
             Assert.Equal("200", links.Delete(new ItemMetaitemRelationDeleteRequest { Id = posted.Id }).StatusCode);
             Assert.Empty(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations);
+            // Another item's link to the meta item's clone stays.
+            Assert.Equal(payroll, Assert.Single(new ItemMetaitemRelationRepository(_test.Db).GetAllRelationByMetaItemId(clone)).ItemId);
         }
 
         [Fact]

@@ -91,9 +91,9 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationActions
             {
                 if (ValidateCreateRequest(request, itemMetaitemRelationResponse))
                 {
-                    CreateRelationEntity(request, itemMetaitemRelationResponse);
                     itemMetaitemRelationResponse.StatusCode = "200";
                     itemMetaitemRelationResponse.StatusMessage = TestSyncLibrary.Resources.Resources.Resource.RequestCompletedSuccessfully;
+                    CreateRelationEntity(request, itemMetaitemRelationResponse);
                 }
                 return itemMetaitemRelationResponse;
             }
@@ -126,10 +126,10 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationActions
                         _itemMetaitemRelationRepository.Update(repoRelation);
                     });
 
-                    // Relations of cloned meta items that come from this relation's meta item are
-                    // soft-deleted as well. Each update runs in its own transaction, so a failure
-                    // partway leaves the earlier ones committed.
-                    foreach (ItemMetaitemRelation relation in _itemMetaitemRelationRepository.GetRelationForCloneMetaItemFromMetaItem(repoRelation.MetaitemId.Value).ToList())
+                    // Relations of the same item to cloned meta items that come from this
+                    // relation's meta item are soft-deleted as well. Each update runs in its own
+                    // transaction, so a failure partway leaves the earlier ones committed.
+                    foreach (ItemMetaitemRelation relation in _itemMetaitemRelationRepository.GetRelationForCloneMetaItemFromMetaItem(repoRelation.MetaitemId.Value).Where(r => r.ItemId == repoRelation.ItemId).ToList())
                     {
                         if (relation.Id > 0)
                         {
@@ -352,8 +352,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationActions
                     int itemId = Convert.ToInt32(id);
                     if (!IsRelationExist(itemId, request.MetaitemId, response))
                     {
-                        // A non-positive id sets a 400 status here, but Post then sets 200
-                        // afterwards.
+                        // A non-positive id sets a 400 status here, and Post keeps it.
                         if (itemId > 0)
                         {
                             response.Id = createRelation(itemId, request.MetaitemId, request.MetaitemPropertyId, request.IsExportId, request.DependentId, request.DependentPath);
@@ -378,6 +377,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationActions
             catch (Exception exception)
             {
                 Logger.Error(exception);
+                throw;
             }
             return ableToMapWss;
         }
