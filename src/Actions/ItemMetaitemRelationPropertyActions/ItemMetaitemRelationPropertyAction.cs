@@ -133,36 +133,37 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
                     // Each clone of the source relation receives its own copy of the new property,
                     // created in a separate transaction from the original.
                     var RelatedMetaitemRelAddedIds = _itemMetaitemRelationRepository.GetRelationForCloneMetaItemFromRelation(request.ItemMetaitemRelationId).ToList();
+                    var originalRelationId = request.ItemMetaitemRelationId;
 
                     foreach (var relId in RelatedMetaitemRelAddedIds)
                     {
                         if (relId.Id > 0)
                         {
                             // This overwrites the request's relation id, so after the loop the
-                            // request and repoProperty refer to the last clone, not to the
-                            // relation the caller posted to.
+                            // request refers to the last clone, not to the relation the caller
+                            // posted to.
                             request.ItemMetaitemRelationId = relId.Id;
-                            repoProperty = PreparePropertyEntity(request);
+                            var cloneProperty = PreparePropertyEntity(request);
 
                             TenantDbContext.RunInTransaction(() =>
                             {
-                                CreateMetaItemRelationProperty(request, repoProperty);
+                                CreateMetaItemRelationProperty(request, cloneProperty);
                             });
 
                             // Copies the clone's property onto the item relations whose from-item
                             // and to-metaitem match the clone relation, with no existence check.
-                            AddItemMetaItemRelationPropertyToItemRelations(request.ItemMetaitemRelationId, repoProperty, false);
+                            AddItemMetaItemRelationPropertyToItemRelations(request.ItemMetaitemRelationId, cloneProperty, false);
                         }
                     }
 
-                    // When clones exist, repoProperty here is the last clone's copy, so the
-                    // returned Id and this propagation refer to that copy.
+                    // repoProperty here is the original relation's copy, so the returned Id and
+                    // this propagation refer to the relation the caller posted to.
                     if (repoProperty.Id > 0)
                     {
                         response.Id = repoProperty.Id;
                         response.StatusCode = "200";
                         response.StatusMessage = Resource.MIRelationPropertyCreatedSuccessMessage;
-                        AddItemMetaItemRelationPropertyToItemRelations(request.ItemMetaitemRelationId, repoProperty, false);
+                        AddItemMetaItemRelationPropertyToItemRelations(originalRelationId, repoProperty, false);
                     }
                 }
 
@@ -186,7 +187,12 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
                 {
                     // The property named in the request is updated first, then every property
                     // cloned from it gets the same changes.
-                    UpdateItemMetaitemRelationPropertyWord(request, request.Id);
+                    if (!UpdateItemMetaitemRelationPropertyWord(request, request.Id))
+                    {
+                        response.StatusCode = "500";
+                        response.StatusMessage = Resource.ResponseWithErrorMessage;
+                        return response;
+                    }
                     response.Id = request.Id;
                     response.StatusCode = "200";
                     response.StatusMessage = Resource.PropertyUpdatedSuccessMessage;                    
