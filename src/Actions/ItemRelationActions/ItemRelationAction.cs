@@ -1480,14 +1480,14 @@ namespace TestSyncLibrary.Actions.ItemRelationActions
                     var toName = toNameWord != null ? words.FirstOrDefault(obj => obj.Id == toNameWord.WordId).Value : string.Empty;
                     var toMetaItemName = words.FirstOrDefault(obj => obj.Id == repoItemRelation.ToItem.MetaItemWordId)?.Value ?? string.Empty;
 
-                    // toNameWord is not null-checked here, so a target item without an admin name
-                    // word stops the mapping at that relation. An empty Culture means "en-Us".
-                    var label = _cultureDataRepository.GetCultureDataByWordId(toNameWord.WordId, string.IsNullOrEmpty(Culture) ? "en-Us" : Culture).Label ?? string.Empty;
+                    // A target item without an admin name word gets an empty label. An empty
+                    // Culture means "en-Us".
+                    var label = toNameWord != null ? (_cultureDataRepository.GetCultureDataByWordId(toNameWord.WordId, string.IsNullOrEmpty(Culture) ? "en-Us" : Culture).Label ?? string.Empty) : string.Empty;
 
                     var labelEnglish = label;
                     // The English label is fetched again only when a culture other than en-us was
                     // requested; otherwise it equals label.
-                    if (includeEnglishLabel && !string.IsNullOrEmpty(Culture) && Culture.ToLower() != "en-us")
+                    if (toNameWord != null && includeEnglishLabel && !string.IsNullOrEmpty(Culture) && Culture.ToLower() != "en-us")
                     {
                         labelEnglish = _cultureDataRepository.GetCultureDataByWordId(toNameWord.WordId, "en-Us").Label ?? string.Empty;
                     }
