@@ -228,9 +228,10 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
             WebPartPropertiesResponse response = new WebPartPropertiesResponse();
             try
             {
-                // Only the first relation is checked; if the item has none, the null access below
-                // is caught and gives a 500.
-                var itemServiceRelation = _itemServiceRelationRepository.GetItemServiceRelationsByItemId(request.Id).FirstOrDefault();
+                // The first "Page Management" relation is checked, else the first relation; if the
+                // item has none, the null access below is caught and gives a 500.
+                var itemServiceRelations = _itemServiceRelationRepository.GetItemServiceRelationsByItemId(request.Id).ToList();
+                var itemServiceRelation = itemServiceRelations.FirstOrDefault(r => string.Compare(GetItemName(r.ServiceId), "Page Management", true) == 0) ?? itemServiceRelations.FirstOrDefault();
                 string serviceName = GetItemName(itemServiceRelation.ServiceId);
                 string propertyJSON = itemServiceRelation.PropertyJSON;
                 if (string.Compare(serviceName, "Page Management", true) == 0 && !string.IsNullOrEmpty(propertyJSON))
@@ -286,10 +287,11 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
             try
             {
                 bool isPropertyUpded = false;
-                var itemServiceRelation = _itemServiceRelationRepository.GetItemServiceRelationsByItemId(request.Id).FirstOrDefault();
+                var itemServiceRelations = _itemServiceRelationRepository.GetItemServiceRelationsByItemId(request.Id).ToList();
+                var itemServiceRelation = itemServiceRelations.FirstOrDefault(r => string.Compare(GetItemName(r.ServiceId), "Page Management", true) == 0) ?? itemServiceRelations.FirstOrDefault();
                 string serviceName = GetItemName(itemServiceRelation.ServiceId);
                 string propertyJSON = itemServiceRelation.PropertyJSON;
-                // Only the first relation is used, as in the read by zone.
+                // The relation is chosen as in the read by zone.
                 if (string.Compare(serviceName, "Page Management", true) == 0 && !string.IsNullOrEmpty(propertyJSON))
                 {
                     var currentWeb = GetDtoObject<EvveVoPageDto>(itemServiceRelation.PropertyJSON);
@@ -346,15 +348,15 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
                     var allItemServiceRelations = _itemServiceRelationRepository.GetItemServiceRelationsByItemId(request.Id);
                     foreach (var allItemServiceRelation in allItemServiceRelations)
                     {
-                        // The name and the update both come from the first relation, not the loop
-                        // variable, so that one row is saved again each time.
-                        string serviceName1 = GetItemName(itemServiceRelation.ServiceId);
+                        // The name and the update both come from the loop variable, so each
+                        // matching row is saved.
+                        string serviceName1 = GetItemName(allItemServiceRelation.ServiceId);
                         if (string.Compare(serviceName1, "Page Management", true) == 0)
                         {
-                            itemServiceRelation.PropertyJSON = propertyJSON;
+                            allItemServiceRelation.PropertyJSON = propertyJSON;
                             TenantDbContext.RunInTransaction(() =>
                             {
-                                _itemServiceRelationRepository.Update(itemServiceRelation);
+                                _itemServiceRelationRepository.Update(allItemServiceRelation);
                             });
                         }
 
