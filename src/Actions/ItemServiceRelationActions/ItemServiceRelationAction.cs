@@ -393,10 +393,10 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 							}
 						}
 
-						// Max throws on an empty list, and the catch turns that into a 500. The
+						// With no category sequences the value is 1. Otherwise the
 						// value is one past the last category, so the group of custom columns
 						// without a category is placed last.
-						int maxSequence = categorySequence.Max(obj => obj.Sequence) + 1;
+						int maxSequence = categorySequence.Count > 0 ? categorySequence.Max(obj => obj.Sequence) + 1 : 1;
 						ISRColumnPreviewDto itemServicePreviewDto = new ISRColumnPreviewDto
 						{
 							Id = itemRelationColumnManagement.Id,
