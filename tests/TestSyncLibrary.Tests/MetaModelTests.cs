@@ -88,6 +88,9 @@ namespace TestSyncLibrary.Tests
             var properties = Ok(action.Get(new MetaItemPropertyListRequest { Id = order, IncludeCategoryName = true })).MetaItemProperties;
             Assert.Equal(new[] { ("Amount", "Billing", 2, 1), ("Date", "Billing", 1, 1), ("Note", "General", 1, 0) },
                 properties.Select(p => (p.Name, p.CategoryName, p.Sequence, p.CategorySequence)));
+            // A new order ranks the first category too.
+            Ok(action.Post(new MetaItemPropertyCategorySequencePostRequest { MetaItemId = order, CategoryIds = new List<int> { billing, general } }));
+            Assert.Equal(new[] { 0, 0, 1 }, action.Get(new MetaItemPropertyListRequest { Id = order }).MetaItemProperties.OrderBy(p => p.Name).Select(p => p.CategorySequence));
 
             int invoice = MetaItem("Invoice");
             action.CopyMetaItemPrperties(invoice, order);

@@ -120,7 +120,7 @@ namespace TestSyncLibrary.Tests
             properties.Post(new MetaItemPropertyPostRequest { MetaItemId = m.ContentType, Name = "Reviewed", ValueType = "FreeValue", CategoryId = m.Category }).Wait();
             var ids = new MetaItemPropertyRepository(db).GetAll().Where(p => p.MetaItemId == m.ContentType).OrderBy(p => p.Id).Select(p => p.Id).ToList();
             (m.Owner, m.Reviewed) = (ids[0], ids[1]);
-            // The meta item's default category order (the first entry of the list is skipped).
+            // The meta item's default category order (a category id of 0 is ignored).
             properties.Post(new MetaItemPropertyCategorySequencePostRequest { MetaItemId = m.ContentType, CategoryIds = new List<int> { 0, m.Category } });
 
             int management = Item(webMethodGroup, "ContentType Management");

@@ -699,7 +699,7 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
                     existingPropertyCategorySequences = _propertyCategorySequenceRepository.GetPropertyByMetaItemId(metaItemId).ToList();
                 }
 
-                for (int i = 1; i < request.CategoryIds.Count; i++)
+                for (int i = 0; i < request.CategoryIds.Count; i++)
                 {
                     var categoryId = request.CategoryIds[i];
 
@@ -2081,9 +2081,9 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
             var valueType = (Common.Enums.MetaItemPropertyValueType)repoMetaItemPoperty.ValueType;
             if (GetObjectPropertyValueTypes().Contains((int)valueType))
             {
-                // The object default is read without filtering deleted words, while the word
-                // branch below does filter them.
-                var defaultValue = repoMetaItemPoperty.Words.Where(w => w.WordPurpose.Equals((int)Common.Enums.WordPurpose.PropertyDefaultValue)).FirstOrDefault();
+                // The object default is read with deleted words filtered out, as in the word
+                // branch below.
+                var defaultValue = repoMetaItemPoperty.Words.Where(w => w.WordPurpose.Equals((int)Common.Enums.WordPurpose.PropertyDefaultValue) && !GetDtoListObject<StatusDto>(w.Status).Any(s => s.Status.Equals((int)Common.Enums.WordStatus.Deleted))).FirstOrDefault();
                 if (defaultValue != null && !string.IsNullOrEmpty(defaultValue.ObjectItemId))
                 {
                     string objectItems = defaultValue.ObjectItemId;
