@@ -267,7 +267,7 @@ public class MetaItemRelationAction : AbstractAction
                         // Column names come from the last word with WordPurpose 1 on each
                         // property. A property whose word is not found among the loaded words gets
                         // no column.
-                        Word? propertyName = wordList.FirstOrDefault(w => w.Id == property.Words.LastOrDefault(w => w.WordPurpose == 1).WordId);
+                        Word? propertyName = wordList.FirstOrDefault(w => w.Id == property.Words.LastOrDefault(w => w.WordPurpose == 1)?.WordId);
                         if (propertyName != null)
                         {
                             fromTableDto.items.Add(new ColumnDto()
@@ -767,9 +767,10 @@ public class MetaItemRelationAction : AbstractAction
     public void CopyMetaitemRelationsWithProperties(int newMetaItemId, int CopiedMetaItemId)
     {
         List<MetaItemRelation> repoMetaItemRelations = new List<MetaItemRelation>();
-        // Relations are looked up under the copied item's clone source, but the matching below
-        // compares against the unresolved CopiedMetaItemId.
+        // Relations are looked up under the copied item's clone source, and the matching below
+        // compares against that same resolved id.
         GetMetaItemRelations(CopiedMetaItemId, repoMetaItemRelations);
+        CopiedMetaItemId = GetMetaitemId(CopiedMetaItemId);
         foreach (var item in repoMetaItemRelations)
         {
             MetaItemRelation repoMetaItemRelation = new MetaItemRelation();
