@@ -619,7 +619,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
         }
         /// <summary>
         /// Returns a property DTO, a MetaItemRelationProperty for null input, which casts to a null
-        /// DTO at the callers, or null after a logged error.
+        /// DTO at the callers, and rethrows a logged error.
         /// </summary>
         private object MapProperty(ItemMetaitemRelationProperty repoPoperty, Boolean IncludeCategoryName)
         {
@@ -718,7 +718,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return null;
+                throw;
             }
         }
 

@@ -52,8 +52,8 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
                     // deleted between the two reads yields a non-null placeholder, and the cast
                     // then leaves a null property with status 200.
                     TestSyncLibrary.Repository.Models.ItemMetaitemRelationProperty repoItemMetaitemRelationProperty = _itemMetaitemRelationPropertyRepository.GetById(request.Id);
-                    // MapProperty returns null on a mapping error, so a 200 response can still
-                    // carry a null property.
+                    // MapProperty rethrows a mapping error, which then reaches the 500 branch
+                    // below.
                     ItemMetaitemRelationPropertyDto itemMetaitemRelationPropertyDto = MapProperty(repoItemMetaitemRelationProperty, request.IncludeCategoryName) as ItemMetaitemRelationPropertyDto;
                     response.ItemMetaitemRelationProperty = itemMetaitemRelationPropertyDto;
                     response.StatusCode = "200";
@@ -79,7 +79,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
         }
 
         /// <summary>
-        /// Returns the DTO, a placeholder model for a null record, or null after a logged
+        /// Returns the DTO or a placeholder model for a null record, and rethrows a logged
         /// exception; callers must handle all three.
         /// </summary>
         private object MapProperty(TestSyncLibrary.Repository.Models.ItemMetaitemRelationProperty repoPoperty, bool IncludeCategoryName)
@@ -197,7 +197,7 @@ namespace TestSyncLibrary.Actions.MetaItemRelationPropertyActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                dtoPropertyToReturn = null;
+                throw;
             }
 
             return dtoPropertyToReturn;
