@@ -86,8 +86,17 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     // Execute within a transaction
                     TenantDbContext.RunInTransaction(() =>
                     {
-                        // Add Perspective Relation repository
-                        repoPerspectiveRelation = _perspectiveRelationRepository.Add(this.PreparePerspectiveRelationEntity(request));
+                        // Reuse an existing link for the pair so the pair keeps a single row
+                        var existingRelation = _perspectiveRelationRepository.GetPerspectiveRelations(request.FromId, request.ToId).FirstOrDefault();
+                        if (existingRelation != null)
+                        {
+                            repoPerspectiveRelation = existingRelation;
+                        }
+                        else
+                        {
+                            // Add Perspective Relation repository
+                            repoPerspectiveRelation = _perspectiveRelationRepository.Add(this.PreparePerspectiveRelationEntity(request));
+                        }
                     });
 
                     // Map repo domains to dto
@@ -157,7 +166,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                         _perspectiveRelationRepository.Update(repoPerspectiveRelation);
                     });
                     // Map repo database to response
-                    response.PerspectiveRelation = this.Get(request).PerspectiveRelations.FirstOrDefault();
+                    response.PerspectiveRelation = this.MapPerspectiveRelation(repoPerspectiveRelation);
                 }
 
                 return response;
@@ -187,7 +196,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
 
         /// <summary>
         /// Overload used by the list-shaped Delete: Id must be positive and name an existing
-        /// perspective, though Delete then reads the link by that same Id.
+        /// link, which Delete then reads by that same Id.
         /// </summary>
         private bool ValidateRequest(RelaventRelationListRequest request, PerspectiveRelationResponse response)
         {
@@ -199,9 +208,9 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                 return false;
             }
 
-            if (!IsPerspectiveExists(request.Id))
+            if (_perspectiveRelationRepository.GetById(request.Id) == null)
             {
-                response.StatusMessage = string.Format(Resource.RecordNotFound, "Perspective");
+                response.StatusMessage = string.Format(Resource.RecordNotFound, "RelaventRelation");
                 return false;
             }
 
