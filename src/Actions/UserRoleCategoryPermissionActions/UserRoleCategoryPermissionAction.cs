@@ -181,6 +181,7 @@ namespace TestSyncLibrary.Actions.UserRoleCategoryPermissionActions
                         // A row that already exists for this item and category is reused rather
                         // than added again.
                         var userRoleCategoryPermission = _userRoleCategoryPermissionRepository.GetCategoriesbyItemIdAndCategoryId(request.ItemId, categoryId).FirstOrDefault();
+                        var isCreated = false;
                         if (userRoleCategoryPermission == null)
                         {
                             userRoleCategoryPermission = new UserRoleCategoryPermission
@@ -196,9 +197,10 @@ namespace TestSyncLibrary.Actions.UserRoleCategoryPermissionActions
                                 _userRoleCategoryPermissionRepository.Add(userRoleCategoryPermission);
                             });
                             response.StatusMessage = Resource.CategoryPermissionCreatedSuccessMessage;
+                            isCreated = true;
                         }
-                        // This also runs for a freshly added row once it has an id, so the message
-                        // ends as RelationAlreadyExists whenever the last category id has one. The
+                        // This also runs for a freshly added row once it has an id; the message
+                        // becomes RelationAlreadyExists only for a row that existed before. The
                         // message describes only the last id handled.
                         if (userRoleCategoryPermission.Id > 0)
                         {
@@ -209,9 +211,9 @@ namespace TestSyncLibrary.Actions.UserRoleCategoryPermissionActions
                                 ItemId = userRoleCategoryPermission.ItemId,
                                 CategoryId = userRoleCategoryPermission.CategoryId
                             });
-                            // This overwrites the created message set above, so the final message
-                            // does not show whether anything new was created.
-                            response.StatusMessage = Resource.RelationAlreadyExists;
+                            // The created message set above is kept for a row added in this pass.
+                            if (!isCreated)
+                                response.StatusMessage = Resource.RelationAlreadyExists;
                         }
                     }
                     response.StatusCode = "200";
