@@ -575,15 +575,18 @@ namespace TestSyncLibrary.Actions.ViewActions
                         {
                             item = itemByNameAndMetaItemId.ToList()[0];
                         }
-                        ItemCRUDResponse itemResponse = itemAction.Put(new ItemPutRequest()
+                        if (item != null)
                         {
-                            Id = item.Id,
-                            Name = request.Name,
-                            DisplayName = request.DisplayName,
-                            Description = request.Description,
-                            ShortName = request.ShortName
-                        });
-                        ValidateWord(itemResponse.Id);
+                            ItemCRUDResponse itemResponse = itemAction.Put(new ItemPutRequest()
+                            {
+                                Id = item.Id,
+                                Name = request.Name,
+                                DisplayName = request.DisplayName,
+                                Description = request.Description,
+                                ShortName = request.ShortName
+                            });
+                            ValidateWord(itemResponse.Id);
+                        }
                     }
                     response.StatusCode = "200";
                     response.StatusMessage = "View Updated Successfully";
@@ -727,8 +730,8 @@ namespace TestSyncLibrary.Actions.ViewActions
                             if (itemAction.Delete(new ItemDeleteRequest() { Id = itemIdByName }).StatusCode == "200")
                             {
                                 canDelete = true;
+                                DeleteValidatedViewItem(itemIdByName);
                             }
-                            DeleteValidatedViewItem(itemIdByName);
                         }
                     }
 
