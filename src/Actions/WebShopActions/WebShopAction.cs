@@ -108,11 +108,11 @@ namespace TestSyncLibrary.Actions.WebShopActions
                 itemPropertyAction = new ItemPropertyAction(TenantDbContext, MongoDatabase);
                 
                 metaItemAction = new MetaItemAction(TenantDbContext, MongoDatabase);
-                // The 7 passed here and to ValidationAction below is their third constructor
-                // argument, in place of the userId this action received.
-                sharePointExportAction = new SharePointExportAction(TenantDbContext, MongoDatabase, 7);
+                // The userId this action received is passed here and to ValidationAction below
+                // as their third constructor argument.
+                sharePointExportAction = new SharePointExportAction(TenantDbContext, MongoDatabase, UserId);
                 
-                validationAction = new ValidationAction(TenantDbContext, MongoDatabase, 7);
+                validationAction = new ValidationAction(TenantDbContext, MongoDatabase, UserId);
                 
                 taskAction = new TaskAction(TenantDbContext, MongoDatabase);
                 
@@ -214,8 +214,8 @@ namespace TestSyncLibrary.Actions.WebShopActions
         #region Binding AD
         /// <summary>
         /// Stores the directory sync connection settings on one service item, imports a sync task
-        /// from a template and links the configurator role to it. Errors are only logged, so the
-        /// caller always gets a default response even when a step failed.
+        /// from a template and links the configurator role to it. Errors are logged and returned
+        /// as "500" with the message.
         /// </summary>
         public AbstractResponse Post(ADConnectorRequest request)
         {
@@ -297,6 +297,8 @@ namespace TestSyncLibrary.Actions.WebShopActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                serviceResponse.StatusCode = "500";
+                serviceResponse.StatusMessage = ex.Message;
             }
 
             return serviceResponse;
@@ -322,7 +324,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
                     int relatedItemId = itemProperty.MetaItemProperty.ValueMetaItemId.Value;
                     int createdItem = createItemWithRelation(value, relatedItemId, 0, 0, out itemRelationId);
                     // Builds, for example, {"Id":42} for item 42. If creation failed,
-                    // createItemWithRelation returns 0 and the property then points to {"Id":0}.
+                    // createItemWithRelation throws and no property is written.
                     string objectJson = @"{""Id"":" + createdItem.ToString() + "}"; 
                     ItemPropertyPutRequest newItemProperty = new ItemPropertyPutRequest()
                     {
@@ -353,7 +355,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
 
         /// <summary>
         /// Finds an item by name and meta item, or creates it, then links it to relatedItemId when
-        /// that id is positive. Returns 0 on failure, and then itemRelationId stays 0.
+        /// that id is positive. Failures are logged and rethrown.
         /// </summary>
         private int createItemWithRelation(string itemName, int metaItemId, int relatedItemId, int parentId, out int itemRelationId)
         {
@@ -396,6 +398,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
             catch(Exception ex)
             {
                 Logger.Error("createItemWithRelation : " + ex);
+                throw;
             }
             return createdItem;
 
@@ -437,7 +440,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
         /// <summary>
         /// Groups the tasks of the HostEnterpriseId 1 task meta item by their first role value.
         /// Only tasks whose first product value equals the product name are included. Errors are
-        /// logged, and whatever was collected so far is returned.
+        /// logged and rethrown.
         /// </summary>
         private Dictionary<int, List<Item>> GetMovableTasks( string product)
         {
@@ -447,7 +450,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
                 var customOrgAllTaskMeta = _metaItemRepository.GetMetaItemsByType("Task", 0).ToList();
                 // The meta item with host enterprise 1 is the source, and the first one with any
                 // other host is the target. If no source exists, gmOrgTaskMeta is null and the
-                // lookup below throws into the catch, giving an empty result.
+                // lookup below throws into the catch, which rethrows it.
                 var gmOrgTaskMeta = customOrgAllTaskMeta.Where(x => x.HostEnterpriseId == 1).FirstOrDefault();
                 var customOrgTaskMeta = customOrgAllTaskMeta.Where(x => x.HostEnterpriseId != 1).FirstOrDefault();
 
@@ -486,7 +489,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-
+                throw;
             }
             return roleToTaskDict;
         }
@@ -546,8 +549,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
         /// <summary>
         /// Maps source task property ids to target task property ids by matching the
         /// implementation-term word value, for example source 12 to target 57 when both carry the
-        /// same term. If a property has no such word, the lookup yields null and the match on .Word
-        /// throws.
+        /// same term. A property that has no such word is left out of the mapping.
         /// </summary>
         private Dictionary<int, int> GetMetaItemPropertyMapping()
         {
@@ -568,7 +570,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
             {
                 MetaItemPropertyWord customOrgMetaitemPropertyWord = _metaItemPropertyWordRepository.GetByMetaItemPropertyId_WithWord(property.Id).Where(obj => obj.WordPurpose == (int)WordPurpose.Implementation_term).FirstOrDefault();
                 property.Words = new List<MetaItemPropertyWord>() { customOrgMetaitemPropertyWord };
-                MetaItemProperty gmMetaItemProperty = gmMetaItem.MetaItemProperties.Where(x => x.Words.Any(y => y.Word.Value == customOrgMetaitemPropertyWord.Word.Value)).FirstOrDefault();
+                MetaItemProperty gmMetaItemProperty = gmMetaItem.MetaItemProperties.Where(x => x.Words.Any(y => y != null && customOrgMetaitemPropertyWord != null && y.Word.Value == customOrgMetaitemPropertyWord.Word.Value)).FirstOrDefault();
                 if (gmMetaItemProperty != null)
                 {
                     // Add throws if two target properties match the same source property.
