@@ -272,14 +272,14 @@ namespace ExportActions
                 {
                     // This value is computed but never written to the output.
                     var rootItemIdentifier = XmlConvert.EncodeName(metaItem.Name.Replace(" ", ""));
-                    viewResult.Append("\"" + item.Name + "\";");
+                    viewResult.Append("\"" + EscapeCsvValue(item.Name) + "\";");
                     IList<ItemPropertyDto> itemProperties = new List<ItemPropertyDto>();
                     ItemPropertyListRequest propertyRequest = new ItemPropertyListRequest { Id = item.Id };
                     // Multi-line editor values are left out of every export row.
                     itemProperties = itemPropertyAction.Get(propertyRequest, false, false).ItemProperties.Where(w => w.MetaItemProperty.ValueType != MetaItemPropertyValueType.MultiLineEditor.ToString()).ToList();
                     foreach (var rootItemProperty in itemProperties.Where(ip => viewMetaItemProperties.Any(vip => vip == ip.MetaItemPropertyId)))
                     {
-                        viewResult.Append("\"" + rootItemProperty.PropertyValueWord + "\";");
+                        viewResult.Append("\"" + EscapeCsvValue(rootItemProperty.PropertyValueWord) + "\";");
                     }
                     // A relation may be stored in either direction. Take whichever end is not this
                     // item, and use 0 when neither end matches so the relation is skipped.
@@ -288,6 +288,11 @@ namespace ExportActions
                     {
                         ItemRequest relatedItemRequest = new ItemRequest { Id = relatedItemId, IncludeChildItems = false };
                         var relatedItemDto = itemAction.Get(relatedItemRequest, false, false).Item;
+                        if (relatedItemDto == null)
+                        {
+                            viewResult.AppendLine();
+                            continue;
+                        }
                         var relatedItemIdentifier = XmlConvert.EncodeName(metaItemAction.GetMetaItemWordValue(relatedItemDto.MetaItemId, WordPurpose.Name).Replace(" ", ""));
                         MetaItemRequest relatedMetaItemRequest = new MetaItemRequest() { Id = relatedItemDto.MetaItemId };
                         var relatedMetaItem = metaItemAction.Get(relatedMetaItemRequest).MetaItem;
@@ -297,14 +302,14 @@ namespace ExportActions
                         {
                             propertyRequest = new ItemPropertyListRequest { Id = relatedItemDto.Id };
                             itemProperties = itemPropertyAction.Get(propertyRequest, false, false).ItemProperties.Where(w => w.MetaItemProperty.ValueType != MetaItemPropertyValueType.MultiLineEditor.ToString()).ToList();
-                            viewResult.Append("\"" + relatedItemDto.Name + "\";");
+                            viewResult.Append("\"" + EscapeCsvValue(relatedItemDto.Name) + "\";");
                             if (viewMetaItemProperties != null && itemProperties.Count() > 0)
                             {
                                 foreach (var miProperty in itemProperties)
                                 {
                                     if (viewMetaItemProperties.Any(w => w.Equals(miProperty.MetaItemPropertyId)))
                                     {
-                                        viewResult.Append("\"" + miProperty.PropertyValueWord + "\";");
+                                        viewResult.Append("\"" + EscapeCsvValue(miProperty.PropertyValueWord) + "\";");
                                     }
                                 }
                             }
@@ -441,9 +446,12 @@ namespace ExportActions
                     if (relatedItemId > 0)
                     {
                         relatedItemRequest = new ItemRequest { Id = relatedItemId, IncludeChildItems = false };
-                        // The related item is not null-checked here. A missing item throws and
-                        // empties the whole result.
+                        // A related item that no longer exists is skipped.
                         var relatedItemDto = itemAction.Get(relatedItemRequest, false, false).Item;
+                        if (relatedItemDto == null)
+                        {
+                            continue;
+                        }
 
                         var childItem = new ViewItemDto
                         {
@@ -513,6 +521,12 @@ namespace ExportActions
                 parentItem = metaItemAction.GetParentMetaItem(metaItemId);
             }
             return metaItemId;
+        }
+
+        // Doubles embedded quotes so a value stays inside its quoted column
+        private static string EscapeCsvValue(string value)
+        {
+            return (value ?? string.Empty).Replace("\"", "\"\"");
         }
         
         // Check Meta item is selected in view
