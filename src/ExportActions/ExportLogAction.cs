@@ -59,14 +59,14 @@ namespace ExportActions
                                 metaItemName = GetMetaItemWordValue(exportItem.MetaItemId, WordPurpose.Name, _metaItemWordRepository, _wordRepository, _metaItemRepository);
 
                                 var status = GetDtoListObject<StatusDto>(item.Status).FirstOrDefault();
-                                // FirstOrDefault gives null when the status list is empty, so this
-                                // line needs at least one status entry per log record.
-                                if (status.UserId != null && status.UserId.HasValue && status.UserId > 0)
+                                // FirstOrDefault gives null when the status list is empty; the user
+                                // name then stays empty.
+                                if (status != null && status.UserId != null && status.UserId.HasValue && status.UserId > 0)
                                 {
                                     // The user is looked up through the item repository, so the
-                                    // user id must name an item row; a missing row makes Name
-                                    // throw.
-                                    user = _itemRepository.GetById((int)status.UserId).Name;
+                                    // user id must name an item row; a missing row leaves the
+                                    // user name empty.
+                                    user = _itemRepository.GetById((int)status.UserId)?.Name ?? string.Empty;
                                 }
                             }
                         }
