@@ -572,7 +572,7 @@ namespace ExportActions
                                                                                     {
                                                                                         foreach (var choiceItem in choiceItems)
                                                                                         {
-                                                                                            choiceXml += "<CHOICE>" + choiceItem.Name + "</CHOICE>";
+                                                                                            choiceXml += "<CHOICE>" + System.Security.SecurityElement.Escape(choiceItem.Name) + "</CHOICE>";
                                                                                         }
                                                                                     }
                                                                                 }
@@ -589,7 +589,7 @@ namespace ExportActions
                                                                                     {
                                                                                         foreach (var choiceItem in choiceItems)
                                                                                         {
-                                                                                            choiceXml += "<CHOICE>" + choiceItem.Name + "</CHOICE>";
+                                                                                            choiceXml += "<CHOICE>" + System.Security.SecurityElement.Escape(choiceItem.Name) + "</CHOICE>";
                                                                                         }
                                                                                     }
                                                                                 }
@@ -618,7 +618,7 @@ namespace ExportActions
                                                                                     {
                                                                                         foreach (var choiceItem in choiceItems)
                                                                                         {
-                                                                                            choiceXml += "<CHOICE>" + choiceItem.Name + "</CHOICE>";
+                                                                                            choiceXml += "<CHOICE>" + System.Security.SecurityElement.Escape(choiceItem.Name) + "</CHOICE>";
                                                                                         }
                                                                                     }
                                                                                 }
@@ -934,7 +934,7 @@ namespace ExportActions
                 authDetails = GetAuthenticationDetails(applicationItem);
 
 
-                SharePointCredentials spCreds = authDetails.UseApplication ? new SharePointCredentials(authDetails.UserName, authDetails.Password, "") : new SharePointCredentials(authDetails.UserName, authDetails.Password, "");
+                SharePointCredentials spCreds = authDetails.UseApplication ? new SharePointCredentials(authDetails.UserName, authDetails.Password, SharePointCredentialsType.Application) : new SharePointCredentials(authDetails.UserName, authDetails.Password, "");
                 bool loop = true;
                 while (loop)
                 {
