@@ -786,12 +786,12 @@ namespace TestSyncLibrary.Library.SharePoint
             else
             {
                 soap =
-                  "<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
-                   "<soapenv:Header></soapenv:Header>";
+                  "<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
+                   "<soap:Header></soap:Header>";
             }
 
             // The body is added after either header and always uses the "soap:" prefix; the "soap"
-            // namespace is declared only in the https envelope.
+            // namespace is declared in both envelopes.
             soap = soap + "<soap:Body><tem:PublishContentTypes><tem:contentTypeId>" + contentTypeId + "</tem:contentTypeId><tem:CTHubUrl>" +
             contentHubUrl + "</tem:CTHubUrl><tem:publicSharePointUrl>" + SharePointPublicUrl + "/" + "</tem:publicSharePointUrl>" +
             "</tem:PublishContentTypes>" +
@@ -815,8 +815,8 @@ namespace TestSyncLibrary.Library.SharePoint
             else
             {
                 soap =
-                  "<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
-                   "<soapenv:Header></soapenv:Header>";
+                  "<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
+                   "<soap:Header></soap:Header>";
             }
 
             soap = soap + "<soap:Body><tem:UnPublishContentTypes><tem:contentTypeId>" + contentTypeId + "</tem:contentTypeId><tem:CTHubUrl>" +
@@ -847,8 +847,8 @@ namespace TestSyncLibrary.Library.SharePoint
             else
             {
                 soap =
-                  "<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
-                   "<soapenv:Header></soapenv:Header>";
+                  "<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
+                   "<soap:Header></soap:Header>";
             }
 
             soap = soap + "<soap:Body><tem:RunTimerJobOnDemand><tem:publicSharePointUrl>" + contentTypeSubscriberUrl + "</tem:publicSharePointUrl>" +
@@ -878,10 +878,9 @@ namespace TestSyncLibrary.Library.SharePoint
                 // take a long time.
                 request.Timeout = 15 * 60 * 1000; //15min
                 request.AllowAutoRedirect = false;
-                // ContentLength is set from the character count, while the writer encodes UTF-8,
-                // so any non-ASCII character in the payload makes the byte count differ from the
-                // declared length.
-                request.ContentLength = soap.Length;
+                // ContentLength is set from the UTF-8 byte count, matching what the writer
+                // encodes.
+                request.ContentLength = Encoding.UTF8.GetByteCount(soap);
 
                 // This assumes the context holds a NetworkCredential; any other credential type
                 // makes the cast throw.
@@ -986,8 +985,8 @@ namespace TestSyncLibrary.Library.SharePoint
                         else
                         {
                             soap =
-                              "<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
-                               "<soapenv:Header></soapenv:Header>";
+                              "<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:soap1='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
+                               "<soap:Header></soap:Header>";
                         }
 
                         soap = soap + "<soap:Body><soap1:ApplyDocumentContentTypeForDocumentSet><soap1:url>" + contentHubUrl + "</soap1:url><soap1:documentSet>" + contentTypeId + "</soap1:documentSet>" +
@@ -1108,8 +1107,8 @@ namespace TestSyncLibrary.Library.SharePoint
                     else
                     {
                         soap =
-                          "<soapenv:Envelope xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
-                           "<soapenv:Header></soapenv:Header>";
+                          "<soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/' xmlns:tem='http://tempuri.org/' xmlns:soap1='http://tempuri.org/' xmlns:mic='http://Microsoft.ServiceModel.Samples'>" +
+                           "<soap:Header></soap:Header>";
                     }
 
                     soap = soap + "<soap:Body><soap1:SyncColumnForDocument><soap1:url>" + contentHubUrl + "</soap1:url><soap1:documentSet>" + contentTypeId + "</soap1:documentSet>" +
@@ -1119,7 +1118,7 @@ namespace TestSyncLibrary.Library.SharePoint
 
                     if (!string.IsNullOrEmpty(flag))
                     {
-                        string xpathExp = "*[local-name()='Body']/*[local-name()='SyncColumnForDocument']/*[local-name()='SyncColumnForDocumentResult']";
+                        string xpathExp = "*[local-name()='Body']/*[local-name()='SyncColumnForDocumentResponse']/*[local-name()='SyncColumnForDocumentResult']";
 
                         XDocument XDoc = XDocument.Parse(flag);
 
