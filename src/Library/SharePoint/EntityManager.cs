@@ -59,9 +59,8 @@ namespace TestSyncLibrary.Library.SharePoint
                 FileCreationInformation fileCreationInformation = new FileCreationInformation();
                 fileCreationInformation.Content = fileBytes;
                 fileCreationInformation.Overwrite = true;
-                // With an empty or null folder this still inserts the separators, giving a double
-                // slash in the url.
-                fileCreationInformation.Url = (list.RootFolder.ServerRelativeUrl + "/" +folder+"/"+ fileInfo.Name);
+                // With an empty or null folder the file goes straight into the list root.
+                fileCreationInformation.Url = (list.RootFolder.ServerRelativeUrl + "/" + (string.IsNullOrEmpty(folder) ? "" : folder + "/") + fileInfo.Name);
                 Microsoft.SharePoint.Client.File fileUploaded = list.RootFolder.Files.Add(fileCreationInformation);
                 clientContext.Load(fileUploaded);
                 clientContext.ExecuteQuery();
