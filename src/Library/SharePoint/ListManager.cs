@@ -362,7 +362,7 @@ namespace TestSyncLibrary.Library.SharePoint
                                     {
                                         if (!viewFields.Contains(fld.InternalName))
                                         {
-                                            newViewFields.Add(viewField);
+                                            newViewFields.Add(fld.InternalName);
                                         }
                                     }
                                 }
@@ -1102,7 +1102,7 @@ namespace TestSyncLibrary.Library.SharePoint
                     // the change down to the lists and content types that inherit from it.
                     siteContentType.FieldLinks.Add(flInfo);
 
-                    siteContentType.ReadOnly = true;
+                    siteContentType.ReadOnly = false;
                     siteContentType.Fields.Add(bankField);
 
                     siteContentType.Update(true);
