@@ -418,6 +418,7 @@ namespace PnP.Core.Model.SharePoint
         List<IPageComponent> AvailablePageComponents(string name = null);
         IPageWebPart NewWebPart(IPageComponent clientSideComponent = null);
         IPageWebPart InstantiateDefaultWebPart(DefaultWebPart webPart);
+        IPageWebPart GetImageWebPart(string serverRelativeUrl);
         void ClearPage();
         void DisableComments();
         string Save(string pageName = null);
@@ -531,6 +532,13 @@ namespace PnP.Core.Model.SharePoint
             new PageWebPart { WebPartId = clientSideComponent?.Name, Title = (clientSideComponent as PageComponent)?.Title };
 
         public IPageWebPart InstantiateDefaultWebPart(DefaultWebPart webPart) => NewWebPart(Catalog.First(c => c.Kind == webPart));
+
+        public IPageWebPart GetImageWebPart(string serverRelativeUrl)
+        {
+            var part = InstantiateDefaultWebPart(DefaultWebPart.Image);
+            part.PropertiesJson = System.Text.Json.JsonSerializer.Serialize(new { imageSource = serverRelativeUrl });
+            return part;
+        }
 
         public void ClearPage() => Sections.Clear();
 

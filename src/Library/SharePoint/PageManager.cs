@@ -456,8 +456,8 @@ public class PageManager : EntityManager
                                         Logger.Info($"CreatePage => {sectionConfig.Order}.{columnId} Image WebPart: {webPartConfig.Title}");
 
                                         string loc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JSLinkFiles", webPartConfig.Title);
-                                        UploadFile(clientContext, siteAssets, loc, "Images");
-                                        page.AddControl(webparttype, column, webPartConfig.Order);
+                                        string imageUrl = UploadFile(clientContext, siteAssets, loc, "Images");
+                                        page.AddControl(string.IsNullOrEmpty(imageUrl) ? webparttype : page.GetImageWebPart(imageUrl), column, webPartConfig.Order);
                                         break;
                                     }
                                 }
