@@ -51,7 +51,7 @@ namespace TestSyncLibrary.Library.SharePoint
                 this.authenticationInfo.Password = ((NetworkCredential)clientContext.Credentials).Password;
                 this.authenticationInfo.Domain = ((NetworkCredential)clientContext.Credentials).Domain;
 
-                XElement element = XElement.Parse(featuresToActivate);
+                XElement element = XElement.Parse(string.IsNullOrEmpty(featuresToActivate) ? "<root />" : featuresToActivate);
                 string siteFeaturesList = string.Empty;
                 string siteAddIndsight = "";
                 string networkcredential = "";
@@ -120,12 +120,12 @@ namespace TestSyncLibrary.Library.SharePoint
 
                 soap = soap + "<soapenv:Body><tem:CreateSiteCollectionForCustomTemplate>" +
                           "<tem:adminURL>" + adminUrl + "</tem:adminURL>" +
-                          "<tem:urlName>" + url + "</tem:urlName>" +
-                          "<tem:title>" + title + "</tem:title>" +
+                          "<tem:urlName>" + System.Security.SecurityElement.Escape(url) + "</tem:urlName>" +
+                          "<tem:title>" + System.Security.SecurityElement.Escape(title) + "</tem:title>" +
                           "<tem:description></tem:description>" +
                           "<tem:templateName>" + template + "</tem:templateName>" +
                           "<tem:lcid>" + localeId + "</tem:lcid>" +
-                          "<tem:ownerLogin>" + (string.IsNullOrEmpty(ownerLogin) ? string.Empty : ownerLogin) + "</tem:ownerLogin>" +
+                          "<tem:ownerLogin>" + (string.IsNullOrEmpty(ownerLogin) ? string.Empty : System.Security.SecurityElement.Escape(ownerLogin)) + "</tem:ownerLogin>" +
                           "<tem:authenticationData>" + networkcredential + "</tem:authenticationData>" +
                           "<tem:imageName></tem:imageName>" +
                           "<tem:imageContent></tem:imageContent>" +
