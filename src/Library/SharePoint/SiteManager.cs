@@ -683,6 +683,8 @@ namespace TestSyncLibrary.Library.SharePoint
                             ClientContext projectParentCtx = CreateClientContext(parentProjectWebUrl);
                             projectParentCtx.Credentials = projectCtx.Credentials;
                             var leftNavSiteProjects = projectParentCtx.Web.Navigation.QuickLaunch;
+                            projectParentCtx.Load(leftNavSiteProjects);
+                            projectParentCtx.ExecuteQuery();
                             // A link is added only when no node already has exactly this URL, so
                             // repeated runs do not duplicate it.
                             if (leftNavSiteProjects.Cast<NavigationNode>().FirstOrDefault(obj => obj.Url.Equals(projectSiteUrl)) == null)
@@ -702,6 +704,8 @@ namespace TestSyncLibrary.Library.SharePoint
                             ClientContext projectParentCtx1 = CreateClientContext(parentProjectUrl);
                             projectParentCtx1.Credentials = projectCtx.Credentials;
                             var topNavSiteProjects = projectParentCtx1.Web.Navigation.TopNavigationBar;
+                            projectParentCtx1.Load(topNavSiteProjects);
+                            projectParentCtx1.ExecuteQuery();
                             if (topNavSiteProjects.Cast<NavigationNode>().FirstOrDefault(obj => obj.Url.Equals(projectSiteUrl)) == null)
                             {
                                 var navNode = new NavigationNodeCreationInformation
