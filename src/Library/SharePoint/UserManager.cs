@@ -38,8 +38,8 @@ namespace TestSyncLibrary.Library.SharePoint
                 List<UserRoleAssignment> roleAssignments = new List<UserRoleAssignment>();
                 foreach (string u in userList)
                 {
-                    // Every user gets Role.View; the role parameter is not read.
-                    roleAssignments.Add(new UserRoleAssignment { UserId = u, Role = Role.View });
+                    // Every user gets the role named by the role parameter, or Role.View if it is not recognised.
+                    roleAssignments.Add(new UserRoleAssignment { UserId = u, Role = Enum.TryParse(role, true, out Role parsedRole) ? parsedRole : Role.View });
                 }
                 // Called with the full list at once, so an empty userList still makes the sharing
                 // call.
