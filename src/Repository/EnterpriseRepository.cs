@@ -22,7 +22,7 @@ namespace TestSyncLibrary.Repository
                 StringBuilder query = new StringBuilder("select E.Id,E.Style,E.Status, P.Id as PerspectiveId, EW.EnterpriseId, EW.WordId,EW.WordPurpose from Enterprise E");
                 query.Append(" left join EnterpriseWord EW on E.Id=EW.EnterpriseId and EW.Status not like '%\":4,%' ");
                 query.Append(" left join EnterprisePerspective EP on EP.HostEnterpriseId=E.Id ");
-                query.Append(" left join Perspective P on P.Id=EP.PerspectiveId and P.Status not like '%4,%' ");
+                query.Append(" left join Perspective P on P.Id=EP.PerspectiveId and P.Status not like '%\":4,%' ");
                 query.Append(" where E.Status not like '%\":4,%' ");
                 if (isGetById && enterpriseId > 0)
                 {
@@ -40,7 +40,7 @@ namespace TestSyncLibrary.Repository
                         ef = enterprise;
                     }
                     // Avoid adding duplicate words
-                    if (!ef.Words.Any(obj => obj.WordId == word.WordId && obj.WordPurpose == word.WordPurpose))
+                    if (word != null && !ef.Words.Any(obj => obj.WordId == word.WordId && obj.WordPurpose == word.WordPurpose))
                     {
                         ef.Words.Add(word);
                     }
