@@ -44,7 +44,8 @@ namespace TestSyncLibrary.Repository
                     ent = EW;
                 }
                 ent.Word = W;
-                ent.Word.Id = ent.WordId;
+                if (ent.Word != null)
+                    ent.Word.Id = ent.WordId;
                 return ent;
             }, splitOn: "WordId").Distinct();
         }
