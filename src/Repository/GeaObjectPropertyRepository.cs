@@ -44,8 +44,11 @@ public class GeaObjectPropertyRepository : AbstractRepository<GeaObjectProperty,
                 propery = V;
             }
             // With the LEFT JOIN, a property without words still yields one row, and the word
-            // passed here may then be null or empty; it is added either way.
-            propery.Words.Add(VW);
+            // passed here may then be null or empty; only a joined word is added.
+            if (VW != null && VW.GeaObjectPropertyId == V.Id)
+            {
+                propery.Words.Add(VW);
+            }
             return propery;
         }, splitOn: "GEAObjectID");
 
@@ -72,7 +75,10 @@ public class GeaObjectPropertyRepository : AbstractRepository<GeaObjectProperty,
                 propertys.Add(V.Id, V);
                 propery = V;
             }
-            propery.Words.Add(VW);
+            if (VW != null && VW.GeaObjectPropertyId == V.Id)
+            {
+                propery.Words.Add(VW);
+            }
             return propery;
         }, splitOn: "GEAObjectID");
 
