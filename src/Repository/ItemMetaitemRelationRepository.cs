@@ -85,12 +85,14 @@ public class ItemMetaitemRelationRepository : AbstractRepository<ItemMetaitemRel
                 if (!lookup.TryGetValue(IMR.Id, out ItemMetaitemRelation itemMetaitemRelationEntry))
                 {
                     lookup.Add(IMR.Id, itemMetaitemRelationEntry = IMR);
+                    itemMetaitemRelationEntry.Item = I;
+                    itemMetaitemRelationEntry.MetaItem = MI;
                 }
-                itemMetaitemRelationEntry.Item = I;
-                itemMetaitemRelationEntry.Item.Words.Add(IW);
+                if (itemMetaitemRelationEntry.Item != null && !itemMetaitemRelationEntry.Item.Words.Any(w => w?.Id == IW?.Id))
+                    itemMetaitemRelationEntry.Item.Words.Add(IW);
 
-                itemMetaitemRelationEntry.MetaItem = MI;
-                itemMetaitemRelationEntry.MetaItem.Words.Add(MIW);
+                if (!itemMetaitemRelationEntry.MetaItem.Words.Any(w => w?.Id == MIW?.Id))
+                    itemMetaitemRelationEntry.MetaItem.Words.Add(MIW);
 
                 return itemMetaitemRelationEntry;
             }, splitOn: "Item,ItemId,MetaItem,MetaItemId").Distinct();
@@ -127,7 +129,7 @@ public class ItemMetaitemRelationRepository : AbstractRepository<ItemMetaitemRel
         queryBuilder.Append("select imrclone.* from ItemMetaitemRelation imr ");
         queryBuilder.Append(" LEFT JOIN MetaItem mi on mi.Id = imr.MetaItemId and mi.STATUS NOT LIKE '%\":4,%' ");
         queryBuilder.Append(" LEFT JOIN MetaItem miclone on miclone.ClonedMetaItemId = mi.Id and miclone.STATUS NOT LIKE '%\":4,%'");
-        queryBuilder.Append(" LEFT JOIN ItemMetaitemRelation imrclone on imrclone.MetaItemId = miclone.Id  and imrclone.STATUS NOT LIKE '%\":4,%' ");
+        queryBuilder.Append(" JOIN ItemMetaitemRelation imrclone on imrclone.MetaItemId = miclone.Id and imrclone.ItemId = imr.ItemId and imrclone.STATUS NOT LIKE '%\":4,%' ");
         queryBuilder.Append(" where imr.Status not like '%\":4,%'");
         queryBuilder.Append(string.Format(" AND imr.Id = {0}RId", ParameterPrefix));
         var queryParams = new DynamicParameters(new
