@@ -19,10 +19,10 @@ namespace TestSyncLibrary.Repository
             var query = new StringBuilder("SELECT * FROM ItemRelationProperty");
             // The id is concatenated into the SQL. The MId parameter that is added below is not
             // referenced by this query text.
-            query.Append(" WHERE MetaItemRelationPropertyId IN( SELECT Id FROM MetaItemRelationProperty WHERE Id = "+ MetaitemRelationId.ToString());
+            query.Append(" WHERE MetaItemRelationPropertyId IN( SELECT Id FROM MetaItemRelationProperty WHERE Id = "+ MetaitemRelationId.ToString() + ")");
             // Status is stored as text, and deleted records are excluded by the pattern '":4,' in
             // it. Every query in this repository repeats this filter.
-            query.Append(" AND Status not like '%\":4,%' ) ");
+            query.Append(" AND Status not like '%\":4,%' ");
             DynamicParameters dynamicParameters = new DynamicParameters();
             dynamicParameters.AddDynamicParams(new { MId = MetaitemRelationId });
             return _db.GetData<ItemRelationProperty>(query.ToString(),dynamicParameters);
@@ -41,14 +41,13 @@ namespace TestSyncLibrary.Repository
         {
             var query = new StringBuilder("SELECT IP.Id, IP.ItemRelationId, IP.MetaItemRelationPropertyId,IP.Status ");
             query.Append(" FROM ItemRelationProperty IP ");
-            // Here the deleted filter is the looser '4,' without the quote and colon, so it also
-            // matches any status text that contains "4," elsewhere.
-            query.Append(" Join ItemRelation IR on IP.ItemRelationId=IR.Id and IR.Status NOT LIKE '%4,%' ");
+            // Here the deleted filter is the same '":4,' pattern used by the other queries.
+            query.Append(" Join ItemRelation IR on IP.ItemRelationId=IR.Id and IR.Status NOT LIKE '%\":4,%' ");
             // Both ends of the relation must be items with a non-empty name. Relations that touch
             // unnamed items are dropped even when the property itself is live.
             query.Append(" JOIN Item I on I.Id = IR.FromItemId AND I.Name is not null and I.Name!='' ");
             query.Append(" JOIN Item I1 on I1.Id = IR.ToItemId AND I1.Name is not null and I1.Name!='' ");
-            query.Append($" WHERE IP.MetaItemRelationPropertyId = {ParameterPrefix}MId AND IP.Status NOT LIKE '%4,%' ");
+            query.Append($" WHERE IP.MetaItemRelationPropertyId = {ParameterPrefix}MId AND IP.Status NOT LIKE '%\":4,%' ");
             DynamicParameters dynamicParameters = new DynamicParameters();
             dynamicParameters.AddDynamicParams(new { MId = MetaitemRelationPropertyId });
             return _db.GetData<ItemRelationProperty>(query.ToString(), dynamicParameters);
@@ -153,10 +152,10 @@ namespace TestSyncLibrary.Repository
                 var queryIRP = new StringBuilder("SELECT * FROM ItemRelationProperty IRP");
                 queryIRP.Append(" INNER JOIN ItemRelationPropertyWord IRPW ON IRPW.ItemRelationPropertyId=IRP.Id AND IRPW.Status NOT LIKE '%\":4,%'");
                 queryIRP.Append(" WHERE IRP.ItemRelationId IN(");
-                // ObjectItemId is matched as text: ':' followed by the view id anywhere in the
-                // string. Because of the trailing '%', id 12 also matches a stored 123 or 1200.
+                // ObjectItemId is matched as text: ':' followed by the view id and then ',' or '}'
+                // in the string, so id 12 does not match a stored 123 or 1200.
                 // The IRPW condition sits inside the subquery and refers to the outer join row.
-                queryIRP.Append(" SELECT IR.Id FROM ItemRelation IR WHERE(IR.FromItemId=" + item.Id.ToString() + " OR IR.ToItemId=" + item.Id.ToString() + ") AND IR.Status NOT LIKE '%\":4,%' AND IRPW.ObjectItemId LIKE '%:" + viewItemId.ToString() + "%' )");
+                queryIRP.Append(" SELECT IR.Id FROM ItemRelation IR WHERE(IR.FromItemId=" + item.Id.ToString() + " OR IR.ToItemId=" + item.Id.ToString() + ") AND IR.Status NOT LIKE '%\":4,%' AND (IRPW.ObjectItemId LIKE '%:" + viewItemId.ToString() + ",%' OR IRPW.ObjectItemId LIKE '%:" + viewItemId.ToString() + "}%') )");
                 var list = _db.GetWordData<ItemRelationProperty>(queryIRP.ToString()).ToList();
                 if (list != null && list.Count > 0)
                 {
@@ -191,9 +190,9 @@ namespace TestSyncLibrary.Repository
                 }
                 query = new StringBuilder("SELECT * FROM ITEM");
                 // If every word has an empty ObjectItemId, itemIDs stays empty and this query
-                // becomes "IN ()".
+                // is not sent.
                 query.Append(" WHERE ID IN (" + string.Join(",", itemIDs) + ")");
-                items = _db.GetWordData<Item>(query.ToString());
+                items = itemIDs.Count > 0 ? _db.GetWordData<Item>(query.ToString()) : items;
             }
             return items;
         }
@@ -222,7 +221,7 @@ namespace TestSyncLibrary.Repository
                 }
                 query = new StringBuilder("SELECT * FROM ITEM");
                 query.Append(" WHERE ID IN (" + string.Join(",", itemIDs) + ")");
-                items = _db.GetWordData<Item>(query.ToString());
+                items = itemIDs.Count > 0 ? _db.GetWordData<Item>(query.ToString()) : items;
             }
             return items;
         }
