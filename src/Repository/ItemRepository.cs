@@ -439,6 +439,8 @@ namespace TestSyncLibrary.Repository
                         {
                             lookup.Add(i.Id, itemEntry = i);
                         }
+                        if (w == null)
+                            return itemEntry;
                         // The copy ignores case. Oracle returns unquoted column names in upper
                         // case, so the key is looked up as HOSTENTERPRISEID.
                         var dynamicObject = new Dictionary<string, object>((IDictionary<string, object>)w, StringComparer.OrdinalIgnoreCase);
@@ -887,8 +889,7 @@ namespace TestSyncLibrary.Repository
 
         /// <summary>
         /// Returns the source items of every relation whose MetaItemRelation goes from
-        /// fromMetaItemId to toMetaItemId. The parameter names are written with a fixed @ prefix
-        /// rather than ParameterPrefix.
+        /// fromMetaItemId to toMetaItemId. The parameter names are written with ParameterPrefix.
         /// </summary>
         public IEnumerable<Item> GetItemsByMetaItemRelations(int fromMetaItemId, int toMetaItemId)
         {
@@ -900,7 +901,7 @@ namespace TestSyncLibrary.Repository
             query.Append(" LEFT JOIN  MetaItem MI on I.MetaItemId=MI.Id ");
             query.Append(" LEFT JOIN  MetaItemWord MIW on MI.Id=MIW.MetaItemId and MIW.WordPurpose=1 and MIW.Status not like '%\":4,%' ");
             query.Append(" LEFT JOIN ItemRelation IR ON IR.FromItemId = I.Id ");
-            query.Append(" WHERE MetaItemRelationId IN (SELECT ID FROM MetaItemRelation WHERE  FromMetaItemId = @FromMetaItemId AND ToMetaItemId = @ToMetaItemId) ");
+            query.Append($" WHERE MetaItemRelationId IN (SELECT ID FROM MetaItemRelation WHERE  FromMetaItemId = {ParameterPrefix}FromMetaItemId AND ToMetaItemId = {ParameterPrefix}ToMetaItemId) ");
 
             var lookup = new Dictionary<int, Item>();
             return dbCon.Connection.Query<Item, ItemWord, Item>(query.ToString(),
