@@ -101,9 +101,8 @@ namespace TestSyncLibrary.Repository
                 if (!lookup.TryGetValue(IW.Id, out var iw))
                     lookup.Add(IW.Id, iw = IW);
                 iw.Word = W;
-                // Copies the link's WordId onto the Word; if the left join found no word, Word can
-                // be null and this assignment throws.
-                if (iw.WordId != null)
+                // Copies the link's WordId onto the Word, when the left join found one.
+                if (iw.WordId != null && iw.Word != null)
                 {
                     // Required because the Id column is aliased WordId, so Word.Id is not filled
                     // by the mapping.

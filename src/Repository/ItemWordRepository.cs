@@ -25,7 +25,7 @@ namespace TestSyncLibrary.Repository
 
         public IEnumerable<ItemWord> GetWordByItemIdFilterDeleted(int itemId)
         {
-            StringBuilder query = new StringBuilder("SELECT * FROM ItemWord WHERE ItemId = " + itemId + " AND (Status NOT LIKE '%:4,%' OR Status NOT LIKE '%:2,%') ");
+            StringBuilder query = new StringBuilder("SELECT * FROM ItemWord WHERE ItemId = " + itemId + " AND Status NOT LIKE '%:4,%' ");
             return _db.GetWordData<ItemWord>(query.ToString());
         }
 
@@ -116,7 +116,7 @@ namespace TestSyncLibrary.Repository
                         lookup.Add(IW.Id, ITOD = IW);
                     }
                     ITOD.Word = W;
-                    ITOD.Word.Id = ITOD.WordId;
+                    if (ITOD.Word != null) ITOD.Word.Id = ITOD.WordId;
                     return ITOD;
                 }
                 , splitOn: "WordId"
