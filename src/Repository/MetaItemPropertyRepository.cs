@@ -78,6 +78,10 @@ public class MetaItemPropertyRepository : AbstractRepository<MetaItemProperty, i
     {
         if (dbCon != null)
         {
+            if (metaItemIds.Count == 0)
+            {
+                return new List<MetaItemProperty>();
+            }
             StringBuilder queryBuilder = GetQuery();
             queryBuilder.Append(" WHERE MP.STATUS NOT LIKE '%\":4,%' ");
             string conditionIds = string.Join(",", metaItemIds.Select(n => n.ToString()).ToArray());
@@ -91,7 +95,10 @@ public class MetaItemPropertyRepository : AbstractRepository<MetaItemProperty, i
                       {
                           lookup.Add(MP.Id, metaItemPropertyEntry = MP);
                       }
-                      metaItemPropertyEntry.Words.Add(MPW);
+                      if (MPW != null && ((MPW.WordId != null && MPW.WordId > 0) || !string.IsNullOrEmpty(MPW.ObjectItemId)))
+                      {
+                          metaItemPropertyEntry.Words.Add(MPW);
+                      }
                       return metaItemPropertyEntry;
                   },
                   splitOn: "MetaItemPropertyId").Distinct();
