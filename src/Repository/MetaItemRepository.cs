@@ -45,8 +45,8 @@ namespace TestSyncLibrary.Repository
                 query.Append("left join Item I on I.MetaItemId = MI.Id and I.Status not like '%\":4,%' ");
                 // The WHERE clause is built from the flags. First-level adds the ParentId = 0
                 // test. The id list then either extends that clause with "and" or opens its own
-                // clause. A null list with first-level off opens a clause with only the status and
-                // enterprise tests.
+                // clause. When no ids are used and first-level is off, a clause opens with only the
+                // status and enterprise tests.
                 if (bFirstLevelChild)
                 {
                     // The enterprise test is added only for enterpriseId > 0. EId is always
@@ -68,7 +68,7 @@ namespace TestSyncLibrary.Repository
                     query.Append($"MI.Id in {ParameterPrefix}ids");
                     metaItemIds = lstMetaItemId.ToArray();
                 }
-                else if (lstMetaItemId == null && !bFirstLevelChild)
+                else if (!bFirstLevelChild)
                 {
                     query.Append($"where MI.Status not like '%\":4,%' {(enterpriseId > 0 ? $" and EP.HostEnterpriseId={ParameterPrefix}EId " : "")}");
                 }
@@ -139,7 +139,7 @@ namespace TestSyncLibrary.Repository
                     query.Append($"MI.Id in {ParameterPrefix}ids");
                     metaItemIds = lstMetaItemId.ToArray();
                 }
-                else if (lstMetaItemId == null && !bFirstLevelChild)
+                else if (!bFirstLevelChild)
                 {
                     query.Append($"where MI.Status not like '%\":4,%' {(enterpriseId > 0 ? $" and EP.HostEnterpriseId={ParameterPrefix}EId " : "")}");
                 }
@@ -349,7 +349,7 @@ namespace TestSyncLibrary.Repository
             // acts as a LIKE wildcard.
             query.Append("WHERE " + (isSql ? "SW.Value" : "lower(SW.Value)") + " like '" + metaItemValue.ToLower().Replace("'", "''") + "' AND SW.SemanticWordId IS NULL ");
             query.Append("AND " + (isSql ? "W.Value" : "lower(W.Value)") + " like '" + wordValue.ToLower().Replace("'", "''") + "'");
-            return _db.GetWordData<MetaItem>(query.ToString()).FirstOrDefault().Id;
+            return _db.GetWordData<MetaItem>(query.ToString()).FirstOrDefault()?.Id ?? 0;
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace TestSyncLibrary.Repository
 
             dbArgs.Add("@Id", cloneMetaItemId);
             var metaItem = _db.GetData<MetaItem>(query.ToString(), dbArgs).FirstOrDefault();
-            return metaItem.ClonedMetaItemId ?? metaItem.Id;
+            return metaItem == null ? cloneMetaItemId : metaItem.ClonedMetaItemId ?? metaItem.Id;
         }
 
         /// <summary>
