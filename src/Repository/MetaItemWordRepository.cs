@@ -71,7 +71,8 @@ namespace TestSyncLibrary.Repository
                 IWDto.Word = W;
                 // The Word's Id comes from the split column, which is bound to
                 // MetaItemWord.WordId, so it is copied across here.
-                IWDto.Word.Id = IWDto.WordId;
+                if (IWDto.Word != null)
+                    IWDto.Word.Id = IWDto.WordId;
                 return IWDto;
             }, splitOn: "WordId").Distinct();
         }
@@ -101,7 +102,8 @@ namespace TestSyncLibrary.Repository
                     IWDto = IW;
                 }
                 IWDto.Word = W;
-                IWDto.Word.Id = IWDto.WordId;
+                if (IWDto.Word != null)
+                    IWDto.Word.Id = IWDto.WordId;
                 return IWDto;
             }, splitOn: "WordId").Distinct();
         }
