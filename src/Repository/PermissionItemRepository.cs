@@ -119,8 +119,12 @@ namespace TestSyncLibrary.Repository
             {
                 var query = PrepareItemRelationBaseQuery();
                 query.Append(" AND IR.EmployeeItemId = " + employeeItemId);
-                // An empty metaItemIds list yields "IN ()", which is invalid SQL. The ids are
-                // inlined, which works because they are ints.
+                // An empty metaItemIds list would yield "IN ()", which is invalid SQL, so it
+                // returns no links. The ids are inlined, which works because they are ints.
+                if (metaItemIds.Count == 0)
+                {
+                    return new List<PermissionItem>();
+                }
                 query.Append(" AND FI.MetaItemId IN (" + string.Join(",", metaItemIds) + ")");
 
                 Dictionary<int, PermissionItem> lookup = new Dictionary<int, PermissionItem>();
