@@ -172,7 +172,7 @@ namespace TestSyncLibrary.Repository
                 }
                 // The enterprise part is read case-insensitively because providers may return the
                 // column name in different case; a null host id converts to 0 and is skipped.
-                int hostIds = Convert.ToInt32(((IDictionary<string, object>)new Dictionary<string, object>((IDictionary<string, object>)EP, StringComparer.OrdinalIgnoreCase))["HOSTENTERPRISEID"]);
+                int hostIds = (object)EP == null ? 0 : Convert.ToInt32(((IDictionary<string, object>)new Dictionary<string, object>((IDictionary<string, object>)EP, StringComparer.OrdinalIgnoreCase))["HOSTENTERPRISEID"]);
                 if (hostIds > 0 && !p.Enterprises.Contains(hostIds))
                 {
                     p.Enterprises.Add(hostIds);
