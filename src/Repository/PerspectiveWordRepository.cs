@@ -46,7 +46,8 @@ namespace TestSyncLibrary.Repository
                 p.Word = W;
                 // The Word id is set from the link row because W.Id is aliased to WordId as the
                 // split column; a word missing from the join may leave Word null.
-                p.Word.Id = p.WordId;
+                if (p.Word != null)
+                    p.Word.Id = p.WordId;
                 return p;
             }, splitOn: "WordId").Distinct();
         }
