@@ -37,7 +37,10 @@ namespace TestSyncLibrary.Repository
                     {
                         lookup.Add(V.Id, query = V);
                     }
-                    query.Words.Add(VW);
+                    if (VW != null)
+                    {
+                        query.Words.Add(VW);
+                    }
                     return query;
                 }, splitOn: "ViewId").Distinct().FirstOrDefault();
             }
@@ -65,7 +68,10 @@ namespace TestSyncLibrary.Repository
                     {
                         lookup.Add(V.Id, query = V);
                     }
-                    query.Words.Add(VW);
+                    if (VW != null)
+                    {
+                        query.Words.Add(VW);
+                    }
                     return query;
                 }, splitOn: "ViewId").Distinct().ToList();
             }
@@ -81,7 +87,7 @@ namespace TestSyncLibrary.Repository
                 if (EnterpriseId > 0) { eq.Append(" and V.EnterpriseId = " + EnterpriseId); }
                 if (viewTypeIds != null)
                 {
-                    eq.Append(" and V.TypeId In (" + String.Join(",", viewTypeIds.Select(n => n.ToString()).ToArray()) + ") ");
+                    eq.Append(viewTypeIds.Count == 0 ? " and 1=0 " : " and V.TypeId In (" + String.Join(",", viewTypeIds.Select(n => n.ToString()).ToArray()) + ") ");
                 }
 
                 Dictionary<int, ICView> lookup = new Dictionary<int, ICView>();
@@ -144,7 +150,7 @@ namespace TestSyncLibrary.Repository
                 if (viewIds != null)
                 {
                     var idsString = String.Join(",", viewIds.Select(n => n.ToString()).ToArray());
-                    eq.Append(" AND V.Id IN (" + idsString + ")");
+                    eq.Append(viewIds.Count == 0 ? " AND 1=0 " : " AND V.Id IN (" + idsString + ")");
                 }
                 if (fetchAutoCreatedViews) eq.Append(" AND IsAutoCreated = 1 ");
 
@@ -160,7 +166,10 @@ namespace TestSyncLibrary.Repository
                         lookup.Add(V.Id, query = V);
                     }
 
-                    query.Words.Add(VW);
+                    if (VW != null)
+                    {
+                        query.Words.Add(VW);
+                    }
                     return query;
                 }, transaction: dbCon.Transaction, splitOn: "ViewId").Distinct();
             }
@@ -242,7 +251,10 @@ namespace TestSyncLibrary.Repository
                     {
                         lookup.Add(V.Id, query = V);
                     }
-                    query.Words.Add(VW);
+                    if (VW != null)
+                    {
+                        query.Words.Add(VW);
+                    }
                     return query;
                 }, splitOn: "ViewId").Distinct().ToList();
         }
