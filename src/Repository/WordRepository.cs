@@ -54,7 +54,6 @@ namespace TestSyncLibrary.Repository
         public IEnumerable<Word> GetWordByValueAndSemanticId(string wordValue, int semanticWordId)
         {
             StringBuilder wordsStrSQL = new StringBuilder("select Id,Value,SemanticWordId,ExportId,LanguageCulture from word ");
-            wordValue = wordValue.Replace("'", "''");
             wordsStrSQL.Append(String.Format("where " + (isSql ? "Value" : "lower(Value)") + " like {0}Value", ParameterPrefix));
             wordsStrSQL.Append(String.Format(" and SemanticWordId is not null and SemanticWordId = {0}SemanticWordId", ParameterPrefix));
 
@@ -67,7 +66,6 @@ namespace TestSyncLibrary.Repository
         public IEnumerable<Word> GetWordByValue(string wordValue)
         {
             StringBuilder wordsStrSQL = new StringBuilder("select Id,Value,SemanticWordId,ExportId,LanguageCulture from word ");
-            wordValue = wordValue.Replace("'", "''");
             wordsStrSQL.Append(String.Format("where " + (isSql ? "Value" : "lower(Value)") + " like {0}Value", ParameterPrefix));
 
             DynamicParameters queryParameters = new DynamicParameters();
@@ -78,7 +76,6 @@ namespace TestSyncLibrary.Repository
         public Word GetSymanticWordByValue(string wordValue)
         {
             StringBuilder wordsStrSQL = new StringBuilder("select Id,Value,SemanticWordId,ExportId,LanguageCulture from word ");
-            wordValue = wordValue.Replace("'", "''");
             wordsStrSQL.Append(String.Format("where SemanticWordId IS NULL and " + (isSql ? "Value" : "lower(Value)") + " like {0}Value", ParameterPrefix));
 
             DynamicParameters queryParameters = new DynamicParameters();
