@@ -123,9 +123,9 @@ namespace TestSyncLibrary.Repository
         {
             // Reloads the table on every generic enumeration, so each foreach sees current data.
             GetAll();
-            foreach (var foo in Entities)
+            foreach (var entity in Entities)
             {
-                yield return foo;
+                yield return entity;
             }
         }
 

@@ -183,9 +183,9 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 }
 
                 //Independet Links
-                var dintLinkList = dbDiagram.links.Where(p => (p.info == null || p.info.type != "relation")).ToList();
+                var independentLinks = dbDiagram.links.Where(p => (p.info == null || p.info.type != "relation")).ToList();
 
-                foreach (var dbLink in dintLinkList)
+                foreach (var dbLink in independentLinks)
                 {
                     if (currentNodeList.Any(c => c.key == dbLink.from) && currentNodeList.Any(c => c.key == dbLink.to))
                     {

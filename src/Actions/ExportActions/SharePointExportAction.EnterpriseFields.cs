@@ -172,13 +172,13 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                             foreach (var metaProperty in _itemMetaitemRelationPropertyRepository.GetPropertiesByRelationId(rel.Id).ToList())
                             {
-                                ItemMetaitemRelationPropWord w_od = metaProperty.Words.FirstOrDefault(obj => obj.WordPurpose == 4);
+                                ItemMetaitemRelationPropWord defaultValueWord = metaProperty.Words.FirstOrDefault(obj => obj.WordPurpose == 4);
                                 if (metaProperty != null)
                                 {
                                     //Check FieldType Word
                                     if (string.Compare(metaProperty.Name, "FieldType", true) == 0 && GetObjectPropertyValueTypes().Contains(metaProperty.ValueType))
                                     {
-                                        IList<ObjectItemDto> objectItem = GetDeserializedObjectItems(w_od.ObjectItemId);
+                                        IList<ObjectItemDto> objectItem = GetDeserializedObjectItems(defaultValueWord.ObjectItemId);
                                         if (objectItem != null && objectItem.Count > 0)
                                         {
                                             var item1 = _itemRepository.GetById(objectItem[0].Id);
@@ -189,13 +189,13 @@ namespace TestSyncLibrary.Actions.ExportActions
                                         }
                                     }
                                     //Check FieldName Word
-                                    else if (string.Compare(metaProperty.Name, "FieldName", true) == 0 && (w_od.WordId != null && w_od.WordId.Value > 0))
+                                    else if (string.Compare(metaProperty.Name, "FieldName", true) == 0 && (defaultValueWord.WordId != null && defaultValueWord.WordId.Value > 0))
                                     {
-                                        fieldDto.FieldName = _wordRepository.GetById(w_od.WordId.Value).Value;
+                                        fieldDto.FieldName = _wordRepository.GetById(defaultValueWord.WordId.Value).Value;
                                     }
                                     else if (string.Compare(metaProperty.Name, "UseMetaItemName", true) == 0 && GetObjectPropertyValueTypes().Contains(metaProperty.ValueType))
                                     {
-                                        IList<ObjectItemDto> objectItem = GetDeserializedObjectItems(w_od.ObjectItemId);
+                                        IList<ObjectItemDto> objectItem = GetDeserializedObjectItems(defaultValueWord.ObjectItemId);
                                         if (objectItem != null && objectItem.Count > 0)
                                         {
                                             var item1 = _itemRepository.GetById(objectItem[0].Id);

@@ -304,8 +304,8 @@ namespace TestSyncLibrary.Actions.ItemActions
             // parent always gets the plain link at the end.
             if (service.ParentId.HasValue)
             {
-                Item relatedligible = _itemRepository.GetById((int)service.ParentId);
-                MetaItem relatedligibleMetaItem = _metaItemRepository.GetById(relatedligible.MetaItemId);
+                Item serviceParentItem = _itemRepository.GetById((int)service.ParentId);
+                MetaItem serviceParentMetaItem = _metaItemRepository.GetById(serviceParentItem.MetaItemId);
                 string relatedServiceMetaItemFriendlyName = service.Name;
                 if (ParentId != null && ParentId > 0)
                 {
@@ -354,7 +354,7 @@ namespace TestSyncLibrary.Actions.ItemActions
 
                 // Here the candidate links belong to the service's parent item, not to the
                 // service. Each new link points at that link's Id, not at its ParentItemServiceId.
-                if (relatedligibleMetaItem.Id == webMethodGroupTypeMetaItemId)
+                if (serviceParentMetaItem.Id == webMethodGroupTypeMetaItemId)
                 {
                     var serviceRelationList = _itemServiceRelationRepository.GetItemServiceRelationsByServiceId((int)service.ParentId);
                     if (serviceRelationList != null && serviceRelationList.Count() > 0)

@@ -444,14 +444,14 @@ namespace TestSyncLibrary.Actions.TaskActions
                                             // that name under the meta item that the PageUrl
                                             // property points to, and it is stored as an object
                                             // reference of the form {"Id":n}.
-                                            var checkdocomponent = _itemRepository.GetItemByNameAndMetaItemId(pageUrl, pageUrlProperty.MetaItemProperty.ValueMetaItemId.Value).FirstOrDefault();
-                                            if (checkdocomponent != null)
+                                            var pageComponentItem = _itemRepository.GetItemByNameAndMetaItemId(pageUrl, pageUrlProperty.MetaItemProperty.ValueMetaItemId.Value).FirstOrDefault();
+                                            if (pageComponentItem != null)
                                             {
-                                                var itemazz = "{\"Id\":" + checkdocomponent.Id + "}";
+                                                var pageComponentJson = "{\"Id\":" + pageComponentItem.Id + "}";
                                                 var updatePageUrlProperty = itemPropertyAction.Put(new ItemPropertyPutRequest
                                                 {
                                                     Id = pageUrlProperty.Id,
-                                                    ObjectItems = itemazz,
+                                                    ObjectItems = pageComponentJson,
                                                     ItemId = taskId,
                                                     MetaItemPropertyId = pageUrlProperty.MetaItemPropertyId
                                                 });

@@ -1126,8 +1126,8 @@ namespace TestSyncLibrary.Actions.UserActions
                 for (int i = 0; i < wordIds.Count; i += recordCount)
                 {
                     wordvalIds = wordIds.Skip(i).Take(recordCount).ToList();
-                    var codotails = _wordRepository.GetAllWords(wordvalIds);
-                    words.AddRange(codotails);
+                    var batchWords = _wordRepository.GetAllWords(wordvalIds);
+                    words.AddRange(batchWords);
                 }
                 return words.Any(obj => obj.Value.ToLower().Equals(itemName.ToLower()));
 

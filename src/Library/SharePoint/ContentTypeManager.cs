@@ -718,14 +718,14 @@ namespace TestSyncLibrary.Library.SharePoint
                                 // ShowDocumentOnLibrary is false.
                                 if (ct2.Name != "Folder" && ct2.Name != "Map" && ct2.Name != "Zaak workflow")
                                 {
-                                    bool skipToAdd = true;
+                                    bool addToOrder = true;
 
                                     if (!showDocument && ct2.Name == "Document")
                                     {
-                                        skipToAdd = false;
+                                        addToOrder = false;
                                     }
 
-                                    if (skipToAdd == true)
+                                    if (addToOrder == true)
                                     {
                                         // The new order keeps only the type just added plus types
                                         // that were already in the unique order, sorted by name.
