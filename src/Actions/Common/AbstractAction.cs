@@ -151,10 +151,10 @@ namespace TestSyncLibrary.Actions.Common
         public string RemoveAndGetEntityStatusJson(string existingStatus)
         {
             List<StatusDto> statusDtos = GetDtoObject<List<StatusDto>>(existingStatus);
-            StatusDto statusTranslation = statusDtos.Where(s => s.Status.Equals(4)).FirstOrDefault();
-            if (statusTranslation != null)
+            StatusDto deletedStatus = statusDtos.Where(s => s.Status.Equals(4)).FirstOrDefault();
+            if (deletedStatus != null)
             {
-                statusDtos.Remove(statusTranslation);
+                statusDtos.Remove(deletedStatus);
             }
             return GetJsonString(statusDtos);
         }

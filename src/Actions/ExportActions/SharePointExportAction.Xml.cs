@@ -390,11 +390,11 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     {
                                         itemList = new XElement(GetItemPropertyValue(dtoSubItem, "Name"));
                                     }
-                                    var itemRelationList = _itemMetaitemRelationRepository.GetRelationsByItemId(dtoSubItem.Id).FirstOrDefault();
-                                    if (itemRelationList != null)
+                                    var itemMetaitemRelation = _itemMetaitemRelationRepository.GetRelationsByItemId(dtoSubItem.Id).FirstOrDefault();
+                                    if (itemMetaitemRelation != null)
                                     {
                                         var itemList2 = new List<ItemDto>();
-                                        var relatedMetaItem = itemRelationList.MetaItem;
+                                        var relatedMetaItem = itemMetaitemRelation.MetaItem;
                                         foreach (var objectItem in itemList2)
                                         {
                                             var dtoAppItem = _itemRepository.GetById(objectItem.Id);
@@ -405,11 +405,11 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                 if (!string.IsNullOrEmpty(userListName))
                                                 {
                                                     userList = new XElement(GetItemPropertyValue(dtoSubItem, "Name"));
-                                                    CreateXMLFromDTORelation(dtoSubItem, relatedMetaItem, objectItem, item, userList, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemRelationList, serviceItem, applicationExportLog, currentItemExportLog);
+                                                    CreateXMLFromDTORelation(dtoSubItem, relatedMetaItem, objectItem, item, userList, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemMetaitemRelation, serviceItem, applicationExportLog, currentItemExportLog);
                                                 }
                                                 else
                                                 {
-                                                    CreateXMLFromDTORelation(dtoSubItem, relatedMetaItem, objectItem, item, xmlElement, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemRelationList, serviceItem, applicationExportLog, currentItemExportLog);
+                                                    CreateXMLFromDTORelation(dtoSubItem, relatedMetaItem, objectItem, item, xmlElement, relatedItem, responseData, responseData2, parentResponseData, siteItemExport, applicationItem, itemMetaitemRelation, serviceItem, applicationExportLog, currentItemExportLog);
                                                 }
                                                 if (itemList != null)
                                                 {

@@ -268,8 +268,8 @@ public partial class ItemAction : AbstractAction
                 { 
                     var organizationMetaItemId = syncRelation.FromMetaItemId == actualMetaItemId ? syncRelation.ToMetaItemId : syncRelation.FromMetaItemId;
 
-                    var organizationItems = _itemRepository.GetItemByNameAndMetaItemId(currentItem.Name, organizationMetaItemId).FirstOrDefault();
-                    if (organizationItems != null)
+                    var organizationItem = _itemRepository.GetItemByNameAndMetaItemId(currentItem.Name, organizationMetaItemId).FirstOrDefault();
+                    if (organizationItem != null)
                     {
                         var actualRequestMetaItemId = _metaItemRepository.GetActualMetaItemIdFromCloneMetaItemId(request.Id);
                         var permissionMetaItem = _permissionMetaItemRepository.GetByMetaItemId(actualRequestMetaItemId);
@@ -277,11 +277,11 @@ public partial class ItemAction : AbstractAction
                         {
                             var permissionMetaItemIds = permissionMetaItem.Select(obj => obj.ItemId).ToList();
                             var applicationRoleMetaItemId = permissionMetaItem.FirstOrDefault().Item.MetaItemId;
-                            var relation = _itemRelationRepository.GetItemRelationsByFromAndToMetaItemIds([organizationItems.Id], [applicationRoleMetaItemId]).ToList();
+                            var relation = _itemRelationRepository.GetItemRelationsByFromAndToMetaItemIds([organizationItem.Id], [applicationRoleMetaItemId]).ToList();
                             var isUserHavePermissionOnThisRequestMetaItem = false;
                             foreach (var rl in relation)
                             {
-                                var itemId = rl.FromItemId == organizationItems.Id ? rl.ToItemId : rl.FromItemId;
+                                var itemId = rl.FromItemId == organizationItem.Id ? rl.ToItemId : rl.FromItemId;
                                 if (permissionMetaItemIds.Contains(itemId))
                                 {
                                     isUserHavePermissionOnThisRequestMetaItem = true;

@@ -126,15 +126,15 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                         };
                     }
 
-                    var isPresentOffice365OnlineCloud = itemProperties
+                    var office365CloudProperty = itemProperties
                         .Where(p => p.Name.ToLower().Equals("office365 cloud"))
                         .FirstOrDefault();
 
-                    if (isPresentOffice365OnlineCloud != null)
+                    if (office365CloudProperty != null)
                     {
                         bool isOfficeOnlineCloud = false;
                         // A value that does not parse leaves the flag false.
-                        bool.TryParse(isPresentOffice365OnlineCloud.PropertyValueWord, out isOfficeOnlineCloud);
+                        bool.TryParse(office365CloudProperty.PropertyValueWord, out isOfficeOnlineCloud);
                         exportDto.IsOnlineEnvironment = isOfficeOnlineCloud;
                     }
                 }
