@@ -485,7 +485,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
         /// "pool" schema entry of the template. First throws if the template has no entry with that
         /// key.
         /// </summary>
-        private List<ExpandoObject> GetNodes3(template nodeTemplate, int startPoint, int activity, int pool, int lane, int bpmn)
+        private List<ExpandoObject> GetNodes_ByPoolSchema(template nodeTemplate, int startPoint, int activity, int pool, int lane, int bpmn)
         {
             List<ItemRelation> bpmnActivityTaskRelations = GetLaneRelations(
                 (startPoint), bpmn, activity);

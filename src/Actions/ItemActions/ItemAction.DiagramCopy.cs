@@ -388,7 +388,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                 // never equal a new id. The second pass then maps the original ids taken from
                 // node.info.id, and the link pass runs last on relation ids.
                 CopyDiagramNodes(ref diagram, itemDictionary);
-                CopyDiagramNodes2(ref diagram, itemDictionary);
+                RepointDiagramNodesToCopies(ref diagram, itemDictionary);
                 CopyDiagramLinks(ref diagram, itemRelationDictionary);
 
                 var expnodes = diagram.nodes.Select(x => x.GetExpando());
@@ -500,7 +500,7 @@ namespace TestSyncLibrary.Actions.ItemActions
         /// therefore uses node.info.id, which still holds the source item id. Example: with info.id
         /// 12 and 12→40, the key "-12" becomes "40" and info.id becomes 40.
         /// </summary>
-        private void CopyDiagramNodes2(ref diagram diagram, Dictionary<int, int> itemDictionary)
+        private void RepointDiagramNodesToCopies(ref diagram diagram, Dictionary<int, int> itemDictionary)
         {
             try
             {

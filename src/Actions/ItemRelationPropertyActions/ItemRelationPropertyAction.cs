@@ -117,7 +117,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
         public IList<ItemRelationPropertyDto> GetListOfItemRelationProperties(IList<ItemRelationProperty> repoRelationProperties)
         {
             var ItemProperties = new List<ItemRelationPropertyDto>();        
-            return MapItemRelationProperties1(repoRelationProperties.ToList());
+            return MapAndDeduplicateItemRelationProperties(repoRelationProperties.ToList());
         }
 
         public ItemRelationPropertyResponse Get(ItemRelationPropertyByMetaItemPropertyIdRequest request)
@@ -312,7 +312,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                     // are removed again afterwards.
                     IList<ItemRelationProperty> repoItemProperties = _irPropertyRepository.GetItemPropertiesListByMetaItemId(request.MetaItemId).Where(e => !GetDtoListObject<StatusDto>(e.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted))).ToList();
                     IList<ItemRelationPropertyDto> ItemProperties = new List<ItemRelationPropertyDto>();
-                    ItemProperties = MapItemRelationProperties1(repoItemProperties);
+                    ItemProperties = MapAndDeduplicateItemRelationProperties(repoItemProperties);
                     _response.ItemRelationProperties = ItemProperties.Where(w => w.Id > 0).ToList();
                     _response.StatusCode = "200";
                     return _response;
@@ -596,7 +596,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
             return _itemRepository.Exists(predicate);
         }
 
-        private IList<ItemRelationPropertyDto> MapItemRelationProperties1(IList<ItemRelationProperty> repoItemProperties)
+        private IList<ItemRelationPropertyDto> MapAndDeduplicateItemRelationProperties(IList<ItemRelationProperty> repoItemProperties)
         {
             IList<ItemRelationPropertyDto> itemProperties = new List<ItemRelationPropertyDto>();
             try
@@ -615,15 +615,15 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                 // De-duplicates by definition and keeps the last row of each group. Meta-based
                 // rows come first and item-metaitem rows follow them, so the input order is not
                 // preserved across the two kinds.
-                var responseProperty1 = itemProperties.Where(i => i.MetaItemRelationPropertyId != null).GroupBy(obj => obj.MetaItemRelationPropertyId).Select(grp => grp.LastOrDefault()).ToList();
-                if (responseProperty1 != null && responseProperty1.Count > 0)
+                var metaRelationProperties = itemProperties.Where(i => i.MetaItemRelationPropertyId != null).GroupBy(obj => obj.MetaItemRelationPropertyId).Select(grp => grp.LastOrDefault()).ToList();
+                if (metaRelationProperties != null && metaRelationProperties.Count > 0)
                 {
-                    responseEntities.AddRange(responseProperty1);
+                    responseEntities.AddRange(metaRelationProperties);
                 }
-                var responseProperty2 = itemProperties.Where(i => i.ItemMetaItemRelationPropertyId != null).GroupBy(obj => obj.ItemMetaItemRelationPropertyId).Select(grp => grp.LastOrDefault()).ToList();
-                if (responseProperty2 != null && responseProperty2.Count > 0)
+                var itemMetaitemRelationProperties = itemProperties.Where(i => i.ItemMetaItemRelationPropertyId != null).GroupBy(obj => obj.ItemMetaItemRelationPropertyId).Select(grp => grp.LastOrDefault()).ToList();
+                if (itemMetaitemRelationProperties != null && itemMetaitemRelationProperties.Count > 0)
                 {
-                    responseEntities.AddRange(responseProperty2);
+                    responseEntities.AddRange(itemMetaitemRelationProperties);
                 }
                 return responseEntities;
             }
@@ -653,10 +653,10 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                     // Keeps one row per item-metaitem relation property, the last one in input
                     // order. Rows that point only at a meta relation property are dropped in this
                     // mode.
-                    var responseProperty2 = itemProperties.Where(i => i.ItemMetaItemRelationPropertyId != null).GroupBy(obj => obj.ItemMetaItemRelationPropertyId).Select(grp => grp.LastOrDefault()).ToList();
-                    if (responseProperty2 != null && responseProperty2.Count > 0)
+                    var itemMetaitemRelationProperties = itemProperties.Where(i => i.ItemMetaItemRelationPropertyId != null).GroupBy(obj => obj.ItemMetaItemRelationPropertyId).Select(grp => grp.LastOrDefault()).ToList();
+                    if (itemMetaitemRelationProperties != null && itemMetaitemRelationProperties.Count > 0)
                     {
-                        responseEntities.AddRange(responseProperty2);
+                        responseEntities.AddRange(itemMetaitemRelationProperties);
                     }
                     return responseEntities;
                 }

@@ -73,7 +73,7 @@ namespace TestSyncLibrary.Actions.TaskActions
             var response = new TaskListResponse();
             try
             {
-                response.Tasks = GetTasks2(request.OrgId);
+                response.Tasks = GetTasksMappedInBulk(request.OrgId);
                 response.StatusCode = "200";
             }
             catch (Exception ex)
@@ -182,7 +182,7 @@ namespace TestSyncLibrary.Actions.TaskActions
                 var taskItems = _itemRepository.GetItemsByItemIds(taskIds).ToList();
                 if (taskItems.Count > 0)
                 {
-                    tasks = MapTasks2(taskItems);
+                    tasks = MapTasksInBulk(taskItems);
                     foreach (var task in tasks)
                     {
                         task.RoleName = "Favorite";
@@ -1340,7 +1340,7 @@ namespace TestSyncLibrary.Actions.TaskActions
                 List<TaskDto> currentTasks = new List<TaskDto>();
                 if (repoTasks.Count > 0)
                 {
-                    currentTasks = MapTasks2(repoTasks);
+                    currentTasks = MapTasksInBulk(repoTasks);
                 }
                 foreach (var ct in currentTasks)
                 {
@@ -1707,7 +1707,7 @@ namespace TestSyncLibrary.Actions.TaskActions
             return stepVideoUrl;
         }
         /// <summary>
-        /// Same as GetTasks2 but maps each task on its own, with per-item queries.
+        /// Same as GetTasksMappedInBulk but maps each task on its own, with per-item queries.
         /// </summary>
         private List<TaskDto> GetTasks(int enterpriseId)
         {
@@ -1719,17 +1719,17 @@ namespace TestSyncLibrary.Actions.TaskActions
         /// Loads all tasks of the enterprise's Task meta items and maps them in bulk, sorted by
         /// name.
         /// </summary>
-        private List<TaskDto> GetTasks2(int enterpriseId)
+        private List<TaskDto> GetTasksMappedInBulk(int enterpriseId)
         {
             var repoTasksMetaItems = metaItemAction.GetMetaItemByType("Task", enterpriseId);
             var repoTasks = _itemRepository.GetAllTasks(repoTasksMetaItems.Select(i => i.Id).ToList()).ToList();
-            return MapTasks2(repoTasks).OrderBy(t => t.Name).ToList();
+            return MapTasksInBulk(repoTasks).OrderBy(t => t.Name).ToList();
         }
         /// <summary>
         /// Bulk mapping: one property query and two word queries cover every task. Tasks without
         /// properties are left out, and the result is sorted by name.
         /// </summary>
-        private List<TaskDto> MapTasks2(IList<Repository.Models.Item> taskItems)
+        private List<TaskDto> MapTasksInBulk(IList<Repository.Models.Item> taskItems)
         {
             var itemProperties = itemPropertyAction.Get(new ItemPropertyListAllRequest
             {
