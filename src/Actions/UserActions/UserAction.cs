@@ -304,7 +304,7 @@ namespace TestSyncLibrary.Actions.UserActions
                     // Start from the common system roles. Host requests (OrgId 1) also add the
                     // host-only "Specific Role" meta item.
                     userRoleMetaitems = _metaItemRepository.GetMetaItemsByType("SystemRole", 0).ToList();
-                    //GGDDH-1500 - system role specific to host.
+                    // System role specific to host.
                     if (request.OrgId == 1)
                     {
                         var wordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", 24).Select(s => s.Id).FirstOrDefault();
@@ -385,12 +385,12 @@ namespace TestSyncLibrary.Actions.UserActions
                 Logger.Info($"UserRolesRequest /Users/{request.Id}/Roles");
                 if (ValidateRequest(request))
                 {
-                    //GGDDH-354:Get Enterprise specific system roles
+                    // Get enterprise specific system roles
                     List<MetaItem> userRoleMetaitems = new List<MetaItem>();
                     // The role sources are built the same way as for permissions, with "Specific
                     // Role" added only when OrgId is 1.
                     userRoleMetaitems = _metaItemRepository.GetMetaItemsByType("SystemRole", 0).ToList();
-                    //GGDDH-1500 - system role specific to host.
+                    // System role specific to host.
                     if (request.OrgId == 1)
                     {
                         var wordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", 24).Select(s => s.Id).FirstOrDefault();
@@ -514,11 +514,11 @@ namespace TestSyncLibrary.Actions.UserActions
                 Logger.Info("RolesTasksRequest Starts");
                 if (ValidateRequest(request))
                 {
-                    //GGDDH-354:Get Enterprise specific system roles
+                    // Get enterprise specific system roles
                     List<MetaItem> userRoleMetaitems = new List<MetaItem>();
                     userRoleMetaitems = _metaItemRepository.GetMetaItemsByType("SystemRole", 0).ToList();
 
-                    //GGDDH-1500 - system role specific to host.
+                    // System role specific to host.
                     var wordId = _wordRepository.GetWordByValueAndSemanticId("Specific Role", 24).Select(s => s.Id).FirstOrDefault();
                     if (wordId > 0)
                     {
