@@ -45,7 +45,7 @@ namespace TestSyncLibrary
             {
                 Log.Information("Getting the item for {@itemId}", itemId);
                 dbContext = GetDataBaseConnection(DecryptString(connectionString));
-                ItemAction itemAction = new ItemAction(dbContext, (MongoDatabase)null);
+                ItemAction itemAction = new ItemAction(dbContext, null);
                 return itemAction.Get(itemId);
             }
             catch (Exception ex)
@@ -162,7 +162,7 @@ namespace TestSyncLibrary
         public ItemListResponse GetStartPointItems(int metaItemID, string connectionString)
         {
             dbContext = GetDataBaseConnection(DecryptString(connectionString));
-            ItemAction itemAction = new ItemAction(dbContext, (MongoDatabase)null);
+            ItemAction itemAction = new ItemAction(dbContext, null);
             var request = new ItemListByMetaItemRequest
             {
                 Id = metaItemID,

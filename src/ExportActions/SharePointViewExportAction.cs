@@ -76,7 +76,7 @@ namespace ExportActions
         {
             try
             {
-                Item itm = (Item)this._itemRepository.GetById(itemServiceRelation.ItemId);
+                Item itm = this._itemRepository.GetById(itemServiceRelation.ItemId);
                 // Once the start-point item is reached, the flag stays true for its whole subtree.
                 // It is passed by value, so siblings further up are not affected.
                 if (!addItemServiceRelation && itemServiceRelation.ItemId == startPointItemId)
@@ -1184,7 +1184,7 @@ namespace ExportActions
             {
                 // A null ItemProperties list throws here, and the catch makes the method return
                 // null.
-                var configParams = applicationItem.ItemProperties.ToList() as List<ItemPropertyDto>;
+                var configParams = applicationItem.ItemProperties.ToList();
                 if (configParams.Count > 0)
                 {
 

@@ -145,7 +145,7 @@ public class link
     /// </summary>
     public IDictionary<string, object> GetExpando()
     {
-        IDictionary<string, object> expando = new ExpandoObject() as IDictionary<string, object>;
+        IDictionary<string, object> expando = new ExpandoObject();
         if (!string.IsNullOrEmpty(key))
         {
             expando.Add("key", key);
@@ -331,7 +331,7 @@ public class link
         /// </summary>
         public IDictionary<string, object> GetExpando()
         {
-            IDictionary<string, object> expando = new ExpandoObject() as IDictionary<string, object>;
+            IDictionary<string, object> expando = new ExpandoObject();
             if (!string.IsNullOrEmpty(key))
             {
                 expando.Add("key", key);

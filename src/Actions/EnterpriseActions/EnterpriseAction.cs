@@ -206,7 +206,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
                     repoEnterprise = _enterpriseRepository.GetById(request.Id);
                     // Deleting is soft. An IsDeleted entry is appended to the status JSON, so
                     // repeating the call returns code 300 and makes no change.
-                    if (!(GetDtoListObject<StatusDto>(repoEnterprise.Status).Any(w => w.Status.Equals((int)StatusCode.IsDeleted))))
+                    if (!(GetDtoListObject<StatusDto>(repoEnterprise.Status).Any(w => w.Status.Equals(StatusCode.IsDeleted))))
                     {
                         repoEnterprise.Status = AppendAndGetEntityStatusJson(EntityStatus.Deleted, repoEnterprise.Status);
                         TenantDbContext.RunInTransaction(() =>
@@ -347,9 +347,9 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             // can therefore be reused. Each candidate link costs one word lookup and one
             // enterprise lookup.
             if ((_enterpriseWordRepository.GetAll().Any(w => w.WordPurpose.Equals((int)WordPurpose.Name)
-                && !GetDtoListObject<StatusDto>(w.Status).Any(s => s.Status.Equals((int)StatusCode.IsDeleted))
+                && !GetDtoListObject<StatusDto>(w.Status).Any(s => s.Status.Equals(StatusCode.IsDeleted))
                 && _wordRepository.GetById(w.WordId).Value.ToLower().Equals(request.Name.ToLower())
-                && !GetDtoListObject<StatusDto>(_enterpriseRepository.GetById(w.EnterpriseId).Status).Any(s => s.Status.Equals((int)StatusCode.IsDeleted)))))
+                && !GetDtoListObject<StatusDto>(_enterpriseRepository.GetById(w.EnterpriseId).Status).Any(s => s.Status.Equals(StatusCode.IsDeleted)))))
             {
                 response.StatusMessage = string.Format(Resource.SameName_ValidationMessage, "Enterprise");
                 return false;
@@ -378,9 +378,9 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             }
             else if ((_enterpriseWordRepository.GetAll().Any(w => w.WordPurpose.Equals((int)WordPurpose.Name)
                 && !w.EnterpriseId.Equals(request.Id)
-                && !GetDtoListObject<StatusDto>(w.Status).Any(s => s.Status.Equals((int)StatusCode.IsDeleted))
+                && !GetDtoListObject<StatusDto>(w.Status).Any(s => s.Status.Equals(StatusCode.IsDeleted))
                 && _wordRepository.GetById(w.WordId).Value.ToLower().Equals(request.Name.ToLower())
-                && !GetDtoListObject<StatusDto>(_enterpriseRepository.GetById(w.EnterpriseId).Status).Any(s => s.Status.Equals((int)StatusCode.IsDeleted)))))
+                && !GetDtoListObject<StatusDto>(_enterpriseRepository.GetById(w.EnterpriseId).Status).Any(s => s.Status.Equals(StatusCode.IsDeleted)))))
             {
                 response.StatusMessage = string.Format(Resource.SameName_ValidationMessage, "Enterprise");
                 return false;
@@ -658,7 +658,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             if (enterprisePerspective.PerspectiveId != null && enterprisePerspective.PerspectiveId > 0)
             {
                 if (!(GetDtoListObject<StatusDto>(_perspectiveRepository.GetById((int)enterprisePerspective.PerspectiveId).Status)
-                                .Any(s => s.Status.Equals((int)StatusCode.IsDeleted))))
+                                .Any(s => s.Status.Equals(StatusCode.IsDeleted))))
                 {
                     int pId = (int)enterprisePerspective.PerspectiveId;
                     enterpriseResponse.Perspectives.Add(new PerspectiveDto
@@ -678,7 +678,7 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
             var pWord = _perspectiveWordRepository.GetAll().Where(obj => obj.PerspectiveId.Equals(perspectiveId)
                                             && obj.WordPurpose.Equals((int)WordPurpose.Name)
                                             && (!GetDtoListObject<StatusDto>(obj.Status)
-                                            .Any(w => w.Status.Equals((int)StatusCode.IsDeleted)))).FirstOrDefault();
+                                            .Any(w => w.Status.Equals(StatusCode.IsDeleted)))).FirstOrDefault();
             if (pWord != null)
             {
                 perspectiveName = _wordRepository.GetById(pWord.WordId).Value;

@@ -194,11 +194,11 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                 applicationLog = new ApplicationExportLog
                 {
-                    ItemIdChild = item != null ? item.Id : (int?)null,
+                    ItemIdChild = item != null ? item.Id : null,
                     ItemIdParent = parentItem != null ? parentItem.Id : applicationItem != null ? applicationItem.Id : 0,
                     ItemIdService = serviceItem.Id,
-                    MetaitemPropertyId = metaItemPropertyExported != null ? metaItemPropertyExported.Id : (int?)null,
-                    RelationId = applicationParentExpLog != null ? applicationParentExpLog.Id : (int?)null,
+                    MetaitemPropertyId = metaItemPropertyExported != null ? metaItemPropertyExported.Id : null,
+                    RelationId = applicationParentExpLog != null ? applicationParentExpLog.Id : null,
                     MadeFromImport = 0,
                     ResponseData = result,
                     ResponseData2 = result2,

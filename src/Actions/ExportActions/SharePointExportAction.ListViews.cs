@@ -53,14 +53,14 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                 int combineViewId = 0;
                 if (icView != null)
-                    combineViewId = (int)icView.Id;
+                    combineViewId = icView.Id;
 
                 // A view id of 0 is treated the same as a missing view.
                 if (combineViewId == 0)
                     return null;
 
                 MetaItemDto parentMetaItemDto = metaItemAction.Get(new MetaItemRequest { Id = icView.StartPointMetaItemId.Value }).MetaItem;
-                retViewExportDto.MetaItemId = (int)icView.StartPointMetaItemId.Value;
+                retViewExportDto.MetaItemId = icView.StartPointMetaItemId.Value;
                 retViewExportDto.MetaItemName = parentMetaItemDto.Name;
 
                 // This is kept on the instance, so it holds the id from the most recent call,
@@ -118,7 +118,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                         WriteToLogFile(exportLogFile, "MetaItem Name -> " + metaItemDto.Name);
 
-                        retViewExportDto.CombineViewId = (int)icView.Id;
+                        retViewExportDto.CombineViewId = icView.Id;
                         retViewExportDto.ListViewName = viewName;
 
                         WriteToLogFile(exportLogFile, "View Name -> " + viewName);
@@ -379,10 +379,10 @@ namespace TestSyncLibrary.Actions.ExportActions
                                             // The first field of each row is taken as the item
                                             // name and looked up under the start meta item. Rows
                                             // whose names match no item are logged and skipped.
-                                            var item = _itemRepository.GetItemByNameAndMetaItemId(rrow[0].ToString(), (int)retViewExportDto.MetaItemId).FirstOrDefault();
+                                            var item = _itemRepository.GetItemByNameAndMetaItemId(rrow[0].ToString(), retViewExportDto.MetaItemId).FirstOrDefault();
                                             if (item != null)
                                             {
-                                                spListItem.ListItemId = (int)item.Id;
+                                                spListItem.ListItemId = item.Id;
 
                                                 if (!string.IsNullOrEmpty(item.Name))
                                                 {

@@ -72,7 +72,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                         // The relation is keyed by service, parent relation and item. Top-level
                         // calls pass a null parent relation, so only relations without a parent
                         // match. Only the first match is used when there are duplicates.
-                        currentItemServServiceRelation = _itemServiceRelationRepository.GetItemServiceRelationsByServiceIdAndParentItemServiceIdAndItemId(startService.Id, parentItemServiceRelation == null ? (int?)null : parentItemServiceRelation.Id, item.Id).FirstOrDefault();
+                        currentItemServServiceRelation = _itemServiceRelationRepository.GetItemServiceRelationsByServiceIdAndParentItemServiceIdAndItemId(startService.Id, parentItemServiceRelation == null ? null : parentItemServiceRelation.Id, item.Id).FirstOrDefault();
 
                         // With no relation there is nowhere to store a status, so the item is
                         // logged and skipped. Its children are never visited.

@@ -363,11 +363,11 @@ namespace TestSyncLibrary.Actions.ExportActions
             {
                 applicationLog = new ApplicationExportLog
                 {
-                    ItemIdChild = item == null ? (int?)null : item.Id,
+                    ItemIdChild = item == null ? null : item.Id,
                     ItemIdParent = parentItem == null ? (applicationItem == null ? 0 : applicationItem.Id) : parentItem.Id,
                     ItemIdService = serviceItem.Id,
-                    MetaitemPropertyId = metaItemPropertyExported == null ? (int?)null : metaItemPropertyExported.Id,
-                    RelationId = (applicationParentExpLog == null) ? (int?)null : applicationParentExpLog.Id,
+                    MetaitemPropertyId = metaItemPropertyExported == null ? null : metaItemPropertyExported.Id,
+                    RelationId = (applicationParentExpLog == null) ? null : applicationParentExpLog.Id,
                     MadeFromImport = 1,
                     ResponseData = result,
                     ResponseData2 = result2,

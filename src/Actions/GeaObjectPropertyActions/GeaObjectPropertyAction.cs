@@ -277,7 +277,7 @@ namespace TestSyncLibrary.Actions.GeaObjectPropertyActions
             switch (geaObjectSemanticWord)
             {
                 case GeaObjectSemanticWord.Enterprise:
-                    IFieldPredicate parameterEnterprise = Predicates.Field<Enterprise>((m => m.Id), Operator.Eq, (object)objectId, false);
+                    IFieldPredicate parameterEnterprise = Predicates.Field<Enterprise>((m => m.Id), Operator.Eq, objectId, false);
                     if (!_enterpriseRepository.Exists(parameterEnterprise))
                     {
                         responseMessage = string.Format(Resource.RecordNotFound, "Enterprise");
@@ -285,7 +285,7 @@ namespace TestSyncLibrary.Actions.GeaObjectPropertyActions
                     }
                     break;
                 case GeaObjectSemanticWord.Perspective:
-                    IFieldPredicate parameterPerspective = Predicates.Field<Perspective>((m => m.Id), Operator.Eq, (object)objectId, false);
+                    IFieldPredicate parameterPerspective = Predicates.Field<Perspective>((m => m.Id), Operator.Eq, objectId, false);
                     if (!_perspectiveRepository.Exists(parameterPerspective))
                     {
                         responseMessage = string.Format(Resource.RecordNotFound, "Perspective");
@@ -300,7 +300,7 @@ namespace TestSyncLibrary.Actions.GeaObjectPropertyActions
                         responseMessage = string.Format(Resource.RecordNotFound, "SenseMetaItem");
                         return false;
                     }
-                    IFieldPredicate parameterMetaitem = Predicates.Field<MetaItem>((m => m.Id), Operator.Eq, (object)objectId, false);
+                    IFieldPredicate parameterMetaitem = Predicates.Field<MetaItem>((m => m.Id), Operator.Eq, objectId, false);
                     if (!_metaItemRepository.Exists(parameterMetaitem))
                     {
                         responseMessage = string.Format(Resource.RecordNotFound, "SenseMetaItem");

@@ -975,7 +975,7 @@ namespace TestSyncLibrary.Actions.ImportActions
                         {
                             Name = itemName,
                             MetaItemId = metaItemViewDto.Id,
-                            ParentId = !parentId.HasValue || metaItemViewDto.FetchType == TestSyncLibrary.Common.Enums.FetchType.Link ? null : (int?)parentId.Value,
+                            ParentId = !parentId.HasValue || metaItemViewDto.FetchType == TestSyncLibrary.Common.Enums.FetchType.Link ? null : parentId.Value,
                         });
                     }
                     if (createItemResponse.StatusCode == "200")

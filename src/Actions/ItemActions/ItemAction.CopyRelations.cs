@@ -246,7 +246,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                                 _itemRelationPropertyRepository.Add(newProperty);
 
                                 // saving value
-                                ItemMetaitemRelationPropWord sourceWordValue = _itemMetaitemRelationPropertyWordRepository.GetWordByRelationPropertyId((int)imrProperty.Id, (int)WordPurpose.PropertyDefaultValue).LastOrDefault();
+                                ItemMetaitemRelationPropWord sourceWordValue = _itemMetaitemRelationPropertyWordRepository.GetWordByRelationPropertyId(imrProperty.Id, (int)WordPurpose.PropertyDefaultValue).LastOrDefault();
 
                                 // For object value types only a non-empty ObjectItemId is copied.
                                 // For other types the word is resolved and its text value is

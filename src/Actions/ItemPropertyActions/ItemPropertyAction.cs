@@ -733,7 +733,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     foreach (var metaitemid in metaItemIds)
                     {
 
-                        metaItemProperties.AddRange((this.metaItemPropertyAction.Get(new MetaItemPropertyListRequest { Id = metaitemid, IgnoreIsInUseCheck = true, IncludeCategoryName = true }) as MetaItemPropertiesResponse).MetaItemProperties.ToList());
+                        metaItemProperties.AddRange(this.metaItemPropertyAction.Get(new MetaItemPropertyListRequest { Id = metaitemid, IgnoreIsInUseCheck = true, IncludeCategoryName = true }).MetaItemProperties.ToList());
                     }
                 }
                 foreach (Item item in items)
@@ -847,7 +847,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
 
                 // The result has one entry per meta item property, not per stored row, so
                 // properties never set still appear with Id 0.
-                foreach (var metaItemProperty in (this.metaItemPropertyAction.Get(new MetaItemPropertyListRequest { Id = item.MetaItemId, IgnoreIsInUseCheck = true, IncludeCategoryName = true }) as MetaItemPropertiesResponse).MetaItemProperties.ToList())
+                foreach (var metaItemProperty in this.metaItemPropertyAction.Get(new MetaItemPropertyListRequest { Id = item.MetaItemId, IgnoreIsInUseCheck = true, IncludeCategoryName = true }).MetaItemProperties.ToList())
                 {
                     var repoItemProperty = repoItemProperties.FirstOrDefault(obj => obj.MetaItemPropertyId == metaItemProperty.Id);
                     string propertyValueWord = string.Empty;
@@ -1047,7 +1047,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     .Where(w => w.WordPurpose.Equals((int)WordPurpose.PropertyValue) && !w.Status.Any(s => s.Status.Equals((int)EntityStatus.Deleted))).FirstOrDefault();
 
                 MetaItemPropertyRequest metaItemPropertyRequest = new MetaItemPropertyRequest { Id = repoItemPoperty.MetaItemPropertyId };
-                var metaItemProperty = (this.metaItemPropertyAction.Get(metaItemPropertyRequest) as MetaItemPropertyResponse).MetaItemProperty;
+                var metaItemProperty = this.metaItemPropertyAction.Get(metaItemPropertyRequest).MetaItemProperty;
                 if (itemPropertyWord != null && this.metaItemPropertyAction.GetObjectPropertyValueTypes().Contains((int)Enum.Parse(typeof(MetaItemPropertyValueType), metaItemProperty.ValueType)))
                 {
                     objectItem = this.metaItemPropertyAction.GetDeserializedObjectItems(itemPropertyWord.ObjectItemIds);
@@ -1186,7 +1186,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                 CheckInUse = false
             };
 
-            var metaItemProperty = (this.metaItemPropertyAction.Get(requestMetaItemProperty) as MetaItemPropertyResponse).MetaItemProperty;
+            var metaItemProperty = this.metaItemPropertyAction.Get(requestMetaItemProperty).MetaItemProperty;
             // A non-object property with no default has nothing to store, so no row is created.
             // Post reports this null as an error. Object-type properties are always created, even
             // without default items.
@@ -1241,7 +1241,7 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                 Id = request.MetaItemPropertyId
             };
 
-            var metaItemProperty = (this.metaItemPropertyAction.Get(requestMetaItemProperty) as MetaItemPropertyResponse).MetaItemProperty;
+            var metaItemProperty = this.metaItemPropertyAction.Get(requestMetaItemProperty).MetaItemProperty;
             var repoItemProperty = new ItemProperty
             {
                 ItemId = request.ItemId,

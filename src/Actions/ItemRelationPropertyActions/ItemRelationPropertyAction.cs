@@ -675,7 +675,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                         ItemRelationPropertyDto itemProperty;
                         if (repoItemProperty != null)
                         {
-                            itemProperty = MapItemRelationProperty(repoItemProperty, miRelationProperty) as ItemRelationPropertyDto;
+                            itemProperty = MapItemRelationProperty(repoItemProperty, miRelationProperty);
                         }
                         else
                         {

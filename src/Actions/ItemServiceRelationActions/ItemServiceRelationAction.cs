@@ -1166,7 +1166,7 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 			{
 				if (DocumentItem != null && DocumentItem.ParentId != null && DocumentItem.ParentId > 0)
 				{
-					foreach (ItemServiceRelation isrCTManagement in _itemServiceRelationRepository.GetItemServiceRelationsByItemId((int)DocumentItem.ParentId).Where(s => _itemRepository.GetById((int)s.ServiceId).Name.ToLower().Equals("contenttype column management")))
+					foreach (ItemServiceRelation isrCTManagement in _itemServiceRelationRepository.GetItemServiceRelationsByItemId((int)DocumentItem.ParentId).Where(s => _itemRepository.GetById(s.ServiceId).Name.ToLower().Equals("contenttype column management")))
 					{
 						bContainer = true;
 						List<ItemServiceRelation> CTColumnlist = _itemServiceRelationRepository.GetColumnISRForPreview((int)DocumentItem.ParentId, isrCTManagement.ServiceId).ToList();

@@ -412,7 +412,7 @@ namespace TestSyncLibrary.Actions.MetaItemActions
                 Description = GetWordValue(metaItemWords, WordPurpose.Description),
                 DisplayName = GetWordValue(metaItemWords, WordPurpose.DisplayName),
                 Type = repoMetaItem.Type,
-                ParentId = repoMetaItem.ParentId > 0 ? (int?)repoMetaItem.ParentId : null,
+                ParentId = repoMetaItem.ParentId > 0 ? repoMetaItem.ParentId : null,
                 ClonedMetaItemId = repoMetaItem.ClonedMetaItemId,
                 EnterpriseId = repoMetaItem.HostEnterpriseId,
                 PerspectiveId = repoMetaItem.PerspectiveId,

@@ -1499,7 +1499,7 @@ namespace TestSyncLibrary.Actions.ViewActions
             {
                 metaItemPropertyViewList.Add(new MetaItemPropertyViewDto
                 {
-                    Id = (int)metaItemProperty.Id,
+                    Id = metaItemProperty.Id,
                     Name = metaItemProperty.Words.Count > 0
                      ? wordList.FirstOrDefault(obj => obj.Id == metaItemProperty.Words.FirstOrDefault().WordId).Value
                      : string.Empty,

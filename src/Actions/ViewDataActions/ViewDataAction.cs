@@ -295,8 +295,7 @@ namespace TestSyncLibrary.Actions.ViewDataActions
             if (item != null)
             {
                 HierarchicalViewData.Nodes.Add(this.PrepareNode(item, isStartPoint));
-                // The cast requires each child's MetaItemId to have a value; a null one throws.
-                foreach (ItemDto child in item.ChildItems.Where(w => this.viewMetaItemIds.Contains((int)w.MetaItemId)))
+                foreach (ItemDto child in item.ChildItems.Where(w => this.viewMetaItemIds.Contains(w.MetaItemId)))
                 {
 
                     this.ProcessNode(child);

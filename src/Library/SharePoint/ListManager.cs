@@ -2053,7 +2053,7 @@ namespace TestSyncLibrary.Library.SharePoint
                         // On failure the page size is halved. For example, it goes 1200, 600, 300,
                         // 150, 75 across retries, and the method gives up after the fifth
                         // consecutive failure.
-                        pagesize = (int)pagesize / 2;
+                        pagesize = pagesize / 2;
                         if (delay == 5)
                         {
                             status = false;
