@@ -134,9 +134,9 @@ namespace TestSyncLibrary.Actions.Common
         public string AppendAndGetEntityStatusJson(EntityStatus entityStatus, string existingStatus)
         {
             List<StatusDto> statusDtos = GetDtoObject<List<StatusDto>>(existingStatus);
-            if (statusDtos.Any(s => s.Status.Equals(4)))
+            if (statusDtos.Any(s => s.Status.Equals((int)EntityStatus.Deleted)))
             {
-                statusDtos.Where(s => s.Status.Equals(4)).FirstOrDefault().Date = DateTime.Now.ToString();
+                statusDtos.Where(s => s.Status.Equals((int)EntityStatus.Deleted)).FirstOrDefault().Date = DateTime.Now.ToString();
             }
             else
             {
@@ -151,7 +151,7 @@ namespace TestSyncLibrary.Actions.Common
         public string RemoveAndGetEntityStatusJson(string existingStatus)
         {
             List<StatusDto> statusDtos = GetDtoObject<List<StatusDto>>(existingStatus);
-            StatusDto deletedStatus = statusDtos.Where(s => s.Status.Equals(4)).FirstOrDefault();
+            StatusDto deletedStatus = statusDtos.Where(s => s.Status.Equals((int)EntityStatus.Deleted)).FirstOrDefault();
             if (deletedStatus != null)
             {
                 statusDtos.Remove(deletedStatus);

@@ -123,7 +123,7 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 						}
 						// Status 4 anywhere in the status history marks the relation as deleted,
 						// even if later entries exist.
-						bool IsDeleted = GetDtoListObject<StatusDto>(itemServiceRelation.Status).Any(w => w.Status.Equals(4));
+						bool IsDeleted = GetDtoListObject<StatusDto>(itemServiceRelation.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted));
 						ItemServiceRelationDto itemServiceDto = new ItemServiceRelationDto
 						{
 							Id = itemServiceRelation.Id,
@@ -157,14 +157,14 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 								{
 									List<ItemWord> oldallItemWords = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { request.Id }, (int)WordPurpose.Name).ToList();
 									List<ItemWord> allItemWords = oldallItemWords.Where(obj => GetDtoListObject<StatusDto>(obj.Status)
-										.Any(w => w.Status.Equals(2))).ToList();
+										.Any(w => w.Status.Equals((int)WordStatus.Validated))).ToList();
 									if (oldallItemWords != null && allItemWords.Count > 1)
 									{
 										ItemWord itemWordActive = oldallItemWords.LastOrDefault();
 										ApplicationExportLog exportlog = _appExportLogRepository.GetChildExportLog(request.Id, itemServiceRelation.ServiceId, parentItemServiceRelationDto.ItemId).FirstOrDefault();
 										if (itemWordActive != null && exportlog != null)
 										{
-											if (GetDtoListObject<StatusDto>(itemWordActive.Status).Any(w => w.Status.Equals(2)))
+											if (GetDtoListObject<StatusDto>(itemWordActive.Status).Any(w => w.Status.Equals((int)WordStatus.Validated)))
 											{
 												// Ordering by Status and taking the last entry picks
 												// the export-log entry with the highest status code,
@@ -173,7 +173,7 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 												if (itemWordActive != null && obj != null)
 												{
 													if (UtilConvert.ToDateTime((GetDtoListObject<StatusDto>(itemWordActive.Status)
-														.Where(w => w.Status.Equals(2))).FirstOrDefault().Date) > UtilConvert.ToDateTime(((StatusDto)obj).Date))
+														.Where(w => w.Status.Equals((int)WordStatus.Validated))).FirstOrDefault().Date) > UtilConvert.ToDateTime(((StatusDto)obj).Date))
 													{
 														itemServiceDto.IsModified = true;
 														// The second-newest active word by Id becomes the
@@ -661,7 +661,7 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 						{
 							string itemName = itemInfo.Name;
 							string ServiceName = serviceInfo.Name;
-							bool IsDeleted = GetDtoListObject<StatusDto>(childItemService.Status).Any(w => w.Status.Equals(4));
+							bool IsDeleted = GetDtoListObject<StatusDto>(childItemService.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted));
 							ItemServiceRelationDto childItemServiceRelationDto = new ItemServiceRelationDto
 							{
 								Id = childItemService.Id,
@@ -716,20 +716,20 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 								{
 									List<ItemWord> oldallItemWords = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { childItemService.ItemId }, (int)WordPurpose.Name).ToList();
 									List<ItemWord> allItemWords = oldallItemWords.Where(obj => GetDtoListObject<StatusDto>(obj.Status)
-										.Any(w => w.Status.Equals(2))).ToList();
+										.Any(w => w.Status.Equals((int)WordStatus.Validated))).ToList();
 									if (oldallItemWords != null && allItemWords.Count > 1)
 									{
 										ItemWord itemWordActive = oldallItemWords.LastOrDefault();
 										ApplicationExportLog exportlog = _appExportLogRepository.GetChildExportLog(childItemService.ItemId, childItemService.ServiceId, itemServiceDto.ItemId).FirstOrDefault();
 										if (itemWordActive != null && exportlog != null)
 										{
-											if (GetDtoListObject<StatusDto>(itemWordActive.Status).Any(w => w.Status.Equals(2)))
+											if (GetDtoListObject<StatusDto>(itemWordActive.Status).Any(w => w.Status.Equals((int)WordStatus.Validated)))
 											{
 												System.Object obj = GetDtoListObject<StatusDto>(exportlog.Status).OrderBy(obj => obj.Status).LastOrDefault();
 												if (itemWordActive != null && obj != null)
 												{
 													if (UtilConvert.ToDateTime((GetDtoListObject<StatusDto>(itemWordActive.Status)
-														.Where(w => w.Status.Equals(2))).FirstOrDefault().Date) > UtilConvert.ToDateTime(((StatusDto)obj).Date))
+														.Where(w => w.Status.Equals((int)WordStatus.Validated))).FirstOrDefault().Date) > UtilConvert.ToDateTime(((StatusDto)obj).Date))
 													{
 														childItemServiceRelationDto.IsModified = true;
 														childItemServiceRelationDto.oldValidatedName = allItemWords.OrderByDescending(s => s.Id).Take(2).Skip(1).FirstOrDefault().Word.Value;
@@ -822,7 +822,7 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 										// rows are skipped.
 										string itemName = itemInfo.Name;
 										string serviceName = serviceInfo.Name;
-										bool IsDeleted = GetDtoListObject<StatusDto>(contenttypeDocumentSet.Status).Any(w => w.Status.Equals(4));
+										bool IsDeleted = GetDtoListObject<StatusDto>(contenttypeDocumentSet.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted));
 										if (!string.IsNullOrEmpty(itemName))
 										{
 											ItemServiceRelationDto childItemServiceRelationDto = new ItemServiceRelationDto
@@ -903,7 +903,7 @@ namespace TestSyncLibrary.Actions.ItemServiceRelationActions
 					string parentoldValidatedName = string.Empty;
 					string parentItemName = GetItemName(parentItemServiceRelation.ItemId, out blnParentItemValidated, out parentoldValidatedName);
 					string parentServiceName = GetItemName(parentItemServiceRelation.ServiceId);
-					bool IsDeleted = GetDtoListObject<StatusDto>(parentItemServiceRelation.Status).Any(w => w.Status.Equals(4));
+					bool IsDeleted = GetDtoListObject<StatusDto>(parentItemServiceRelation.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted));
 					parentItemServiceRelationDto = new ItemServiceRelationDto
 					{
 						Id = parentItemServiceRelation.Id,
