@@ -341,7 +341,7 @@ namespace ExportActions
                                 {
                                     // Only the first word with this purpose is used, and only the
                                     // first object item it references is read.
-                                    var configWord = configProperty.Words.FirstOrDefault(obj => obj.WordPurpose == 4);
+                                    var configWord = configProperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.PropertyDefaultValue);
                                     string configWordItemIds = string.Empty;
                                     if (null != configWord && null != configWord.ObjectItemId)
                                     {

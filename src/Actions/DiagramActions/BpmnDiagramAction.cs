@@ -50,7 +50,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 new ItemWord
                 {
                     Word= new Word {Value = "Default"},
-                    WordPurpose = 1
+                    WordPurpose = (int)TestSyncLibrary.Common.Enums.WordPurpose.Name
                 }
             }
         };
@@ -66,7 +66,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 new ItemWord
                 {
                     Word = new Word {Value = "Default"},
-                    WordPurpose = 1
+                    WordPurpose = (int)TestSyncLibrary.Common.Enums.WordPurpose.Name
                 }
             }
         };
@@ -1043,7 +1043,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
         {
             if (item.Words != null)
             {
-                ItemWord itemword = item.Words.FirstOrDefault(x => x.WordPurpose == 1);
+                ItemWord itemword = item.Words.FirstOrDefault(x => x.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.Name);
                 if (itemword != null && itemword.Word != null)
                 {
                     return itemword.Word.Value;
@@ -1060,7 +1060,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
         {
             if (item.Words != null)
             {
-                ItemWord itemword = item.Words.FirstOrDefault(x => x.WordPurpose == 1);
+                ItemWord itemword = item.Words.FirstOrDefault(x => x.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.Name);
                 if (itemword != null && itemword.Word != null)
                 {
                     return itemword.Word.Value;
@@ -1078,7 +1078,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 MetaItem metaItem = RepositoryHelper.GetMetaItem(metaItemId);
                 if (metaItem.Words != null)
                 {
-                    MetaItemWord itemword = metaItem.Words.FirstOrDefault(x => x.WordPurpose == 1);
+                    MetaItemWord itemword = metaItem.Words.FirstOrDefault(x => x.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.Name);
                     if (itemword != null && itemword.Word != null)
                     {
                         result = itemword.Word.Value;

@@ -93,7 +93,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new MetaItemPropertyWord
                         {
                             Id = -6001,
-                            WordPurpose = 1,
+                            WordPurpose = (int)WordPurpose.Name,
                             Word = new Word { Id = -7001, Value = "category" }
                         }
                     };
@@ -107,7 +107,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new MetaItemPropertyWord
                         {
                             Id = -6002,
-                            WordPurpose = 1,
+                            WordPurpose = (int)WordPurpose.Name,
                             Word = new Word { Id = -7002, Value = "figure" }
                         }
                     };
@@ -129,7 +129,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemWord
                         {
                             Id = -2002,
-                            WordPurpose = 1,
+                            WordPurpose = (int)WordPurpose.Name,
                             Word = new Word{Id = -3002, Value="Activity"}
                         }
                     };
@@ -155,7 +155,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemPropertyWord { 
                             Id = -9001,
                             ItemPropertyId = -8001,
-                            WordPurpose = 4,
+                            WordPurpose = (int)WordPurpose.PropertyDefaultValue,
                             Word = new Word{ Id = -10001, Value="metaitem"}
                         }
                     };
@@ -164,7 +164,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemPropertyWord {
                             Id = -9004,
                             ItemPropertyId = -8004,
-                            WordPurpose = 4,
+                            WordPurpose = (int)WordPurpose.PropertyDefaultValue,
                             Word = new Word{ Id = -10002, Value="RoundedRectangle"}
                         }
                     };
@@ -182,7 +182,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemWord
                         {
                             Id = -2003,
-                            WordPurpose = 1,
+                            WordPurpose = (int)WordPurpose.Name,
                             Word = new Word{Id = -3003, Value="Pool"}
                         }
                     };
@@ -208,7 +208,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemPropertyWord {
                             Id = -9002,
                             ItemPropertyId = -8002,
-                            WordPurpose = 4,
+                            WordPurpose = (int)WordPurpose.PropertyDefaultValue,
                             Word = new Word{ Id = -10001, Value="metaitem"}
                         }
                     };
@@ -217,7 +217,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemPropertyWord {
                             Id = -9005,
                             ItemPropertyId = -8005,
-                            WordPurpose = 4,
+                            WordPurpose = (int)WordPurpose.PropertyDefaultValue,
                             Word = new Word{ Id = -10003, Value="Rectangle"}
                         }
                     };
@@ -233,7 +233,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemWord
                         {
                             Id = -2004,
-                            WordPurpose = 1,
+                            WordPurpose = (int)WordPurpose.Name,
                             Word = new Word{Id = -3004, Value="Lane"}
                         }
                     };
@@ -257,7 +257,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemPropertyWord {
                             Id = -9003,
                             ItemPropertyId = -8003,
-                            WordPurpose = 4,
+                            WordPurpose = (int)WordPurpose.PropertyDefaultValue,
                             Word = new Word{ Id = -10001, Value="metaitem"}
                         }
                     };
@@ -266,7 +266,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         new ItemPropertyWord {
                             Id = -9006,
                             ItemPropertyId = -8006,
-                            WordPurpose = 4,
+                            WordPurpose = (int)WordPurpose.PropertyDefaultValue,
                             Word = new Word{ Id = -10004, Value="Circle"}
                         }
                     };

@@ -172,7 +172,7 @@ namespace TestSyncLibrary.Actions.ExportActions
 
                             foreach (var metaProperty in _itemMetaitemRelationPropertyRepository.GetPropertiesByRelationId(rel.Id).ToList())
                             {
-                                ItemMetaitemRelationPropWord defaultValueWord = metaProperty.Words.FirstOrDefault(obj => obj.WordPurpose == 4);
+                                ItemMetaitemRelationPropWord defaultValueWord = metaProperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.PropertyDefaultValue);
                                 if (metaProperty != null)
                                 {
                                     //Check FieldType Word

@@ -39,7 +39,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     {
                         // Only words with WordPurpose 1 are compared. Other purposes never trigger
                         // a re-export here.
-                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemProperty.Id).Where(obj => obj.WordPurpose == 1).ToList();
+                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemProperty.Id).Where(obj => obj.WordPurpose == (int)WordPurpose.Name).ToList();
                         foreach (var ipw in ipwDtoList)
                         {
                             // The log's status with the highest status value is the baseline. Any
@@ -82,7 +82,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     }
                     else
                     {
-                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemProperty.Id).Where(obj => obj.WordPurpose == 1).ToList();
+                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemProperty.Id).Where(obj => obj.WordPurpose == (int)WordPurpose.Name).ToList();
                         foreach (var ipw in ipwDtoList)
                         {
                             if (lastStatus != null)
@@ -114,7 +114,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     // types.
                     if (valueMetaItemId > 0 && GetObjectPropertyValueTypes().Contains(metaItemPropertyValueType))
                     {
-                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemRelationProperty.Id).Where(obj => obj.WordPurpose == 1).ToList();
+                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemRelationProperty.Id).Where(obj => obj.WordPurpose == (int)WordPurpose.Name).ToList();
                         foreach (var ipw in ipwDtoList)
                         {
                             if (lastStatus != null && Convert.ToDateTime(ipw.Status.FirstOrDefault().Date) > Convert.ToDateTime(lastStatus.Date))
@@ -147,7 +147,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     }
                     else
                     {
-                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemRelationProperty.Id).Where(obj => obj.WordPurpose == 1).ToList();
+                        var ipwDtoList = itemPropertyAction.GetItemPropertyWords(itemRelationProperty.Id).Where(obj => obj.WordPurpose == (int)WordPurpose.Name).ToList();
                         foreach (var ipw in ipwDtoList)
                         {
                             if (lastStatus != null)

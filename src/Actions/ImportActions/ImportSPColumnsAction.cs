@@ -160,7 +160,7 @@ namespace TestSyncLibrary.Actions.ImportActions
                             foreach (var metaItemProperty in _metaItemPropertyRepository.GetMetaItemPropertiesByMetaItem(new List<int>() { itemMetaitemRelation.MetaitemId.Value }).ToList())
                             {
                                 var metaItemWordProperty = _metaItemPropertyWordRepository.GetByMetaItemPropertyId_WithWord(metaItemProperty.Id)
-                                                                                          .Where(obj => obj.WordPurpose == 1)
+                                                                                          .Where(obj => obj.WordPurpose == (int)WordPurpose.Name)
                                                                                           .FirstOrDefault();
                                 if (metaItemWordProperty != null && metaItemWordProperty.Word != null)
                                 {

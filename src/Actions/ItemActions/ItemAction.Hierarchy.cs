@@ -82,7 +82,7 @@ public partial class ItemAction : AbstractAction
                                     // First throws if an item has no word with purpose 1. The
                                     // outer catch then turns the whole request into a 500
                                     // response.
-                                    wordIds.Add(item.Words.First(x => x.WordPurpose == 1).WordId);
+                                    wordIds.Add(item.Words.First(x => x.WordPurpose == (int)WordPurpose.Name).WordId);
                                 }
                                 wordItemHierarchyItems = _wordRepository.GetAllWords(wordIds).ToList();
                             }
@@ -317,7 +317,7 @@ public partial class ItemAction : AbstractAction
                     foreach (var j in i.Words)
                     {
                         // Only words with a positive id and purpose 1 supply column names.
-                        if (Convert.ToInt32(j.WordId) > 0 && j.WordPurpose == 1)
+                        if (Convert.ToInt32(j.WordId) > 0 && j.WordPurpose == (int)WordPurpose.Name)
                         {
                             wordIds.Add(Convert.ToInt32(j.WordId));
                         }
@@ -335,7 +335,7 @@ public partial class ItemAction : AbstractAction
                 {
                     foreach (var j in i.Words)
                     {
-                        if (Convert.ToInt32(j.WordId) > 0 && j.WordPurpose == 1)
+                        if (Convert.ToInt32(j.WordId) > 0 && j.WordPurpose == (int)WordPurpose.Name)
                         {
                             wordIds.Add(Convert.ToInt32(j.WordId));
                         }
@@ -477,7 +477,7 @@ public partial class ItemAction : AbstractAction
             // Recursion stops when the parent is not in allItems or has no positive ParentId.
             if (repoItem != null)
             {
-                var wordId = repoItem.Words.First(x => x.WordPurpose == 1).WordId;
+                var wordId = repoItem.Words.First(x => x.WordPurpose == (int)WordPurpose.Name).WordId;
                 // First throws if the parent lacks a purpose-1 word or that word was not loaded.
                 // The caller's catch reports this as a 500.
                 var parentName = allWords.First(x => x.Id == wordId).Value;

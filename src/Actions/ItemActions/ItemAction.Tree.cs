@@ -149,7 +149,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                     int exportId = 0;
                     bool isvalidateFlag = false;
                     // Retrieve the name of the item
-                    var nameItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == 1);
+                    var nameItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.Name);
                     if (nameItemWord != null && nameItemWord.Word != null)
                     {
                         name = nameItemWord.Word.Value;
@@ -158,7 +158,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                         // The name counts as validated when any status entry of its word equals 2.
                         isvalidateFlag = this.GetDtoListObject<StatusDto>(nameItemWord.Status).Any(ws => ws.Status.Equals(2));
                     }
-                    var nameShortItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == 5);
+                    var nameShortItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.ShortName);
                     string shortName = string.Empty;
                     if (nameShortItemWord != null)
                     {
@@ -168,7 +168,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                             shortName = nameShortWord.Value;
                         }
                     }
-                    var descriptionItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == 2);
+                    var descriptionItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.Description);
                     string description = string.Empty;
                     if (descriptionItemWord != null)
                     {
@@ -178,7 +178,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                             description = DescriptionWord.Value;
                         }
                     }
-                    var displayItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == 3);
+                    var displayItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.DisplayName);
                     string displayName = string.Empty;
                     if (displayItemWord != null)
                     {

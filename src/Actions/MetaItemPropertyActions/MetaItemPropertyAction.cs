@@ -136,7 +136,7 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
                     var headingText = string.Empty;
                     // The first column heading is the meta item's name word (purpose 1). It falls
                     // back to "ItemName" when there is none.
-                    var propertyTitleItemWord = _metaItemWordRepository.GetByMetaItemId_WithWord(metaItemProperty.MetaItemId).FirstOrDefault(obj => obj.WordPurpose == 1);
+                    var propertyTitleItemWord = _metaItemWordRepository.GetByMetaItemId_WithWord(metaItemProperty.MetaItemId).FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.Name);
                     if (propertyTitleItemWord != null)
                     {
                         headingText = propertyTitleItemWord.Word.Value;
@@ -386,20 +386,20 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
                         var propertyObjectItems1 = new List<Item>();
                         var viewWordList1 = GetWordList(new List<MetaItemProperty>() { repoMetaItemPoperty }, out propertyObjectItems1);
 
-                        var metaItemPropertyWordName = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 1);
+                        var metaItemPropertyWordName = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.Name);
                         // A missing current word reads as empty. Any non-empty request value then
                         // differs and is added as a new word.
                         var metaItemPropertyName = metaItemPropertyWordName != null ? viewWordList1.FirstOrDefault(obj => obj.Id == metaItemPropertyWordName.WordId).Value : string.Empty;
 
-                        var metaItemPropertyWordShortName = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 5);
+                        var metaItemPropertyWordShortName = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.ShortName);
                         var metaItemPropertyShortName = metaItemPropertyWordShortName != null ? viewWordList1.FirstOrDefault(obj => obj.Id == metaItemPropertyWordShortName.WordId).Value : string.Empty;
 
 
-                        var metaItemPropertyWordDescription = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 2);
+                        var metaItemPropertyWordDescription = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.Description);
                         var metaItemPropertyDescription = metaItemPropertyWordDescription != null ? viewWordList1.FirstOrDefault(obj => obj.Id == metaItemPropertyWordDescription.WordId).Value : string.Empty;
 
 
-                        var metaItemPropertyWordDisplayName = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 3);
+                        var metaItemPropertyWordDisplayName = repoMetaItemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.DisplayName);
                         var metaItemPropertyDisplayName = metaItemPropertyWordDisplayName != null ? viewWordList1.FirstOrDefault(obj => obj.Id == metaItemPropertyWordDisplayName.WordId).Value : string.Empty;
 
                         var previousDefaultValue = string.Empty;
@@ -1660,22 +1660,22 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
                 // name, 4 default value, 5 short name. These codes match the WordPurpose values
                 // used when writing. Soft-deleted words are not filtered out here, so the first
                 // row of each purpose wins.
-                MetaItemPropertyWord metaItemPropertyWordName = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 1);
+                MetaItemPropertyWord metaItemPropertyWordName = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.Name);
                 // This assumes every referenced word id is in viewWordList. If it is missing,
                 // Value throws, the catch logs the error, and the method returns null.
                 string metaItemPropertyName = metaItemPropertyWordName != null ? viewWordList.FirstOrDefault(obj => obj.Id == metaItemPropertyWordName.WordId).Value : string.Empty;
                 int metaItemPropertyNameExportId = metaItemPropertyWordName != null ? viewWordList.FirstOrDefault(obj => obj.Id == metaItemPropertyWordName.WordId).ExportId : 0;
-                MetaItemPropertyWord metaItemPropertyWordShortName = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 5);
+                MetaItemPropertyWord metaItemPropertyWordShortName = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.ShortName);
                 string metaItemPropertyShortName = metaItemPropertyWordShortName != null ? viewWordList.FirstOrDefault(obj => obj.Id == metaItemPropertyWordShortName.WordId).Value : string.Empty;
-                MetaItemPropertyWord metaItemPropertyWordDescription = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 2);
+                MetaItemPropertyWord metaItemPropertyWordDescription = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.Description);
                 string metaItemPropertyDescription = metaItemPropertyWordDescription != null ? viewWordList.FirstOrDefault(obj => obj.Id == metaItemPropertyWordDescription.WordId).Value : string.Empty;
-                MetaItemPropertyWord metaItemPropertyWordDisplayName = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 3);
+                MetaItemPropertyWord metaItemPropertyWordDisplayName = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.DisplayName);
                 string metaItemPropertyDisplayName = metaItemPropertyWordDisplayName != null ? viewWordList.FirstOrDefault(obj => obj.Id == metaItemPropertyWordDisplayName.WordId).Value : string.Empty;
                 string defaultValueWord = string.Empty;
                 IList<ObjectItemDto> defautltObjectItems = new List<ObjectItemDto>();
                 // Purpose 4 is read without checking the word status. A soft-deleted default that
                 // comes before the live one is the one shown.
-                MetaItemPropertyWord defaultValueOptionWord = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == 4);
+                MetaItemPropertyWord defaultValueOptionWord = repoMetaitemPoperty.Words.FirstOrDefault(obj => obj.WordPurpose == (int)Common.Enums.WordPurpose.PropertyDefaultValue);
                 string objectItemIds = string.Empty;
                 if (defaultValueOptionWord != null)
                 {
@@ -1689,7 +1689,7 @@ namespace TestSyncLibrary.Actions.MetaItemPropertyActions
                                 var currentItem = propertyObjectItems.FirstOrDefault(obj=>obj.Id == item.Id);
                                 // The item name is the text of the item's last name-purpose word.
                                 // Items that are not loaded, or have no words, get an empty name.
-                                item.Name = (currentItem != null && currentItem.Words != null && currentItem.Words.Count() > 0) ? viewWordList.FirstOrDefault(obj => obj.Id == currentItem.Words.LastOrDefault(e=>e.WordPurpose==1).WordId).Value : string.Empty;
+                                item.Name = (currentItem != null && currentItem.Words != null && currentItem.Words.Count() > 0) ? viewWordList.FirstOrDefault(obj => obj.Id == currentItem.Words.LastOrDefault(e=>e.WordPurpose==(int)Common.Enums.WordPurpose.Name).WordId).Value : string.Empty;
                             }
                         }
                     }

@@ -267,7 +267,7 @@ public class MetaItemRelationAction : AbstractAction
                         // Column names come from the last word with WordPurpose 1 on each
                         // property. A property whose word is not found among the loaded words gets
                         // no column.
-                        Word? propertyName = wordList.FirstOrDefault(w => w.Id == property.Words.LastOrDefault(w => w.WordPurpose == 1)?.WordId);
+                        Word? propertyName = wordList.FirstOrDefault(w => w.Id == property.Words.LastOrDefault(w => w.WordPurpose == (int)WordPurpose.Name)?.WordId);
                         if (propertyName != null)
                         {
                             fromTableDto.items.Add(new ColumnDto()

@@ -721,7 +721,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                     {
                         // Takes the export id of the last purpose-1 word whose status list
                         // contains status 2. When there is none, the cell is "0".
-                        var itemWord = item.Words.LastOrDefault(obj1 => obj1.WordPurpose == 1 && GetDtoListObject<StatusDto>(obj1.Status).Any(e => e.Status.Equals(2)));
+                        var itemWord = item.Words.LastOrDefault(obj1 => obj1.WordPurpose == (int)WordPurpose.Name && GetDtoListObject<StatusDto>(obj1.Status).Any(e => e.Status.Equals(2)));
 
                         if (itemWord != null)
                         {
@@ -741,7 +741,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                 }
                 else if (property.Id == -4)
                 {
-                    var itemWord = item.Words.LastOrDefault(obj1 => obj1.WordPurpose == 2);
+                    var itemWord = item.Words.LastOrDefault(obj1 => obj1.WordPurpose == (int)WordPurpose.Description);
                     string Word = "";
                     if (itemWord != null)
                     {
@@ -1465,7 +1465,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                     // taken from the view's purpose-1 word.
                     foreach (var sigleView in repoViews)
                     {
-                        var viewNameWord = sigleView.Words.FirstOrDefault(obj => obj.WordPurpose == 1);
+                        var viewNameWord = sigleView.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                         var viewName = viewNameWord != null ? wordList.FirstOrDefault(obj => obj.Id == viewNameWord.WordId).Value : string.Empty;
 
                         var singleListView = listExportedView.FirstOrDefault(obj => obj.ViewName == viewName);

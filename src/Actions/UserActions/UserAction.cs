@@ -965,10 +965,10 @@ namespace TestSyncLibrary.Actions.UserActions
                     // WordPurpose 1 marks the name word. A missing name word gives an empty name,
                     // but a word Id with no loaded value throws, and the catch returns an empty
                     // list.
-                    var nameWord = repoItem.Words.FirstOrDefault(obj => obj.WordPurpose == 1);
+                    var nameWord = repoItem.Words.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                     var name = nameWord != null ? words.FirstOrDefault(obj => obj.Id == nameWord.WordId).Value : string.Empty;
 
-                    var enterpriseNameWord = repoItem.EnterpriseWords.FirstOrDefault(obj => obj.WordPurpose == 1);
+                    var enterpriseNameWord = repoItem.EnterpriseWords.FirstOrDefault(obj => obj.WordPurpose == (int)WordPurpose.Name);
                     var enterpriseName = enterpriseNameWord != null ? words.FirstOrDefault(obj => obj.Id == enterpriseNameWord.WordId).Value : string.Empty;
 
                     ItemDto item = new ItemDto
