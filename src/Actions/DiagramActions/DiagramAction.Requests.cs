@@ -72,7 +72,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 foreach (var itemProperty in item.ItemProperties)
                 {
                     // Words whose status list contains status 4 are dropped from each property.
-                    itemProperty.Words = _itemPropertyWordRepository.GetByItemPropertyId_WithWord(itemProperty.Id).Where(w => !GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals(4))).ToList();
+                    itemProperty.Words = _itemPropertyWordRepository.GetByItemPropertyId_WithWord(itemProperty.Id).Where(w => !GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)WordStatus.Deleted))).ToList();
                 }
                 foreach(var itemWord in item.Words)
                 {

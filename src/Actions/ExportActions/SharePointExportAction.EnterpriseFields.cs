@@ -236,9 +236,9 @@ namespace TestSyncLibrary.Actions.ExportActions
                                                     ItemWord i_word = itemAction.GetItemWord(itemId, WordPurpose.Name, -1);
                                                     if (i_word != null && requestDate != null)
                                                     {
-                                                        if (GetDtoListObject<StatusDto>(i_word.Status).Any(w => w.Status.Equals(2)))
+                                                        if (GetDtoListObject<StatusDto>(i_word.Status).Any(w => w.Status.Equals((int)WordStatus.Validated)))
                                                         {
-                                                            if (Convert.ToDateTime(GetDtoListObject<StatusDto>(i_word.Status).Where(w => w.Status.Equals(2)).FirstOrDefault().Date) < Convert.ToDateTime(requestDate.Date))
+                                                            if (Convert.ToDateTime(GetDtoListObject<StatusDto>(i_word.Status).Where(w => w.Status.Equals((int)WordStatus.Validated)).FirstOrDefault().Date) < Convert.ToDateTime(requestDate.Date))
                                                             {
                                                                 fieldDto.Value = string.Empty;
                                                             }

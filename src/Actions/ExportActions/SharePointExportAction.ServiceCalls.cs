@@ -69,7 +69,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     {
                                         // Only the status entry with value 2 is compared. A word
                                         // with no such entry is skipped.
-                                        var wordLastStatus = GetDtoListObject<StatusDto>(itemWord.Status).Where(w => w.Status.Equals(2)).FirstOrDefault();
+                                        var wordLastStatus = GetDtoListObject<StatusDto>(itemWord.Status).Where(w => w.Status.Equals((int)WordStatus.Validated)).FirstOrDefault();
 
                                         if (wordLastStatus != null && Convert.ToDateTime(wordLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                         {
@@ -89,7 +89,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                             {
                                 // For plain values the first status entry with value 2 of each
                                 // name word is compared with the baseline.
-                                var ipLastStatus = ipw.Status.Where(obj => obj.Status == 2).FirstOrDefault();
+                                var ipLastStatus = ipw.Status.Where(obj => obj.Status == (int)WordStatus.Validated).FirstOrDefault();
                                 if (ipLastStatus != null && Convert.ToDateTime(ipLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                 {
                                     return true;
@@ -134,7 +134,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                     var itemWord = itemAction.GetItemWord(itemId, WordPurpose.Name, -1);
                                     if (itemWord != null && lastStatus != null)
                                     {
-                                        var wordLastStatus = GetDtoListObject<StatusDto>(itemWord.Status).Where(w => w.Status.Equals(2)).FirstOrDefault();
+                                        var wordLastStatus = GetDtoListObject<StatusDto>(itemWord.Status).Where(w => w.Status.Equals((int)WordStatus.Validated)).FirstOrDefault();
 
                                         if (wordLastStatus != null && Convert.ToDateTime(wordLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                         {
@@ -152,7 +152,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                         {
                             if (lastStatus != null)
                             {
-                                var ipLastStatus = ipw.Status.Where(obj => obj.Status == 2).FirstOrDefault();
+                                var ipLastStatus = ipw.Status.Where(obj => obj.Status == (int)WordStatus.Validated).FirstOrDefault();
                                 if (ipLastStatus != null && Convert.ToDateTime(ipLastStatus.Date) > Convert.ToDateTime(lastStatus.Date))
                                 {
                                     return true;
@@ -397,7 +397,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     if (itemExpLog != null)
                     {
                         var itemLastStatus = GetDtoListObject<StatusDto>(itemExpLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
-                        if (itemLastStatus != null && itemLastStatus.Status == 4)
+                        if (itemLastStatus != null && itemLastStatus.Status == (int)ExportStatus.Deleted)
                         {
                             isCompletedExport = true;
                         }
@@ -420,7 +420,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     if (itemExpLog != null)
                     {
                         var itemLastStatus = GetDtoListObject<StatusDto>(itemExpLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
-                        if (itemLastStatus != null && itemLastStatus.Status == 4)
+                        if (itemLastStatus != null && itemLastStatus.Status == (int)ExportStatus.Deleted)
                         {
                             isCompletedExport = true;
                         }
@@ -496,7 +496,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     if (columnExportLog != null)
                     {
                         var itemLastStatus = GetDtoListObject<StatusDto>(columnExportLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
-                        if (itemLastStatus != null && itemLastStatus.Status == 4)
+                        if (itemLastStatus != null && itemLastStatus.Status == (int)ExportStatus.Deleted)
                         {
                             isCompletedExport = true;
                         }

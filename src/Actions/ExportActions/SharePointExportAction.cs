@@ -584,7 +584,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                 var webMethodGroupItemsExported = _itemRepository.GetItemsByMetaItemAndParentItem(metaItemId, ParentId).ToList();
                 // An item is excluded if any one entry in its status list has status 4, not only
                 // the latest one.
-                webMethodGroupItemsExported = webMethodGroupItemsExported.Where(w => !this.GetDtoListObject<TestSyncLibrary.Common.Dto.StatusDto>(w.Status).Any(e => e.Status.Equals(4))).ToList();
+                webMethodGroupItemsExported = webMethodGroupItemsExported.Where(w => !this.GetDtoListObject<TestSyncLibrary.Common.Dto.StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).ToList();
 
                 if (webMethodGroupItemsExported != null && webMethodGroupItemsExported.Count > 0)
                 {

@@ -35,7 +35,7 @@ namespace TestSyncLibrary.Actions.ImageActions
 
                 // Images whose status list holds any entry with status 4 are dropped before
                 // mapping; the shown code does not say what 4 stands for.
-                var allImages = _imageRepository.GetAll().Where(e => !this.GetDtoListObject<StatusDto>(e.Status).Any(w => w.Status.Equals(4))).ToList();
+                var allImages = _imageRepository.GetAll().Where(e => !this.GetDtoListObject<StatusDto>(e.Status).Any(w => w.Status.Equals((int)TestSyncLibrary.Common.Enums.EntityStatus.Deleted))).ToList();
                 response.Images = MapImages(allImages);
                 response.StatusCode = "200";
                 return response;

@@ -27,7 +27,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             var sourceItemWord = itemWords.OrderBy(obj => obj.Id).LastOrDefault(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(x => x.Status.Equals((int) WordStatus.Deleted)));
             // The destination is the newest row whose status history contains status 2, found
             // independently of the source, so both may be the same row.
-            var destinationItemWord = itemWords.OrderBy(obj => obj.Id).LastOrDefault(obj => GetDtoListObject<StatusDto>(obj.Status).Any(x => x.Status.Equals(2)));
+            var destinationItemWord = itemWords.OrderBy(obj => obj.Id).LastOrDefault(obj => GetDtoListObject<StatusDto>(obj.Status).Any(x => x.Status.Equals((int)WordStatus.Validated)));
 
             if (destinationItemWord != null && sourceItemWord != null)
             {

@@ -62,7 +62,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             try
             {
                 int relWordId = _wordRepository.GetAll().Where(w => w.Value.Equals(metaitemName, StringComparison.OrdinalIgnoreCase)).Select(w => w.Id).FirstOrDefault();
-                List<int> relMetaitemIdList = _metaItemWordRepository.GetAll().Where(miw => miw.WordPurpose.Equals((int)WordPurpose.Name) && miw.WordId.Equals(relWordId) && !GetDtoListObject<StatusDto>(miw.Status).Any(w => w.Status.Equals(4))).Select(mw => mw.MetaItemId).ToList();
+                List<int> relMetaitemIdList = _metaItemWordRepository.GetAll().Where(miw => miw.WordPurpose.Equals((int)WordPurpose.Name) && miw.WordId.Equals(relWordId) && !GetDtoListObject<StatusDto>(miw.Status).Any(w => w.Status.Equals((int)WordStatus.Deleted))).Select(mw => mw.MetaItemId).ToList();
 
                 // When the list is empty, both branches query with an empty Contains, so the
                 // result is 0.
@@ -218,7 +218,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             {
                 // Words whose status list contains 4 are excluded. When several remain, the first
                 // one returned is used.
-                result = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { itemId }, (int)wordPurpose, false).Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals(4))).FirstOrDefault();
+                result = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { itemId }, (int)wordPurpose, false).Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals((int)WordStatus.Deleted))).FirstOrDefault();
             }
 
             return result;
@@ -226,7 +226,7 @@ namespace TestSyncLibrary.Actions.ItemActions
 
         public List<ItemWord> GetItemWords(int itemId, WordPurpose wordPurpose)
         {
-            return _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { itemId }, (int)wordPurpose, false).Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals(4))).ToList();
+            return _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { itemId }, (int)wordPurpose, false).Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals((int)WordStatus.Deleted))).ToList();
         }
 
         public int GetItemWordExportId(int itemId)
@@ -259,7 +259,7 @@ namespace TestSyncLibrary.Actions.ItemActions
             string wordValue = string.Empty;
             // Among the Name words that have a status entry of 2, the one with the highest Id is
             // returned. The result is an empty string when there is none.
-            ItemWord itemWord = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { itemId }, (int)wordPurpose, true).OrderBy(obj => obj.Id).LastOrDefault(obj => GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals(2)));
+            ItemWord itemWord = _itemWordRepository.GetItemWordWithWordByItemAndPurpose(new List<int> { itemId }, (int)wordPurpose, true).OrderBy(obj => obj.Id).LastOrDefault(obj => GetDtoListObject<StatusDto>(obj.Status).Any(w => w.Status.Equals((int)WordStatus.Validated)));
             if (itemWord != null)
             {
                 wordValue = _wordRepository.GetById(itemWord.WordId).Value;
@@ -283,9 +283,9 @@ namespace TestSyncLibrary.Actions.ItemActions
                 // When metaItemId is null, the list is filtered by itemId, which yields at most
                 // one id.
                 if (metaItemId.HasValue)
-                    distinctItemList = _itemRepository.GetAll().Where(w => w.MetaItemId == metaItemId && !GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals(4))).Select(s => s.Id).Distinct().ToList();
+                    distinctItemList = _itemRepository.GetAll().Where(w => w.MetaItemId == metaItemId && !GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).Select(s => s.Id).Distinct().ToList();
                 else
-                    distinctItemList = _itemRepository.GetAll().Where(w => w.Id == itemId && !GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals(4))).Select(s => s.Id).Distinct().ToList();
+                    distinctItemList = _itemRepository.GetAll().Where(w => w.Id == itemId && !GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).Select(s => s.Id).Distinct().ToList();
 
                 foreach (int itemIdValue in distinctItemList)
                 {

@@ -44,7 +44,7 @@ public partial class ItemAction : AbstractAction
                 {
                     //get all translated item data from org_items
                     //temporary arrangement, while publish item, draft data also getting published in some cases.
-                    repoItems = _itemRepository.GetItemsByMetaItem(request.Id, false).Where(w => !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals(4))).ToList();
+                    repoItems = _itemRepository.GetItemsByMetaItem(request.Id, false).Where(w => !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).ToList();
 
                     #region get item hierarchy items
 
@@ -302,7 +302,7 @@ public partial class ItemAction : AbstractAction
         {
             if (ValidateMetaItemRequest(request.Id, response))
             {
-                var repoItems = _itemRepository.GetItemsByMetaItem(request.Id, false).Where(w => !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals(4))).ToList();
+                var repoItems = _itemRepository.GetItemsByMetaItem(request.Id, false).Where(w => !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).ToList();
 
                 var allWords = new List<Word>();
                 var allPropertiesAndWord = _metaItemPropertyRepository.GetMetaItemPropertiesByMetaItemId(request.Id).ToList();

@@ -156,7 +156,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                         exportId = nameItemWord.Word.ExportId;
 
                         // The name counts as validated when any status entry of its word equals 2.
-                        isvalidateFlag = this.GetDtoListObject<StatusDto>(nameItemWord.Status).Any(ws => ws.Status.Equals(2));
+                        isvalidateFlag = this.GetDtoListObject<StatusDto>(nameItemWord.Status).Any(ws => ws.Status.Equals((int)TestSyncLibrary.Common.Enums.WordStatus.Validated));
                     }
                     var nameShortItemWord = repoItem.Words.LastOrDefault(obj => obj.WordPurpose == (int)TestSyncLibrary.Common.Enums.WordPurpose.ShortName);
                     string shortName = string.Empty;

@@ -721,7 +721,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                     {
                         // Takes the export id of the last purpose-1 word whose status list
                         // contains status 2. When there is none, the cell is "0".
-                        var itemWord = item.Words.LastOrDefault(obj1 => obj1.WordPurpose == (int)WordPurpose.Name && GetDtoListObject<StatusDto>(obj1.Status).Any(e => e.Status.Equals(2)));
+                        var itemWord = item.Words.LastOrDefault(obj1 => obj1.WordPurpose == (int)WordPurpose.Name && GetDtoListObject<StatusDto>(obj1.Status).Any(e => e.Status.Equals((int)WordStatus.Validated)));
 
                         if (itemWord != null)
                         {
@@ -920,7 +920,7 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                     {
                         var childItems =
                              _itemRepository.GetItemsByMetaItemsAndParentItems(childMetaitems.Select(obj => obj.Id).ToList(),
-                                 chunkIds).Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(e => e.Status.Equals(4))).ToList();
+                                 chunkIds).Where(obj => !GetDtoListObject<StatusDto>(obj.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).ToList();
                         if (childItems.Any())
                         {
                             allItems.AddRange(childItems);

@@ -127,7 +127,7 @@ namespace TestSyncLibrary.Actions.UserRoleCategoryPermissionActions
                             // A category is kept only when no status entry equals 4 and it appears
                             // in the enabled category list. For example, a category whose status
                             // history holds 4 is dropped even if it is enabled.
-                            if (!(GetDtoListObject<StatusDto>(categoryItem.Status).Any(e => e.Status.Equals(4)) || !enabledCategoryItems.Any(obj => obj.Id == categoryItem.Id)))
+                            if (!(GetDtoListObject<StatusDto>(categoryItem.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted)) || !enabledCategoryItems.Any(obj => obj.Id == categoryItem.Id)))
                             {
                                 categories.Add(new UserRoleCategoryPermissionDto
                                 {
