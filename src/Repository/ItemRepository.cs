@@ -538,8 +538,7 @@ namespace TestSyncLibrary.Repository
                 query.Append("left join MetaItemProperty MP on MP.CategoryId=I.Id and MP.Status not like '%\":4,%'  ");
                 query.Append("left join MetaItemRelationProperty MIRP on MIRP.CategoryId=I.Id and MIRP.Status not like '%\":4,%' ");
                 query.Append("where I.Status not like '%\":4,%' and (MP.CategoryId is not null or MIRP.CategoryId is not null)");
-                var items = _db.GetData<Item>(query.ToString(), param).Distinct();
-                return items;
+                return _db.GetData<Item>(query.ToString(), param).Distinct();
             }
             return new List<Item>();
         }

@@ -247,8 +247,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 palate = palate,
                 properties = properties
             };
-            var serializedData = JsonSerializer.Serialize(json);
-            return serializedData;
+            return JsonSerializer.Serialize(json);
         }
 
         /// <summary>

@@ -479,8 +479,7 @@ namespace TestSyncLibrary.Actions.DiagramActions
                 diagramType = "BPMNDiagram2",
                 nodes= categories
             };
-            var diagramJson = JsonSerializer.Serialize(diagram);
-            return diagramJson;
+            return JsonSerializer.Serialize(diagram);
         }
     }
 }

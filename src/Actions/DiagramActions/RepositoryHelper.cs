@@ -179,8 +179,7 @@ public class RepositoryHelper
     
     public List<ItemRelation> GetItemRelationsByFromItemIdAndToItemId(int fromId, int ToId) {
 
-        var result = _itemRelationRepository.GetItemRelationsByFromItemIdAndToItemId(fromId, ToId).ToList();
-        return result;
+        return _itemRelationRepository.GetItemRelationsByFromItemIdAndToItemId(fromId, ToId).ToList();
     }
 
     public List<ItemProperty> GetItemProperties(List<int> itemIds) {

@@ -366,7 +366,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                                 // stops processing all remaining rows.
                                 dt.Columns.AddRange(reportRecords[0].Split(";".ToCharArray()).Select(cl => new DataColumn(cl)).ToArray());
 
-                                var sss = reportRecords.Skip(1).Select(st => dt.Rows.Add(st.Split(";".ToCharArray()))).ToList();
+                                reportRecords.Skip(1).Select(st => dt.Rows.Add(st.Split(";".ToCharArray()))).ToList();
 
                                 if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
                                 {

@@ -208,8 +208,7 @@ namespace TestSyncLibrary.Actions.ItemActions
                                     {
                                         // Square brackets are stripped from header names only. The
                                         // "[id]" test above still runs on the raw DisplayName.
-                                        string column1 = column.DisplayName.Replace("[", "").Replace("]", "");
-                                        return column1;
+                                        return column.DisplayName.Replace("[", "").Replace("]", "");
                                     })];
                                     csvContent.AppendLine(String.Join(colsep, header));
 

@@ -824,8 +824,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
 
         public ItemWord GetItemWord(int itemId, WordPurpose wordPurpose)
         {
-            var word = _itemWordRepository.GetWordByItemAndPurposeFilterDeleted(itemId, (int)wordPurpose).FirstOrDefault();
-            return word;
+            return _itemWordRepository.GetWordByItemAndPurposeFilterDeleted(itemId, (int)wordPurpose).FirstOrDefault();
         }
 
         /// <summary>
@@ -857,8 +856,7 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
 
         private ItemMetaitemRelationPropWord GetMetaItemRelationPropertyWord(int metaItemRelationPropertyId, WordPurpose wordPurpose)
         {
-            var word = _itemMetaitemRelationPropertyWordRepository.GetWordByRelationPropertyId(metaItemRelationPropertyId, (int)wordPurpose).FirstOrDefault();
-            return word;
+            return _itemMetaitemRelationPropertyWordRepository.GetWordByRelationPropertyId(metaItemRelationPropertyId, (int)wordPurpose).FirstOrDefault();
         }
 
         private IList<ItemMetaitemRelationPropertyWordDto> GetItemMetaitemRelationPropertyWords(int itemRelationPropertyId)

@@ -626,8 +626,7 @@ namespace TestSyncLibrary.Actions.WebShopActions
         /// </summary>
         public AbstractResponse Post(ExportStandardPortalRequest request)
         {
-            AbstractResponse response = new AbstractResponse();
-            return response;
+            return new AbstractResponse();
         }
         #endregion
     }
