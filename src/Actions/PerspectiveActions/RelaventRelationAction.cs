@@ -86,17 +86,9 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
                     // Execute within a transaction
                     TenantDbContext.RunInTransaction(() =>
                     {
-                        // Reuse an existing link for the pair so the pair keeps a single row
-                        var existingRelation = _perspectiveRelationRepository.GetPerspectiveRelations(request.FromId, request.ToId).FirstOrDefault();
-                        if (existingRelation != null)
-                        {
-                            repoPerspectiveRelation = existingRelation;
-                        }
-                        else
-                        {
-                            // Add Perspective Relation repository
-                            repoPerspectiveRelation = _perspectiveRelationRepository.Add(this.PreparePerspectiveRelationEntity(request));
-                        }
+                        // Reuse an existing link for the pair so the pair keeps a single row, else add one
+                        repoPerspectiveRelation = _perspectiveRelationRepository.GetPerspectiveRelations(request.FromId, request.ToId).FirstOrDefault()
+                            ?? _perspectiveRelationRepository.Add(this.PreparePerspectiveRelationEntity(request));
                     });
 
                     // Map repo domains to dto
