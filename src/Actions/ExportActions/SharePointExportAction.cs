@@ -332,7 +332,7 @@ namespace TestSyncLibrary.Actions.ExportActions
         /// <summary>
         /// Exports the start point item to each requested application in turn. response is
         /// overwritten for each application, but the finally block rewrites status code and message
-        /// again from isExported, which holds the result of the last application.
+        /// again from isExported, which stays false once any application has failed.
         /// </summary>
         public SharePointItemExportResponse Post(SharePointItemExportRequest request)
         {
