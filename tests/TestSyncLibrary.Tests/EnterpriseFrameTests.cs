@@ -42,7 +42,7 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("400", action.Get(new EnterpriseRequest { Id = acme + 100 }).StatusCode);
             Assert.Equal(("Acme", "AC", "Makes things"), (read.Name, read.ShortName, read.Description));
 
-            int sales = Perspective(acme, "Sales");
+            int sales = Perspective(acme, "Sales & Service");
             // The meta item sits on the enterprise's own host row, which has no perspective.
             int perspectiveLink = new EnterprisePerspectiveRepository(_test.Db).GetEnterpriseAsPerRights(acme).Single(ep => ep.PerspectiveId == null).Id;
             int item = Seed.Item(_test.Db, Seed.MetaItem(_test.Db, "Customer", Seed.MetaItemType(_test.Db, "Entity"), perspectiveLink), "Contoso");
@@ -58,11 +58,11 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(("Acme Corp", "{\"Color\":\"red\"}"), (action.Get(new EnterpriseRequest { Id = acme }).Enterprise.Name, action.Get(new EnterpriseRequest { Id = acme }).Enterprise.Style));
             Assert.Contains("Acme Corp", Ok(action.Get(new EnterpriseListRequest())).Enterprises.Select(e => e.Name));
             var menu = Assert.Single(action.Get(new EnterpriseAndPerspectiveListRequest()).EnterprisePerspectiveList);
-            Assert.Equal(("Acme Corp", "Sales"), (menu.EnterpriseName, Assert.Single(menu.Perspectives).Name));
+            Assert.Equal(("Acme Corp", "Sales & Service"), (menu.EnterpriseName, Assert.Single(menu.Perspectives).Name));
 
-            // An enterprise that still hosts a perspective stays.
+            // An enterprise that still hosts a perspective stays; the HTML message encodes its name.
             var refused = action.Delete(new EnterpriseDeleteRequest { Id = acme });
-            Assert.Equal(("300", Resource.EnterpriseHasPerspectives + "<ul><li>Sales</li></ul>"), (refused.StatusCode, refused.StatusMessage));
+            Assert.Equal(("300", Resource.EnterpriseHasPerspectives + "<ul><li>Sales &amp; Service</li></ul>"), (refused.StatusCode, refused.StatusMessage));
             Ok(new PerspectiveAction(_test.Db, null).Delete(new PerspectiveDeleteRequest { Id = sales, EnterpriseId = acme }));
             Ok(action.Delete(new EnterpriseDeleteRequest { Id = acme }));
             Assert.DoesNotContain("Acme Corp", action.Get(new EnterpriseListRequest()).Enterprises.Select(e => e.Name));
@@ -74,7 +74,11 @@ namespace TestSyncLibrary.Tests
             int acme = Enterprise("Acme");
             var action = new PerspectiveAction(_test.Db, null);
             int sales = Ok(action.Post(new PerspectivePostRequest { Name = "Sales", ShortName = "S", HostEnterpriseId = acme })).Id;
-            Perspective(acme, "Finance");
+            int finance = Perspective(acme, "Finance");
+            // A perspective that still holds a meta item stays; the HTML message encodes its name.
+            int financeLink = new EnterprisePerspectiveRepository(_test.Db).GetListOfEnterprisePerspective(acme, finance).Single().Id;
+            Seed.MetaItem(_test.Db, "P&L", Seed.MetaItemType(_test.Db, "Entity"), financeLink);
+            Assert.Equal(Resource.PerspectiveHasMetaItems + "<ul><li>P&amp;L</li></ul>", action.Delete(new PerspectiveDeleteRequest { Id = finance, EnterpriseId = acme }).StatusMessage);
 
             var read = Ok(action.Get(new PerspectiveRequest { Id = sales })).Perspective;
             Assert.Equal(("Sales", "S"), (read.Name, read.ShortName));
@@ -85,6 +89,11 @@ namespace TestSyncLibrary.Tests
             read = action.Get(new PerspectiveRequest { Id = sales }).Perspective;
             Assert.Equal(("Marketing", "M", "{\"Color\":\"blue\"}"), (read.Name, read.ShortName, read.Style));
             Assert.Contains("Marketing", Ok(action.Get(new PerspectiveListRequest { OrgId = acme })).Perspectives.Select(p => p.Name));
+
+            // A perspective whose name word is missing is left out; the others are still listed.
+            int audit = Perspective(acme, "Audit");
+            new WordRepository(_test.Db).Delete(new WordRepository(_test.Db).GetById(new PerspectiveRepository(_test.Db).GetPerspective(audit).Words.Single().WordId));
+            Assert.Equal(new[] { "Finance", "Marketing" }, Ok(action.Get(new PerspectiveListByEnterpriseRequest { Id = acme })).Perspectives.Select(p => p.Name));
 
             Ok(action.Delete(new PerspectiveDeleteRequest { Id = sales, EnterpriseId = acme }));
             Assert.Equal(new[] { "Finance" }, action.Get(new PerspectiveListByEnterpriseRequest { Id = acme }).Perspectives.Select(p => p.Name));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Actions.CommonActions;
 using TestSyncLibrary.Common;
@@ -456,9 +457,9 @@ namespace TestSyncLibrary.Actions.EnterpriseActions
 
         private string CreateErrorMessage(List<string> errors)
         {
-            // The names are wrapped as an HTML list for display. Names are not escaped, and an
-            // empty list still gives one empty item.
-            return "<ul><li>" + string.Join("</li><li>", errors.ToArray()) + "</li></ul>";
+            // The names are HTML-encoded and wrapped as an HTML list for display. An empty list
+            // still gives one empty item.
+            return "<ul><li>" + string.Join("</li><li>", errors.Select(name => WebUtility.HtmlEncode(name)).ToArray()) + "</li></ul>";
         }
 
         private List<EnterpriseDto> MapEnterprises(List<Enterprise> repoEnterprises)

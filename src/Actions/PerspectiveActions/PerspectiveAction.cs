@@ -1,3 +1,4 @@
+using System.Net;
 using TestSyncLibrary.Actions.Common;
 using TestSyncLibrary.Common.Dto;
 using TestSyncLibrary.Common.Enums;
@@ -610,7 +611,7 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
         /// <returns></returns>
         private string CreateErrorMessage(List<string> errors)
         {
-            return "<ul><li>" + string.Join("</li><li>", errors.ToArray()) + "</li></ul>";
+            return "<ul><li>" + string.Join("</li><li>", errors.Select(name => WebUtility.HtmlEncode(name)).ToArray()) + "</li></ul>";
         }
 
         /// <summary>
@@ -708,9 +709,15 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
 
             try
             {
+                // A perspective that fails to map (null) is left out, so the others are still
+                // listed.
                 foreach (Perspective repoPerspective in repoPerspectives)
                 {
-                    perspectives.Add(MapPerspective(repoPerspective));
+                    PerspectiveDto perspective = MapPerspective(repoPerspective);
+                    if (perspective != null)
+                    {
+                        perspectives.Add(perspective);
+                    }
                 }
                 return perspectives;
             }
@@ -721,8 +728,8 @@ namespace TestSyncLibrary.Actions.PerspectiveActions
             }
         }
         /// <summary>
-        /// A null entity maps to an empty DTO. Any exception during mapping yields null, so list
-        /// results can contain null entries.
+        /// A null entity maps to an empty DTO. Any exception during mapping yields null, which
+        /// MapPerspectives leaves out of list results.
         /// </summary>
         private PerspectiveDto MapPerspective(Perspective repoPerspective)
         {
