@@ -77,14 +77,19 @@ namespace TestSyncLibrary.Tests
 
             // A palette view lists the items of its legend meta items (pools, lanes) by category.
             int architecture = View("Architecture", "{\"type\":\"ArchitectDiagram\",\"mappings\":[]}");
-            int paletteOfRoles = View("Roles", "{\"type\":\"ArchitectDiagram\",\"mappings\":[{\"property\":\"pool\",\"values\":" + Values(_m.Role) + "}],\"pallate\":{\"view\":" + architecture + ",\"viewItem\":0}}");
-            // Palette items carry a style (set through ItemAction); its colour colours the node.
+            int paletteOfRoles = View("Roles", "{\"type\":\"ArchitectDiagram\",\"mappings\":[{\"property\":\"pool\",\"values\":" + Values(_m.Role, 999) + "}],\"pallate\":{\"view\":" + architecture + ",\"viewItem\":0}}");
+            // Palette items may carry a style (set through ItemAction); its colour colours the node.
+            // An item without one, and an unknown meta item, keep the meta item's or mapping's colour.
             new ItemAction(db, null).Put(new ItemStyleRequest { Id = _clerk, Style = "{\"Color\":\"#ff0000\"}" });
+            Seed.PostedItem(db, _m.Role, "Auditor");
             var palette = JsonDocument.Parse(diagrams.Get(new PallateViewRequest { ViewId = paletteOfRoles, ItemId = _billing }).Diagram.DiagramJson).RootElement;
-            var category = Assert.Single(palette.GetProperty("nodes").EnumerateArray());
+            var category = palette.GetProperty("nodes")[0];
             Assert.Equal("Role", category.GetProperty("text").GetString());
-            Assert.Equal(new[] { "Clerk", "Role" }, Texts(category.GetProperty("objects")));
-            Assert.Equal("#ff0000", category.GetProperty("objects")[0].GetProperty("color").GetString());
+            Assert.Equal(new[] { "Auditor", "Clerk", "Role" }, Texts(category.GetProperty("objects")));
+            Assert.Equal("#ff0000", category.GetProperty("objects")[1].GetProperty("color").GetString());
+            // The unknown meta item has only its own, nameless category node.
+            Assert.Equal(999, palette.GetProperty("nodes")[1].GetProperty("key").GetInt32());
+            Assert.Single(palette.GetProperty("nodes")[1].GetProperty("objects").EnumerateArray());
         }
 
         [Fact]
@@ -100,18 +105,25 @@ namespace TestSyncLibrary.Tests
 
             // The drawn canvas: the two items (info.id is their meta item), one node of an unmapped meta item, and the relation's link.
             var diagram = new DiagramAction(_test.Db, null).Get(new DiagramByViewAndStartPointRequest { ViewId = view, StartPointId = _billing }).Diagram;
-            string drawn = "{\"nodes\":[" + Node(_billing, "Billing", _m.Process) + "," + Node(_clerk, "Clerk", _m.Role) + "," + Node(_invoice, "Invoice", _m.Step) + "],"
-                + "\"links\":[{\"from\":\"" + _billing + "\",\"to\":\"" + _clerk + "\",\"info\":{\"type\":\"relation\"}}]}";
-            new DiagramAction(_test.Db, null).Put(new DiagramPutRequest { Id = diagram.Id, DiagramJson = drawn });
-
-            var merged = Generate(view, _billing);
-            Assert.Equal(new[] { "Billing", "Clerk" }, Texts(merged.GetProperty("nodes")));
-            var link = Assert.Single(merged.GetProperty("links").EnumerateArray());
+            string nodes = "{\"nodes\":[" + Node(_billing, "Billing", _m.Process, "leftcenter") + "," + Node(_clerk, "Clerk", _m.Role, "middletop") + "," + Node(_invoice, "Invoice", _m.Step) + "],";
+            string drawn = nodes + "\"links\":[{\"from\":\"" + _billing + "\",\"to\":\"" + _clerk + "\",\"info\":{\"type\":\"relation\"}}]}";
             int relationId = new ItemRelationRepository(_test.Db).GetItemRelationsByFromAndToItemIds(new List<int> { _billing }, new List<int> { _clerk }).Single().Id;
-            Assert.Equal((_billing.ToString(), _clerk.ToString(), relationId), (link.GetProperty("from").GetString(), link.GetProperty("to").GetString(), link.GetProperty("info").GetProperty("id").GetInt32()));
+
+            // A relation between two drawn items is linked whether or not the canvas saved its link.
+            foreach (string canvas in new[] { drawn, nodes + "\"links\":[]}" })
+            {
+                new DiagramAction(_test.Db, null).Put(new DiagramPutRequest { Id = diagram.Id, DiagramJson = canvas });
+
+                var merged = Generate(view, _billing);
+                Assert.Equal(new[] { "Billing", "Clerk" }, Texts(merged.GetProperty("nodes")));
+                // Named alignments become "x y" spots: left-center is x 0, y 0.5; middle-top is x 0.5, y 0.
+                Assert.Equal(new[] { "0 0.5 0 0", "0.5 0 0 0" }, Texts(merged.GetProperty("nodes"), "textAlign"));
+                var link = Assert.Single(merged.GetProperty("links").EnumerateArray());
+                Assert.Equal((_billing.ToString(), _clerk.ToString(), relationId), (link.GetProperty("from").GetString(), link.GetProperty("to").GetString(), link.GetProperty("info").GetProperty("id").GetInt32()));
+            }
         }
 
-        private static string Node(int key, string text, int metaItemId) => "{\"key\":\"" + key + "\",\"text\":\"" + text + "\",\"info\":{\"id\":" + metaItemId + ",\"type\":\"item\"}}";
+        private static string Node(int key, string text, int metaItemId, string textAlign = null) => "{\"key\":\"" + key + "\",\"text\":\"" + text + "\"," + (textAlign == null ? "" : "\"textAlign\":\"" + textAlign + "\",") + "\"info\":{\"id\":" + metaItemId + ",\"type\":\"item\"}}";
 
         [Fact]
         public void HierarchicalDiagramIsTheTreeBelowTheStartItem()

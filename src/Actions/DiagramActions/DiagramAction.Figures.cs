@@ -402,10 +402,9 @@ namespace TestSyncLibrary.Actions.DiagramActions
         private string getMetaItemColor(string color, MetaItem metaItem, Item item)
         {
             var mapcolor = color;
-            // Deserialize throws on a null or malformed style string, so every item reaching this
-            // method needs a valid JSON style. A JSON "null" style falls back to the meta item
-            // colour.
-            var mapItemStyle = JsonSerializer.Deserialize<ItemStyle>(item.Style);
+            // An item with no style, or a JSON "null" style, falls back to the meta item colour.
+            // Deserialize still throws on a malformed style string.
+            var mapItemStyle = string.IsNullOrEmpty(item.Style) ? null : JsonSerializer.Deserialize<ItemStyle>(item.Style);
             if (mapItemStyle != null)
             {
                 if (!string.IsNullOrEmpty(mapItemStyle.Color))
@@ -426,9 +425,10 @@ namespace TestSyncLibrary.Actions.DiagramActions
         private string getMetaItemColor(string color, MetaItem metaItem)
         {
             var mapcolor = color;
-            // Same rule as above for the meta item's style. An empty Color string in the style
-            // counts as unset and keeps the mapping colour.
-            var mapItemStyle = JsonSerializer.Deserialize<ItemStyle>(metaItem.Style);
+            // Same rule as above for the meta item's style: an unknown meta item or one with no
+            // style keeps the mapping colour, as the figure lookup does. An empty Color string in
+            // the style counts as unset and keeps the mapping colour too.
+            var mapItemStyle = metaItem == null || string.IsNullOrEmpty(metaItem.Style) ? null : JsonSerializer.Deserialize<ItemStyle>(metaItem.Style);
             if (mapItemStyle != null)
             {
                 if (!string.IsNullOrEmpty(mapItemStyle.Color))

@@ -171,13 +171,11 @@ namespace TestSyncLibrary.Actions.DiagramActions
                         }
                     }
                     else if (
-                           currentNodeList.Any(c => c.info.id == itemRelation.FromItemId)
-                           && currentNodeList.Any(c => c.info.id == itemRelation.ToItemId)
+                           currentNodeList.Any(c => c.key == link.from)
+                           && currentNodeList.Any(c => c.key == link.to)
                            )
                     {
 
-                        link.from = currentNodeList.First(c => c.info.id == itemRelation.FromItemId).key;
-                        link.to = currentNodeList.First(c => c.info.id == itemRelation.ToItemId).key;
                         links.Add(link);
                     }
                 }

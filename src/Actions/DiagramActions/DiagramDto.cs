@@ -422,16 +422,16 @@ public class link
                         textAlignValue = "1 1 0 0";
                         break;
                     case "leftcenter":
-                        textAlignValue = "0.5 0 0 0";
-                        break;
-                    case "rightcenter":
-                        textAlignValue = "0.5 1 0 0";
-                        break;
-                    case "middletop":
                         textAlignValue = "0 0.5 0 0";
                         break;
-                    case "middlebottom":
+                    case "rightcenter":
                         textAlignValue = "1 0.5 0 0";
+                        break;
+                    case "middletop":
+                        textAlignValue = "0.5 0 0 0";
+                        break;
+                    case "middlebottom":
+                        textAlignValue = "0.5 1 0 0";
                         break;
                     case "center":
                         textAlignValue = "0.5 0.5 0 0";
