@@ -27,12 +27,14 @@ namespace TestSyncLibrary.Tests
             Directory.Delete(_folder, true);
         }
 
-        /// <summary>The mapping of the test CSV: Application (name, Owner, Secret) with a linked Server.</summary>
+        /// <summary>The mapping of the test CSV: Application (name, Owner, Secret) with an Alias (a server item of that name) and a linked Server.</summary>
         private string Mapping(int applicationId, int serverId)
         {
+            var alias = new MetaItemViewDto { Id = serverId, FetchType = FetchType.MetaItem };
+            alias.ViewProperties.Add(new MetaItemPropertyViewDto { Id = -1, CSVHeaderName = "Alias" });
             var server = new MetaItemViewDto { Id = serverId, FetchType = FetchType.Link };
             server.ViewProperties.Add(new MetaItemPropertyViewDto { Id = -1, CSVHeaderName = "Server" });
-            var application = new MetaItemViewDto { Id = applicationId, FetchType = FetchType.MetaItem, ViewMetaItems = { server } };
+            var application = new MetaItemViewDto { Id = applicationId, FetchType = FetchType.MetaItem, ViewMetaItems = { alias, server } };
             application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = -1, CSVHeaderName = "Application" });
             application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = Seed.PropertyId(_test.Db, applicationId, "Owner"), CSVHeaderName = "Owner" });
             application.ViewProperties.Add(new MetaItemPropertyViewDto { Id = Seed.PropertyId(_test.Db, applicationId, "Secret"), CSVHeaderName = "Secret" });
@@ -45,7 +47,7 @@ namespace TestSyncLibrary.Tests
             int enterpriseId = Seed.ImportModel(_test.Db, out applicationId, out serverId);
             int viewId = Seed.CombinedView(_test.Db, enterpriseId, "Applications", "{}");
             int mappingId = import.Post(new CreateImportMappingRequest { Name = "Apps", CombinedViewId = viewId, MappingJson = Mapping(applicationId, serverId) }).Id;
-            File.WriteAllText(Path.Combine(_folder, "apps.csv"), "Application;Owner;Secret;Server\nCRM;Ann;s3cret;srv1\nERP;Bob;;srv1\n");
+            File.WriteAllText(Path.Combine(_folder, "apps.csv"), "Application;Owner;Secret;Alias;Server\nCRM;Ann;s3cret; ;srv1\nERP;Bob;;;srv1\n");
             return import.Post(new ImportRequest
             {
                 UID = _folder,
@@ -94,7 +96,7 @@ namespace TestSyncLibrary.Tests
             Assert.NotEqual("s3cret", secret);
             Assert.Equal("s3cret", CryptorEngine.Decrypt(secret, true));
             int erpId = items.GetItemByNameAndMetaItemId("ERP", applicationId).Single().Id;
-            // One server, related to both applications.
+            // One server, related to both applications: CRM's blank alias, which is not created, does not cut the link.
             var relations = new ItemRelationRepository(_test.Db);
             Assert.All(new[] { crm.Id, erpId }, id => Assert.Single(relations.GetItemRelationsByFromAndToItemId(server.Id, id)));
             // Rows: 2 applications, 1 new and 1 existing server, 3 properties, 2 relations.

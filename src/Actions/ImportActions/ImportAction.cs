@@ -1120,14 +1120,13 @@ namespace TestSyncLibrary.Actions.ImportActions
             {
                 TestSyncLibrary.Common.Logger.Error(ex);
             }
-            // A null createItemResponse covers both missing-mapping rows and exceptions. When it
-            // is null, ImportData does not recurse and nothing was pushed.
-            if (createItemResponse == null)
+            // A null createItemResponse covers both missing-mapping rows and exceptions, and a
+            // failed create pushed nothing either. In both cases ImportData does not recurse and
+            // the parent pops nothing for this call.
+            if (createItemResponse == null || createItemResponse.StatusCode != "200")
             {
                 return null;
             }
-            // A failed create still returns an item with the failed response's id, without pushing
-            // it. The parent ImportData would then pop an id that this call did not push.
             return new Repository.Models.Item()
             {
                 Id = createItemResponse.Id
