@@ -611,10 +611,13 @@ public partial class ItemAction : AbstractAction
                     _itemRepository.Update(repitem);
                 });
 
-                var items = Get(new ChildItemsRequest
-                {
-                    Id = (int)sourceItem.ParentId
-                }).Items.ToList();
+                // A root item's siblings are the other root items of its meta item.
+                var items = (sourceItem.ParentId == null
+                    ? MapItemsInfo(_itemRepository.GetNonDeletedItemsByParentItem2(null, sourceItem.MetaItemId).ToList(), false, false)
+                    : Get(new ChildItemsRequest
+                    {
+                        Id = (int)sourceItem.ParentId
+                    }).Items).ToList();
 
                 var updateItem = new Item();
                 int lastSequenceNumber = newSequenceNo;

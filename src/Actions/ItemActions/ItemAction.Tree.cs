@@ -30,8 +30,9 @@ namespace TestSyncLibrary.Actions.ItemActions
                     bool hasPermission = CheckPermissionOnMetaItem(request, response);
                     if (!IsPermissionOnMetaItemRequired || hasPermission)
                     {
-                        // Get all related items of the meta item 
-                        IList<Item>? repoItems = null;
+                        // Get all related items of the meta item; a Validated request loads none
+                        // and gets an empty tree, as the flat list does.
+                        IList<Item>? repoItems = new List<Item>();
                         Dictionary<int,int>? metaItemPaths = null;
                         List<Word> allMetaItemWords = new List<Word>();
                         List<MetaItem>? tenantMetaItems = null;
