@@ -954,7 +954,10 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
                         UpdateItemMetaitemRelationPropertyWord(request.Description, relationPropertyId, WordPurpose.Description);
                         UpdateItemMetaitemRelationPropertyWord(request.DisplayName, relationPropertyId, WordPurpose.DisplayName);
 
-                        UpdateMetaItemRelationPropertyValueWord(request, repoProperty);
+                        if (request.DefaultObjectItemIds != null || request.DefaultWordValue != null || !string.IsNullOrEmpty(request.ValueWord))
+                        {
+                            UpdateMetaItemRelationPropertyValueWord(request, repoProperty);
+                        }
                     });
 
                     // Item relations are refreshed only when the request carries a default value
@@ -1004,8 +1007,8 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationPropertyActions
         }
 
         /// <summary>
-        /// The old default is always marked Deleted and a new one is written from the request, so
-        /// omitting the default clears it for object types.
+        /// The old default is marked Deleted and a new one is written from the request. It is
+        /// called only when the request carries a default, so omitting it keeps the stored one.
         /// </summary>
         private void UpdateMetaItemRelationPropertyValueWord(ItemMetaitemRelationPropertyPutRequest request, ItemMetaitemRelationProperty repoRelationProperty)
         {

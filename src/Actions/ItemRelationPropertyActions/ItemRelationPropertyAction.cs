@@ -94,7 +94,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
                         // every user. A categorised one is kept only if the user's role categories
                         // include that category id. Both the meta-item definition and the
                         // item-metaitem definition are checked, and either one can admit the row.
-                        _response.ItemRelationProperties = ItemProperties.Where(obj => (obj.MetaItemProperty != null && (obj.MetaItemProperty.CategoryId == null || categoryResponse.Categories.Any(c => c.CategoryId == obj.MetaItemProperty.CategoryId.Value))) || (obj.ItemMetaItemProperty != null && (obj.ItemMetaItemProperty.CategoryId == null || categoryResponse.Categories.Any(c => c.CategoryId == obj.ItemMetaItemProperty.CategoryId.Value)))).OrderBy(obj => obj.MetaItemProperty.Name).ToList();
+                        _response.ItemRelationProperties = ItemProperties.Where(obj => (obj.MetaItemProperty != null && (obj.MetaItemProperty.CategoryId == null || categoryResponse.Categories.Any(c => c.CategoryId == obj.MetaItemProperty.CategoryId.Value))) || (obj.ItemMetaItemProperty != null && (obj.ItemMetaItemProperty.CategoryId == null || categoryResponse.Categories.Any(c => c.CategoryId == obj.ItemMetaItemProperty.CategoryId.Value)))).OrderBy(obj => obj.MetaItemProperty?.Name ?? obj.ItemMetaItemProperty.Name).ToList();
                     }
                     else
                     {
@@ -463,12 +463,9 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
             }
             else
             {
-                
-                // ItemRelationId is checked against the item table here, while Put checks it
-                // against the relation table.
-                if (!IsItemExists(request.ItemRelationId))
+                if (!IsItemRelationExists(request.ItemRelationId))
                 {
-                    response.StatusMessage = string.Format(Resource.RecordNotFound, SystemMetaItems.Item);
+                    response.StatusMessage = string.Format(Resource.RecordNotFound, SystemMetaItems.ItemRelation);
                     return false;
                 }
                 if (request.MetaItemRelationPropertyId != null)
@@ -572,9 +569,7 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
 
         private bool IsItemMetaitemRelationPropertyExists(int ItemRelationId, int itemMetaitemRelationPropertyId)
         {
-            // Both conditions compare ItemMetaitemRelationId. This loads all rows and filters them
-            // in memory, excluding those with a Deleted status.
-            return _itemMetaitemRelationPropertyRepository.GetAll().Any(a => a.ItemMetaitemRelationId.Equals(ItemRelationId) && a.ItemMetaitemRelationId.Equals(itemMetaitemRelationPropertyId) && !GetDtoListObject<StatusDto>(a.Status).Any(w => w.Status.Equals((int)EntityStatus.Deleted)));
+            return _irPropertyRepository.GetIRPropertiesByItemMIRPId(new List<int> { itemMetaitemRelationPropertyId }, ItemRelationId).Any();
         }
 
         private bool IsitemMetaitemRelationPropertyExists(int itemMetaItemRelationPropertyId)
