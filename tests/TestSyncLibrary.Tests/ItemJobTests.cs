@@ -40,6 +40,10 @@ namespace TestSyncLibrary.Tests
             Assert.Equal("Billing", items.Get(new ItemRequestById { Id = created.Id }).Item.Name);
             Assert.Equal("Billing", Assert.Single(items.Get(new ItemListByMetaItemRequest { Id = app }).Items).Name);
             Assert.Equal("Billing", Assert.Single(items.GetItemsTree(new ItemListByMetaItemRequest { Id = app, ModifiedBy = 1 }).Items).Name);
+            // A validated tree loads no draft items, as the flat list does.
+            var validated = items.GetItemsTree(new ItemListByMetaItemRequest { Id = app, ModifiedBy = 1, Validated = true });
+            Assert.Equal("200", validated.StatusCode);
+            Assert.Empty(validated.Items);
 
             Assert.Equal("200", items.Put(new ItemPutRequest { Id = created.Id, Name = "Invoicing", ShortName = "Inv", Description = "Pays" }).StatusCode);
             Assert.Equal("Invoicing", items.Get(created.Id));
@@ -93,6 +97,10 @@ namespace TestSyncLibrary.Tests
             int audit = Seed.PostedItem(_test.Db, module, "Audit", billing);
             Assert.Equal("200", items.ReOrder(new ItemReOrderRequest { Id = audit, ParentId = billing, DestinationId = 0 }).StatusCode);
             Assert.Equal(new[] { "Audit", "Journal" }, items.Get(new ChildItemsRequest { Id = billing }).Items.Select(i => i.Name));
+            // A root item is reordered among the root items of its meta item.
+            Assert.Equal("200", items.ReOrder(new ItemReOrderRequest { Id = payroll, DestinationId = 0 }).StatusCode);
+            Assert.Equal(1, items.Get(new ItemRequest { Id = payroll }).Item.Sequence);
+            Assert.Equal(2, items.Get(new ItemRequest { Id = billing }).Item.Sequence);
         }
 
         [Fact]
@@ -186,7 +194,23 @@ namespace TestSyncLibrary.Tests
             var budget = imrp.Post(new ItemMetaitemRelationPropertyPostRequest { ItemMetaitemRelationId = link, Name = "Budget", ValueType = "Number", DefaultWordValue = "10" });
             Assert.Equal("200", budget.StatusCode);
             Assert.Equal("200", imrp.Put(new ItemMetaitemRelationPropertyPutRequest { Id = budget.Id, Name = "Budget", ValueType = "Number", DefaultWordValue = "20" }).StatusCode);
+            // A rename that carries no default keeps the stored one.
+            Assert.Equal("200", imrp.Put(new ItemMetaitemRelationPropertyPutRequest { Id = budget.Id, Name = "Budget", ShortName = "B", ValueType = "Number" }).StatusCode);
             Assert.Equal("20", imrp.Get(new ItemMetaitemRelationPropertyRequest { Id = budget.Id }).ItemMetaitemRelationProperty.DefaultWordValue);
+            // An item relation holds one value of each of the link's properties, and lists them for a user by name.
+            Seed.MetaItemRelation(_test.Db, module, app);
+            int feeds = new ItemRelationAction(_test.Db, null).Post(new ItemRelationPostRequest { FromItemId = Seed.PostedItem(_test.Db, module, "Ledger", billing), ToItemId = billing }).Id;
+            int approver = imrp.Post(new ItemMetaitemRelationPropertyPostRequest { ItemMetaitemRelationId = link, Name = "Approver", ValueType = "FreeValue" }).Id;
+            Assert.Equal("200", irp.Put(new ItemRelationPropertyPutRequest { ItemRelationId = feeds, ItemMetaItemRelationPropertyId = budget.Id, ValueWord = "30" }).StatusCode);
+            Assert.Equal("200", irp.Put(new ItemRelationPropertyPutRequest { ItemRelationId = feeds, ItemMetaItemRelationPropertyId = approver, ValueWord = "Ann" }).StatusCode);
+            Assert.Equal("400", irp.Post(new ItemRelationPropertyPostRequest { ItemRelationId = feeds, ItemMetaItemRelationPropertyId = budget.Id }).StatusCode);
+            var listed = irp.Get(new ItemRelationPropertyListRequest { Id = feeds, UserId = billing });
+            Assert.Equal("200", listed.StatusCode);
+            Assert.Equal(new[] { ("Approver", "Ann"), ("Budget", "30") }, listed.ItemRelationProperties.Select(p => (p.ItemMetaItemProperty.Name, p.PropertyValueWord)));
+            Assert.Equal("200", imrp.Delete(new ItemMetaitemRelationPropertyDeleteRequest { Id = approver }).StatusCode);
+            // A value is posted only on an item relation that exists.
+            int notARelation = Seed.PostedItem(_test.Db, app, "Spare");
+            Assert.Equal("400", irp.Post(new ItemRelationPropertyPostRequest { ItemRelationId = notARelation, MetaItemRelationPropertyId = role }).StatusCode);
             var wrapped = new WrapperItemMetaItemRelationPropertyAction(_test.Db, null).Get(new WrapperItemMetaitemRelationPropertyRequest { Id = budget.Id }).ItemMetaitemRelationProperty;
             Assert.Equal(("Budget", "20"), (wrapped.Name, wrapped.PropertyValueWord));
             Assert.Equal("200", imrp.Delete(new ItemMetaitemRelationPropertyDeleteRequest { Id = budget.Id }).StatusCode);
@@ -212,6 +236,12 @@ namespace TestSyncLibrary.Tests
             Assert.Empty(links.Get(new ItemMetaitemRelationByItemIdRequest { ItemId = billing }).ItemMetaitemRelations);
             // Another item's link to the meta item's clone stays.
             Assert.Equal(payroll, Assert.Single(new ItemMetaitemRelationRepository(_test.Db).GetAllRelationByMetaItemId(clone)).ItemId);
+
+            // A link whose web-method properties cannot be built (a web method, but no input-parameter meta item) is reported as failed.
+            int webMethods = Seed.MetaItem(_test.Db, "Web methods", Seed.MetaItemType(_test.Db, "WebMethod"), new EnterprisePerspectiveRepository(_test.Db).GetAll().First().Id);
+            int ledger = Seed.PostedItem(_test.Db, app, "Ledger");
+            new ItemRepository(_test.Db).Add(new Item { MetaItemId = webMethods, ParentId = ledger, Name = "Get", Status = Seed.Live });
+            Assert.Equal("500", links.Post(new ItemMetaitemRelationPostRequest { ItemIds = ledger.ToString(), MetaitemId = module }).StatusCode);
         }
 
         [Fact]

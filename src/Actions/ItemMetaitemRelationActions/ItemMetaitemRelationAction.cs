@@ -411,18 +411,24 @@ namespace TestSyncLibrary.Actions.ItemMetaitemRelationActions
             }
             catch (Exception exception)
             {
-                // Errors are logged and swallowed, so a failure after the insert returns the new
-                // relation id while its properties may be partly created.
+                // A failure after the insert is logged and rethrown, so Post reports it and does
+                // not return the half-built relation as a success.
                 Logger.Error(exception);
+                throw;
             }
             return relationId;
 
         }
         public bool CreateItemMetaItemRelationProperties(int itemId, int metaItemId, int itemMetaItemRelationId, List<ItemMetaitemRelationPropertyDto> itemMetaitemRelationPropertyDtoList)
         {
-            // This requires a meta item of type "WebMethod" to exist. If there is none,
-            // FirstOrDefault returns null and reading Id throws.
-            int wsParentMetaItemId = _metaItemRepository.GetMetaItemsByType("WebMethod", (int)SystemEnterprise.TestSync).FirstOrDefault().Id;
+            // Without a meta item of type "WebMethod" there are no web methods, so no properties
+            // are built.
+            MetaItem wsParentMetaItem = _metaItemRepository.GetMetaItemsByType("WebMethod", (int)SystemEnterprise.TestSync).FirstOrDefault();
+            if (wsParentMetaItem == null)
+            {
+                return true;
+            }
+            int wsParentMetaItemId = wsParentMetaItem.Id;
             // Items whose status history contains a Deleted entry are treated as absent here and
             // in every similar filter below.
             List<Item> wsMgs = _itemRepository.GetItemsByMetaItemAndParentItem(wsParentMetaItemId, itemId).Where(w => !this.GetDtoListObject<StatusDto>(w.Status).Any(e => e.Status.Equals((int)EntityStatus.Deleted))).ToList();
