@@ -490,7 +490,29 @@ namespace TestSyncLibrary.Actions.TaskActions
                                             // than 0, so a token at the very start of the string
                                             // stays as it is. FirstOrDefault().ItemId throws when
                                             // no component has that Path, and the whole import
-                                            // then fails with "500".
+                                            // then fails with "500". The PERMISSION tokens contain
+                                            // METAITEMCOMPID, RITEMCOMPID and ITEMCOMPID, so they
+                                            // are handled first.
+                                            if (sJString.IndexOf("PERMISSIONITEMCOMPID") > 0)
+                                            {
+                                                var PERMISSIONITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionItem")).FirstOrDefault().ItemId;
+                                                sJString = sJString.Replace("PERMISSIONITEMCOMPID", PERMISSIONITEMCOMPID.ToString());
+                                            }
+                                            if (sJString.IndexOf("PERMISSIONMETAITEMCOMPID") > 0)
+                                            {
+                                                var PERMISSIONMETAITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionMetaItem")).FirstOrDefault().ItemId;
+                                                sJString = sJString.Replace("PERMISSIONMETAITEMCOMPID", PERMISSIONMETAITEMCOMPID.ToString());
+                                            }
+                                            if (sJString.IndexOf("PERMISSIONRITEMCOMPID") > 0)
+                                            {
+                                                var PERMISSIONRITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionRelation")).FirstOrDefault().ItemId;
+                                                sJString = sJString.Replace("PERMISSIONRITEMCOMPID", PERMISSIONRITEMCOMPID.ToString());
+                                            }
+                                            if (sJString.IndexOf("PERMISSIONTASKMETAITEMCOMPID") > 0)
+                                            {
+                                                var PERMISSIONTASKMETAITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionTaskWiseMetaItem")).FirstOrDefault().ItemId;
+                                                sJString = sJString.Replace("PERMISSIONTASKMETAITEMCOMPID", PERMISSIONTASKMETAITEMCOMPID.ToString());
+                                            }
                                             if (sJString.IndexOf("METAITEMCOMPID") > 0)
                                             {
                                                 var metaItemCompId = allComponent.Where(obj => obj.Path.Equals("../pages/MetaItemPage")).FirstOrDefault().ItemId;
@@ -606,26 +628,6 @@ namespace TestSyncLibrary.Actions.TaskActions
                                             {
                                                 var SPCOLUMNCOMPID = allComponent.Where(obj => obj.Path.Equals("./SharePointColumns")).FirstOrDefault().ItemId;
                                                 sJString = sJString.Replace("SPCOLUMNCOMPID", SPCOLUMNCOMPID.ToString());
-                                            }
-                                            if (sJString.IndexOf("PERMISSIONITEMCOMPID") > 0)
-                                            {
-                                                var PERMISSIONITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionItem")).FirstOrDefault().ItemId;
-                                                sJString = sJString.Replace("PERMISSIONITEMCOMPID", PERMISSIONITEMCOMPID.ToString());
-                                            }
-                                            if (sJString.IndexOf("PERMISSIONMETAITEMCOMPID") > 0)
-                                            {
-                                                var PERMISSIONMETAITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionMetaItem")).FirstOrDefault().ItemId;
-                                                sJString = sJString.Replace("PERMISSIONMETAITEMCOMPID", PERMISSIONMETAITEMCOMPID.ToString());
-                                            }
-                                            if (sJString.IndexOf("PERMISSIONRITEMCOMPID") > 0)
-                                            {
-                                                var PERMISSIONRITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionRelation")).FirstOrDefault().ItemId;
-                                                sJString = sJString.Replace("PERMISSIONRITEMCOMPID", PERMISSIONRITEMCOMPID.ToString());
-                                            }
-                                            if (sJString.IndexOf("PERMISSIONTASKMETAITEMCOMPID") > 0)
-                                            {
-                                                var PERMISSIONTASKMETAITEMCOMPID = allComponent.Where(obj => obj.Path.Equals("./PermissionTaskWiseMetaItem")).FirstOrDefault().ItemId;
-                                                sJString = sJString.Replace("PERMISSIONTASKMETAITEMCOMPID", PERMISSIONTASKMETAITEMCOMPID.ToString());
                                             }
                                             if (sJString.IndexOf("SYNCAZUREADCOMPID") > 0)
                                             {
