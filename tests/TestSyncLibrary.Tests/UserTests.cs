@@ -84,9 +84,13 @@ namespace TestSyncLibrary.Tests
             logins.Add(new AspNetUsers { Id = "a", TenantId = "t1", Name = "Anna", Email = "anna@example.org" });
             logins.Add(new AspNetUsers { Id = "z", TenantId = "t1", Name = "Zoe", Email = "zoe@example.org" });
             action.TenantContext = _test.Db;
+            // A user with no role is listed too, with the role columns empty.
+            Seed.Item(_test.Db, _users, "Bob");
             string data = action.Get(new AllUserDetailsRequest { TenantId = "t1" }).Data;
-            Assert.Contains("\"ICUser\":\"Anna\",\"Enterprise\":\"Host\",\"LoginEmail\":\"anna@example.org\"", data);
-            Assert.Contains("\"Roles\":\"IC Administrator\",\"EnterpriseRole\":\"Host\"", data);
+            // Anna's role stands on her own row; the "Favorite" group header is no role.
+            Assert.Contains("\"ICUser\":\"Anna\",\"Enterprise\":\"Host\",\"LoginEmail\":\"anna@example.org\",\"NameInTenant\":\"Anna\",\"Roles\":\"IC Administrator\",\"EnterpriseRole\":\"Host\"", data);
+            Assert.DoesNotContain("Favorite", data);
+            Assert.Contains("\"ICUser\":\"Bob\",\"Enterprise\":\"Host\",\"LoginEmail\":\"Not linked\",\"NameInTenant\":\"Not linked\",\"Roles\":\"\"", data);
             Assert.Contains("\"ICUser\":\"Not linked\",\"Enterprise\":\"Not linked\",\"LoginEmail\":\"zoe@example.org\"", data);
         }
 

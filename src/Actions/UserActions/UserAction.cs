@@ -203,14 +203,16 @@ namespace TestSyncLibrary.Actions.UserActions
                             }
 
                             var userRoles = Get(new UserRolesRequest { Id = user.Id, Culture = request.Culture, OrgId = request.OrgId, TenantId = request.TenantId });
-                            if (userRoles.StatusCode == "200")
+                            // A user with no roles gets null Roles and keeps the role columns empty.
+                            if (userRoles.StatusCode == "200" && userRoles.Roles != null)
                             {
-                                // The first role goes on the user's own row. Each further role
-                                // gets a new row that fills only Roles and EnterpriseRole, so a
-                                // user with three roles spans three rows.
-                                for (int i = 0; i < userRoles.Roles.Count; i++)
+                                // Roles[0] is the "Favorite" pseudo entry and is skipped. The first
+                                // role goes on the user's own row. Each further role gets a new row
+                                // that fills only Roles and EnterpriseRole, so a user with three
+                                // roles spans three rows.
+                                for (int i = 1; i < userRoles.Roles.Count; i++)
                                 {
-                                    if (i > 0)
+                                    if (i > 1)
                                     {
                                         dr = table.NewRow();
                                         table.Rows.Add(dr);
@@ -666,8 +668,8 @@ namespace TestSyncLibrary.Actions.UserActions
                         response.Id = icresponse1.Id;
                         var req = new UserRequest();
                         req.Id = response.Id;
-                        // The lookup reads the request's Name, so a request carrying only the Id
-                        // reaches the name query with no name set.
+                        // The lookup reads the request's Name.
+                        req.Name = request.Name;
                         response.User = this.Get(req).User;
 
                     }
