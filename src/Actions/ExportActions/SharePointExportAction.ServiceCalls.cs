@@ -434,9 +434,8 @@ namespace TestSyncLibrary.Actions.ExportActions
                 }
                 else
                 {
-                    // Logs published to the hub are excluded here. Note that this test is the
-                    // reverse of the two above: only an entry whose last status is 4 keeps its
-                    // response.
+                    // Logs published to the hub are excluded here. As above, an entry whose last
+                    // status is 4 is treated as completed, and its response is not reused.
                     ApplicationExportLog itemExpLog = appExpLogs.LastOrDefault(obj => obj.ItemIdChild != null && parentItem != null
                         && obj.ItemIdParent > 0 && obj.ItemIdParent == parentItem.Id && obj.ItemIdChild == item.Id
                         && !string.IsNullOrEmpty(obj.ResponseData) && obj.ResponseData2 != "publishedToHub"
@@ -445,7 +444,7 @@ namespace TestSyncLibrary.Actions.ExportActions
                     if (itemExpLog != null)
                     {
                         var itemLastStatus = GetDtoListObject<StatusDto>(itemExpLog.Status).OrderBy(obj => obj.Status).LastOrDefault();
-                        if (itemLastStatus != null && itemLastStatus.Status != 4)
+                        if (itemLastStatus != null && itemLastStatus.Status == (int)ExportStatus.Deleted)
                         {
                             isCompletedExport = true;
                         }
