@@ -47,6 +47,9 @@ namespace TestSyncLibrary.Tests
 
             items.Put(new ItemPutRequest { Id = billing, Name = "Invoicing" });
             Assert.Equal(new[] { ("Invoicing", billing.ToString()) }, PortalRows());
+            // The sync's text rows are split on ';': a ';' in a value reaches the list as ','.
+            items.Put(new ItemPutRequest { Id = billing, Name = "Billing; Invoicing" });
+            Assert.Equal(new[] { ("Billing, Invoicing", billing.ToString()) }, PortalRows());
 
             items.Delete(new ItemDeleteRequest { Id = billing });
             Assert.Empty(PortalRows());

@@ -1838,9 +1838,9 @@ namespace TestSyncLibrary.Actions.SharePointSyncAction
                 {
                     foreach (DataRow itemData in table.Rows)
                     {
-                        // CRLF pairs inside a value are removed so the row stays on one line when
-                        // it is split again.
-                        var addedFields = itemData.ItemArray.Select(field => field.ToString().Replace("\r\n", "")).ToArray();
+                        // Line breaks inside a value are removed so the row stays on one line when
+                        // it is split again, and a ';' becomes ',' so it does not start a new field.
+                        var addedFields = itemData.ItemArray.Select(field => field.ToString().Replace("\n", "").Replace("\r", "").Replace(";", ",")).ToArray();
                         sb.AppendLine(string.Join(";", addedFields));
                     }
                 }
