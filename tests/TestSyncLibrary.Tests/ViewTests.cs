@@ -111,6 +111,9 @@ namespace TestSyncLibrary.Tests
             var data = (ViewDataDto)new ViewDataAction(db, null).Get(new ViewDataRequest { Id = view, ItemId = billing }).objectData;
 
             Assert.Equal(new[] { (billing, "Billing", 0), (invoice, "Invoice", billing) }, data.Nodes.Select(n => (n.ItemId, n.NodeDetail.Text, n.Group)));
+            // The id must name a view: an item's id that is no view's is refused.
+            var refused = new ViewDataAction(db, null).Get(new ViewDataRequest { Id = invoice, ItemId = billing });
+            Assert.Equal(("400", string.Format(Resources.Resources.Resource.RecordNotFound, "Views")), (refused.StatusCode, refused.StatusMessage));
         }
 
         [Fact]

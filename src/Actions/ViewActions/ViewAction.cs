@@ -1987,7 +1987,7 @@ namespace TestSyncLibrary.Actions.ViewActions
             }
             return wordList;
         }
-        private bool IsViewExists(int viewId)
+        public bool IsViewExists(int viewId)
         {
             IFieldPredicate predicate = Predicates.Field<ICView>(p => p.Id, Operator.Eq, viewId);
             return _viewRepository.Exists(predicate);

@@ -375,8 +375,7 @@ namespace TestSyncLibrary.Actions.ViewDataActions
                 return false;
             }
 
-            // The existence check uses the item lookup with the view id from the request.
-            if (!this.itemAction.IsItemExists(request.Id))
+            if (!this.viewAction.IsViewExists(request.Id))
             {
                 response.StatusMessage = String.Format(Resource.RecordNotFound, "Views");
                 return false;
