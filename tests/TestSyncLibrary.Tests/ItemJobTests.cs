@@ -194,7 +194,7 @@ namespace TestSyncLibrary.Tests
             var budget = imrp.Post(new ItemMetaitemRelationPropertyPostRequest { ItemMetaitemRelationId = link, Name = "Budget", ValueType = "Number", DefaultWordValue = "10" });
             Assert.Equal("200", budget.StatusCode);
             Assert.Equal("200", imrp.Put(new ItemMetaitemRelationPropertyPutRequest { Id = budget.Id, Name = "Budget", ValueType = "Number", DefaultWordValue = "20" }).StatusCode);
-            // A rename that carries no default keeps the stored one.
+            // A Put that carries no default keeps the stored one.
             Assert.Equal("200", imrp.Put(new ItemMetaitemRelationPropertyPutRequest { Id = budget.Id, Name = "Budget", ShortName = "B", ValueType = "Number" }).StatusCode);
             Assert.Equal("20", imrp.Get(new ItemMetaitemRelationPropertyRequest { Id = budget.Id }).ItemMetaitemRelationProperty.DefaultWordValue);
             // An item relation holds one value of each of the link's properties, and lists them for a user by name.
