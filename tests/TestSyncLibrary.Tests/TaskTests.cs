@@ -1,9 +1,11 @@
 using System.Text.Json;
 using TestSyncLibrary.Actions.ItemActions;
+using TestSyncLibrary.Actions.ItemPropertyActions;
 using TestSyncLibrary.Actions.ItemRelationActions;
 using TestSyncLibrary.Actions.MetaItemRelationActions;
 using TestSyncLibrary.Actions.TaskActions;
 using TestSyncLibrary.Common.Dto;
+using TestSyncLibrary.Common.Enums;
 using TestSyncLibrary.Repository;
 using TestSyncLibrary.Repository.Models;
 using Xunit;
@@ -24,6 +26,9 @@ namespace TestSyncLibrary.Tests
         {
             int enterpriseId = Seed.TaskModel(_test.Db, out int taskMetaItemId, out int stepMetaItemId);
             int taskId = Seed.Task(_test.Db, enterpriseId, taskMetaItemId, stepMetaItemId, "Onboarding", out int stepId);
+            // The task's video link is a plain word, not an item.
+            int video = Seed.MetaItemProperty(_test.Db, taskMetaItemId, "E-Learning", MetaItemPropertyValueType.FreeValue);
+            new ItemPropertyAction(_test.Db, null).Put(new ItemPropertyPutRequest { ItemId = taskId, MetaItemPropertyId = video, ValueWord = "https://video.example/onboarding" });
             var tasks = new TaskAction(_test.Db, null);
 
             var task = Assert.Single(tasks.Get(new TaskListRequest { OrgId = enterpriseId }).Tasks);
@@ -62,6 +67,8 @@ namespace TestSyncLibrary.Tests
             Assert.Equal((taskId, "Editor", "Task"), (forRole.Id, forRole.RoleName, forRole.MetaItemName));
             Assert.Equal((taskId, "Favorite"), (favourite.Id, favourite.RoleName));
             Assert.Equal(new[] { (taskId, roleId), (taskId, -777) }, all.Select(t => (t.Id, t.RoleId)));
+            // One role pair alone is a list too.
+            Assert.Equal(taskId, Assert.Single(tasks.Post(new RolewiseTaskListRequest { RoleIds = $"{roleId}#{enterpriseId}", UserId = userId })).Id);
         }
 
         [Fact]
@@ -93,6 +100,8 @@ namespace TestSyncLibrary.Tests
             Assert.Equal(2, items.GetItemByNameAndMetaItemId("Onboarding", otherTaskMetaItemId).Count());
             // The copy took its step along.
             Assert.Equal(2, items.GetItemByNameAndMetaItemId("Onboarding step", otherStepMetaItemId).Count());
+            // An enterprise without tasks cannot take the copy, and the copy fails.
+            Assert.Equal("500", tasks.Post(new CopyToEnterpriseRequest { Id = taskId, FromEnterpriseId = otherEnterpriseId, ToEnterpriseId = otherEnterpriseId + 100 }).StatusCode);
         }
 
         [Fact]

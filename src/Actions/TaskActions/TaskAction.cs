@@ -214,9 +214,8 @@ namespace TestSyncLibrary.Actions.TaskActions
                     cacheValue = cache.GetValue(cacheKey) as List<BaseItemDto>;
                 }
 
-                // A value without a comma is never split. A single pair such as "12#3" therefore
-                // returns no tasks.
-                if (roles.Contains(","))
+                // A single pair such as "12#3" is split into one entry.
+                if (!string.IsNullOrEmpty(roles))
                 {
                     var arrRoles = roles.Split(',');
                     foreach (var arr in arrRoles)
@@ -1180,14 +1179,21 @@ namespace TestSyncLibrary.Actions.TaskActions
                     ItemName = itemName + Guid.NewGuid().ToString()
                 });
 
-                // The move result is not checked. A failed move still ends in a successful copy
-                // response.
+                // A failed move fails the copy.
                 var response = Post(new MoveToEnterpriseRequest
                 {
                     Id = itemCopyResponse.Id,
                     FromEnterpriseId = request.FromEnterpriseId,
                     ToEnterpriseId = request.ToEnterpriseId
                 });
+                if (response.StatusCode != "200")
+                {
+                    return new AbstractResponse
+                    {
+                        StatusCode = "500",
+                        StatusMessage = Resources.Resources.Resource.ItemCopiedFailMessage
+                    };
+                }
 
                 itemAction.Put(new ItemPutRequest
                 {
@@ -1896,11 +1902,13 @@ namespace TestSyncLibrary.Actions.TaskActions
                 }
                 string videoUrl = string.Empty;
                 var videoUrlProperty = itemProperties.FirstOrDefault(p => p.Name.Equals(SystemConstants.TaskProperty_VideoUrl));
-                if (videoUrlProperty != null)
+                if (videoUrlProperty != null && videoUrlProperty.PropertyValueItems.Count > 0)
                 {
-                    // This reads the first referenced item, so a VideoUrl property with no item
-                    // reference throws here.
                     videoUrl = videoUrlProperty.PropertyValueItems[0].Name;
+                }
+                else if (videoUrlProperty != null && !string.IsNullOrEmpty(videoUrlProperty.PropertyValueWord))
+                {
+                    videoUrl = videoUrlProperty.PropertyValueWord;
                 }
                 string Role = string.Empty;
                 var roleProperty = itemProperties.FirstOrDefault(p => p.Name.Equals(SystemConstants.TaskProperty_Role));
