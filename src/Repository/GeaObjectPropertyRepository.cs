@@ -104,10 +104,10 @@ public class GeaObjectPropertyRepository : AbstractRepository<GeaObjectProperty,
         return List.FirstOrDefault();
     }
     /// <summary>
-    /// True when another live property under the same semantic word already has a word of the given
-    /// purpose whose value matches propertyValue.
+    /// True when another live property of the same object under the same semantic word already has
+    /// a word of the given purpose whose value matches propertyValue.
     /// </summary>
-    public bool IsGEAObjectPropertyExistsWithName(int propertyId, int objectSemanticWordId, string propertyValue, int wordPurpose)
+    public bool IsGEAObjectPropertyExistsWithName(int propertyId, int objectId, int objectSemanticWordId, string propertyValue, int wordPurpose)
     {
         StringBuilder SQL = new StringBuilder();
         SQL.Append(" SELECT case when Count(GP.Id) > 0 then 1 else 0 end ");
@@ -116,6 +116,7 @@ public class GeaObjectPropertyRepository : AbstractRepository<GeaObjectProperty,
         SQL.Append(" LEFT JOIN Word W ON GPW.WordId = W.Id ");
         SQL.Append(" WHERE GP.Status NOT LIKE '%\":4,%' ");
         SQL.Append(" AND GP.ObjectSemanticWordId = " + objectSemanticWordId);
+        SQL.Append(" AND GP.ObjectId = " + ParameterPrefix + "objectId");
         // On SQL Server the value is compared as stored; otherwise it is lowered, so propertyValue
         // must already be lower case to match there.
         SQL.Append(" AND " + (isSql ? "W.Value" : "Lower(W.Value)") + " LIKE " + ParameterPrefix + "propertyValue");
@@ -125,7 +126,7 @@ public class GeaObjectPropertyRepository : AbstractRepository<GeaObjectProperty,
         {
             SQL.Append(" AND GP.id <> " + propertyId);
         }
-        var List = dbCon.Connection.Query<bool>(SQL.ToString(), new { propertyValue });
+        var List = dbCon.Connection.Query<bool>(SQL.ToString(), new { propertyValue, objectId });
         return List.FirstOrDefault();
     }
 }

@@ -149,12 +149,15 @@ namespace TestSyncLibrary.Tests
             int size = Ok(action.Post(new GeaObjectPropertyPostRequest { GeaObjectId = acme, SignificantName = "Enterprise", Name = "Size", Type = "Number", Value = "10" })).Id;
             var twin = action.Post(new GeaObjectPropertyPostRequest { GeaObjectId = acme, SignificantName = "Enterprise", Name = "size" });
             Assert.Equal("400", twin.StatusCode);
+            // Another enterprise may have a property of the same name.
+            int globexSize = Ok(action.Post(new GeaObjectPropertyPostRequest { GeaObjectId = Enterprise("Globex"), SignificantName = "Enterprise", Name = "Size" })).Id;
 
             var read = Ok(action.Get(new GeaObjectPropertyRequest { Id = size })).GeaObjectProperty;
             Assert.Equal(("Size", "Number", "10", acme, "Enterprise"), (read.Name, read.Type, read.Value, read.GeaObjectId, read.SignificantName));
             Ok(action.Put(new GeaObjectPropertyPutRequest { Id = size, Name = "Headcount", Type = "Number", Value = "250" }));
             read = Assert.Single(Ok(action.Get(new GeaObjectPropertyListRequest { Id = acme, SignificantName = "Enterprise" })).GeaObjectProperties);
             Assert.Equal(("Headcount", "250"), (read.Name, read.Value));
+            Ok(action.Put(new GeaObjectPropertyPutRequest { Id = globexSize, Name = "Headcount" }));
 
             Ok(action.Delete(new GeaObjectPropertyRequest { Id = size }));
             Assert.Empty(action.Get(new GeaObjectPropertyListRequest { Id = acme, SignificantName = "Enterprise" }).GeaObjectProperties);

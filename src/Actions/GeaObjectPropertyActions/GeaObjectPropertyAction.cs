@@ -390,7 +390,7 @@ namespace TestSyncLibrary.Actions.GeaObjectPropertyActions
                 int semanticWordId = (int)Enum.Parse(typeof(GeaObjectSemanticWord), request.SignificantName);
                 // Zero is passed as the id to exclude because a new property has no id yet; the
                 // name is lower-cased so the check ignores letter case.
-                if (this._geaObjectPropertyRepository.IsGEAObjectPropertyExistsWithName(0, semanticWordId, request.Name.ToLower(), (int)WordPurpose.Name))
+                if (this._geaObjectPropertyRepository.IsGEAObjectPropertyExistsWithName(0, request.GeaObjectId, semanticWordId, request.Name.ToLower(), (int)WordPurpose.Name))
                 {
                     response.StatusMessage = string.Format(Resources.Resources.Resource.SameName_ValidationMessage, "Proeprty");
                     return false;
@@ -417,8 +417,8 @@ namespace TestSyncLibrary.Actions.GeaObjectPropertyActions
                 }
                 // The duplicate-name check passes the property's own id so that saving a property
                 // under its current name does not count as a clash with itself.
-                int semanticWordId = _geaObjectPropertyRepository.GetById(request.Id).ObjectSemanticWordId;
-                if (this._geaObjectPropertyRepository.IsGEAObjectPropertyExistsWithName(request.Id, semanticWordId, request.Name.ToLower(), (int)WordPurpose.Name))
+                var repoProperty = _geaObjectPropertyRepository.GetById(request.Id);
+                if (this._geaObjectPropertyRepository.IsGEAObjectPropertyExistsWithName(request.Id, repoProperty.ObjectId, repoProperty.ObjectSemanticWordId, request.Name.ToLower(), (int)WordPurpose.Name))
                 {
                     response.StatusMessage = string.Format(Resources.Resources.Resource.SameName_ValidationMessage, "Proeprty");
                     return false;
