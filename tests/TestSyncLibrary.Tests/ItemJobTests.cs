@@ -211,6 +211,7 @@ namespace TestSyncLibrary.Tests
             // A value is posted only on an item relation that exists.
             int notARelation = Seed.PostedItem(_test.Db, app, "Spare");
             Assert.Equal("400", irp.Post(new ItemRelationPropertyPostRequest { ItemRelationId = notARelation, MetaItemRelationPropertyId = role }).StatusCode);
+            Assert.Equal("400", irp.Get(new ItemRelationPropertyByMetaItemPropertyIdRequest { Id = notARelation, ItemRelationPropertyId = role }).StatusCode);
             var wrapped = new WrapperItemMetaItemRelationPropertyAction(_test.Db, null).Get(new WrapperItemMetaitemRelationPropertyRequest { Id = budget.Id }).ItemMetaitemRelationProperty;
             Assert.Equal(("Budget", "20"), (wrapped.Name, wrapped.PropertyValueWord));
             Assert.Equal("200", imrp.Delete(new ItemMetaitemRelationPropertyDeleteRequest { Id = budget.Id }).StatusCode);

@@ -376,9 +376,9 @@ namespace TestSyncLibrary.Actions.ItemRelationPropertyActions
             }
             else
             {
-                if (!IsItemExists(request.Id))
+                if (!IsItemRelationExists(request.Id))
                 {
-                    response.StatusMessage = string.Format(Resource.RecordNotFound, SystemMetaItems.Item);
+                    response.StatusMessage = string.Format(Resource.RecordNotFound, SystemMetaItems.ItemRelation);
                     return false;
                 }
 
