@@ -374,8 +374,7 @@ namespace ExportActions
             List<ViewItemDto> finalResult = new List<ViewItemDto>();
             try
             {
-                // Works on a copy, so the empty list returned from the catch holds none of the
-                // partial results.
+                // Works on a copy; a failure is rethrown, so no partial result is returned.
                 var result = finalResult.ToList();
                 if (MetaItemIdsIncludedInView.Count() > 0)
                 {
@@ -407,7 +406,7 @@ namespace ExportActions
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return finalResult;
+                throw;
             }
         }
 

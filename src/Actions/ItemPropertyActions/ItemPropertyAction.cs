@@ -777,8 +777,10 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                         }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex);
+                throw;
             }
             return itemProperties;
         }
@@ -886,8 +888,10 @@ namespace TestSyncLibrary.Actions.ItemPropertyActions
                     itemProperties.Add(itemProperty);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex);
+                throw;
             }
 
             return itemProperties;
