@@ -197,6 +197,10 @@ namespace TestSyncLibrary.Tests
             context.Load(context.Web.Lists);
             context.ExecuteQuery();
             Assert.DoesNotContain(context.Web.Lists, l => l.Title == "Apps");
+            // Renaming a content type that the site does not hold reports the error.
+            var renamed = new TestSyncLibrary.Library.SharePoint.ExportManager(SiteUrl, new TestSyncLibrary.Library.SharePoint.SharePointCredentials("admin", "pw"), new TestSyncLibrary.Common.Dto.ExportDto()).CallCSOMMethod("managecontenttype",
+                System.Xml.Linq.XElement.Parse("<ContentType contentTypeId=\"0x0100AA\" PublishToHub=\"No\"><contentTypeProperties><ContentType Group=\"Provisioned\" Name=\"Bill\" /></contentTypeProperties></ContentType>"), SiteUrl, "update");
+            Assert.StartsWith("<errorcode>", renamed);
 
             // A log whose file is already gone is still deleted.
             ExportApps(viewExport, m, 14);

@@ -61,17 +61,22 @@ namespace TestSyncLibrary.Library.SharePoint
                     }
 
                     // try max 3 times for deployment
+                    bool deployed = false;
                     for (int i = 0; i < 3; i++)
                     {
 
                         try
                         {
-                            if (appManager.Deploy(app, skipFeatureDeployment, AppCatalogScope.Sitecollection)) break;
+                            if (deployed = appManager.Deploy(app, skipFeatureDeployment, AppCatalogScope.Sitecollection)) break;
                         }
                         catch (Exception ex)
                         {
                             Logger.Error(ex);
                         }
+                    }
+                    if (!deployed)
+                    {
+                        add_msg = "<errorcode>App " + appName + " could not be deployed</errorcode>";
                     }
                 }
             }
@@ -154,9 +159,11 @@ namespace TestSyncLibrary.Library.SharePoint
                             throw new Exception("InstallRERAppOnSite App : " + packageFileName + " failed "
                                 + ex.Message);
                         }
-
-                        // after successful App Installation, deactivating the required feature.
-                        site.DeactivateFeature(featureIdforAppInstall, 30);
+                        finally
+                        {
+                            // after the App Installation, successful or not, deactivating the required feature.
+                            site.DeactivateFeature(featureIdforAppInstall, 30);
+                        }
                     }
                     catch (AppException apx)
                     {

@@ -463,10 +463,11 @@ namespace TestSyncLibrary.Library.SharePoint
             {
                 LogManager.Info("UpdateContentType : ");
                 LogManager.Error(ex);
+                contentTypeId = "<errorcode>" + ex.Message + "</errorcode>";
             }
 
             // This returns the contentTypeId argument it was given, not the local ContentTypeId,
-            // so callers get their own input back even when the update fails.
+            // so callers get their own input back, or the error in errorcode tags.
             return contentTypeId;
         }
 
